@@ -1,0 +1,7 @@
+namespace MCComposer.Models
+{
+    public enum EAmplitude
+    {
+        Constant,
+    }
+}

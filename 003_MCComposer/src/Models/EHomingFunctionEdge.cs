@@ -1,0 +1,9 @@
+namespace MCComposer.Models
+{
+    public enum EHomingFunctionEdge
+    {
+        Rising,
+        
+        Falling
+    }
+}

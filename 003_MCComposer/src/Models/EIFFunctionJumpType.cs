@@ -1,0 +1,9 @@
+namespace MCComposer.Models
+{
+    public enum EIFFunctionJumpType
+    {
+        Label,
+
+        Instruction
+    }
+}

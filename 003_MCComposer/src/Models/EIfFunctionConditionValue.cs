@@ -1,0 +1,10 @@
+namespace MCComposer.Models
+{
+    public enum EIfFunctionConditionValue
+    {
+        Higher,
+        Lower,
+        Equal,
+        Unequal
+    }
+}

@@ -1,0 +1,11 @@
+namespace MCComposer.Models
+{
+    public enum EIfFunctionMotorOptions
+    {
+        On,
+
+        Off,
+
+        Error
+    }
+}

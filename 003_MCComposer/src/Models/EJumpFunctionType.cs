@@ -1,0 +1,9 @@
+namespace MCComposer.Models
+{
+    public enum EJumpFunctionType
+    {
+        Label,
+
+        Instruction
+    }
+}

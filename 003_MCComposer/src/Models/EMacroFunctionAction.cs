@@ -1,0 +1,11 @@
+namespace MCComposer.Models
+{
+    public enum EMacroFunctionAction
+    {
+        Call,
+        Jump,
+        Return,
+        Repeat,
+        EndProgram
+    }
+}

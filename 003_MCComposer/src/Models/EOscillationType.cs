@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace MCComposer.Models
+{
+    public enum EOscillationType
+    {
+        [Description("Sinusoidal")]
+        Sinusoidal
+    }
+}

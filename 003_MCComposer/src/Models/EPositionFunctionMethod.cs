@@ -1,0 +1,8 @@
+namespace MCComposer.Models
+{
+    public enum EPositionFunctionMethod
+    {
+        Absolute,
+        Relative,
+    }
+}

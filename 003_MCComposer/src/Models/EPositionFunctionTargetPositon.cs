@@ -1,0 +1,8 @@
+namespace MCComposer.Models
+{
+    public enum EPositionFunctionTargetPositon
+    {
+        Constant,
+        Variable
+    }
+}

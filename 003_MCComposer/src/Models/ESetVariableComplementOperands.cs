@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace MCComposer.Models
+{
+    public enum ESetVariableComplementOperands
+    {
+        [Description("Constant")]
+        Constant,
+
+        [Description("Variable")]
+        Variable
+    }
+}

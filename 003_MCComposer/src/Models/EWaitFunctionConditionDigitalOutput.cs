@@ -1,0 +1,8 @@
+namespace MCComposer.Models
+{
+    public enum EWaitFunctionConditionDigitalOutput
+    {
+        On,
+        Off
+    }
+}

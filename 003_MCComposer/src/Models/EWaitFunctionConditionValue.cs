@@ -1,0 +1,10 @@
+namespace MCComposer.Models
+{
+    public enum EWaitFunctionConditionValue
+    {
+        Higher,
+        Lower,
+        Equal,
+        Unequal
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace MCComposer.Models
+{
+    public enum EWaitFunctionType
+    {
+        [Description("Timer")]
+        Timer,
+
+        [Description("Register Value Timer")]
+        RegisterTimer,
+
+        [Description("Conditional")]
+        Conditional
+    }
+}
