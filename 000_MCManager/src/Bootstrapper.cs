@@ -19,14 +19,16 @@ namespace MCManager
     public class Bootstrapper
     {
         /// <summary>
-        /// The modules, by assembly-qualified type name; they are loaded from the exe's folder.
-        /// A module is listed here once its project is in the build:
-        /// "NavigationManager.NavigationManagerModule, NavigationManager", "MCStatus.MCStatusModule, MCStatus",
-        /// "MCSettings.MCSettingsModule, MCSettings", "MCComposer.MCComposerModule, MCComposer",
-        /// "MCTools.MCToolsModule, MCTools".
+        /// The modules, by assembly-qualified type name, loaded from the exe's folder (the exe does not reference them).
         /// </summary>
         private static readonly string[] ModuleTypes =
         {
+            // Each is listed once its project is in the build:
+            // "NavigationManager.NavigationManagerModule, NavigationManager",
+            // "MCStatus.MCStatusModule, MCStatus",
+            // "MCSettings.MCSettingsModule, MCSettings",
+            // "MCComposer.MCComposerModule, MCComposer",
+            // "MCTools.MCToolsModule, MCTools",
         };
 
         /// <summary>
