@@ -39,6 +39,19 @@ namespace COMMNETAPI
         private List<EMotorTypesManaged> _supportedMotorTypes;
 
         /// <summary>
+        /// Keeps the native pointer and fills the five lists from it once.
+        /// </summary>
+        unsafe internal cCOMMNETAPIDriveCapabilities(DriveCapabilities** driveCapabilities)
+        {
+            _driveCapabilities = *driveCapabilities;
+            _supportedFeedbacks = _driveCapabilities->SupportedFeedbacks().Select(v => (EFeedbacksManaged)v).ToList();
+            _supportedCommunicationInterfaces = _driveCapabilities->SupportedCommunicationInterfaces().Select(v => (ECommunicationInterfacesManaged)v).ToList();
+            _supportedDriveModes = _driveCapabilities->SupportedDriveModes().Select(v => (EDriveModesManaged)v).ToList();
+            _supportedCommandSources = _driveCapabilities->SupportedCommandSources().Select(v => (ECommandSourcesManaged)v).ToList();
+            _supportedMotorTypes = _driveCapabilities->SupportedMotorTypes().Select(v => (EMotorTypesManaged)v).ToList();
+        }
+
+        /// <summary>
         /// Each read calls into native code again rather than caching, so the answer tracks
         /// whatever the native object reports at that moment.
         /// </summary>
@@ -506,6 +519,17 @@ namespace COMMNETAPI
         internal cCOMMNETAPIErrorHandler _errHandler;
 
         /// <summary>
+        /// Keeps the native pointer and wraps its state machine.
+        /// </summary>
+        unsafe internal cCOMMNETAPIMotionController(MotionController** motionController)
+        {
+            _motionController = *motionController;
+            _errHandler = new cCOMMNETAPIErrorHandler();
+            StateMachine* stateMachine = _motionController->StateMachineGet();
+            _cCOMMNETAPIStateMachine = new cCOMMNETAPIStateMachine(&stateMachine);
+        }
+
+        /// <summary>
         /// Returns the held state machine wrapper as is; null if the field was never set.
         /// </summary>
         public cCOMMNETAPIStateMachine cStateMachine
@@ -601,7 +625,7 @@ namespace COMMNETAPI
     /// <summary>
     /// Intermediate test layer that also keeps the same native object typed as IObjectsTest.
     /// </summary>
-    public abstract class cCOMMNETAPIObjectsTest : cCOMMNETAPITest
+    public abstract partial class cCOMMNETAPIObjectsTest : cCOMMNETAPITest
     {
         unsafe private IObjectsTest* _iObjectsTest;
 
@@ -617,7 +641,7 @@ namespace COMMNETAPI
             // finally block sees false.
             try
             {
-                _iObjectsTest = *iObjectsTest;
+                _iObjectsTest = (IObjectsTest*)*iObjectsTest;
                 b = true;
             }
             finally
@@ -634,7 +658,7 @@ namespace COMMNETAPI
     /// Sine/cosine encoder calibration test: exposes the native limits for test duration, rated
     /// voltage percentage and tolerance, plus checked setters for duration and voltage.
     /// </summary>
-    public class cCOMMNETAPISinCosCalibrationTest : cCOMMNETAPIObjectsTest
+    public partial class cCOMMNETAPISinCosCalibrationTest : cCOMMNETAPIObjectsTest
     {
         unsafe private SinCosCalibrationTest* _sinCosCalibrationTest;
         /// <summary>
@@ -661,7 +685,7 @@ namespace COMMNETAPI
 
             try
             {
-                _sinCosCalibrationTest = *sinCosCalibrationTest;
+                _sinCosCalibrationTest = (SinCosCalibrationTest*)*sinCosCalibrationTest;
                 b = true;
             }
             finally
@@ -1146,7 +1170,7 @@ namespace COMMNETAPI
     /// <summary>
     /// Holds a native device pointer and its own error handler for device-level calls.
     /// </summary>
-    public class cCOMMNETAPIDevice
+    public partial class cCOMMNETAPIDevice
     {
         unsafe private IDevice* _iDevice;
         private cCOMMNETAPIErrorHandler _errHandler;

@@ -9,7 +9,7 @@ using System;
 
 namespace COMMNETAPI
 {
-	public class cCOMMNETAPIBaseClass
+	public partial class cCOMMNETAPIBaseClass
 	{
 		/// <summary>
 		/// Always returns the one instance built when the type is first initialized; no other
