@@ -530,7 +530,7 @@ namespace COMMNETAPI
         }
 
         /// <summary>
-        /// Returns the held state machine wrapper as is; null if the field was never set.
+        /// Returns the held state machine wrapper as is.
         /// </summary>
         public cCOMMNETAPIStateMachine cStateMachine
         {

@@ -162,7 +162,7 @@ namespace COMMNETAPI
                         return unchecked((int)SimulatedErrors.INVALID_PARAMETERS);
                     _nonVolatileValues = new Dictionary<uint, long>(_values);
                 }
-                else if (u32Index == ERROR_HISTORY)
+                else if (u32Index == ERROR_HISTORY && u8SubIndex == 0)
                 {
                     // Writing 0 to sub 0 clears the history.
                     foreach (uint key in _values.Keys.Where(k => (k >> 8) == ERROR_HISTORY).ToList())
