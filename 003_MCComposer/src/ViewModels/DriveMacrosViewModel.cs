@@ -22,7 +22,6 @@ namespace MCComposer.ViewModels
     using MCManager.ViewModels;
     using MCManager.Views;
     using Telerik.Windows.Controls;
-    using Telerik.Windows.Controls.Charting;
     using COMMNETAPI;
 
     /// <summary>

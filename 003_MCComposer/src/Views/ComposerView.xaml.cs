@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Primitives;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 using System.Collections.Generic;
 

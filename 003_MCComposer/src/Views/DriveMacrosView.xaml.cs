@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MCComposer.ViewModels;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Chart;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Data;
 using System.Diagnostics;

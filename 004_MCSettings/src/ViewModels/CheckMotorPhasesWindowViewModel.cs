@@ -12,7 +12,6 @@ namespace MCSettings.ViewModels
     using MCManager.Models;
     using MCSettings.Views;
     using Telerik.Windows.Controls;
-    using Telerik.Windows.Controls.RibbonView;
 
     /// <summary>
     /// View Model for the running current calculation and motor phases test

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.ColumnDataFilter;
-using Telerik.Windows.Controls.Data.ExportGrid;
 using Telerik.Windows.Data;
 using System.Windows;
 using System.Windows.Controls;

@@ -444,7 +444,7 @@ namespace MCSettings.ViewModels
             }
             catch (Exception e)
             {
-                base.ShowError("Error found", e.Message);
+                this.ShowError("Error found", e.Message);
             }
 
             ObservableCollection<MCObject> mcObjects            = _myMC.getObjectsfromIOResult(iOResults);
@@ -464,7 +464,7 @@ namespace MCSettings.ViewModels
                 }
                 catch (Exception)
                 {
-                    base.ShowError("Save Values", "Unable to Commit Parameters to Drive");
+                    this.ShowError("Save Values", "Unable to Commit Parameters to Drive");
                 }
             }
         }

@@ -21,8 +21,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Gauge;
-using Telerik.Windows.Controls.TransitionEffects;
 
 using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism;

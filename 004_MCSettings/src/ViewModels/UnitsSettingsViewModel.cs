@@ -26,7 +26,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.ServiceLocation;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.TransitionEffects;
 using MCSettings.Models;
 using MCSettings.Views;
 

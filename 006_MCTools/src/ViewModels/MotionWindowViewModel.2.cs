@@ -26,8 +26,6 @@ using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using System;
 using System.Collections.ObjectModel;
-using Telerik.Windows.Controls.Charting;
-using Telerik.Windows.Controls.Input;
 using System.Linq;
 using MCTools.Modules;
 using System.Windows.Media;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.DragDrop.Behaviors;
 using Telerik.Windows.Controls;
 using System.Windows;
 using Telerik.Windows.Controls.GridView;
