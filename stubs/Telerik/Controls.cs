@@ -186,11 +186,15 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// A template that shows only the content (for RadWindow and RadPane, whose header is shown elsewhere).
+        /// A template that shows only the content on the background (for RadWindow and RadPane, whose header is
+        /// shown elsewhere).
         /// </summary>
         internal static ControlTemplate ContentOnly(Type targetType)
         {
-            return Make(targetType, new FrameworkElementFactory(typeof(ContentPresenter)));
+            FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(Control.BackgroundProperty));
+            border.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            return Make(targetType, border);
         }
     }
 }

@@ -143,6 +143,7 @@ namespace Telerik.Windows.Controls
             headers.SetValue(DockPanel.DockProperty, Dock.Top);
             root.AppendChild(headers);
             root.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadPaneGroup), new FrameworkPropertyMetadata(typeof(RadPaneGroup)));
             TemplateProperty.OverrideMetadata(typeof(RadPaneGroup), new FrameworkPropertyMetadata(Templates.Make(typeof(RadPaneGroup), root)));
             ItemsPanelTemplate panel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(Grid)));
             panel.Seal();
@@ -266,6 +267,7 @@ namespace Telerik.Windows.Controls
 
         static RadPane()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadPane), new FrameworkPropertyMetadata(typeof(RadPane)));
             TemplateProperty.OverrideMetadata(typeof(RadPane), new FrameworkPropertyMetadata(Templates.ContentOnly(typeof(RadPane))));
         }
 

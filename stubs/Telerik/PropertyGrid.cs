@@ -13,8 +13,8 @@ namespace Telerik.Windows.Controls
     /// <summary>
     /// Edits the public properties of Item, one field each (label and editor: a combo box for an enum, a text box
     /// otherwise, read-only without a setter); [Display] gives the label, the order and which are left out.
-    /// A text box writes its value back when it loses focus. SelectedPropertyDefinition is that of the field last
-    /// given keyboard focus.
+    /// A text box writes its value back on Return or when it loses focus. SelectedPropertyDefinition is that of
+    /// the field last given keyboard focus.
     /// </summary>
     public class RadPropertyGrid : Control
     {
@@ -26,6 +26,7 @@ namespace Telerik.Windows.Controls
             FrameworkElementFactory scrollViewer = new FrameworkElementFactory(typeof(ScrollViewer));
             scrollViewer.SetValue(Grid.IsSharedSizeScopeProperty, true);
             scrollViewer.AppendChild(new FrameworkElementFactory(typeof(StackPanel), "PART_Fields"));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadPropertyGrid), new FrameworkPropertyMetadata(typeof(RadPropertyGrid)));
             TemplateProperty.OverrideMetadata(typeof(RadPropertyGrid), new FrameworkPropertyMetadata(Templates.Make(typeof(RadPropertyGrid), scrollViewer)));
         }
 
@@ -105,6 +106,7 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
         static PropertyGridField()
         {
             FrameworkElementFactory root = new FrameworkElementFactory(typeof(Grid), "PART_Field");
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(PropertyGridField), new FrameworkPropertyMetadata(typeof(PropertyGridField)));
             TemplateProperty.OverrideMetadata(typeof(PropertyGridField), new FrameworkPropertyMetadata(Templates.Make(typeof(PropertyGridField), root)));
         }
 
@@ -123,6 +125,13 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
             {
                 TextBox text = new TextBox { IsReadOnly = !property.CanWrite };
                 text.SetBinding(TextBox.TextProperty, binding);
+                text.KeyDown += delegate(object sender, KeyEventArgs e)
+                {
+                    if (e.Key == Key.Return)
+                    {
+                        text.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+                    }
+                };
                 _editor = text;
             }
         }

@@ -32,6 +32,7 @@ namespace Telerik.Windows.Controls
             scrollViewer.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
             scrollViewer.SetValue(Grid.IsSharedSizeScopeProperty, true);
             scrollViewer.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadGridView), new FrameworkPropertyMetadata(typeof(RadGridView)));
             TemplateProperty.OverrideMetadata(typeof(RadGridView), new FrameworkPropertyMetadata(Templates.Make(typeof(RadGridView), scrollViewer)));
         }
 
@@ -277,6 +278,7 @@ namespace Telerik.Windows.Controls.GridView
             FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
             border.AppendChild(new FrameworkElementFactory(typeof(Grid), "PART_Cells"));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(GridViewRow), new FrameworkPropertyMetadata(typeof(GridViewRow)));
             TemplateProperty.OverrideMetadata(typeof(GridViewRow), new FrameworkPropertyMetadata(Templates.Make(typeof(GridViewRow), border)));
         }
 

@@ -25,6 +25,7 @@ namespace Telerik.Windows.Controls
 
         static RadWindow()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadWindow), new FrameworkPropertyMetadata(typeof(RadWindow)));
             TemplateProperty.OverrideMetadata(typeof(RadWindow), new FrameworkPropertyMetadata(Templates.ContentOnly(typeof(RadWindow))));
         }
 
