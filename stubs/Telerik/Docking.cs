@@ -20,15 +20,6 @@ namespace Telerik.Windows.Controls
     /// </summary>
     public class RadDocking : ItemsControl
     {
-        private object _documentHost;
-
-        static RadDocking()
-        {
-            ItemsPanelTemplate panel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(DockPanel)));
-            panel.Seal();
-            ItemsPanelProperty.OverrideMetadata(typeof(RadDocking), new FrameworkPropertyMetadata(panel));
-        }
-
         public static readonly RoutedEvent PreviewCloseEvent = EventManager.RegisterRoutedEvent(
             "PreviewClose", RoutingStrategy.Bubble, typeof(EventHandler<StateChangeEventArgs>), typeof(RadDocking));
 
@@ -37,6 +28,15 @@ namespace Telerik.Windows.Controls
 
         public static readonly RoutedEvent UnpinEvent = EventManager.RegisterRoutedEvent(
             "Unpin", RoutingStrategy.Bubble, typeof(EventHandler<StateChangeEventArgs>), typeof(RadDocking));
+
+        private object _documentHost;
+
+        static RadDocking()
+        {
+            ItemsPanelTemplate panel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(DockPanel)));
+            panel.Seal();
+            ItemsPanelProperty.OverrideMetadata(typeof(RadDocking), new FrameworkPropertyMetadata(panel));
+        }
 
         public event EventHandler<ActivePangeChangedEventArgs> ActivePaneChanged;
 

@@ -223,7 +223,7 @@ namespace Telerik.Windows.Controls
             _host.ResizeMode = ResizeMode;
             _host.WindowState = _windowState;
             Window owner = Owner as Window ?? (Owner != null ? Window.GetWindow(Owner) : null);
-            if (owner != null && owner != _host)
+            if (owner != null)
             {
                 _host.Owner = owner;
             }
