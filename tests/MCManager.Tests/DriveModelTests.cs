@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using COMMNETAPI;
+using MCManager.Models;
+using Xunit;
+
+// The simulated drives are shared by the whole process, so tests that use them run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MCManager.Tests
+{
+    /// <summary>
+    /// The drive model as the program joins it: MCManagerClass scans the network through
+    /// COMMNETAPI (the simulated drive), and the pages talk to the online MotionController.
+    /// </summary>
+    public class DriveModelTests
+    {
+        private static MotionController Drive()
+        {
+            MCManagerClass.Instance.ScanOnlineDrives();
+            Assert.NotEmpty(MCManagerClass.Instance.OnlineMControllers);
+            MotionController mc = (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
+            Assert.Same(mc, MCManagerClass.Instance.getOnlineMCByName(mc.Name));
+            return mc;
+        }
+
+        [Fact]
+        public void ConfirmedWritesOfTwoTypesAreReadBackFromTheDrive()
+        {
+            MotionController mc = Drive();
+
+            MCObjectIOResult u16 = mc.writeMCObjectToNetworkConfirmed("0x6073", "0x00", "0x1F4");
+            MCObjectIOResult i32 = mc.writeMCObjectToNetworkConfirmed("0x607A", "0x00", "-1000");
+            Assert.False(u16.ErrorFound);
+            Assert.False(i32.ErrorFound);
+            Assert.Equal("0x1F4", u16.Object.SyncValue);
+            Assert.Equal("-1000", i32.Object.SyncValue);
+
+            // A decimal lookup finds the same object; the read comes from the drive, and the
+            // dictionary keeps its own value until the page stores the results.
+            MCObject target = mc.getObjectByIndex("24698", "0");
+            Assert.Same(mc.getObjectByIndex("0x607a", "0x0"), target);
+            Assert.Equal("-1000", mc.readMCObjectFromNetwork(target).Value);
+            Assert.Equal("0", target.SyncValue);
+            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(new ObservableCollection<MCObjectIOResult> { u16, i32 }));
+            Assert.Equal("-1000", target.SyncValue);
+        }
+
+        [Fact]
+        public void AWriteOutsideTheObjectsLimitsIsReportedAndNotSent()
+        {
+            MotionController mc = Drive();
+            string before = mc.readMCObjectFromNetwork("0x2430", "0x00").Value;
+
+            // The dictionary limits the command source to 0..6; the drive itself would take 7.
+            MCObjectIOResult result = mc.writeMCObjectToNetworkConfirmed("0x2430", "0x00", "7");
+            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult> { result };
+
+            Assert.True(result.ErrorFound);
+            Assert.Contains("maximum", result.ErrorInfo.ErrorInfo);
+            Assert.Single(mc.getErrorsfromIOResult(results));
+            Assert.Empty(mc.getObjectsfromIOResult(results));
+            Assert.Equal(before, mc.readMCObjectFromNetwork("0x2430", "0x00").Value);
+            Assert.True(mc.writeMCObjectToNetworkConfirmed("0x9999", "0x00", "1").ErrorFound);
+        }
+
+        [Fact]
+        public void EnableDisableAndFaultResetShowInTheCurrentStateAndReachTheEventReader()
+        {
+            MotionController mc = Drive();
+            cCOMMNETAPINode node = mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID);
+            List<ushort> statuswords = new List<ushort>();
+            cCOMMNETAPINode.NodeEventHandlerDelegate reader = (id, index, sub, size, data, isRead) => { lock (statuswords) statuswords.Add((ushort)data); };
+            MCObject statusword = mc.getObjectByIndex("0x6041", "0x00");
+            mc.addEventReaderDelegate(statusword, reader);
+            try
+            {
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                Assert.Equal(EStateMachineStatusManaged.OperationEnabled, mc.getCurrentState());
+                lock (statuswords) Assert.Contains(statuswords, sw => (sw & 0x6F) == 0x27);
+
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOn);
+                Assert.Equal(EStateMachineStatusManaged.SwitchOn, mc.getCurrentState());
+
+                // A following error the motor can't keep up with faults the drive; reset clears it.
+                mc.writeMCObjectToNetwork("0x6060", "0x00", "8");
+                mc.writeMCObjectToNetwork("0x6080", "0x00", "1");
+                int position = node.Read<int>(0x6064, 0);
+                mc.writeMCObjectToNetwork("0x607A", "0x00", position.ToString());
+                node.Write<uint>(0x6065, 0, 10);
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                mc.writeMCObjectToNetwork("0x607A", "0x00", (position + 1000).ToString());
+                Assert.Equal(EStateMachineStatusManaged.Fault, mc.getCurrentState());
+                Assert.Throws<System.Exception>(() => mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled));
+                Assert.Equal("Following error", mc.GetErrorDescription(node.Read<uint>(0x1003, 1)));
+
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                Assert.Equal(EStateMachineStatusManaged.SwitchOnDisabled, mc.getCurrentState());
+            }
+            finally
+            {
+                mc.deleteEventReaderDelegate(statusword, reader);
+                node.Write<uint>(0x6065, 0, 0xFFFFFFFF);
+            }
+        }
+
+        [Fact]
+        public void TheWatchdogSetsAndClearsTheDrivesNodeGuarding()
+        {
+            MotionController mc = Drive();
+            ConfigurationManager config = ConfigurationManager.Instance;
+            config.SetValue("IsWatchDogActive", true);
+            config.SetValue("WatchDogTime", 1000);
+            config.SetValue("WatchDogSampleRate", 250);
+
+            mc.EnableWatchDog();
+            Assert.Equal("0xFA", mc.readMCObjectFromNetwork("0x100C", "0x00").Value);
+            Assert.Equal("0x4", mc.readMCObjectFromNetwork("0x100D", "0x00").Value);
+
+            mc.DisableWatchDog();
+            Assert.Equal("0x0", mc.readMCObjectFromNetwork("0x100D", "0x00").Value);
+        }
+    }
+}
