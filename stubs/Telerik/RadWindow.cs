@@ -25,6 +25,7 @@ namespace Telerik.Windows.Controls
 
         static RadWindow()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RadWindow), new FrameworkPropertyMetadata(typeof(RadWindow)));
             TemplateProperty.OverrideMetadata(typeof(RadWindow), new FrameworkPropertyMetadata(Templates.ContentOnly(typeof(RadWindow))));
         }
 
@@ -222,7 +223,7 @@ namespace Telerik.Windows.Controls
             _host.ResizeMode = ResizeMode;
             _host.WindowState = _windowState;
             Window owner = Owner as Window ?? (Owner != null ? Window.GetWindow(Owner) : null);
-            if (owner != null && owner != _host)
+            if (owner != null)
             {
                 _host.Owner = owner;
             }
