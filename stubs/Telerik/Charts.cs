@@ -16,6 +16,11 @@ namespace Telerik.Windows.Controls
     {
         private readonly Collection<ChartPanAndZoomBehavior> _behaviors = new Collection<ChartPanAndZoomBehavior>();
 
+        /// <summary>
+        /// The vertical axis (the scope's ChartView names it to edit its limits).
+        /// </summary>
+        public LinearAxis VerticalAxis { get; set; }
+
         public Collection<ChartPanAndZoomBehavior> Behaviors
         {
             get { return _behaviors; }
