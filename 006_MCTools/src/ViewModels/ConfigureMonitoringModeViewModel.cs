@@ -10,7 +10,6 @@ using System;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Prism.ViewModel;
 using MCTools.Models;
 using MCTools.Models.Scope;
 using MCTools.Models.Scope.Enums;

@@ -44,8 +44,8 @@ namespace MCTools.ViewModels
             this._isMinimumAutoSizeActive = this._editedLinearAxis.Minimum == Double.NegativeInfinity;
             this._dMaximumLimit = this._isMaximumAutoSizeActive ? this._editedLinearAxis.ActualRange.Maximum : this._editedLinearAxis.Maximum;
             this._dMinimumLimit = this._isMinimumAutoSizeActive ? this._editedLinearAxis.ActualRange.Minimum : this._editedLinearAxis.Minimum;
-            this.OnPropertyChanged("MaximumAutoSizeActive");
-            this.OnPropertyChanged("MinimumAutoSizeActive");
+            this.OnPropertyChanged("IsMaximumAutoSizeActive");
+            this.OnPropertyChanged("IsMinimumAutoSizeActive");
             this.OnPropertyChanged("MaximumLimit");
             this.OnPropertyChanged("MinimumLimit");
             this.OkCommand = new DelegateCommand<object>(this.OnOk);

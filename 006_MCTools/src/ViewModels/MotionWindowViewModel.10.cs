@@ -683,7 +683,7 @@ namespace MCTools.ViewModels
                 if (_dt.getNumericValue8(_homing_method.Value) != 35)
                 {
                     _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.ESMSM_OperationEnabled);
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
                 }
 
                 // UseMacros chooses between running macro "0x3c" and writing object 0x6040
@@ -796,8 +796,8 @@ namespace MCTools.ViewModels
 
                 // Runs after both normal completion and cancellation. A drive already in Fault is
                 // left in that state.
-                if (_myMC.getCurrentState() != COMMNETAPI.EStateMachineStatusManaged.ESMSM_Fault)
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.ESMSM_SwitchOn);
+                if (_myMC.getCurrentState() != COMMNETAPI.EStateMachineStatusManaged.Fault)
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
 
                 // This final read is outside the per-tick try, so a failure here goes to the outer
                 // catch and shows the error dialog.

@@ -17,11 +17,8 @@ using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager.Models;
 using MCManager.Models.Enums;
-using MCManager.Models.FSEvents;
-using MCManager.Models.Profiles;
 using MCManager.ViewModels.ViewHelpers;
 using MCManager.Views;
-using MCManager.Views.Helpers;
 using MCTools.Models;
 using Telerik.Windows.Controls;
 
@@ -82,7 +79,7 @@ namespace MCTools.ViewModels
                 var objDest = _myMC.getObjectByIndex("0x607a", "0x0");
 
                 // Set Controller in Operation Enable -- As Position Mode
-                _myMC.setStateMachine(EStateMachineStatusManaged.SM_OPERATION);
+                _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                 // The destination object is written with 0 before either control word goes out.
                 double pos = 0;
                 objDest.Value = pos.ToString(); // Move our Object to zero position
@@ -165,9 +162,9 @@ namespace MCTools.ViewModels
 
                 // The drive is disabled after the loop unless it is in fault, so a fault state is
                 // left untouched.
-                if (_myMC.getCurrentState() != EStateMachineStatusManaged.SM_FAULT)
+                if (_myMC.getCurrentState() != EStateMachineStatusManaged.Fault)
                 {
-                    _myMC.setStateMachine(EStateMachineStatusManaged.SM_SWITCH_ON_DISABLED);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 }
 
                 // One last read after the loop makes the displayed position match where the axis
@@ -222,7 +219,7 @@ namespace MCTools.ViewModels
                 {
                     // This disable request runs on every exit path, including cancellation and the
                     // exception path, and it does not check for a fault state first.
-                    _myMC.setStateMachine(EStateMachineStatusManaged.SM_SWITCH_ON_DISABLED);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 }
                 catch (Exception ex)
                 {
@@ -373,7 +370,7 @@ namespace MCTools.ViewModels
                 }
 
                 // Set Controller in Operation Enable
-                _myMC.setStateMachine(EStateMachineStatusManaged.SM_OPERATION);
+                _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                 // The ramp starts from the voltage already written during setup, so a pass changes
                 // nothing unless TargetVoltage has been edited since.
@@ -483,9 +480,9 @@ namespace MCTools.ViewModels
                     {
                         try
                         {
-                            if (_myMC.getCurrentState() != EStateMachineStatusManaged.SM_FAULT)
+                            if (_myMC.getCurrentState() != EStateMachineStatusManaged.Fault)
                             {
-                                _myMC.setStateMachine(EStateMachineStatusManaged.SM_SWITCH_ON_DISABLED);
+                                _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                             }
                             _myMC.DisableWatchDog();
                         }

@@ -11,23 +11,15 @@
  */
 using MCManager;
 using MCManager.Models;
-using MCManager.Models.CommunicationModels;
-using MCManager.Models.DriveModes;
 using MCManager.Models.Enums;
-using MCManager.Models.EventArguments.API;
-using MCTools.Properties;
-using MCTools.ViewModels.Graphing;
 using MCTools.Views;
-using MCTools.Views.Motion;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using MCTools.Modules;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows;

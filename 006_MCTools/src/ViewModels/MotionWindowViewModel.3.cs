@@ -311,7 +311,7 @@ namespace MCTools.ViewModels {
             // produces a fixed message dialog, and the exception text itself is not shown.
             if (this._myMC != null) {
                 try {
-                    this._myMC.setStateMachine(EStateMachineStatusManaged.EStateMachineStatusManagedReset);
+                    this._myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 }
                 catch {
                     this.ShowError("Error found", "Fault Reset failed. Check the error code to determine the root cause.");

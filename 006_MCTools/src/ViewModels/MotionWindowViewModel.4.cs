@@ -60,7 +60,7 @@ namespace MCTools.ViewModels
                    MotionModes readMotionMode = (MotionModes)int.Parse(settingsSrReader.ReadLine());
                    // A saved mode the current drive does not offer falls back to ProfilePosition.
                    // For example, a file saved with Home selected, loaded on a drive that does not
-                   // list MODE_HOME, opens in ProfilePosition.
+                   // list Homing, opens in ProfilePosition.
                    if (MotionModeValues.Contains(readMotionMode))
                    {
                        MotionMode = readMotionMode;
@@ -245,20 +245,18 @@ namespace MCTools.ViewModels
                     {
                         switch (action)
                         {
-                            case EDriveModesManaged.MODE_INTERPOLATED_POSITION:
-                            case EDriveModesManaged.MODE_NOT_DEFINED:
-                            case EDriveModesManaged.MODE_PING_PONG:
-                            case EDriveModesManaged.MODE_UNDEFINDED_AUTO_TUNING:
+                            case EDriveModesManaged.InterpolatedPosition:
+                            case EDriveModesManaged.NoModeChange:
                                 // These drive modes never become a selectable motion mode on their
-                                // own. MODE_NOT_DEFINED is still used below as a condition for the
+                                // own. NoModeChange is still used below as a condition for the
                                 // oscillation test.
                                 continue;
 
-                            case EDriveModesManaged.MODE_HOME:
+                            case EDriveModesManaged.Homing:
                                 _motionModeValues.Add(MotionModes.Home);
                                 break;
 
-                            case EDriveModesManaged.MODE_UNDEFINDED_TORQUE_COMMAND:
+                            case EDriveModesManaged.OpenLoopVector:
                                 // Torque command and voltage command both map to
                                 // CurrentLoopAutotuning, and the Contains check keeps it from
                                 // being listed twice when both are supported.
@@ -268,7 +266,7 @@ namespace MCTools.ViewModels
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_UNDEFINDED_VOLTAGE_COMMAND:
+                            case EDriveModesManaged.OpenLoopScalar:
                                 // Voltage command adds autotuning unless the motor is brushless
                                 // without a configured commutation sensor. For example, a
                                 // brushless motor whose sensor object reads 9 gets no autotuning
@@ -280,11 +278,11 @@ namespace MCTools.ViewModels
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_PROFILE_POSITION:
+                            case EDriveModesManaged.ProfilePosition:
                                 _motionModeValues.Add(MotionModes.ProfilePosition);
                                 break;
 
-                            case EDriveModesManaged.MODE_TORQUE:
+                            case EDriveModesManaged.ProfileTorque:
                                 // This switch uses the motor type from ConfigHelper settings, not
                                 // the motorType read from the network above, so the two sources
                                 // can disagree.
@@ -303,7 +301,7 @@ namespace MCTools.ViewModels
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_VELOCITY:
+                            case EDriveModesManaged.ProfileVelocity:
                                 _motionModeValues.Add(MotionModes.ProfileVelocity);
                                 break;
 
@@ -314,11 +312,11 @@ namespace MCTools.ViewModels
                 }
 
                 // The oscillation test is appended last and needs profile position,
-                // MODE_NOT_DEFINED, the AnalogOut0 command source and _canUseMacros. When both
+                // NoModeChange, the internal generator command source and _canUseMacros. When both
                 // capability reads fell back to full enum lists, only _canUseMacros decides.
-                if ((supportedDriveModes.Contains(EDriveModesManaged.MODE_PROFILE_POSITION)) &&
-                     (supportedDriveModes.Contains(EDriveModesManaged.MODE_NOT_DEFINED)) &&
-                     (supportedSources.Contains(ECommandSourcesManaged.ECCommandSource_AnalogOut0)) && _canUseMacros)
+                if ((supportedDriveModes.Contains(EDriveModesManaged.ProfilePosition)) &&
+                     (supportedDriveModes.Contains(EDriveModesManaged.NoModeChange)) &&
+                     (supportedSources.Contains(ECommandSourcesManaged.InternalGenerator)) && _canUseMacros)
                 {
                     _motionModeValues.Add(MotionModes.OscillationTest);
                 }

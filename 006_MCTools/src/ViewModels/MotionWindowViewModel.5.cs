@@ -11,17 +11,8 @@
 using System;
 using System.Windows;
 using MCManager.Models;
-using MCManager.Models.Common.Enums;
-using MCManager.Models.Common.Interface;
-using MCManager.Models.Common.Util;
-using MCManager.Models.Constants;
 using MCManager.Models.Enums;
-using MCManager.Models.Interface;
-using MCManager.Models.Util;
 using Telerik.Windows.Controls;
-using MCManager.Models.Common;
-using MCManager.Models.Interface.Device;
-using MCManager.Models.Profiles;
 
 namespace MCTools.ViewModels
 {

@@ -16,7 +16,6 @@ using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
 using MCTools.Views;
-using MCTools.Managers;
 using System.Collections.ObjectModel;
 using Telerik.Windows.Controls;
 using MCManager;

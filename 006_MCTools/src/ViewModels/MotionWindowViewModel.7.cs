@@ -688,7 +688,7 @@ namespace MCTools.ViewModels
 
                 // The state machine is enabled after the mode is set and before any setpoint or
                 // control word is written.
-                this._myMC.setStateMachine(EStateMachineStatusManaged.MC_SM_OPERATION_ENABLED);
+                this._myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                 
                 MCObject controlWord = _myMC.getObjectByIndex("0x6040", "0x0");
                 MCObject targetPosition = _myMC.getObjectByIndex("0x607a", "0x0");
@@ -1032,9 +1032,9 @@ namespace MCTools.ViewModels
 
                 // After the loop ends by break or cancel, the state machine goes back to switched
                 // on, but the state is left alone if the drive reports fault.
-                if (_myMC.getCurrentState() != EStateMachineStatusManaged.MC_SM_FAULT)
+                if (_myMC.getCurrentState() != EStateMachineStatusManaged.Fault)
                 {
-                    this._myMC.setStateMachine(EStateMachineStatusManaged.MC_SM_SWITCHED_ON);
+                    this._myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                 }
 
                 #endregion

@@ -95,7 +95,7 @@ namespace MCTools.ViewModels
                 }
 
                 // The order is mode write, then enable, then macro start.
-                _myMC.setStateMachine(EStateMachineStatusManaged.OPERATION_ENABLED);
+                _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                 runMacro("0x3c");
                 // Set only after the macro has been started, and cleared only when the loop sees a
@@ -236,12 +236,12 @@ namespace MCTools.ViewModels
                     }
                 }
                 // Put inverter in idle state
-                if (_myMC.getCurrentState() != EStateMachineStatusManaged.NOT_READY_TO_SWITCH_ON)
+                if (_myMC.getCurrentState() != EStateMachineStatusManaged.NotReadyToSwitchOn)
                 {
                     // Reached only after cancellation. A drive in NOT_READY_TO_SWITCH_ON is left
                     // as it is, and any other state is asked to move to SWITCHED_ON, out of
                     // OPERATION_ENABLED.
-                    _myMC.setStateMachine(EStateMachineStatusManaged.SWITCHED_ON);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                 }
 
                 // Take last valid value and set in output variable

@@ -18,17 +18,14 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
-using MCTools.Controls.SingleAxis.Motion;
 using MCTools.Views;
 using MCTools.Models;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
-using MCManager.Services.Interfaces;
 using Telerik.Windows.Controls.ChartView;
 using Microsoft.Practices.ServiceLocation;
-using MCTools.Interfaces;
 using TelerikChart = Telerik.Windows.Controls.ChartView;
 
 #endregion

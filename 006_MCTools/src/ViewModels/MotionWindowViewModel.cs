@@ -25,7 +25,6 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Controls.GridView;
-using MCManager.ViewModels.Extensions;
 using System.Windows;
 using System.Windows.Threading;
 using System.ComponentModel;
@@ -725,7 +724,7 @@ namespace MCTools.ViewModels
                 // unknown node ID, is treated as not a CAN node.
                 ENodeTypeManaged type = _myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_myMC.OnlineInfo.NodeID).NodeTypeGet();
 
-                if (type == ENodeTypeManaged.ENTY_CAN)
+                if (type == ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -902,7 +901,7 @@ namespace MCTools.ViewModels
                 // Any exception here is swallowed, and bIsFault keeps its default of false.
                 EStateMachineStatusManaged state = _myMC.getCurrentState();
 
-                if (state == EStateMachineStatusManaged.ESMS_FAULT)
+                if (state == EStateMachineStatusManaged.Fault)
                 {
                     bIsFault = true;
                 }

@@ -9,7 +9,6 @@
 using System;
 using System.Linq;
 using Telerik.Windows.Controls;
-using MCManager.ViewModels.Views;
 using System.Windows.Threading;
 using MCManager.Models;
 using MCManager.Views;
