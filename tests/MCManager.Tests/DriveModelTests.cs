@@ -28,22 +28,24 @@ namespace MCManager.Tests
         public void ConfirmedWritesOfTwoTypesAreReadBackFromTheDrive()
         {
             MotionController mc = Drive();
+            // The scan uploaded the drive's values (the file's default here is 0x27).
+            Assert.Equal(mc.readMCObjectFromNetwork("0x2FF3", "0x00").Value, mc.getObjectByIndex("0x2FF3", "0x00").SyncValue);
 
             MCObjectIOResult u16 = mc.writeMCObjectToNetworkConfirmed("0x6073", "0x00", "0x1F4");
-            MCObjectIOResult i32 = mc.writeMCObjectToNetworkConfirmed("0x607A", "0x00", "-1000");
+            MCObjectIOResult i32 = mc.writeMCObjectToNetworkConfirmed("0x607A", "0x00", "-1234567");
             Assert.False(u16.ErrorFound);
             Assert.False(i32.ErrorFound);
             Assert.Equal("0x1F4", u16.Object.SyncValue);
-            Assert.Equal("-1000", i32.Object.SyncValue);
+            Assert.Equal("-1234567", i32.Object.SyncValue);
 
             // A decimal lookup finds the same object; the read comes from the drive, and the
             // dictionary keeps its own value until the page stores the results.
             MCObject target = mc.getObjectByIndex("24698", "0");
             Assert.Same(mc.getObjectByIndex("0x607a", "0x0"), target);
-            Assert.Equal("-1000", mc.readMCObjectFromNetwork(target).Value);
-            Assert.Equal("0", target.SyncValue);
+            Assert.Equal("-1234567", mc.readMCObjectFromNetwork(target).Value);
+            Assert.NotEqual("-1234567", target.SyncValue);
             mc.setControllerNetworkValues(mc.getObjectsfromIOResult(new ObservableCollection<MCObjectIOResult> { u16, i32 }));
-            Assert.Equal("-1000", target.SyncValue);
+            Assert.Equal("-1234567", target.SyncValue);
         }
 
         [Fact]

@@ -46,7 +46,8 @@ namespace MCManager.Models
 
         /// <summary>
         /// Called once at the program's start: finds the drives on the network and adds them to
-        /// OnlineMControllers. Each node gets the IOTimeout and ChangeStateTimeout options. Later
+        /// OnlineMControllers. Each node gets the IOTimeout and ChangeStateTimeout options, and with
+        /// the AutoUploadParameters option the drive's values are read into its dictionary. Later
         /// calls do nothing. Throws when the communication library fails.
         /// </summary>
         public void ScanOnlineDrives()
@@ -64,6 +65,7 @@ namespace MCManager.Models
 
             uint u32IOTimeout = Convert.ToUInt32(ConfigurationManager.Instance.GetValue("IOTimeout"));
             uint u32StateTimeout = Convert.ToUInt32(ConfigurationManager.Instance.GetValue("ChangeStateTimeout"));
+            bool bUpload = Convert.ToBoolean(ConfigurationManager.Instance.GetValue("AutoUploadParameters"));
 
             foreach (cCOMMNETAPIDevice device in commNet.DevicesGet())
             {
@@ -84,6 +86,10 @@ namespace MCManager.Models
 
                         MotionController mc = new MotionController(sDeviceName + "_" + node.u8NodeID, MotionControllerType.SingleAxis);
                         mc.goOnline(new MCOnlineInfo(mcDevice, node.u8NodeID, sDeviceName), node);
+                        if (bUpload)
+                        {
+                            mc.uploadParameters();
+                        }
                         OnlineMControllers.Add(mc);
                     }
                 }

@@ -44,6 +44,25 @@ namespace MCManager.Models
             _node = node;
         }
 
+        /// <summary>
+        /// Reads every object of the dictionary from the drive into Value and SyncValue; objects
+        /// the drive doesn't answer keep their default.
+        /// </summary>
+        internal void uploadParameters()
+        {
+            foreach (MCObject obj in _objects.Values)
+            {
+                try
+                {
+                    obj.Value = readValue(obj);
+                    obj.SyncValue = obj.Value;
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
         #region Reads and writes
 
         /// <summary>
