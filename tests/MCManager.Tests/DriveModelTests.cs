@@ -122,5 +122,41 @@ namespace MCManager.Tests
             mc.DisableWatchDog();
             Assert.Equal("0x0", mc.readMCObjectFromNetwork("0x100D", "0x00").Value);
         }
+
+        [Fact]
+        public void TextValuesAreReadAsHexOrDecimalInTheTypesRange()
+        {
+            DataTransformer dt = new DataTransformer();
+            Assert.Equal(50, dt.getNumericValueU8("0x32"));
+            Assert.Equal(-1, dt.getNumericValue8("0xFF"));
+            Assert.Equal(-5, dt.getNumericValue32(" -5 "));
+            Assert.Equal(0xFFFFFFF1FFFFFFFFUL, dt.getNumericValueU64("0xFFFFFFF1FFFFFFFF"));
+            Assert.Throws<System.OverflowException>(() => dt.getNumericValueU8("300"));
+            Assert.Equal(32767, dt.checkBoundaries(40000, DataTypeValue.INTEGER16));
+            Assert.Equal(-3.5, dt.checkBoundaries(-3.5, DataTypeValue.ALL));
+        }
+
+        [Fact]
+        public void OptionsAreReadFromAndSavedToTheConfigurationFile()
+        {
+            string path = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.FILE_NAME);
+            string saved = System.IO.File.ReadAllText(path);
+            ConfigurationManager config = ConfigurationManager.Instance;
+            object timeout = config.GetValue("IOTimeout");
+            try
+            {
+                config.SetValue("IOTimeout", 1500u);
+                config.SaveConfiguration();
+                Assert.Equal(1500u, System.Convert.ToUInt32(config.GetValue("IOTimeout")));
+                Assert.Contains("IOTimeout=1500", System.IO.File.ReadAllLines(path));
+                Assert.Null(config.GetValue("NoSuchOption"));
+            }
+            finally
+            {
+                config.SetValue("IOTimeout", timeout);
+                System.IO.File.WriteAllText(path, saved);
+            }
+            Assert.Equal(new List<string> { "en", "fr", "de", "es" }, ConfigParametersManager.Instance.GetValue("supported_languages"));
+        }
     }
 }
