@@ -3,7 +3,8 @@
  * simulation written for this project, not the maker's code. One simulated drive (node): its
  * object dictionary held in memory, the CiA 402 state machine driven by the controlword (0x6040)
  * and shown in the statusword (0x6041), a motor whose actual position and velocity follow their
- * targets while operation is enabled, and the event handlers raised on reads and writes.
+ * targets while operation is enabled, the macro memory (reset through 0x2C04, written and read
+ * through 0x2C05), and the event handlers raised on reads and writes.
  */
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,14 @@ namespace COMMNETAPI
         private const uint MAX_MOTOR_SPEED = 0x6080;
         private const uint PROFILE_VELOCITY = 0x6081;
         private const uint TARGET_VELOCITY = 0x60FF;
+        private const uint MACRO_COMMAND = 0x2C04;
+        private const uint MACRO_DATA = 0x2C05;
+
+        /// <summary>
+        /// Macro memory: 128 instruction slots per macro; a slot never written holds EMPTY_SLOT.
+        /// </summary>
+        private const int MACRO_SIZE = 128;
+        private const long EMPTY_SLOT = unchecked((long)0xFFFFFFF1FFFFFFFF);
 
         private const uint FOLLOWING_ERROR_FAULT = 0x8611;
         private const uint FOLLOWING_ERROR_OFF = 0xFFFFFFFF;
@@ -77,6 +86,7 @@ namespace COMMNETAPI
         private readonly Dictionary<uint, long> _values = new Dictionary<uint, long>();
         private Dictionary<uint, long> _nonVolatileValues = new Dictionary<uint, long>();
         private readonly List<KeyValuePair<uint, IntPtr>> _handlers = new List<KeyValuePair<uint, IntPtr>>();
+        private readonly Dictionary<long, long[]> _macros = new Dictionary<long, long[]>();
         private EBaudRate _baudRate = EBaudRate.BaudRate_1M;
         private EStateMachineStatus _state = EStateMachineStatus.SwitchOnDisabled;
 
@@ -174,6 +184,10 @@ namespace COMMNETAPI
                     _values[Key(u32Index, u8SubIndex)] = i64Value;
                     if (u32Index == CONTROLWORD)
                         ApplyControlword((ushort)previous, (ushort)i64Value);
+                    else if (u32Index == MACRO_COMMAND && u8SubIndex == 4)
+                        _macros.Remove(i64Value);   // reset: every slot of the macro empty
+                    else if (u32Index == MACRO_DATA && u8SubIndex == 3)
+                        MacroSlotSet(i64Value);     // to the slot of the macro 0x2C05 sub 2/sub 1 select
                 }
                 handlers = HandlersGet(Key(u32Index, u8SubIndex));
             }
@@ -445,11 +459,42 @@ namespace COMMNETAPI
                 case STORE_PARAMETERS:
                     // Sub 0: one sub-index; sub 1: the node saves on command.
                     return 1;
+                case MACRO_DATA:
+                    if (u8SubIndex == 3)
+                        return MacroSlotGet();
+                    break;
             }
             long value;
             if (_values.TryGetValue(Key(u32Index, u8SubIndex), out value) || _defaults.TryGetValue(Key(u32Index, u8SubIndex), out value))
                 return value;
             return 0;
+        }
+
+        /// <summary>
+        /// The instruction in the slot (0x2C05 sub 2) of the macro (0x2C05 sub 1) selected.
+        /// </summary>
+        private long MacroSlotGet()
+        {
+            long[] slots;
+            long slot = ValueGet(MACRO_DATA, 2);
+            if (slot < 0 || slot >= MACRO_SIZE || !_macros.TryGetValue(ValueGet(MACRO_DATA, 1), out slots))
+                return EMPTY_SLOT;
+            return slots[slot];
+        }
+
+        private void MacroSlotSet(long i64Value)
+        {
+            long macro = ValueGet(MACRO_DATA, 1);
+            long slot = ValueGet(MACRO_DATA, 2);
+            if (slot < 0 || slot >= MACRO_SIZE)
+                return;
+            long[] slots;
+            if (!_macros.TryGetValue(macro, out slots))
+            {
+                slots = Enumerable.Repeat(EMPTY_SLOT, MACRO_SIZE).ToArray();
+                _macros[macro] = slots;
+            }
+            slots[slot] = i64Value;
         }
 
         /// <summary>

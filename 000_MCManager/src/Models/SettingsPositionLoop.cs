@@ -1,0 +1,26 @@
+/*
+ * Position loop gains and filter as edited on the position loop page (0x2500), held as text.
+ */
+namespace MCManager.Models
+{
+    public class SettingsPositionLoop
+    {
+        public string ProportionalGain { get; set; }
+
+        public string IntegralGain { get; set; }
+
+        public string DerivativeGain { get; set; }
+
+        public string IntegralAWGain { get; set; }
+
+        public string VelocityFFGain { get; set; }
+
+        public string AccelerationFFGain { get; set; }
+
+        public string IntegralLimit { get; set; }
+
+        public bool IsFilterEnabled { get; set; }
+
+        public string CutOffFrequency { get; set; }
+    }
+}
