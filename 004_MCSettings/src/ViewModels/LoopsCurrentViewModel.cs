@@ -2159,8 +2159,8 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Scope", _myMC.Name);
                 windowsManager.createWindow("Motion", _myMC.Name);
 
-                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.Homing, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.Cancel, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.Update, _myMC.Name);
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
                 windowsManager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }

@@ -1914,8 +1914,8 @@ namespace MCSettings.ViewModels
                 NavigationManager.Models.WindowsManager manager = NavigationManager.Models.WindowsManager.Instance;
                 manager.createWindow("Scope", _myMC.Name);
                 manager.createWindow("Motion", _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.Position, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.MotionStop, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.MotionType, _myMC.Name);
                 manager.sendScopeCommand("Stop", _myMC.Name);
                 manager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }

@@ -1974,8 +1974,8 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Scope", _myMC.Name);
                 windowsManager.createWindow("Motion", _myMC.Name);
 
-                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.Speed, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.STOP, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.DISABLE, _myMC.Name);
 
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
 
