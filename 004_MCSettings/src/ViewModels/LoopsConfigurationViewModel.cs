@@ -314,7 +314,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_OperationEnabled);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
                             enableToolbar.setText(ResourceTexts.DisableMotorText);
                             enableToolbar.setImage("../Resources/toolbar_disable.png");
@@ -325,7 +325,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_SwitchedOn);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
 
                             enableToolbar.setText(ResourceTexts.EnableMotorText);
                             enableToolbar.setImage("../Resources/toolbar_enable.png");
@@ -343,8 +343,8 @@ namespace MCSettings.ViewModels
         public ICommand FaultResetCommand { get; private set; }
         /// <summary>
         /// Both buttons must exist in the toolbar and a controller must be bound, otherwise nothing
-        /// happens. After FaultReaction is requested, fault reset is greyed out and enable is
-        /// allowed again, matching what addToolbarIcons sets for a non-fault state.
+        /// happens. After the fault reset (SwitchOnDisabled) is requested, fault reset is greyed out
+        /// and enable is allowed again, matching what addToolbarIcons sets for a non-fault state.
         /// </summary>
         public void OnFaultReset(Object arg)
         {
@@ -355,7 +355,7 @@ namespace MCSettings.ViewModels
             {
                 try
                 {
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_FaultReaction);
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
                 
                     frstoolbarButton.IsEnabled = false;
                     enableToolbarButton.IsEnabled = true;
@@ -766,7 +766,7 @@ namespace MCSettings.ViewModels
 
 
                 // Default kept only until getCurrentState answers.
-                COMMNETAPI.EStateMachineStatusManaged enStatus = COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_NotReadyToSwitchOn;
+                COMMNETAPI.EStateMachineStatusManaged enStatus = COMMNETAPI.EStateMachineStatusManaged.NotReadyToSwitchOn;
 
                 try
                 {
@@ -791,13 +791,13 @@ namespace MCSettings.ViewModels
                     // disable variant with fault reset greyed, Fault greys enable and allows fault
                     // reset, and any other state allows enable only. OnToolbarEnable relies on the
                     // text chosen here.
-                    if (enStatus == COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_OperationEnabled)
+                    if (enStatus == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                     {
                         toolbarEnable = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         toolbarEnable.IsEnabled = true;
                         toolbarFaultReset.IsEnabled = false;
                     }
-                    else if (enStatus == COMMNETAPI.EStateMachineStatusManaged.CP_StateMachine_Fault)
+                    else if (enStatus == COMMNETAPI.EStateMachineStatusManaged.Fault)
                     {
                         toolbarEnable.IsEnabled = false;
                         toolbarFaultReset.IsEnabled = true;

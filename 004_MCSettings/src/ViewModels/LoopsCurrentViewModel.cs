@@ -583,6 +583,11 @@ namespace MCSettings.ViewModels
             }
         }
 
+        public Visibility CalcTheoricModelVisibility
+        {
+            get { return (DesignSource == sCDesignSourceByMotorParameters) ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
         public ObservableCollection<string> DesignSourceValues
         {
             get { return _designSourceValues; }
@@ -946,7 +951,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OPERATIONENABLE);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
                             button.setText(ResourceTexts.DisableMotorText);
                             button.setImage("../Resources/toolbar_disable.png");
@@ -957,7 +962,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SWITCHON);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
 
                             button.setText(ResourceTexts.EnableMotorText);
                             button.setImage("../Resources/toolbar_enable.png");
@@ -984,7 +989,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.NOTREADYSWITCHON);
+                        _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
 
                         faultResetButton.IsEnabled = false;
                         enableButton.IsEnabled = true;
@@ -1312,7 +1317,7 @@ namespace MCSettings.ViewModels
 
                 CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Init(_myMC.OnlineInfo.Device.Instance);
                 double dMaxDuty = 0;
-                i32Result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(_myMC.OnlineInfo.NodeID, ref dContinuousCurrentFeedback, ref dMaxDuty);
+                i32Result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(_myMC.OnlineInfo.NodeID, ref dContinuousCurrentFeedback, out dMaxDuty);
                 if (i32Result != 0)
                 {
                     throw new Exception();
@@ -1805,7 +1810,12 @@ namespace MCSettings.ViewModels
                     case sCDesignSourceByIdentificationPlant:
                         double bandWidth = _bandwidth;
 
-                        CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _model, ref _sysResolution, ref _controllerModel, dDampingRate, bandWidth, ref dOutputInertia, proposedValues);
+                        if (CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _model, ref _sysResolution, ref _controllerModel, dDampingRate, bandWidth, ref dOutputInertia, proposedValues) != 0)
+                        {
+                            throw new Exception();
+                        }
+                        proposedValues.ForEach(setValue);
+                        CalcControllerDone = true;
                         break;
                     case sCDesignSourceByMotorParameters:
                         double theoricBandWidth = _theoricBandwidth;
@@ -1818,10 +1828,12 @@ namespace MCSettings.ViewModels
                             double loopFrecuency = (1.0 / _currentLoopFrecuency);
                             CONTLIB.CContLib.Instance.SetSamplingTime(loopFrecuency);
                             CONTLIB.CContLib.Instance.CurrentLoopTuning(dDampingRate, theoricBandWidth, ref ctrl);
+                            CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _theoricModel, ref _theoricSysResolution, ref _theoricControllerModel, dDampingRate, theoricBandWidth, ref dOutputInertia, proposedValues);
 
                             ProportionalGain = ctrl.i16Kp.ToString(); 
                             IntegralGain = ctrl.i16Ki.ToString();
                             ConstantScaling = ctrl.u8Scale.ToString();
+                            CalcControllerDone = true;
                         }
                         catch (Exception ex)
                         {
@@ -2592,7 +2604,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator toolsSeparator = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(toolsSeparator);
 
-                COMMNETAPI.EStateMachineStatusManaged currentState = COMMNETAPI.EStateMachineStatusManaged.ST_UNKNOWN;
+                COMMNETAPI.EStateMachineStatusManaged currentState = COMMNETAPI.EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -2609,13 +2621,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton enableButton = new ToolbarButton("EnableButton", ResourceTexts.EnableMotorText, "../Resources/toolbar_enable.png", ResourceTexts.EnableMotorDescriptionText, ToolbarEnableCommand);
                     ToolbarButton faultResetButton = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
-                    if (currentState == COMMNETAPI.EStateMachineStatusManaged.OPERATIONENABLE)
+                    if (currentState == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == COMMNETAPI.EStateMachineStatusManaged.FAULT)
+                    else if (currentState == COMMNETAPI.EStateMachineStatusManaged.Fault)
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;

@@ -865,7 +865,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_Enable);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             button.setText(ResourceTexts.DisableMotorText);
                             button.setImage("../Resources/toolbar_disable.png");
                             button.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -875,7 +875,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_Disable);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                             button.setText(ResourceTexts.EnableMotorText);
                             button.setImage("../Resources/toolbar_enable.png");
                             button.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -899,7 +899,7 @@ namespace MCSettings.ViewModels
             {
                 try
                 {
-                    _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_FaultReset);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     buttonReset.IsEnabled = false;
                     buttonEnable.IsEnabled = true;
                 }
@@ -1049,6 +1049,7 @@ namespace MCSettings.ViewModels
                         _settingsSynch.IsFilterEnabled = false;
                     else
                         _settingsSynch.IsFilterEnabled = true;
+                    OnPropertyChanged("IsFilterEnabled");
 
                     ioDataList.Add(ioRes8);
                 }
@@ -2320,7 +2321,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator buttonSep = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(buttonSep);
 
-                EStateMachineStatusManaged state = EStateMachineStatusManaged.eStateMachineStatusManaged_Unknown;
+                EStateMachineStatusManaged state = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     //Read current drive enable state
@@ -2340,13 +2341,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton button6 = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
                     //If enabled, change to disable
-                    if (state == EStateMachineStatusManaged.eStateMachineStatusManaged_Enable)
+                    if (state == EStateMachineStatusManaged.OperationEnabled)
                     {
                         button5 = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         button5.IsEnabled = true;
                         button6.IsEnabled = false;
                     }
-                    else if (state == EStateMachineStatusManaged.eStateMachineStatusManaged_FaultActive)
+                    else if (state == EStateMachineStatusManaged.Fault)
                     {
                         button5.IsEnabled = false;
                         button6.IsEnabled = true;

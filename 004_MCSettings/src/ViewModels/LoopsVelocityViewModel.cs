@@ -22,7 +22,6 @@ using NavigationManager.Models;
 using MCSettings.Models;
 using MCSettings.Views;
 using CONTLIB;
-using MCManager.Models.Commissioning;
 using MCLocalization.Resources;
 
 
@@ -898,7 +897,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_REQUEST_ENABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                             enableButton.setText(ResourceTexts.DisableMotorText);
                             enableButton.setImage("../Resources/toolbar_disable.png");
@@ -910,7 +909,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_REQUEST_DISABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                             enableButton.setText(ResourceTexts.EnableMotorText);
                             enableButton.setImage("../Resources/toolbar_enable.png");
@@ -938,7 +937,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_CLEAR_FAULT);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
 
                         enableButton.IsEnabled = false;
                         enableMotorButton.IsEnabled = true;
@@ -1102,6 +1101,7 @@ namespace MCSettings.ViewModels
                     {
                         _settingsSynch.IsFilterEnabled = true;
                     }
+                    OnPropertyChanged("IsFilterEnabled");
 
                     listResultsIO.Add(lpfEnabledIOresult);
                 }
@@ -1111,7 +1111,7 @@ namespace MCSettings.ViewModels
                     //Read LP Filter Cut Off Frequency
                     MCObjectIOResult lpfCutOffFrequencyIOresult = _myMC.readMCObjectFromNetworkConfirmed(_torqueDemandLowPassFilterCutoffFrecuencyObject);
                     ushort val16 = _dt.getNumericValueU16(lpfCutOffFrequencyIOresult.Object.Value);
-                    _settings.CutOffFrequency = val16.ToString();
+                    CutOffFrequency = val16.ToString();
                     
                     ushort valsync16 = _dt.getNumericValueU16(lpfCutOffFrequencyIOresult.Object.SyncValue);
                     _settingsSynch.CutOffFrequency = valsync16.ToString();
@@ -2474,7 +2474,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator separatorTools = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(separatorTools);
 
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.MNG_STATUS_UNDEFINED;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -2497,7 +2497,7 @@ namespace MCSettings.ViewModels
                         "Fault Reset", "../Resources/toolbar_freset.png",
                         "Execute Fault Reset", FaultResetCommand);
 
-                    if (currentState == EStateMachineStatusManaged.MNG_STATUS_ENABLED)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableMotorButton = new ToolbarButton("EnableButton",
                             ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png",
@@ -2505,7 +2505,7 @@ namespace MCSettings.ViewModels
                         enableMotorButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.MNG_STATUS_FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         enableMotorButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;

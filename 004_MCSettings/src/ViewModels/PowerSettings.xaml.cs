@@ -29,11 +29,8 @@ using Microsoft.Practices.Prism.Regions;
 
 using COMMNETAPI;
 
-using CONTLIBNET;
-
 using MCManager;
 using MCManager.Views;
-using MCManager.Helpers;
 using MCManager.Models;
 
 namespace MCSettings.ViewModels
@@ -1016,7 +1013,7 @@ namespace MCSettings.ViewModels
                         {
                             // The button changes only after setStateMachine returns, so a call
                             // that throws leaves the button unchanged and the message is shown.
-                            _myMC.setStateMachine(EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_ENABLED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             tButton.setText(MCLocalization.Resources.ResourceTexts.DisableMotorText);
                             tButton.setImage("../Resources/toolbar_disable.png");
                             tButton.setToolTip(MCLocalization.Resources.ResourceTexts.DisableMotorDescriptionText);
@@ -1026,7 +1023,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_QUICK_STOP);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.QuickStopActive);
                             tButton.setText(MCLocalization.Resources.ResourceTexts.EnableMotorText);
                             tButton.setImage("../Resources/toolbar_enable.png");
                             tButton.setToolTip(MCLocalization.Resources.ResourceTexts.EnableMotorDescriptionText);
@@ -1058,7 +1055,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_FAULT_RESET);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                         tButtonFaultReset.IsEnabled = false;
                         tButtonEnable.IsEnabled = true;
                     }
@@ -1393,7 +1390,7 @@ namespace MCSettings.ViewModels
                         MCObjectIOResult mcObjIORes = _myMC.writeMCObjectToNetworkConfirmed(mcObj);
                         _settingsSynch.CurrentRange = mcObjIORes.Object.SyncValue;
                         setSynchedCurrentRange(_settingsSynch.CurrentRange);
-                        OnPropertyChanged("CurrentRangeColor");
+                        OnPropertyChanged("CurrentRangeValues");
                         mclist.Add(mcObjIORes);
                     }
                 }
@@ -1849,7 +1846,7 @@ namespace MCSettings.ViewModels
             // were reloaded.
             OnPropertyChanged("MotorEnableAutomaticColor");
             OnPropertyChanged("MotorEnableGPDI1Color");
-            OnPropertyChanged("PowerStageColor");
+            OnPropertyChanged("CurrentRangeValues");
             OnPropertyChanged("BusOverVoltageColor");
             OnPropertyChanged("BusUnderVoltageColor");
             OnPropertyChanged("OverTemperatureWarningColor");
@@ -2432,7 +2429,7 @@ namespace MCSettings.ViewModels
 
                 // If the drive state cannot be read, only the tool buttons remain: no enable,
                 // fault reset, upload or download buttons are added.
-                EStateMachineStatusManaged CiA402_State = EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_UNDEFINED;
+                EStateMachineStatusManaged CiA402_State = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     CiA402_State = _myMC.getCurrentState();
@@ -2467,7 +2464,7 @@ namespace MCSettings.ViewModels
                     // An enabled drive gets a Disable button with reset off; a faulted drive gets
                     // only Fault Reset usable; any other state, including undefined, gets Enable
                     // usable with reset off.
-                    if ((CiA402_State == EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_ENABLED))
+                    if ((CiA402_State == EStateMachineStatusManaged.OperationEnabled))
                     {
                         enableButton = new ToolbarButton(
                             "EnableButton",                 // Name
@@ -2478,7 +2475,7 @@ namespace MCSettings.ViewModels
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if ((CiA402_State == EStateMachineStatusManaged.ESTATEMACHINE_STATUS_MANAGED_FAULT))
+                    else if ((CiA402_State == EStateMachineStatusManaged.Fault))
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCSettings.ViewModels;
-using CommunicationManager;
 using MCManager.Models;
 using System.Windows.Threading;
 using System.Diagnostics;

@@ -3,7 +3,6 @@
  * reports which of the two panes is selected. Numeric boxes commit their typed text on Enter, and
  * the help text opens the velocity loop documentation page.
  */
-using CommandHandlerTest;
 using MCSettings.ViewModels;
 using System;
 using System.Linq;

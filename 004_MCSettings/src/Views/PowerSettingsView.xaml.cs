@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCSettings.ViewModels;
-using CommunicationManager;
 using MCManager.Models;
 using System.Diagnostics;
 using Telerik.Windows.Controls;
