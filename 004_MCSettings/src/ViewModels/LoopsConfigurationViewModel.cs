@@ -383,7 +383,7 @@ namespace MCSettings.ViewModels
                     String sMessage = "Actual modified values will be lost.\nContinue anyway?";
 
                     //Show user interation window (Yes/No)
-                    UserInteractionWindow prompt = new UserInteractionWindow(UserWindowType.AskOperationConfirmation, sHeader, sMessage);
+                    UserInteractionWindow prompt = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
                     prompt.Owner = Application.Current.MainWindow;
                     prompt.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     prompt.Closed += OnClosedRead;

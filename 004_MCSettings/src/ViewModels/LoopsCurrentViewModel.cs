@@ -1012,7 +1012,7 @@ namespace MCSettings.ViewModels
                 string header = "Upload from drive";
                 string body = "Actual modified values will be lost.\nContinue anyway?";
 
-                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNO, header, body);
+                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNo, header, body);
                 window.Owner = Application.Current.MainWindow;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 window.Closed += OnClosedRead;
@@ -1369,7 +1369,7 @@ namespace MCSettings.ViewModels
             string header = "Identify Model";
             string body = "Motor will move during model identification process.\nContinue anyway?";
 
-            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNO, header, body);
+            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNo, header, body);
             window.Owner = Application.Current.MainWindow;
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             window.Closed += OnClosedReadModellize;
@@ -2155,7 +2155,7 @@ namespace MCSettings.ViewModels
             string header = "Experimental tuning";
             string body = "This will stop any motion and clear any scope.\nDo you want to continue?";
 
-            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNO, header, body);
+            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNo, header, body);
             window.Owner = Application.Current.MainWindow;
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             window.Closed += onCloseConfirmDialog;
@@ -2171,8 +2171,8 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Scope", _myMC.Name);
                 windowsManager.createWindow("Motion", _myMC.Name);
 
-                windowsManager.sendMotionCommand(MotionCommands.Cancel, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.Update, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
                 windowsManager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }
@@ -2689,7 +2689,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow errorWindow = new UserInteractionWindow(UserWindowType.ErrorOK, sHeader, sMessage);
+                UserInteractionWindow errorWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 errorWindow.Owner = Application.Current.MainWindow;
                 errorWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 errorWindow.ShowDialog();

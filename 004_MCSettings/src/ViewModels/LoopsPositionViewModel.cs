@@ -922,7 +922,7 @@ namespace MCSettings.ViewModels
                 string sHeader = "Upload from drive";
                 string sText = "Actual modified values will be lost.\nContinue anyway?";
 
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedRead);
@@ -1303,7 +1303,7 @@ namespace MCSettings.ViewModels
             string sHeader = "Identify Model";
             string sText = "Motor will move during model identification process.\nContinue anyway?";
 
-            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
             interactionWindow.Owner = Application.Current.MainWindow;
             interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedReadModellize);
@@ -1899,7 +1899,7 @@ namespace MCSettings.ViewModels
             string sText = "This will stop any motion and clear any scope.\nDo you want to continue?";
 
 
-            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
             interactionWindow.Owner = Application.Current.MainWindow;
             interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(onCloseConfirmDialog);
@@ -1915,8 +1915,8 @@ namespace MCSettings.ViewModels
                 NavigationManager.Models.WindowsManager manager = NavigationManager.Models.WindowsManager.Instance;
                 manager.createWindow("Scope", _myMC.Name);
                 manager.createWindow("Motion", _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.MotionStop, _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.MotionType, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.Position, _myMC.Name);
                 manager.sendScopeCommand("Stop", _myMC.Name);
                 manager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }
@@ -2404,7 +2404,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Error_Ok, sHeader, sMessage);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.ShowDialog();
@@ -2415,7 +2415,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_Ok, sHeader, sMessage);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning, sHeader, sMessage);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.ShowDialog();

@@ -964,7 +964,7 @@ namespace MCSettings.ViewModels
                 string message = "Actual modified values will be lost." + "\n" + "Continue anyway?";
 
                 UserInteractionWindow messageWindow =
-                    new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                    new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
                 messageWindow.Owner = Application.Current.MainWindow;
                 messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1374,7 +1374,7 @@ namespace MCSettings.ViewModels
                 "Motor will move during model identification process." + "\n" + "Continue anyway?";
 
             UserInteractionWindow messageWindow =
-                new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
             messageWindow.Owner = Application.Current.MainWindow;
             messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1956,7 +1956,7 @@ namespace MCSettings.ViewModels
             string message = "This will stop any motion and clear any scope." + "\n" + "Do you want to continue?";
 
             UserInteractionWindow messageWindow =
-                new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
             messageWindow.Owner = Application.Current.MainWindow;
             messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1974,8 +1974,8 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Scope", _myMC.Name);
                 windowsManager.createWindow("Motion", _myMC.Name);
 
-                windowsManager.sendMotionCommand(MotionCommands.STOP, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.DISABLE, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.Speed, _myMC.Name);
 
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
 
@@ -2573,7 +2573,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow userMessage = new UserInteractionWindow(UserWindowType.ONE_BUTTON_ERROR, sHeader, sMessage);
+                UserInteractionWindow userMessage = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
 
                 userMessage.Owner = Application.Current.MainWindow;
                 userMessage.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -2586,7 +2586,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow warningMessage = new UserInteractionWindow(UserWindowType.ONE_BUTTON_WARNING, sHeader, sMessage);
+                UserInteractionWindow warningMessage = new UserInteractionWindow(UserWindowType.Warning, sHeader, sMessage);
 
                 warningMessage.Owner = Application.Current.MainWindow;
                 warningMessage.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;

@@ -1611,7 +1611,7 @@ namespace MCSettings.ViewModels
                     for (byte i = 1; i <= u16ListLen; i++)
                     {
                         MCObject mcMappingObj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + i.ToString("X"));
-                        if (_dt.getNumericValueU16(mcMappingObj.Value) == (ushort)GPDIInternalUsageTypeIndex.ENABLE_MOTOR)
+                        if (_dt.getNumericValueU16(mcMappingObj.Value) == (ushort)GPIMappingParameter.GFMP_GE)
                         {
                             _enableMotorInputIndex = i;
                             break;
@@ -1625,7 +1625,7 @@ namespace MCSettings.ViewModels
                     for (byte i = 1; i <= u16ListLen; i++)
                     {
                         MCObject mcMappingObj = _myMC.readMCObjectFromNetwork(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + i.ToString("X"));
-                        if (_dt.getNumericValueU16(mcMappingObj.Value) == (ushort)GPDIInternalUsageTypeIndex.ENABLE_MOTOR)
+                        if (_dt.getNumericValueU16(mcMappingObj.Value) == (ushort)GPIMappingParameter.GFMP_GE)
                         {
                             u8EnableMotorIndexRead = i;
                             break;
