@@ -865,7 +865,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_Enable);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             button.setText(ResourceTexts.DisableMotorText);
                             button.setImage("../Resources/toolbar_disable.png");
                             button.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -875,7 +875,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_Disable);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                             button.setText(ResourceTexts.EnableMotorText);
                             button.setImage("../Resources/toolbar_enable.png");
                             button.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -899,7 +899,7 @@ namespace MCSettings.ViewModels
             {
                 try
                 {
-                    _myMC.setStateMachine(EStateMachineStatusManaged.eStateMachineStatusManaged_FaultReset);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     buttonReset.IsEnabled = false;
                     buttonEnable.IsEnabled = true;
                 }
@@ -922,7 +922,7 @@ namespace MCSettings.ViewModels
                 string sHeader = "Upload from drive";
                 string sText = "Actual modified values will be lost.\nContinue anyway?";
 
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedRead);
@@ -1049,6 +1049,7 @@ namespace MCSettings.ViewModels
                         _settingsSynch.IsFilterEnabled = false;
                     else
                         _settingsSynch.IsFilterEnabled = true;
+                    OnPropertyChanged("IsFilterEnabled");
 
                     ioDataList.Add(ioRes8);
                 }
@@ -1302,7 +1303,7 @@ namespace MCSettings.ViewModels
             string sHeader = "Identify Model";
             string sText = "Motor will move during model identification process.\nContinue anyway?";
 
-            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
             interactionWindow.Owner = Application.Current.MainWindow;
             interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedReadModellize);
@@ -1898,7 +1899,7 @@ namespace MCSettings.ViewModels
             string sText = "This will stop any motion and clear any scope.\nDo you want to continue?";
 
 
-            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_YesNo, sHeader, sText);
+            UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sText);
             interactionWindow.Owner = Application.Current.MainWindow;
             interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             interactionWindow.Closed += new EventHandler<WindowClosedEventArgs>(onCloseConfirmDialog);
@@ -1914,8 +1915,8 @@ namespace MCSettings.ViewModels
                 NavigationManager.Models.WindowsManager manager = NavigationManager.Models.WindowsManager.Instance;
                 manager.createWindow("Scope", _myMC.Name);
                 manager.createWindow("Motion", _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.MotionStop, _myMC.Name);
-                manager.sendMotionCommand(MotionCommands.MotionType, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                manager.sendMotionCommand(MotionCommands.Position, _myMC.Name);
                 manager.sendScopeCommand("Stop", _myMC.Name);
                 manager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }
@@ -2320,7 +2321,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator buttonSep = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(buttonSep);
 
-                EStateMachineStatusManaged state = EStateMachineStatusManaged.eStateMachineStatusManaged_Unknown;
+                EStateMachineStatusManaged state = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     //Read current drive enable state
@@ -2340,13 +2341,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton button6 = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
                     //If enabled, change to disable
-                    if (state == EStateMachineStatusManaged.eStateMachineStatusManaged_Enable)
+                    if (state == EStateMachineStatusManaged.OperationEnabled)
                     {
                         button5 = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         button5.IsEnabled = true;
                         button6.IsEnabled = false;
                     }
-                    else if (state == EStateMachineStatusManaged.eStateMachineStatusManaged_FaultActive)
+                    else if (state == EStateMachineStatusManaged.Fault)
                     {
                         button5.IsEnabled = false;
                         button6.IsEnabled = true;
@@ -2403,7 +2404,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Error_Ok, sHeader, sMessage);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.ShowDialog();
@@ -2414,7 +2415,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning_Ok, sHeader, sMessage);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Warning, sHeader, sMessage);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.ShowDialog();
