@@ -317,7 +317,7 @@ namespace MCStatus.ViewModels
                         {
                             // If setStateMachine throws, the button's text, image and tooltip stay
                             // unchanged and the error is shown.
-                            _myMC.setStateMachine(EStateMachineStatusManaged.OPERATION_ENABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                             button.setText(ResourceTexts.DisableMotorText);
                             button.setImage("../Resources/toolbar_disable.png");
@@ -328,7 +328,7 @@ namespace MCStatus.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.SWITCH_ON_DISABLED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
 
                             button.setText(ResourceTexts.EnableMotorText);
                             button.setImage("../Resources/toolbar_enable.png");
@@ -369,7 +369,7 @@ namespace MCStatus.ViewModels
                     // On success Fault Reset is greyed out and Enable/Disable becomes clickable,
                     // the reverse of the FAULT branch in addToolbarIcons; the Enable button's text
                     // is not changed.
-                    _myMC.setStateMachine(EStateMachineStatusManaged.FAULT_RESET);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled); // the fault reset leads to Switch On Disabled
 
                     // Disable Fault Reset
                     buttonFaultReset.IsEnabled = false;
@@ -611,9 +611,9 @@ namespace MCStatus.ViewModels
                 ToolbarSeparator toolsSeparator = new ToolbarSeparator("ToolsSeparator");
                 _toolbarItems.Add(toolsSeparator);
 
-                // If the state read fails, ERROR_READ falls into the default branch: Enable is
+                // If the state read fails, Unknown falls into the default branch: Enable is
                 // shown and clickable, and Fault Reset is disabled.
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.ERROR_READ;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -631,16 +631,16 @@ namespace MCStatus.ViewModels
                     ToolbarButton enableButton = new ToolbarButton("EnableButton", ResourceTexts.EnableMotorText, "../Resources/toolbar_enable.png", ResourceTexts.EnableMotorDescriptionText, ToolbarEnableCommand);
                     ToolbarButton faultResetButton = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
-                    // In OPERATION_ENABLE the Enable button is rebuilt with the Disable text,
+                    // In OperationEnabled the Enable button is rebuilt with the Disable text,
                     // image and tooltip, so the first click disables the motor; in FAULT only
                     // Fault Reset is clickable.
-                    if (currentState == EStateMachineStatusManaged.OPERATION_ENABLE)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;

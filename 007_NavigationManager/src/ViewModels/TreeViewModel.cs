@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using MCManager.Models;
-using MCTools.MCMotion.Classes;
 using Telerik.Windows.Controls;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Prism;
