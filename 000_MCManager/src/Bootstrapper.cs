@@ -1,10 +1,12 @@
 /*
  * Joins the program: the Unity container and the service locator over it (the view models ask
  * the locator for the region manager in their constructors), the region manager, the shell with
- * its regions, the modules, and the start page in MainRegion.
+ * its regions, the modules, the start page in MainRegion, and the scan for the online drives.
  */
 using System;
 using System.Windows;
+
+using MCManager.Models;
 
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
@@ -25,7 +27,7 @@ namespace MCManager
         {
             // Each is listed once its project is in the build:
             // "NavigationManager.NavigationManagerModule, NavigationManager",
-            // "MCStatus.MCStatusModule, MCStatus",
+            "MCStatus.MCStatusModule, MCStatus",
             // "MCSettings.MCSettingsModule, MCSettings",
             // "MCComposer.MCComposerModule, MCComposer",
             // "MCTools.MCToolsModule, MCTools",
@@ -60,6 +62,9 @@ namespace MCManager
 
             shell.Show();
             regionManager.RequestNavigate("MainRegion", new Uri("StartView", UriKind.Relative));
+
+            // The drives found on the network become the online drives (and the tree's drives).
+            MCManagerClass.Instance.ScanOnlineDrives();
         }
     }
 }
