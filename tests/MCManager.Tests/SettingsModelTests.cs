@@ -29,7 +29,7 @@ namespace MCManager.Tests
             // The feedbacks page stores its sensors in the drive's objects; the encoder gives
             // 4000 counts per revolution.
             mc.setObjectValue("0x2310", "0x03", feedbacks.getValueFromPositionSensor(PositionFeedbacks.DigitalEncoder));
-            mc.setObjectValue("0x2310", "0x02", feedbacks.getValueFromVelocitySensor(VelocityFeedbacks.EstimateFromPosition));
+            mc.setObjectValue("0x2310", "0x02", feedbacks.getValueFromVelocitySensor(VelocityFeedbacks.TYPE_FEEDBACK_DERIVATIVE));
             mc.setObjectValue("0x608F", "0x01", "4000");
             mc.setObjectValue("0x608F", "0x02", "1");
             UnitsConverter converter = mc.UnitsConverter;
@@ -41,7 +41,7 @@ namespace MCManager.Tests
             Assert.Equal(-250.0, converter.velocityUserToNative(converter.velocityNativeToUser(-250, "º/s"), "º/s"), 9);
 
             // Without a position sensor the units can't be worked out: values stay in counts.
-            mc.setObjectValue("0x2310", "0x03", feedbacks.getValueFromPositionSensor(PositionFeedbacks.None));
+            mc.setObjectValue("0x2310", "0x03", feedbacks.getValueFromPositionSensor(PositionFeedbacks.TYPE_FEEDBACK_NONE));
             converter.calculateResolution();
             Assert.False(feedbacks.IsVelocityFeedBackActive(mc));
             Assert.Equal(4000.0, converter.positionNativeToUser(4000, "º"));

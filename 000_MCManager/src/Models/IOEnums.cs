@@ -14,17 +14,17 @@ namespace MCManager.Models
 
     /// <summary>
     /// Transmission type of a PDO, in the order of the page's list: TPDO synchronous acyclic (0),
-    /// synchronous cyclic (1-240), RTR only (252-253), event driven (254-255); RPDO synchronous
-    /// (0-240), asynchronous (254-255).
+    /// synchronous cyclic (1-240), on remote request only (252-253), event driven (254-255);
+    /// RPDO synchronous (0-240), asynchronous (254-255).
     /// </summary>
     public enum PDOTransmissionType
     {
-        TPDO_SYNC_ACYCLIC = 0,
-        TPDO_SYNC_CYCLIC = 1,
-        TPDO_RTR_ONLY = 2,
-        TPDO_EVENT_DRIVEN = 3,
-        RPDO_SYNC = 4,
-        RPDO_ASYNC = 5
+        AcyclicUncSynchronous = 0,
+        CyclicSynchronous = 1,
+        FirstEventRemote = 2,
+        FirstEventMC = 3,
+        CyclicSemiSynchronous = 4,
+        CyclicAsynchronous = 5
     }
 
     /// <summary>

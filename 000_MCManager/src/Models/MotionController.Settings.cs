@@ -4,6 +4,7 @@
  */
 using System.Collections.Generic;
 using COMMNETAPI;
+using MCManager.Models.Enums;
 
 namespace MCManager.Models
 {
@@ -76,6 +77,9 @@ namespace MCManager.Models
 
         /// <summary>True once the BIOS macros have been written to the drive.</summary>
         public bool BiosDownloaded { get; set; }
+
+        /// <summary>Motion mode last chosen in the Motion window.</summary>
+        public MotionModes MotionModeSelected { get; set; }
 
         /// <summary>
         /// Adds or removes the warning about a brake with no output configured.

@@ -101,7 +101,8 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Going from open to closed tells the WindowClosedDelegates ("Motion", name).
+        /// Going from open to closed tells the WindowClosedDelegates ("Motion", name); while open,
+        /// the settings can't be edited.
         /// </summary>
         public bool MotionWindowOpen
         {
@@ -110,6 +111,7 @@ namespace MCManager.Models
             {
                 bool bWasOpen = _bMotionWindowOpen;
                 _bMotionWindowOpen = value;
+                setSettingsEnabled(!value);
                 if (bWasOpen && !value)
                 {
                     WindowClosed("Motion");

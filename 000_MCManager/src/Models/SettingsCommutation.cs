@@ -22,7 +22,7 @@ namespace MCManager.Models
 
         public SettingsCommutation(MotionController mc)
         {
-            CommutationSensor = PositionFeedbacks.None;
+            CommutationSensor = PositionFeedbacks.TYPE_FEEDBACK_NONE;
             CommutationSensorValues = new List<PositionFeedbacks>();
             InitialAngleDeterminationValues = new ObservableCollection<string>();
             IsEnabled = true;

@@ -19,8 +19,8 @@ namespace MCManager.Models
 
         public SettingsFeedbacks(MotionController mc)
         {
-            PositionSensor = PositionFeedbacks.None;
-            VelocitySensor = VelocityFeedbacks.None;
+            PositionSensor = PositionFeedbacks.TYPE_FEEDBACK_NONE;
+            VelocitySensor = VelocityFeedbacks.TYPE_FEEDBACK_NONE;
             PositionSensorValues = new List<PositionFeedbacks>();
             VelocitySensorValues = new List<VelocityFeedbacks>();
             if (mc != null)
@@ -50,8 +50,8 @@ namespace MCManager.Models
             {
                 velocitySensors.Add(VelocityFeedbacks.Tachometer);
             }
-            velocitySensors.Add(VelocityFeedbacks.EstimateFromPosition);
-            velocitySensors.Add(VelocityFeedbacks.None);
+            velocitySensors.Add(VelocityFeedbacks.TYPE_FEEDBACK_DERIVATIVE);
+            velocitySensors.Add(VelocityFeedbacks.TYPE_FEEDBACK_NONE);
             VelocitySensorValues = velocitySensors;
         }
 
@@ -81,7 +81,7 @@ namespace MCManager.Models
         /// </summary>
         public bool IsPositionFeedBackActive(MotionController mc)
         {
-            return getPositionSensor(mc) != PositionFeedbacks.None;
+            return getPositionSensor(mc) != PositionFeedbacks.TYPE_FEEDBACK_NONE;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace MCManager.Models
             {
                 case VelocityFeedbacks.Tachometer:
                     return true;
-                case VelocityFeedbacks.EstimateFromPosition:
+                case VelocityFeedbacks.TYPE_FEEDBACK_DERIVATIVE:
                     return IsPositionFeedBackActive(mc);
                 default:
                     return false;
@@ -122,7 +122,7 @@ namespace MCManager.Models
             List<EFeedbacksManaged> supported = getSupportedFeedbacks(mc);
             foreach (PositionFeedbacks sensor in Enum.GetValues(typeof(PositionFeedbacks)))
             {
-                if ((sensor == PositionFeedbacks.None) || (supported == null) || supported.Contains((EFeedbacksManaged)(byte)sensor))
+                if ((sensor == PositionFeedbacks.TYPE_FEEDBACK_NONE) || (supported == null) || supported.Contains((EFeedbacksManaged)(byte)sensor))
                 {
                     sensors.Add(sensor);
                 }

@@ -53,7 +53,7 @@ namespace MCManager.Models
                 case VelocityFeedbacks.Tachometer:
                     _velocityResolution = getRatio(sCVelocityEncoderResolutionIndex);
                     break;
-                case VelocityFeedbacks.EstimateFromPosition:
+                case VelocityFeedbacks.TYPE_FEEDBACK_DERIVATIVE:
                     _velocityResolution = _positionResolution;
                     break;
                 default:

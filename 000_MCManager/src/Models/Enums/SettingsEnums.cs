@@ -43,7 +43,7 @@ namespace MCManager.Models.Enums
         [LocalizableDescription("PositionFeedbacksDigitalEncoder", typeof(ResourceTexts))]
         DigitalEncoder = 0,
         [LocalizableDescription("PositionFeedbacksDigitalHalls", typeof(ResourceTexts))]
-        DigitalHalls = 1,
+        HALLSM = 1,
         [LocalizableDescription("PositionFeedbacksAnalogHalls", typeof(ResourceTexts))]
         AnalogHalls = 2,
         [LocalizableDescription("PositionFeedbacksAnalogSignal", typeof(ResourceTexts))]
@@ -55,7 +55,7 @@ namespace MCManager.Models.Enums
         [LocalizableDescription("PositionFeedbacksResolver", typeof(ResourceTexts))]
         Resolver = 6,
         [LocalizableDescription("PositionFeedbacksNone", typeof(ResourceTexts))]
-        None = 9
+        TYPE_FEEDBACK_NONE = 9
     }
 
     /// <summary>
@@ -65,11 +65,11 @@ namespace MCManager.Models.Enums
     public enum VelocityFeedbacks : byte
     {
         [LocalizableDescription("VelocityFeedbacksEstimateFromPosition", typeof(ResourceTexts))]
-        EstimateFromPosition = 0,
+        TYPE_FEEDBACK_DERIVATIVE = 0,
         [LocalizableDescription("VelocityFeedbacksTachometer", typeof(ResourceTexts))]
         Tachometer = 7,
         [LocalizableDescription("VelocityFeedbacksNone", typeof(ResourceTexts))]
-        None = 9
+        TYPE_FEEDBACK_NONE = 9
     }
 
     /// <summary>
@@ -94,11 +94,11 @@ namespace MCManager.Models.Enums
         [LocalizableDescription("OperationModeInterpolatedPosition", typeof(ResourceTexts))]
         InterpolatedPosition = 7,
         [LocalizableDescription("OperationModeCyclicSyncPosition", typeof(ResourceTexts))]
-        CyclicSyncPosition = 8,
+        CyclicalSynchronousPosition = 8,
         [LocalizableDescription("OperationModeCyclicSyncVelocity", typeof(ResourceTexts))]
-        CyclicSyncVelocity = 9,
+        CyclicalSynchronousVelocity = 9,
         [LocalizableDescription("OperationModeCyclicSyncTorque", typeof(ResourceTexts))]
-        CyclicSyncTorque = 10
+        CyclicalSynchronousTorque = 10
     }
 
     /// <summary>
