@@ -30,7 +30,7 @@ namespace MCManager
             "MCStatus.MCStatusModule, MCStatus",
             // "MCSettings.MCSettingsModule, MCSettings",
             // "MCComposer.MCComposerModule, MCComposer",
-            // "MCTools.MCToolsModule, MCTools",
+            "MCTools.MCToolsModule, MCTools",
         };
 
         /// <summary>

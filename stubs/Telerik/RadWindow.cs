@@ -22,6 +22,8 @@ namespace Telerik.Windows.Controls
         private Window _host;
         private bool _closingByCode;
         private WindowState _windowState = WindowState.Normal;
+        private double? _left;
+        private double? _top;
 
         static RadWindow()
         {
@@ -100,14 +102,33 @@ namespace Telerik.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// Position on the screen; a value set before the window is shown places it there.
+        /// </summary>
         public double Left
         {
-            get { return _host != null ? _host.Left : 0; }
+            get { return _host != null ? _host.Left : (_left ?? 0); }
+            set
+            {
+                _left = value;
+                if (_host != null)
+                {
+                    _host.Left = value;
+                }
+            }
         }
 
         public double Top
         {
-            get { return _host != null ? _host.Top : 0; }
+            get { return _host != null ? _host.Top : (_top ?? 0); }
+            set
+            {
+                _top = value;
+                if (_host != null)
+                {
+                    _host.Top = value;
+                }
+            }
         }
 
         /// <summary>
@@ -222,6 +243,11 @@ namespace Telerik.Windows.Controls
             _host.WindowStartupLocation = WindowStartupLocation;
             _host.ResizeMode = ResizeMode;
             _host.WindowState = _windowState;
+            if (_left.HasValue && _top.HasValue)
+            {
+                _host.Left = _left.Value;
+                _host.Top = _top.Value;
+            }
             Window owner = Owner as Window ?? (Owner != null ? Window.GetWindow(Owner) : null);
             if (owner != null)
             {

@@ -29,7 +29,7 @@ namespace MCTools.ViewModels
                     return (string)convert.Convert(null, null, "motion_mode_velocity.png", null);
                 case MotionModes.Torque:
                     return (string)convert.Convert(null, null, "motion_mode_torque.png", null);
-                case MotionModes.TorqueVelocity:
+                case MotionModes.Current:
                     return (string)convert.Convert(null, null, "motion_mode_torque.png", null);
                 case MotionModes.Homing:
                     return (string)convert.Convert(null, null, "motion_mode_homing.png", null);

@@ -205,7 +205,7 @@ namespace MCTools.ViewModels
                            new Action(() =>
                            {
                                UserInteractionWindow uiw = new UserInteractionWindow(
-                                   UserWindowType.ERROR, "Error found", ex.Message);
+                                   UserWindowType.Error, "Error found", ex.Message);
                                uiw.Owner = Window;
                                uiw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                                uiw.ShowDialog();
@@ -229,7 +229,7 @@ namespace MCTools.ViewModels
                                new Action(() =>
                                {
                                    UserInteractionWindow uiw = new UserInteractionWindow(
-                                       UserWindowType.ERROR, "Error found", ex.Message);
+                                       UserWindowType.Error, "Error found", ex.Message);
                                    uiw.Owner = Window;
                                    uiw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                                    uiw.ShowDialog();
@@ -457,7 +457,7 @@ namespace MCTools.ViewModels
                            new Action(() =>
                            {
                                UserInteractionWindow uiw = new UserInteractionWindow(
-                                   UserWindowType.ERROR, "Error found", ex.Message);
+                                   UserWindowType.Error, "Error found", ex.Message);
                                uiw.Owner = Window;
                                uiw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                                uiw.ShowDialog();
@@ -551,7 +551,7 @@ namespace MCTools.ViewModels
         {
             if (_myMC.ConnectionLost == false)
             {
-                UserInteractionWindow uiw = new UserInteractionWindow(UserWindowType.ERROR, sHeader, sMessage);
+                UserInteractionWindow uiw = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 uiw.Owner = Window;
                 uiw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 uiw.ShowDialog();

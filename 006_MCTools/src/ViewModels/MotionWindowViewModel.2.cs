@@ -674,19 +674,16 @@ namespace MCTools.ViewModels
             {
                 switch (_myMC.ConfigHelper.MotorSettings.MotorType)
                 {
-                    case (MCManager.Models.Enums.MotorTypes.PMDC):
-                    case (MCManager.Models.Enums.MotorTypes.BRUSHLESS):
-                    case (MCManager.Models.Enums.MotorTypes.INDUCTION):
-                    case (MCManager.Models.Enums.MotorTypes.STEPPER_MOTOR):
-                    case (MCManager.Models.Enums.MotorTypes.OPENLOOPVECTOR):
-                    case (MCManager.Models.Enums.MotorTypes.ROTARYBLDC):
-                    case (MCManager.Models.Enums.MotorTypes.SERVOSTAR):
-                    case (MCManager.Models.Enums.MotorTypes.BOGO):
+                    case (MCManager.Models.Enums.MotorTypes.DCBrushed):
+                    case (MCManager.Models.Enums.MotorTypes.RotaryBrushlessAC):
+                    case (MCManager.Models.Enums.MotorTypes.SquirrelCageInduction):
+                    case (MCManager.Models.Enums.MotorTypes.Stepper):
+                    case (MCManager.Models.Enums.MotorTypes.RotaryBrushlessDC):
                         return "Torque slope:";
-                    case (MCManager.Models.Enums.MotorTypes.DCSM):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_PMDC):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_BRUSHLESS):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_INDUCTION):
+                    case (MCManager.Models.Enums.MotorTypes.LinearBrushlessDC):
+                    case (MCManager.Models.Enums.MotorTypes.LinearDCBrushed):
+                    case (MCManager.Models.Enums.MotorTypes.LinearBrushlessAC):
+                    case (MCManager.Models.Enums.MotorTypes.LinearVoiceCoil):
                         return "Force slope:";
                     default:
                         return "Torque slope:";
@@ -710,13 +707,13 @@ namespace MCTools.ViewModels
                 {
                     double localValue = value;
                     double nativeValue = _myMC.UnitsConverter.positionUserToNative(localValue, PositionUnits);
-                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.int64);
+                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.INTEGER64);
                     _dInitialPosition = _myMC.UnitsConverter.positionNativeToUser(localValue, PositionUnits);
                 }
                 else
                 {
                     double nativevalue = value;
-                    _dInitialPosition = _dt.checkBoundaries(nativevalue, DataTypeValue.int64);
+                    _dInitialPosition = _dt.checkBoundaries(nativevalue, DataTypeValue.INTEGER64);
                 }
 
                 OnPropertyChanged("InitialPosition");
@@ -739,13 +736,13 @@ namespace MCTools.ViewModels
                 {
                     double localValue = value;
                     double nativeValue = _myMC.UnitsConverter.positionUserToNative(localValue, PositionUnits);
-                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.int64);
+                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.INTEGER64);
                     _dTargetPosition = _myMC.UnitsConverter.positionNativeToUser(localValue, PositionUnits);
                 }
                 else
                 {
                     double nativevalue = value;
-                    _dTargetPosition = _dt.checkBoundaries(nativevalue, DataTypeValue.int64);
+                    _dTargetPosition = _dt.checkBoundaries(nativevalue, DataTypeValue.INTEGER64);
                 }
 
                 OnPropertyChanged("TargetPosition");
@@ -838,13 +835,13 @@ namespace MCTools.ViewModels
                     double localValue = value;
                     double nativeValue = _myMC.UnitsConverter.velocityUserToNative(localValue, VelocityUnits);
 
-                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.int64);
+                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.INTEGER64);
                     _dTargetVelocity = _myMC.UnitsConverter.velocityNativeToUser(localValue, VelocityUnits);
                 }
                 else
                 {
                     double nativevalue = value;
-                    _dTargetVelocity = _dt.checkBoundaries(nativevalue, DataTypeValue.int64);
+                    _dTargetVelocity = _dt.checkBoundaries(nativevalue, DataTypeValue.INTEGER64);
                 }
 
                 OnPropertyChanged("TargetVelocity");
@@ -868,13 +865,13 @@ namespace MCTools.ViewModels
                 {
                     double localValue = value;
                     double nativeValue = _myMC.UnitsConverter.torqueUserToNative(localValue, TorqueUnits);
-                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.int32);
+                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.INTEGER32);
                     _dTargetTorque = _myMC.UnitsConverter.torqueNativeToUser(localValue, TorqueUnits);
                 }
                 else
                 {
                     double nativevalue = value;
-                    _dTargetTorque = _dt.checkBoundaries(nativevalue, DataTypeValue.int32);
+                    _dTargetTorque = _dt.checkBoundaries(nativevalue, DataTypeValue.INTEGER32);
                 }
 
                 OnPropertyChanged("TargetTorque");
@@ -889,19 +886,16 @@ namespace MCTools.ViewModels
                 // agree on "torque" versus "force".
                 switch (_myMC.ConfigHelper.MotorSettings.MotorType)
                 {
-                    case (MCManager.Models.Enums.MotorTypes.PMDC):
-                    case (MCManager.Models.Enums.MotorTypes.BRUSHLESS):
-                    case (MCManager.Models.Enums.MotorTypes.INDUCTION):
-                    case (MCManager.Models.Enums.MotorTypes.STEPPER_MOTOR):
-                    case (MCManager.Models.Enums.MotorTypes.OPENLOOPVECTOR):
-                    case (MCManager.Models.Enums.MotorTypes.ROTARYBLDC):
-                    case (MCManager.Models.Enums.MotorTypes.SERVOSTAR):
-                    case (MCManager.Models.Enums.MotorTypes.BOGO):
+                    case (MCManager.Models.Enums.MotorTypes.DCBrushed):
+                    case (MCManager.Models.Enums.MotorTypes.RotaryBrushlessAC):
+                    case (MCManager.Models.Enums.MotorTypes.SquirrelCageInduction):
+                    case (MCManager.Models.Enums.MotorTypes.Stepper):
+                    case (MCManager.Models.Enums.MotorTypes.RotaryBrushlessDC):
                         return "Target torque:";
-                    case (MCManager.Models.Enums.MotorTypes.DCSM):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_PMDC):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_BRUSHLESS):
-                    case (MCManager.Models.Enums.MotorTypes.LINEAR_INDUCTION):
+                    case (MCManager.Models.Enums.MotorTypes.LinearBrushlessDC):
+                    case (MCManager.Models.Enums.MotorTypes.LinearDCBrushed):
+                    case (MCManager.Models.Enums.MotorTypes.LinearBrushlessAC):
+                    case (MCManager.Models.Enums.MotorTypes.LinearVoiceCoil):
                         return "Target force:";
                     default:
                         return "Target torque:";
@@ -1211,13 +1205,13 @@ namespace MCTools.ViewModels
                     // The amplitude is a position converted to native units but bounds-checked
                     // against the unsigned 16-bit range, which is narrower than the int64 range
                     // used for target positions.
-                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.uInt16);
+                    localValue = _dt.checkBoundaries(nativeValue, DataTypeValue.UNSIGNED16);
                     _oscillationAmplitude = _myMC.UnitsConverter.positionNativeToUser(localValue, PositionUnits);
                 }
                 else
                 {
                     double nativevalue = value;
-                    _oscillationAmplitude = _dt.checkBoundaries(nativevalue, DataTypeValue.uInt16);
+                    _oscillationAmplitude = _dt.checkBoundaries(nativevalue, DataTypeValue.UNSIGNED16);
                 }
 
                 OnPropertyChanged("OscillationAmplitude");

@@ -65,7 +65,7 @@ namespace MCTools.ViewModels {
 
                 // These masks are tested against the raw 64-bit value below: 1024 is bit 10, 2048
                 // is bit 11, 4096 is bit 12 and 8192 is bit 13. The two masks named for position
-                // mode are also read in the Speed, Homing and FollowingError cases.
+                // mode are also read in the Speed, Homing and Oscillation cases.
                 UInt32 TargetReached = 1024;
                 UInt32 InternalLimitActive = 2048;
 
@@ -76,8 +76,8 @@ namespace MCTools.ViewModels {
 
                 // Each mode reads its status rows from fixed positions in _statusValues, so that
                 // collection must hold rows in this order for the current mode. Position and
-                // Homing need four rows, Speed three, Torque and HardMoving two, and
-                // FollowingError one. Modes with no case here, such as OpenLoop, update no rows
+                // Homing need four rows, Speed three, Torque and Current two, and
+                // Oscillation one. Modes with no case here, such as OpenLoop, update no rows
                 // but still raise the notifications below.
                 switch (this.MotionMode) {
                     case MotionModes.Position:
@@ -133,7 +133,7 @@ namespace MCTools.ViewModels {
                         break;
 
 
-                    case MotionModes.Speed:
+                    case MotionModes.Velocity:
                         MotionStatusInfo stSpTgtReached = _statusValues.ElementAt(0),
                         stSpInternalLimit = _statusValues.ElementAt(1),
                         stSpeed = _statusValues.ElementAt(2);
@@ -176,11 +176,11 @@ namespace MCTools.ViewModels {
 
 
 
-                    // Torque and HardMoving share two rows. Bits 12 and 13 are not shown for them,
+                    // Torque and Current share two rows. Bits 12 and 13 are not shown for them,
                     // and the _setpointAck, _followingError, _speed and homing flags keep whatever
                     // value they last had.
                     case MotionModes.Torque:
-                    case MotionModes.HardMoving:
+                    case MotionModes.Current:
                         MotionStatusInfo stOLTgtReached = _statusValues.ElementAt(0),
                         stOLInternalLimit = _statusValues.ElementAt(1);
 
@@ -261,9 +261,9 @@ namespace MCTools.ViewModels {
                         }
                         break;
 
-                    case MotionModes.FollowingError:
+                    case MotionModes.Oscillation:
 
-                        // FollowingError mode shows bit 13 in its only row, which is stored in the
+                        // Oscillation mode shows bit 13 in its only row, which is stored in the
                         // local named for target reached; _targetReached itself is not changed in
                         // this mode.
                         MotionStatusInfo stFTgtReached = _statusValues.ElementAt(0);
@@ -355,7 +355,7 @@ namespace MCTools.ViewModels {
             }
             catch (Exception ex) {
                 if (!_myMC.ConnectionLost) {
-                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.BlockingMessage, "Error found", ex.Message);
+                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.Error, "Error found", ex.Message);
                     ownWindow.Owner = this.Window;
                     ownWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     ownWindow.ShowDialog();
@@ -402,7 +402,7 @@ namespace MCTools.ViewModels {
             }
             catch (Exception ex) {
                 if (!_myMC.ConnectionLost) {
-                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.BlockingMessage, "Error found", ex.Message);
+                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.Error, "Error found", ex.Message);
                     ownWindow.Owner = this.Window;
                     ownWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     ownWindow.ShowDialog();
@@ -566,7 +566,7 @@ namespace MCTools.ViewModels {
                 // Uses the same dialog rules as the update commands: the exception message is
                 // shown unless the connection is lost.
                 if (!_myMC.ConnectionLost) {
-                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.BlockingMessage, "Error found", ex.Message);
+                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.Error, "Error found", ex.Message);
                     ownWindow.Owner = this.Window;
                     ownWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     ownWindow.ShowDialog();
@@ -672,7 +672,7 @@ namespace MCTools.ViewModels {
             }
             catch (Exception ex) {
                 if (!_myMC.ConnectionLost) {
-                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.BlockingMessage, "Error found", ex.Message);
+                    UserInteractionWindow ownWindow = new UserInteractionWindow(UserWindowType.Error, "Error found", ex.Message);
                     ownWindow.Owner = this.Window;
                     ownWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     ownWindow.ShowDialog();
@@ -822,7 +822,7 @@ namespace MCTools.ViewModels {
                         break;
                     }
 
-                case MotionModes.HardMoving: {
+                case MotionModes.Current: {
 
                         if (this.bIsFault == false) {
                             this.StopMotionEnabled = true;
@@ -846,7 +846,7 @@ namespace MCTools.ViewModels {
                     }
 
                 default: {
-                        // All remaining modes follow the same path as HardMoving: fault check,
+                        // All remaining modes follow the same path as Current: fault check,
                         // watchdog, then the worker chosen by UseMacros.
                         if (this.bIsFault == false) {
                             this.StopMotionEnabled = true;
@@ -905,7 +905,7 @@ namespace MCTools.ViewModels {
                     }
 
                 default: {
-                        // This path also covers HardMoving; the worker cancelled follows the
+                        // This path also covers Current; the worker cancelled follows the
                         // current UseMacros value.
                         if (this.UseMacros) {
                             if (this._bWorkerMotionWithMacros.WorkerSupportsCancellation) {
@@ -970,13 +970,15 @@ namespace MCTools.ViewModels {
                     this._bModeChangedFromComand = true;
                     MotorTypes motorType = _myMC.ConfigHelper.MotorSettings.MotorType;
                     // A Homing command does not select the Homing mode. The four rotatory motor
-                    // types get HardMoving, and every other motor type gets Torque.
+                    // types get Current, and every other motor type gets Torque.
                     switch (motorType) {
-                        case MotorTypes.rotatory:
-                        case MotorTypes.rotatoryEncoder:
-                        case MotorTypes.rotatoryCANOpenEncoder:
-                        case MotorTypes.rotatoryElectricalEncoder:
-                            this.MotionMode = MotionModes.HardMoving;
+                        case MotorTypes.DCBrushed:
+                        case MotorTypes.RotaryBrushlessAC:
+                        case MotorTypes.RotaryBrushlessDC:
+                        case MotorTypes.SquirrelCageInduction:
+                        case MotorTypes.Stepper:
+                        case MotorTypes.RotaryVoiceCoil:
+                            this.MotionMode = MotionModes.Current;
                             break;
                         default:
                             this.MotionMode = MotionModes.Torque;
@@ -989,7 +991,7 @@ namespace MCTools.ViewModels {
                     break;
                 case MotionCommands.Speed://Speed
                     this._bModeChangedFromComand = true;
-                    this.MotionMode = MotionModes.Speed;
+                    this.MotionMode = MotionModes.Velocity;
                     break;
                 case MotionCommands.DRVSTART:
                     // DRVSTART stops the current motion rather than starting one.

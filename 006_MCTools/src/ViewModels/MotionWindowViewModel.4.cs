@@ -67,7 +67,7 @@ namespace MCTools.ViewModels
                    }
                    else
                    {
-                       MotionMode = MotionModes.ProfilePosition;
+                       MotionMode = MotionModes.Position;
                    }
 
                    bool readCurrentPosition = bool.Parse(settingsSrReader.ReadLine());
@@ -112,7 +112,7 @@ namespace MCTools.ViewModels
            {
                _windowLeft = null;
                _windowTop = null;
-               MotionMode = MotionModes.ProfilePosition;
+               MotionMode = MotionModes.Position;
                IsCurrentPosInitial = true;
                InitialPosition = 0;
                IsRelativePosition = true;
@@ -136,7 +136,7 @@ namespace MCTools.ViewModels
         {
             // DC is the default when the motor type object is absent or the read fails, which
             // classifies the motor as not brushless.
-            MotorTypes motorType = MotorTypes.DC;
+            MotorTypes motorType = MotorTypes.DCBrushed;
             try
             {
                 const string indexMotorType = "0x6402";
@@ -157,10 +157,7 @@ namespace MCTools.ViewModels
             // including unknown ones, sets the brushless flag.
             switch (motorType)
             {
-                case MotorTypes.DC:
-                case MotorTypes.SINE_COMMUTATED_BLDC:
-                case MotorTypes.SIGNED_INT_USB_MODE:
-                case MotorTypes.UNSIGNED_INT16_USB_MODE:
+                case MotorTypes.DCBrushed:
                     _isBrushlessMotorType = false;
                     break;
                 default:
@@ -253,16 +250,16 @@ namespace MCTools.ViewModels
                                 continue;
 
                             case EDriveModesManaged.Homing:
-                                _motionModeValues.Add(MotionModes.Home);
+                                _motionModeValues.Add(MotionModes.Homing);
                                 break;
 
                             case EDriveModesManaged.OpenLoopVector:
                                 // Torque command and voltage command both map to
                                 // CurrentLoopAutotuning, and the Contains check keeps it from
                                 // being listed twice when both are supported.
-                                if (!_motionModeValues.Contains(MotionModes.CurrentLoopAutotuning))
+                                if (!_motionModeValues.Contains(MotionModes.OpenLoop))
                                 {
-                                    _motionModeValues.Add(MotionModes.CurrentLoopAutotuning);
+                                    _motionModeValues.Add(MotionModes.OpenLoop);
                                 }
                                 break;
 
@@ -272,14 +269,14 @@ namespace MCTools.ViewModels
                                 // brushless motor whose sensor object reads 9 gets no autotuning
                                 // from this case. It can still get autotuning from the torque
                                 // command case.
-                                if (!(_isBrushlessMotorType && !_isCommutationSensorConfigured) && !_motionModeValues.Contains(MotionModes.CurrentLoopAutotuning))
+                                if (!(_isBrushlessMotorType && !_isCommutationSensorConfigured) && !_motionModeValues.Contains(MotionModes.OpenLoop))
                                 {
-                                    _motionModeValues.Add(MotionModes.CurrentLoopAutotuning);
+                                    _motionModeValues.Add(MotionModes.OpenLoop);
                                 }
                                 break;
 
                             case EDriveModesManaged.ProfilePosition:
-                                _motionModeValues.Add(MotionModes.ProfilePosition);
+                                _motionModeValues.Add(MotionModes.Position);
                                 break;
 
                             case EDriveModesManaged.ProfileTorque:
@@ -288,21 +285,14 @@ namespace MCTools.ViewModels
                                 // can disagree.
                                 switch (_myMC.ConfigHelper.MotorSettings.MotorType)
                                 {
-                                    case MotorTypes.SIGNED_INT16_USB_MODE:
-                                    case MotorTypes.SIGNED_INT32_USB_MODE:
-                                    case MotorTypes.SIGNED_INT_USB_MODE:
-                                    case MotorTypes.UNSIGNED_INT16_USB_MODE:
-                                        _motionModeValues.Add(MotionModes.DigitalTorque);
-                                        break;
-
                                     default:
-                                        _motionModeValues.Add(MotionModes.ProfileTorque);
+                                        _motionModeValues.Add(MotionModes.Torque);
                                         break;
                                 }
                                 break;
 
                             case EDriveModesManaged.ProfileVelocity:
-                                _motionModeValues.Add(MotionModes.ProfileVelocity);
+                                _motionModeValues.Add(MotionModes.Velocity);
                                 break;
 
                             default:
@@ -318,7 +308,7 @@ namespace MCTools.ViewModels
                      (supportedDriveModes.Contains(EDriveModesManaged.NoModeChange)) &&
                      (supportedSources.Contains(ECommandSourcesManaged.InternalGenerator)) && _canUseMacros)
                 {
-                    _motionModeValues.Add(MotionModes.OscillationTest);
+                    _motionModeValues.Add(MotionModes.Oscillation);
                 }
 
                 _supportedOperationModes = supportedDriveModes;
@@ -357,43 +347,43 @@ namespace MCTools.ViewModels
 
             switch (motionMode)
             {
-                case MotionModes.ProfilePosition:
+                case MotionModes.Position:
                     _statusValues.Add(new MotionStatusInfo("10", "Target position reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Moving to new position", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("13", "Following error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
 
-                case MotionModes.ProfileVelocity:
+                case MotionModes.Velocity:
                     _statusValues.Add(new MotionStatusInfo("10", "Target velocity reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Motor moving", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     break;
 
 
-                case MotionModes.DigitalTorque:
+                case MotionModes.Current:
                     _statusValues.Add(new MotionStatusInfo("10", "Target force reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     break;
 
-                case MotionModes.ProfileTorque:
+                case MotionModes.Torque:
                     _statusValues.Add(new MotionStatusInfo("10", "Target torque reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     break;
 
-                case MotionModes.Home:
+                case MotionModes.Homing:
                     _statusValues.Add(new MotionStatusInfo("10", "Target position reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Homing attained", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("13", "Homing error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
                 // The oscillation test shows only the following error bit, as an error.
-                case MotionModes.OscillationTest:
+                case MotionModes.Oscillation:
                     _statusValues.Add(new MotionStatusInfo("13", "Following error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
 
                 // Current loop autotuning leaves the list empty, so no status rows are shown.
-                case MotionModes.CurrentLoopAutotuning:
+                case MotionModes.OpenLoop:
                     break;
 
                 default:

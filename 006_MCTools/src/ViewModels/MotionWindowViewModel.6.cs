@@ -260,7 +260,7 @@ namespace MCTools.ViewModels
                 // case for it either.
                 switch (MotionMode)
                 {
-                    case MCManager.Models.Enums.MotionModes.PROFILE_POSITION:
+                    case MCManager.Models.Enums.MotionModes.Position:
 
                         // Set the different parameters if found
                         if (_units != null)
@@ -390,7 +390,7 @@ namespace MCTools.ViewModels
 
                     // Velocity mode writes only the ramps. ProfileVelocity is not sent here, and
                     // the macro's own target velocity takes its place.
-                    case MCManager.Models.Enums.MotionModes.PROFILE_VELOCITY:
+                    case MCManager.Models.Enums.MotionModes.Velocity:
 
                         if (_units != null)
                         {
@@ -433,8 +433,8 @@ namespace MCTools.ViewModels
 
                     // Both torque modes share this branch, so they write the same slope and macro
                     // values.
-                    case MCManager.Models.Enums.MotionModes.PROFILE_TORQUE_CL:
-                    case MCManager.Models.Enums.MotionModes.PROFILE_TORQUE:
+                    case MCManager.Models.Enums.MotionModes.Current:
+                    case MCManager.Models.Enums.MotionModes.Torque:
 
                         double tmpD = TorqueSlope;
 
@@ -473,7 +473,7 @@ namespace MCTools.ViewModels
                         }
                         break;
 
-                    case MCManager.Models.Enums.MotionModes.OSCILLATION:
+                    case MCManager.Models.Enums.MotionModes.Oscillation:
                         // Here each object is null-checked, so a drive without oscillation objects
                         // still reaches the macro writes below.
                         if (mcObj_oscillationAmplitude != null)
@@ -555,10 +555,10 @@ namespace MCTools.ViewModels
                 {
                     switch (MotionMode)
                     {
-                        case MCManager.Models.Enums.MotionModes.PROFILE_POSITION:
-                        case MCManager.Models.Enums.MotionModes.PROFILE_VELOCITY:
-                        case MCManager.Models.Enums.MotionModes.PROFILE_TORQUE_CL:
-                        case MCManager.Models.Enums.MotionModes.PROFILE_TORQUE:
+                        case MCManager.Models.Enums.MotionModes.Position:
+                        case MCManager.Models.Enums.MotionModes.Velocity:
+                        case MCManager.Models.Enums.MotionModes.Current:
+                        case MCManager.Models.Enums.MotionModes.Torque:
                             // Each checkbox becomes "0x1" or "0x0" on its own subindex: 0x4e, 0x51
                             // and 0x52.
                             if (IsCustomPosInitial)
@@ -592,7 +592,7 @@ namespace MCTools.ViewModels
                         // Oscillation sets only the initial position flag. The back-and-forth,
                         // cyclic, wait and timing subindices keep whatever the drive already
                         // holds.
-                        case MCManager.Models.Enums.MotionModes.OSCILLATION:
+                        case MCManager.Models.Enums.MotionModes.Oscillation:
                             if (IsCustomPosInitial)
                                 _myMC.writeMCObjectToNetwork("0x2c00", "0x4e", "0x1");
                             else
@@ -659,7 +659,7 @@ namespace MCTools.ViewModels
                 // connection the close continues silently.
                 if (_myMC.ConnectionLost == false)
                 {
-                    MCManager.Views.UserInteractionWindow i = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.OK, "Error found", e.Message);
+                    MCManager.Views.UserInteractionWindow i = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.Error, "Error found", e.Message);
                     i.Owner = Window;
                     i.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     i.ShowDialog();

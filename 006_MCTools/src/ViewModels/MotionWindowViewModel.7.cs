@@ -382,7 +382,7 @@ namespace MCTools.ViewModels
                             DispatcherPriority.Normal, 
                             (Action)(() => 
                             { 
-                                var w = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.OkWindow, "Error found", ex.Message);
+                                var w = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.Error, "Error found", ex.Message);
                                 w.Owner = this.Window;
                                 w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                                 w.ShowDialog(); 
@@ -488,7 +488,7 @@ namespace MCTools.ViewModels
                     Application.Current.Dispatcher.Invoke(
                         DispatcherPriority.Normal, 
                         (Action)(() => {
-                            var w = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.OkWindow, "Error found", ex.Message);
+                            var w = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.Error, "Error found", ex.Message);
                             w.Owner = this.Window;
                             w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                             w.ShowDialog(); 
@@ -588,7 +588,7 @@ namespace MCTools.ViewModels
                         if (_units != null)
                         {
                             targetPositionValue = _myMC.UnitsConverter.positionUserToNative(targetPositionValue, this.PositionUnits);
-                            targetPositionValue = _dt.checkBoundaries(targetPositionValue, DataTypeValue.INTEGER_32);
+                            targetPositionValue = _dt.checkBoundaries(targetPositionValue, DataTypeValue.INTEGER32);
                         }
                         // Example: a measured start of 1000 and a target of 500 give a setpoint of
                         // 1500 when relative and 500 when absolute. The result is rounded to a
@@ -606,7 +606,7 @@ namespace MCTools.ViewModels
                         if (_units != null)
                         {
                             targetSpeed = _myMC.UnitsConverter.velocityUserToNative(targetSpeed, this.VelocityUnits);
-                            targetSpeed = _dt.checkBoundaries(targetSpeed, DataTypeValue.INTEGER_32);
+                            targetSpeed = _dt.checkBoundaries(targetSpeed, DataTypeValue.INTEGER32);
                         }
                         actualVelocity = targetSpeed;
                         actualVelocity = Math.Round(actualVelocity);
@@ -621,7 +621,7 @@ namespace MCTools.ViewModels
                             torque = _myMC.UnitsConverter.torqueUserToNative(torque, this.TorqueUnits);
                             // Torque is checked against the 16-bit integer type, matching the
                             // 16-bit decoding of 0x6077 below.
-                            torque = _dt.checkBoundaries(torque, DataTypeValue.INTEGER_16);
+                            torque = _dt.checkBoundaries(torque, DataTypeValue.INTEGER16);
                         }
                         actualVelocity = torque;
                         actualVelocity = Math.Round(actualVelocity);

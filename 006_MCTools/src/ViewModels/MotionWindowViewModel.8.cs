@@ -74,19 +74,19 @@ namespace MCTools.ViewModels
                 // while both position modes and any other mode fall through to 1.
                 switch (_eMotionMode)
                 {
-                    case MotionModes.PROFILE_VELOCITY:
+                    case MotionModes.Velocity:
                         {
                             _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "3");
                             break;
                         }
-                    case MotionModes.PROFILE_TORQUE:
-                    case MotionModes.CYCLIC_SYNC_TORQUE:
+                    case MotionModes.Torque:
+                    case MotionModes.CyclicSyncTorque:
                         {
                             _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "4");
                             break;
                         }
-                    case MotionModes.INTERPOLATED_POSIITON:
-                    case MotionModes.PROFILE_POSITION:
+                    case MotionModes.InterpolatedPosition:
+                    case MotionModes.Position:
                     default:
                         {
                             _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "1");
@@ -148,7 +148,7 @@ namespace MCTools.ViewModels
                                 // position modes, velocity for profile velocity, torque for the
                                 // torque modes. Any other mode reads nothing and keeps looping
                                 // until cancelled.
-                                if (_eMotionMode == MotionModes.INTERPOLATED_POSIITON || _eMotionMode == MotionModes.PROFILE_POSITION)
+                                if (_eMotionMode == MotionModes.InterpolatedPosition || _eMotionMode == MotionModes.Position)
                                 {
                                     position = _myMC.readMCObjectFromNetwork(position);
                                     actual_position = _dt.getNumericValue32(position.Value);
@@ -170,7 +170,7 @@ namespace MCTools.ViewModels
                                             this.ActualPosition = Math.Round(position_user, 2);
                                         }));
                                 }
-                                else if (_eMotionMode == MotionModes.PROFILE_VELOCITY)
+                                else if (_eMotionMode == MotionModes.Velocity)
                                 {
                                     // Read velocity every 500 milliseconds stated by ETG
                                     now_ms = timer.getTick();
@@ -199,7 +199,7 @@ namespace MCTools.ViewModels
                                         velocity_loop_last_ms = timer.getTick();
                                     }
                                 }
-                                else if (_eMotionMode == MotionModes.PROFILE_TORQUE || _eMotionMode == MotionModes.CYCLIC_SYNC_TORQUE)
+                                else if (_eMotionMode == MotionModes.Torque || _eMotionMode == MotionModes.CyclicSyncTorque)
                                 {
                                     torque = _myMC.readMCObjectFromNetwork(torque);
                                     actual_torque = _dt.getNumericValue16(torque.Value);
@@ -250,7 +250,7 @@ namespace MCTools.ViewModels
                     
                     // Takes one last reading after the idle request, with the same mode branching
                     // as the loop, so the window shows the value at stop.
-                    if (_eMotionMode == MotionModes.INTERPOLATED_POSIITON || _eMotionMode == MotionModes.PROFILE_POSITION)
+                    if (_eMotionMode == MotionModes.InterpolatedPosition || _eMotionMode == MotionModes.Position)
                     {
                         position = _myMC.readMCObjectFromNetwork(position);
                         actual_position = _dt.getNumericValue32(position.Value);
@@ -267,7 +267,7 @@ namespace MCTools.ViewModels
                                 this.ActualPosition = Math.Round(position_user, 2);
                             }));
                     }
-                    else if (_eMotionMode == MotionModes.PROFILE_VELOCITY)
+                    else if (_eMotionMode == MotionModes.Velocity)
                     {
                         // Read velocity every 500 milliseconds stated by ETG
                         now_ms = timer.getTick();
@@ -295,7 +295,7 @@ namespace MCTools.ViewModels
                             velocity_loop_last_ms = timer.getTick();
                         }
                     }
-                    else if (_eMotionMode == MotionModes.PROFILE_TORQUE || _eMotionMode == MotionModes.CYCLIC_SYNC_TORQUE)
+                    else if (_eMotionMode == MotionModes.Torque || _eMotionMode == MotionModes.CyclicSyncTorque)
                     {
                         torque = _myMC.readMCObjectFromNetwork(torque);
                         actual_torque = _dt.getNumericValue16(torque.Value);
@@ -331,7 +331,7 @@ namespace MCTools.ViewModels
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
                     new Action(() =>
                     {
-                        var messageWindow = new UserInteractionWindow(UserWindowType.OK_ONLY, "Error found", ex.Message);
+                        var messageWindow = new UserInteractionWindow(UserWindowType.Error, "Error found", ex.Message);
                         messageWindow.Owner = this.Window;
                         messageWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                         messageWindow.ShowDialog();
@@ -398,7 +398,7 @@ namespace MCTools.ViewModels
             {
                 // Only the interpolated mode shows velocity. It goes on the secondary axis so its
                 // scale is separate from position.
-                case MotionModes.INTERPOLATED_POSIITON:
+                case MotionModes.InterpolatedPosition:
                     {
                         _channelPosition.IsVisible = true;
                         _channelVelocity.IsVisible = true;
@@ -407,10 +407,10 @@ namespace MCTools.ViewModels
                     }
                 // These modes show position alone. Velocity is hidden and moved back to the
                 // primary axis.
-                case MotionModes.PROFILE_POSITION:
-                case MotionModes.PROFILE_VELOCITY:
-                case MotionModes.PROFILE_TORQUE:
-                case MotionModes.CYCLIC_SYNC_TORQUE:
+                case MotionModes.Position:
+                case MotionModes.Velocity:
+                case MotionModes.Torque:
+                case MotionModes.CyclicSyncTorque:
                     {
                         _channelPosition.IsVisible = true;
                         _channelVelocity.IsVisible = false;

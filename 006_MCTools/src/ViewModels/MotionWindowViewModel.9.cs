@@ -56,7 +56,7 @@ namespace MCTools.ViewModels
 
                 // Positioning plots position on channel 0 and velocity on channel 1 by stepping a
                 // constant-acceleration model through time.
-                if (MotionMode == MotionModes.ProfilePosition)
+                if (MotionMode == MotionModes.Position)
                 {
                     // Variables
                     double dAcceleration, dDeceleration, dMaxVelocity, dTargetPosition;
@@ -562,7 +562,7 @@ namespace MCTools.ViewModels
 
                     }
                 }
-                else if (MotionMode == MotionModes.ProfileVelocity)
+                else if (MotionMode == MotionModes.Velocity)
                 {
                     // Velocity mode plots only channel 0: the velocity demand ramping linearly
                     // from the drive's current velocity to the target, always on a seconds axis.
@@ -746,7 +746,7 @@ namespace MCTools.ViewModels
                         }
                     }
                 }
-                else if ((MotionMode == MotionModes.CurrentMode) || (MotionMode == MotionModes.TorqueMode))
+                else if ((MotionMode == MotionModes.Current) || (MotionMode == MotionModes.Torque))
                 {
                     // Torque and current modes plot one ramp on channel 0 from zero to the target
                     // torque. The slope is converted with the torque converter as well.
@@ -922,7 +922,7 @@ namespace MCTools.ViewModels
                         OnPropertyChanged("Channels");
                     }));
                 }
-                else if (MotionMode == MotionModes.OscillationMode)
+                else if (MotionMode == MotionModes.Oscillation)
                 {
                     // Oscillation plots one sine period on channel 0 on a millisecond axis.
                     // Amplitude, frequency and InitialPosition are used as entered, without unit

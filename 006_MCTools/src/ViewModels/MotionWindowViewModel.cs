@@ -1050,9 +1050,9 @@ namespace MCTools.ViewModels
                 // configuration button.
                 switch (value)
                 {
-                    case MotionModes.Profile_Position:
-                    case MotionModes.Profile_Velocity:
-                    case MotionModes.Profile_Torque:
+                    case MotionModes.Position:
+                    case MotionModes.Velocity:
+                    case MotionModes.Torque:
                     case MotionModes.Oscillation:
                     case MotionModes.OpenLoop:
                         ChartVisible = Visibility.Visible;
@@ -1119,9 +1119,9 @@ namespace MCTools.ViewModels
                 // mode, including unlisted ones, shows the section.
                 switch (MotionMode)
                 {
-                    case MotionModes.Profile_Position:
-                    case MotionModes.Profile_Velocity:
-                    case MotionModes.Profile_Torque:
+                    case MotionModes.Position:
+                    case MotionModes.Velocity:
+                    case MotionModes.Torque:
                     case MotionModes.Oscillation:
                     case MotionModes.OpenLoop:
                         return Visibility.Visible;
