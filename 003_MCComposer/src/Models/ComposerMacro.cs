@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.Design;
-using CommNetAPI;
 using System.Windows.Threading;
 using MCManager.Models;
 
@@ -128,12 +127,12 @@ namespace MCComposer.Models
 
         public void ReDo()
         {
-            Functions = _caretaker.GetRedoMemento().Functions;
+            Functions = new ComposerMacroMemento(_caretaker.GetRedoMemento().Functions).Functions;
         }
 
         public void UnDo()
         {
-            Functions = _caretaker.GetUndoMemento().Functions;
+            Functions = new ComposerMacroMemento(_caretaker.GetUndoMemento().Functions).Functions;
         }
 
         internal void addFunction(IComposerFunction newFunction, IComposerFunction currentFunction)
@@ -214,6 +213,10 @@ namespace MCComposer.Models
                     return new VelocityFunction(origin_func);
                 case EFunctionType.Wait:
                     return new WaitFunction(origin_func);
+                case EFunctionType.Stop:
+                    return new StopFunction(origin_func);
+                case EFunctionType.Jump:
+                    return new JumpFunction(origin_func);
                 case EFunctionType.ProfilePosition:
                     return new ProfilePositionFunction(origin_func);
                 case EFunctionType.ProfileVelocity:

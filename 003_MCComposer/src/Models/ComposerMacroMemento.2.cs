@@ -4,24 +4,6 @@ using System.Collections.ObjectModel;
 namespace MCComposer.Models
 {
     /// <summary>
-    /// Stores a memento of the current state of a given macro during undo/redo operations
-    /// </summary>
-    public class ComposerMacroMemento
-    {
-        private ObservableCollection<IComposerFunction>  _functionsList;
-
-        public ComposerMacroMemento(ObservableCollection<IComposerFunction> functlist)
-        {
-            _functionsList = functlist;
-        }
-
-        public ObservableCollection<IComposerFunction> getFunctionsList()
-        {
-            return _functionsList;
-        }
-    }
-
-    /// <summary>
     /// The caretaker for undo/redo operations by saving states in ComposerMacroMemento. Used to build the operations history for undo/redo commands
     /// </summary>
     public class ComposerMacroCaretaker

@@ -81,6 +81,9 @@ namespace MCComposer.Models
                     case EFunctionType.ProfileForce:
                         saveFunction = new ProfileForceFuncion(function);
                         break;
+                    case EFunctionType.Jump:
+                        saveFunction = new JumpFunction(function);
+                        break;
                 }
                 // Add new function to the memento list
                 if (saveFunction != null)

@@ -62,6 +62,7 @@ namespace MCComposer.Models
                 this.Label = func.Label;
                 this.Size = func.Size;
                 this._bDelegateActive = false;
+                this._jumpType = func.JumpType;
                 this.LabelName = func.LabelName;
                 this.InstructionNumber = func.InstructionNumber;
                 this._bDelegateActive = true;
