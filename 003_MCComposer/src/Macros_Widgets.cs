@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using MCManager.ViewModels.ViewHelpers;
-using MCManager.Events;
 using MCManager.ViewModels;
 
 using Telerik.Windows;

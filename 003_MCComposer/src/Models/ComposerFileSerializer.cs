@@ -268,6 +268,9 @@ namespace MCComposer.Models
                 case EFunctionType.Force:
                     ForceFunction funcForce = (ForceFunction)function;
                     textWriter.WriteElementString("TargetForce", funcForce.TargetForceConstant);
+                    textWriter.WriteElementString("TargetForceMethod", funcForce.TargetForceMethod.ToString());
+                    textWriter.WriteElementString("RegisterForceIndex", funcForce.RegisterForceIndex);
+                    textWriter.WriteElementString("RegisterForceSubIndex", funcForce.RegisterForceSubIndex);
                     textWriter.WriteElementString("WaitMode", funcForce.WaitMode.ToString());
                     break;
                 case EFunctionType.GetVariable:
@@ -419,6 +422,9 @@ namespace MCComposer.Models
                 case EFunctionType.ProfileForce:
                     ProfileForceFuncion funcProfileForce = (ProfileForceFuncion)function;
                     textWriter.WriteElementString("TargetForce", funcProfileForce.TargetForceConstant);
+                    textWriter.WriteElementString("TargetForceMethod", funcProfileForce.TargetForceMethod.ToString());
+                    textWriter.WriteElementString("RegisterForceIndex", funcProfileForce.RegisterForceIndex);
+                    textWriter.WriteElementString("RegisterForceSubIndex", funcProfileForce.RegisterForceSubIndex);
                     textWriter.WriteElementString("ProfileSlope", funcProfileForce.ProfileSlope);
                     textWriter.WriteElementString("WaitMode", funcProfileForce.WaitMode.ToString());
                     break;
@@ -480,6 +486,12 @@ namespace MCComposer.Models
 
                             ForceFunction funcForce = (ForceFunction)function;
                             funcForce.TargetForceConstant = functionNode.SelectSingleNode("TargetForce").InnerText;
+                            if (functionNode.SelectSingleNode("TargetForceMethod") != null)
+                            {
+                                funcForce.TargetForceMethod = (EForceFunctionTargetForce)Enum.Parse(typeof(EForceFunctionTargetForce), functionNode.SelectSingleNode("TargetForceMethod").InnerText);
+                                funcForce.RegisterForceIndex = functionNode.SelectSingleNode("RegisterForceIndex").InnerText;
+                                funcForce.RegisterForceSubIndex = functionNode.SelectSingleNode("RegisterForceSubIndex").InnerText;
+                            }
                             funcForce.WaitMode = (EForceFunctionWaitMode)Enum.Parse(typeof(EForceFunctionWaitMode), functionNode.SelectSingleNode("WaitMode").InnerText);
                             break;
                         case EFunctionType.GetVariable:
@@ -648,7 +660,7 @@ namespace MCComposer.Models
                             function.Label = sLabel;
 
                             StopFunction funcStop = (StopFunction)function;
-                            funcStop.Mode = EStopFunctionMode.Halt;
+                            funcStop.Mode = (EStopFunctionMode)Enum.Parse(typeof(EStopFunctionMode), functionNode.SelectSingleNode("Mode").InnerText);
                             break;
                         case EFunctionType.Velocity:
                             function = FunctionFactory.Create(functionType, valuesDelegate, mc);
@@ -727,6 +739,12 @@ namespace MCComposer.Models
 
                             ProfileForceFuncion funcProfileForce = (ProfileForceFuncion)function;
                             funcProfileForce.TargetForceConstant = functionNode.SelectSingleNode("TargetForce").InnerText;
+                            if (functionNode.SelectSingleNode("TargetForceMethod") != null)
+                            {
+                                funcProfileForce.TargetForceMethod = (EForceFunctionTargetForce)Enum.Parse(typeof(EForceFunctionTargetForce), functionNode.SelectSingleNode("TargetForceMethod").InnerText);
+                                funcProfileForce.RegisterForceIndex = functionNode.SelectSingleNode("RegisterForceIndex").InnerText;
+                                funcProfileForce.RegisterForceSubIndex = functionNode.SelectSingleNode("RegisterForceSubIndex").InnerText;
+                            }
                             funcProfileForce.ProfileSlope = functionNode.SelectSingleNode("ProfileSlope").InnerText;
                             funcProfileForce.WaitMode = (EForceFunctionWaitMode)Enum.Parse(typeof(EForceFunctionWaitMode), functionNode.SelectSingleNode("WaitMode").InnerText);
                             break;

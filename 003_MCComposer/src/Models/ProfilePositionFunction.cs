@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Net.Sockets;
 
 using MCManager.Models;
-using MCManager.Repositories;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
 using Telerik.Windows.Controls;

@@ -228,7 +228,7 @@ namespace MCComposer.Models
                 mMacroSetOutput.Instructions.Add(
                     new MacroInstruction("0x2c05", "0x03", i64VDigital.ToString(),
                         "Set Digital Output"));
-                this.Size = (UInt16)(this.Size + 1);
+                this.Size = (UInt16)(this.Size + 2);
             }
 
             return mMacroSetOutput;

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
-using MCComposer.IoC;
 using MCComposer.Models;
-using MCComposer.Properties;
 using Telerik.Windows.Controls.GridView;
 
 namespace MCComposer.ViewModels

@@ -6,7 +6,6 @@ using MCLocalization;
 using MCManager.Models;
 using Telerik.Windows.Controls;
 using System.Windows;
-using MCComposer.UI;
 using System.Windows.Data;
 using System.Globalization;
 
