@@ -889,6 +889,14 @@ namespace MCComposer.ViewModels
                 "DeleteAllButton", "Remove All", "../Resources/removeAll.png", "Delete All Functions from Macro", DeleteAllFunctionsCommand);
             _toolbarItems.Add(deleteAllButton);
 
+            ToolbarButton undoButton = new ToolbarButton(
+                "UndoButton", "Undo", UnDoImage, "Undo last change", UndoCommand);
+            _toolbarItems.Add(undoButton);
+
+            ToolbarButton redoButton = new ToolbarButton(
+                "RedoButton", "Redo", ReDoImage, "Redo last change", RedoCommand);
+            _toolbarItems.Add(redoButton);
+
             ToolbarSeparator separator3 = new ToolbarSeparator("Separator3");
             _toolbarItems.Add(separator3);
 

@@ -108,7 +108,7 @@ namespace MCComposer.Views
                     {
                         _vm.AddPaneGroup(pane.PaneGroup);
                         List<object> list = new List<object>();
-                        list.Add(sPaneName); list.Add(null);
+                        list.Add(Convert.ToUInt16(sPaneName)); list.Add(null);
                         _vm.MacroSelectionCommand.Execute(list);
                         list.Clear();
                     }
