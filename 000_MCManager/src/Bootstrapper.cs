@@ -29,7 +29,7 @@ namespace MCManager
             // "NavigationManager.NavigationManagerModule, NavigationManager",
             "MCStatus.MCStatusModule, MCStatus",
             // "MCSettings.MCSettingsModule, MCSettings",
-            // "MCComposer.MCComposerModule, MCComposer",
+            "MCComposer.MCComposerModule, MCComposer",
             // "MCTools.MCToolsModule, MCTools",
         };
 

@@ -1663,28 +1663,28 @@ namespace MCComposer.Models
             //Get source and destination variable sizes
             switch (dtValue)
             {
-                case MCManager.Models.DataTypeValue.INT8:
+                case MCManager.Models.DataTypeValue.INTEGER8:
                     //1 Byte
                     return 1;
-                case MCManager.Models.DataTypeValue.INT16:
+                case MCManager.Models.DataTypeValue.INTEGER16:
                     //2 Bytes
                     return 2;
-                case MCManager.Models.DataTypeValue.INT32:
+                case MCManager.Models.DataTypeValue.INTEGER32:
                     //4 Byte
                     return 4;
-                case MCManager.Models.DataTypeValue.INT64:
+                case MCManager.Models.DataTypeValue.INTEGER64:
                     //8 Byte
                     return 8;
-                case MCManager.Models.DataTypeValue.U8:
+                case MCManager.Models.DataTypeValue.UNSIGNED8:
                     //1 Bytes
                     return 1;
-                case MCManager.Models.DataTypeValue.U16:
+                case MCManager.Models.DataTypeValue.UNSIGNED16:
                     //2 Byte
                     return 2;
-                case MCManager.Models.DataTypeValue.U32:
+                case MCManager.Models.DataTypeValue.UNSIGNED32:
                     //4 Byte
                     return 4;
-                case MCManager.Models.DataTypeValue.U64:
+                case MCManager.Models.DataTypeValue.UNSIGNED64:
                     //8 Byte
                     return 8;
                 default:

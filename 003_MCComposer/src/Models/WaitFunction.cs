@@ -439,7 +439,7 @@ namespace MCComposer.Models
                             macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", instructionU.ToString(), "Check if equal to Register Value"));
                         }
                     }
-                    if (_conditionValue == EWaitFunctionConditionValue.Greater)
+                    if (_conditionValue == EWaitFunctionConditionValue.Higher)
                     {
                         if (_threshold == EWaitFunctionThreshold.Constant)
                         {

@@ -728,7 +728,7 @@ namespace MCComposer.ViewModels
                 // result. ShowDialog blocks, so the flag is final when it is checked below.
                 var sHeader = "Load File";
                 var sMessage = "Actual local macros will be lost.\nContinue anyway?";
-                var inputWindow = new UserInteractionWindow(UserWindowType.YES_NO_QUESTION, sHeader, sMessage);
+                var inputWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
 
                 inputWindow.Owner = Window;
                 inputWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -924,7 +924,7 @@ namespace MCComposer.ViewModels
             String sHeader = TOOLBAR_ITEM_DOWNLOAD_ALL_MACROS_BUTTON_TOOLTIP_TEXT;
             String sMessage = "This will re-write all macros code in Drive and motor movement will be stopped. Are you sure to continue?";
 
-            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.YES_NO_QUESTION, sHeader, sMessage);
+            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
             inputWindow.Owner = Window;
             inputWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             inputWindow.Closed += OnClosedDownloadAllMacros;
@@ -1105,7 +1105,7 @@ namespace MCComposer.ViewModels
             String sHeader = TOOLBAR_ITEM_DOWNLOAD_ALL_MACROS_BUTTON_TOOLTIP_TEXT;
             String sMessage = "This will re-write all interruptions in Drive and motor movement will be stopped. Are you sure to continue?";
 
-            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.YES_NO_QUESTION, sHeader, sMessage);
+            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
             inputWindow.Owner = Window;
             inputWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             inputWindow.Closed += OnClosedSetInterruptions;
@@ -1745,7 +1745,7 @@ namespace MCComposer.ViewModels
         {
             // A modal error dialog owned by and centred on Window. It blocks the calling thread
             // until the user closes it, so callers continue only afterwards.
-            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.ERROR, sHeader, sMessage);
+            UserInteractionWindow inputWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
             inputWindow.Owner = Window;
             inputWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 

@@ -376,7 +376,7 @@ namespace MCComposer.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.StateMachineStatusManaged_ActiveNoMove);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             enableStatus_button.setText(ResourceTexts.DisableMotorText);
                             enableStatus_button.setImage("../Resources/toolbar_disable.png");
                             enableStatus_button.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -386,7 +386,7 @@ namespace MCComposer.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.StateMachineStatusManaged_ReadyToSwitchOn);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn);
                             enableStatus_button.setText(ResourceTexts.EnableMotorText);
                             enableStatus_button.setImage("../Resources/toolbar_enable.png");
                             enableStatus_button.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -415,7 +415,7 @@ namespace MCComposer.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.StateMachineStatusManaged_FaultResetActive);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                         fault_reset_button.IsEnabled = false;
                         enableStatus_button.IsEnabled = true;
                     }
@@ -711,7 +711,7 @@ namespace MCComposer.ViewModels
             string userRequestHeader = TOOLBAR_ITEM_RESET_MACRO_BUTTON_TOOLTIP_TEXT;
             string userRequestMessage = "This will reset macro code in Drive and motor movement will be stopped. Are you sure to continue?";
 
-            UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.UserValidationType, userRequestHeader, userRequestMessage);
+            UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.YesNo, userRequestHeader, userRequestMessage);
             requestUserInput.Owner = Application.Current.MainWindow;
             requestUserInput.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             requestUserInput.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedResetMacro);
@@ -748,7 +748,7 @@ namespace MCComposer.ViewModels
             string userRequestHeader = TOOLBAR_ITEM_RESET_ALL_MACROS_BUTTON_TOOLTIP_TEXT;
             string userRequestMessage = "This will reset all macros code in Drive and motor movement will be stopped. Are you sure to continue?";
 
-            UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.UserValidationType, userRequestHeader, userRequestMessage);
+            UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.YesNo, userRequestHeader, userRequestMessage);
             requestUserInput.Owner = Application.Current.MainWindow;
             requestUserInput.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             requestUserInput.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedResetAllMacros);
@@ -1155,7 +1155,7 @@ namespace MCComposer.ViewModels
                 _upperToolbarItems.Add(sep0);
 
                 // Get MotionController drive State
-                EStateMachineStatusManaged driveState = EStateMachineStatusManaged.StateMachineStatusManaged_SwitchOnDisabled;
+                EStateMachineStatusManaged driveState = EStateMachineStatusManaged.SwitchOnDisabled;
                 try
                 {
                     driveState = _myMC.getCurrentState();
@@ -1173,13 +1173,13 @@ namespace MCComposer.ViewModels
                 {
                     enableStatus_button = new ToolbarButton(TOOLBAR_ITEM_ENABLE_STATUS_BUTTON_NAME, ResourceTexts.EnableMotorText, "../Resources/toolbar_enable.png", ResourceTexts.EnableMotorDescriptionText, this.ToolbarEnableCommand);
                     fault_reset_button = new ToolbarButton(TOOLBAR_ITEM_FAULT_RESET_BUTTON_NAME, TOOLBAR_ITEM_FAULT_RESET_BUTTON_TEXT, "../Resources/toolbar_freset.png", TOOLBAR_ITEM_FAULT_RESET_BUTTON_TOOLTIP_TEXT, this.FaultResetCommand);
-                    if (driveState == EStateMachineStatusManaged.StateMachineStatusManaged_ActiveNoMove)
+                    if (driveState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableStatus_button = new ToolbarButton(TOOLBAR_ITEM_ENABLE_STATUS_BUTTON_NAME, ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, this.ToolbarEnableCommand);
                         enableStatus_button.IsEnabled = true;
                         fault_reset_button.IsEnabled = false;
                     }
-                    else if (driveState == EStateMachineStatusManaged.StateMachineStatusManaged_Fault)
+                    else if (driveState == EStateMachineStatusManaged.Fault)
                     {
                         enableStatus_button.IsEnabled = false;
                         fault_reset_button.IsEnabled = true;
@@ -1295,7 +1295,7 @@ namespace MCComposer.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.OkType, sHeader, sMessage);
+                UserInteractionWindow requestUserInput = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 requestUserInput.Owner = Application.Current.MainWindow;
                 requestUserInput.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 requestUserInput.ShowDialog();

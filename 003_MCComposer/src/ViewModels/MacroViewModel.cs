@@ -478,7 +478,7 @@ namespace MCComposer.ViewModels
                 bExecuteDownload = false;
                 String title = "Download Macro";
                 String body = "This operation will download current macro to the drive.\nMotor will be switched off during the process.\nDo you want to continue?";
-                var userWindow = new UserInteractionWindow(UserWindowType.Message, title, body);
+                var userWindow = new UserInteractionWindow(UserWindowType.YesNo, title, body);
                 userWindow.Owner = this.Window;
                 userWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 userWindow.Closed += OnClosedDownloadMacro;
