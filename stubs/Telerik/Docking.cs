@@ -15,8 +15,8 @@ namespace Telerik.Windows.Controls
 {
     /// <summary>
     /// Docking area: its split containers are docked to the side their InitialPosition names and the DocumentHost
-    /// fills the rest. Panes do not float or close; they report pinning (Pin, Unpin) and activation
-    /// (ActivePaneChanged) here.
+    /// fills the rest. Panes do not float; the DocumentHost's panes close from their headers (PreviewClose); panes
+    /// report pinning (Pin, Unpin) and activation (ActivePaneChanged) here.
     /// </summary>
     public class RadDocking : ItemsControl
     {
@@ -41,7 +41,7 @@ namespace Telerik.Windows.Controls
         public event EventHandler<ActivePangeChangedEventArgs> ActivePaneChanged;
 
         /// <summary>
-        /// Raised before panes close; the stand-in's panes have no close button, so only subscribers are kept.
+        /// Raised before a document pane closes; a handler that sets Handled keeps it from leaving its group.
         /// </summary>
         public event EventHandler<StateChangeEventArgs> PreviewClose
         {
@@ -247,6 +247,8 @@ namespace Telerik.Windows.Controls
                 return;
             }
             _headers.Children.Clear();
+            RadDocking docking = this.ParentOfType<RadDocking>();
+            bool isDocument = docking != null && docking.DocumentHost != null && docking.DocumentHost == this.ParentOfType<RadSplitContainer>();
             foreach (RadPane pane in Items.OfType<RadPane>())
             {
                 Button header = new Button();
@@ -254,6 +256,21 @@ namespace Telerik.Windows.Controls
                 RadPane target = pane;
                 header.Click += delegate { Select(target); };
                 _headers.Children.Add(header);
+                if (isDocument)
+                {
+                    // A document pane closes from its header: PreviewClose first; unless handled, it leaves its group.
+                    Button close = new Button { Content = "x" };
+                    close.Click += delegate
+                    {
+                        StateChangeEventArgs args = new StateChangeEventArgs(RadDocking.PreviewCloseEvent, docking, new[] { target });
+                        docking.RaiseEvent(args);
+                        if (!args.Handled)
+                        {
+                            target.RemoveFromParent();
+                        }
+                    };
+                    _headers.Children.Add(close);
+                }
             }
         }
     }

@@ -86,8 +86,7 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
         internal PropertyDefinition(PropertyInfo property)
         {
             Property = property;
-            System.ComponentModel.DataAnnotations.DisplayAttribute display =
-                property.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>();
+            System.ComponentModel.DataAnnotations.DisplayAttribute display = GridViewRow.Display(property);
             DisplayName = display != null && display.GetName() != null ? display.GetName() : property.Name;
         }
 

@@ -357,16 +357,26 @@ namespace Telerik.Windows.Controls.GridView
 
         /// <summary>
         /// The public properties of a type that a generated column or field shows: all but those marked
-        /// [Display(AutoGenerateField = false)], in their Display order.
+        /// [Display(AutoGenerateField = false)], in their Display order. The attribute is the type descriptor's,
+        /// which callers change at run time to show or hide a field.
         /// </summary>
         internal static IEnumerable<PropertyInfo> ShownProperties(Type type)
         {
             return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetIndexParameters().Length == 0)
-                .Select(p => new { Property = p, Display = p.GetCustomAttribute<DisplayAttribute>() })
+                .Select(p => new { Property = p, Display = Display(p) })
                 .Where(p => p.Display == null || p.Display.GetAutoGenerateField() != false)
                 .OrderBy(p => p.Display != null && p.Display.GetOrder().HasValue ? p.Display.GetOrder().Value : 10000)
                 .Select(p => p.Property);
+        }
+
+        /// <summary>
+        /// The [Display] of a property as the type descriptor holds it, or null.
+        /// </summary>
+        internal static DisplayAttribute Display(PropertyInfo property)
+        {
+            System.ComponentModel.PropertyDescriptor descriptor = System.ComponentModel.TypeDescriptor.GetProperties(property.ReflectedType)[property.Name];
+            return descriptor != null ? (DisplayAttribute)descriptor.Attributes[typeof(DisplayAttribute)] : property.GetCustomAttribute<DisplayAttribute>();
         }
     }
 
