@@ -52,7 +52,8 @@ namespace MCManager.Models
             foreach (string line in File.ReadAllLines(directory + file, Encoding.UTF8))
             {
                 lineNumber++;
-                if (line.Trim().Length == 0)
+                // Only an empty line ends a macro: a comment line with no comment is all tabs.
+                if (line.Length == 0)
                 {
                     macro = null;
                     continue;
