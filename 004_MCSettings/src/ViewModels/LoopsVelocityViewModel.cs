@@ -22,7 +22,6 @@ using NavigationManager.Models;
 using MCSettings.Models;
 using MCSettings.Views;
 using CONTLIB;
-using MCManager.Models.Commissioning;
 using MCLocalization.Resources;
 
 
@@ -898,7 +897,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_REQUEST_ENABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                             enableButton.setText(ResourceTexts.DisableMotorText);
                             enableButton.setImage("../Resources/toolbar_disable.png");
@@ -910,7 +909,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_REQUEST_DISABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                             enableButton.setText(ResourceTexts.EnableMotorText);
                             enableButton.setImage("../Resources/toolbar_enable.png");
@@ -938,7 +937,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.MNG_CMD_CLEAR_FAULT);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
 
                         enableButton.IsEnabled = false;
                         enableMotorButton.IsEnabled = true;
@@ -965,7 +964,7 @@ namespace MCSettings.ViewModels
                 string message = "Actual modified values will be lost." + "\n" + "Continue anyway?";
 
                 UserInteractionWindow messageWindow =
-                    new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                    new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
                 messageWindow.Owner = Application.Current.MainWindow;
                 messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1102,6 +1101,7 @@ namespace MCSettings.ViewModels
                     {
                         _settingsSynch.IsFilterEnabled = true;
                     }
+                    OnPropertyChanged("IsFilterEnabled");
 
                     listResultsIO.Add(lpfEnabledIOresult);
                 }
@@ -1111,7 +1111,7 @@ namespace MCSettings.ViewModels
                     //Read LP Filter Cut Off Frequency
                     MCObjectIOResult lpfCutOffFrequencyIOresult = _myMC.readMCObjectFromNetworkConfirmed(_torqueDemandLowPassFilterCutoffFrecuencyObject);
                     ushort val16 = _dt.getNumericValueU16(lpfCutOffFrequencyIOresult.Object.Value);
-                    _settings.CutOffFrequency = val16.ToString();
+                    CutOffFrequency = val16.ToString();
                     
                     ushort valsync16 = _dt.getNumericValueU16(lpfCutOffFrequencyIOresult.Object.SyncValue);
                     _settingsSynch.CutOffFrequency = valsync16.ToString();
@@ -1374,7 +1374,7 @@ namespace MCSettings.ViewModels
                 "Motor will move during model identification process." + "\n" + "Continue anyway?";
 
             UserInteractionWindow messageWindow =
-                new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
             messageWindow.Owner = Application.Current.MainWindow;
             messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1956,7 +1956,7 @@ namespace MCSettings.ViewModels
             string message = "This will stop any motion and clear any scope." + "\n" + "Do you want to continue?";
 
             UserInteractionWindow messageWindow =
-                new UserInteractionWindow(UserWindowType.TWO_BUTTON_WARNING, header, message);
+                new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
             messageWindow.Owner = Application.Current.MainWindow;
             messageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -1974,8 +1974,8 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Scope", _myMC.Name);
                 windowsManager.createWindow("Motion", _myMC.Name);
 
-                windowsManager.sendMotionCommand(MotionCommands.STOP, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.DISABLE, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.Speed, _myMC.Name);
 
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
 
@@ -2474,7 +2474,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator separatorTools = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(separatorTools);
 
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.MNG_STATUS_UNDEFINED;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -2497,7 +2497,7 @@ namespace MCSettings.ViewModels
                         "Fault Reset", "../Resources/toolbar_freset.png",
                         "Execute Fault Reset", FaultResetCommand);
 
-                    if (currentState == EStateMachineStatusManaged.MNG_STATUS_ENABLED)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableMotorButton = new ToolbarButton("EnableButton",
                             ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png",
@@ -2505,7 +2505,7 @@ namespace MCSettings.ViewModels
                         enableMotorButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.MNG_STATUS_FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         enableMotorButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;
@@ -2573,7 +2573,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow userMessage = new UserInteractionWindow(UserWindowType.ONE_BUTTON_ERROR, sHeader, sMessage);
+                UserInteractionWindow userMessage = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
 
                 userMessage.Owner = Application.Current.MainWindow;
                 userMessage.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -2586,7 +2586,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow warningMessage = new UserInteractionWindow(UserWindowType.ONE_BUTTON_WARNING, sHeader, sMessage);
+                UserInteractionWindow warningMessage = new UserInteractionWindow(UserWindowType.Warning, sHeader, sMessage);
 
                 warningMessage.Owner = Application.Current.MainWindow;
                 warningMessage.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
