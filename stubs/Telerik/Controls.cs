@@ -65,8 +65,40 @@ namespace Telerik.Windows.Controls
     {
     }
 
+    /// <summary>
+    /// Expander whose Expanded and Collapsed events carry RadRoutedEventArgs.
+    /// </summary>
     public class RadExpander : Expander
     {
+        public static readonly new RoutedEvent ExpandedEvent = EventManager.RegisterRoutedEvent(
+            "Expanded", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadExpander));
+
+        public static readonly new RoutedEvent CollapsedEvent = EventManager.RegisterRoutedEvent(
+            "Collapsed", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadExpander));
+
+        public new event EventHandler<RadRoutedEventArgs> Expanded
+        {
+            add { AddHandler(ExpandedEvent, value); }
+            remove { RemoveHandler(ExpandedEvent, value); }
+        }
+
+        public new event EventHandler<RadRoutedEventArgs> Collapsed
+        {
+            add { AddHandler(CollapsedEvent, value); }
+            remove { RemoveHandler(CollapsedEvent, value); }
+        }
+
+        protected override void OnExpanded()
+        {
+            base.OnExpanded();
+            RaiseEvent(new RadRoutedEventArgs(ExpandedEvent, this));
+        }
+
+        protected override void OnCollapsed()
+        {
+            base.OnCollapsed();
+            RaiseEvent(new RadRoutedEventArgs(CollapsedEvent, this));
+        }
     }
 
     public class RadWatermarkTextBox : TextBox

@@ -145,7 +145,7 @@ namespace MCSettings.ViewModels
                         if (u8PositiveSwitchIndex != 0)
                         {
                             MCObject obj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + u8PositiveSwitchIndex.ToString("X"));
-                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.MAPPING_POSITIVE_LIMIT_SWITCH).ToString());
+                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.GFMP_PCL).ToString());
 
                             lstIndexesSetToUpper.Add(u8PositiveSwitchIndex);
                         }
@@ -155,7 +155,7 @@ namespace MCSettings.ViewModels
                         if (u8NegativeSwitchIndex != 0)
                         {
                             MCObject obj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + u8NegativeSwitchIndex.ToString("X"));
-                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.MAPPING_NEGATIVE_LIMIT_SWITCH).ToString());
+                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.GFMP_NCL).ToString());
 
                             lstIndexesSetToUpper.Add(u8NegativeSwitchIndex);
                         }
@@ -165,7 +165,7 @@ namespace MCSettings.ViewModels
                         if (u8HomeSwitchIndex != 0)
                         {
                             MCObject obj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + u8HomeSwitchIndex.ToString("X"));
-                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.MAPPING_HOME_SWITCH).ToString());
+                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.GFMP_HS).ToString());
 
                             lstIndexesSetToUpper.Add(u8HomeSwitchIndex);
                         }
@@ -175,7 +175,7 @@ namespace MCSettings.ViewModels
                         if (u8EnableSwitchIndex != 0)
                         {
                             MCObject obj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + u8EnableSwitchIndex.ToString("X"));
-                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.MAPPING_DRIVE_ENABLE).ToString());
+                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.GFMP_GE).ToString());
 
                             lstIndexesSetToUpper.Add(u8EnableSwitchIndex);
                         }
@@ -185,7 +185,7 @@ namespace MCSettings.ViewModels
                         if (u8FaultResetSwitchIndex != 0)
                         {
                             MCObject obj = _myMC.getObjectByIndex(REGISTER_GPI_MAPPING_PARAMETER_INDEX, "0x" + u8FaultResetSwitchIndex.ToString("X"));
-                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.MAPPING_FAULT_RESET).ToString());
+                            _myMC.setObjectValue(obj, ((ushort)GPIMappingParameter.GFMP_FR).ToString());
 
                             lstIndexesSetToUpper.Add(u8FaultResetSwitchIndex);
                         }

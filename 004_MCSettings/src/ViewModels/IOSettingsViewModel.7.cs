@@ -726,7 +726,7 @@ namespace MCSettings.ViewModels
             i32Mask >>= 16;
             u8SubIndex = (byte)i32Mask;
 
-            MCObject Obj = _myMC.getObjectByIndex(u16Index.ToString(), u8SubIndex.ToString());
+            MCObject Obj = _myMC.getObjectByIndex("0x" + u16Index.ToString("X"), "0x" + u8SubIndex.ToString("X"));
 
             if (Obj != null)
             {
@@ -865,7 +865,7 @@ namespace MCSettings.ViewModels
                 _upperToolbarItems.Add(toolsSeparator);
 
                 // get status
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.SMD_UNDEF;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -892,7 +892,7 @@ namespace MCSettings.ViewModels
                         "Execute Fault Reset",
                         FaultResetCommand);
 
-                    if (currentState == EStateMachineStatusManaged.SMD_OP_ENABLED)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableButton = new ToolbarButton(
                             "EnableButton",
@@ -904,7 +904,7 @@ namespace MCSettings.ViewModels
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.SMD_FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;

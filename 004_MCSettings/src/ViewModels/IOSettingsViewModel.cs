@@ -796,7 +796,7 @@ namespace MCSettings.ViewModels
 						// Enable motor
 						if (_myMC != null)
 						{
-							_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.EnableOperation);
+							_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
 							// Change to disable state
 							button.setText(ResourceTexts.DisableMotorText);
@@ -845,7 +845,7 @@ namespace MCSettings.ViewModels
 			{
 				try
 				{
-					_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.FaultReset);
+					_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
 					buttonFR.IsEnabled = false;
 					// Change to enable state
 					buttonEnable.IsEnabled = true;

@@ -454,7 +454,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_ENABLE_REQUEST);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
                             tb.setText(MCLocalization.Resources.ResourceTexts.DisableMotorText);
                             tb.setImage("../Resources/toolbar_disable.png");
                             tb.setToolTip(MCLocalization.Resources.ResourceTexts.DisableMotorDescriptionText);
@@ -464,7 +464,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_DISABLE_REQUEST);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
                             tb.setText(MCLocalization.Resources.ResourceTexts.EnableMotorText);
                             tb.setImage("../Resources/toolbar_enable.png");
                             tb.setToolTip(MCLocalization.Resources.ResourceTexts.EnableMotorDescriptionText);
@@ -492,7 +492,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_FAULT_RESET_REQUEST);
+                        _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
                         tbFR.IsEnabled = false;
                         tbEnb.IsEnabled = true;
                     }
@@ -723,7 +723,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator tbSep1 = new ToolbarSeparator("ToolsSeparator");
                 _toolbarItems.Add(tbSep1);
 
-                COMMNETAPI.EStateMachineStatusManaged myState = COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_FAULT;
+                COMMNETAPI.EStateMachineStatusManaged myState = COMMNETAPI.EStateMachineStatusManaged.Fault;
                 try
                 {
                     myState = _myMC.getCurrentState();
@@ -742,14 +742,14 @@ namespace MCSettings.ViewModels
                     ToolbarButton tbFR = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png",
                                                             "Execute Fault Reset", FaultResetCommand);
 
-                    if (myState == COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_ENABLED)
+                    if (myState == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                     {
                         tb = new ToolbarButton("EnableButton", MCLocalization.Resources.ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png",
                                                                     MCLocalization.Resources.ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         tb.IsEnabled = true;
                         tbFR.IsEnabled = false;
                     }
-                    else if (myState == COMMNETAPI.EStateMachineStatusManaged.Managed_StateMachine_FAULT)
+                    else if (myState == COMMNETAPI.EStateMachineStatusManaged.Fault)
                     {
                         tb.IsEnabled = false;
                         tbFR.IsEnabled = true;

@@ -55,7 +55,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (this._currentPDO.PDOType !=  PDOType.TRANSMIT)
+                if (this._currentPDO.PDOType !=  PDOType.TPDO)
                 {
                     return Visibility.Collapsed;
                 }
@@ -70,7 +70,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (this._currentPDO.PDOType != PDOType.RECEIVE)
+                if (this._currentPDO.PDOType != PDOType.RPDO)
                 {
                     return Visibility.Collapsed;
                 }
@@ -86,17 +86,17 @@ namespace MCSettings.ViewModels
             {
                 switch ((int)_currentPDO.TransmissionType)
                 {
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_ACYCLIC):
+                    case ((int)PDOTransmissionType.TPDO_SYNC_ACYCLIC):
                         return 0;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_1):
+                    case ((int)PDOTransmissionType.TPDO_SYNC_CYCLIC):
                         return 1;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_2):
+                    case ((int)PDOTransmissionType.TPDO_RTR_ONLY):
                         return 2;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_3):
+                    case ((int)PDOTransmissionType.TPDO_EVENT_DRIVEN):
                         return 3;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_4):
+                    case ((int)PDOTransmissionType.RPDO_SYNC):
                         return 4;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_5):
+                    case ((int)PDOTransmissionType.RPDO_ASYNC):
                         return 5;
                     default:
                         return 0;
@@ -108,22 +108,22 @@ namespace MCSettings.ViewModels
                 switch (ind)
                 {
                     case 0:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_ACYCLIC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_SYNC_ACYCLIC;
                         break;
                     case 1:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_1;
+                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_SYNC_CYCLIC;
                         break;
                     case 2:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_2;
+                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_RTR_ONLY;
                         break;
                     case 3:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_3;
+                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_EVENT_DRIVEN;
                         break;
                     case 4:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_4;
+                        _currentPDO.TransmissionType = PDOTransmissionType.RPDO_SYNC;
                         break;
                     case 5:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_5;
+                        _currentPDO.TransmissionType = PDOTransmissionType.RPDO_ASYNC;
                         break;
                 }
                 OnPropertyChanged("CurrentPDOTransmissionTypeIndex");
@@ -524,7 +524,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.E_ENABLED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             b.setText(ResourceTexts.DisableMotorText);
                             b.setImage("../Resources/toolbar_disable.png");
                             b.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -532,7 +532,7 @@ namespace MCSettings.ViewModels
                     }
                     else if (b.Text == ResourceTexts.DisableMotorText && _myMC != null)
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.E_SWITCHED_ON);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                         b.setText(ResourceTexts.EnableMotorText);
                         b.setImage("../Resources/toolbar_enable.png");
                         b.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -561,7 +561,7 @@ namespace MCSettings.ViewModels
                 //Fault reset sent and switch to on disable
                 try
                 {
-                    _myMC.setStateMachine(EStateMachineStatusManaged.E_RESET);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     faultButton.IsEnabled = false;
                     enableButton.IsEnabled = true;
                 }

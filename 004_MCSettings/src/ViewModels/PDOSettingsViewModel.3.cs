@@ -256,7 +256,7 @@ namespace MCSettings.ViewModels
                                 var index = (UInt16)((resultU32 & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                                 var subIndex = (byte)((resultU32 & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
 
-                                var mp1 = _myMC.getObjectByIndex(index.ToString(), subIndex.ToString());
+                                var mp1 = _myMC.getObjectByIndex("0x" + index.ToString("X"), "0x" + subIndex.ToString("X"));
                                 if (mp1 != null)
                                 {
                                     var Present_subIndex = _dt.getNumericValueU8(mp1.SubIndex);
@@ -280,7 +280,7 @@ namespace MCSettings.ViewModels
                                 var indexSync = (UInt16)((syncResultU32 & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                                 var subIndexSync = (byte)((syncResultU32 & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
 
-                                var mp1Sync = _myMC.getObjectByIndex(indexSync.ToString(), subIndexSync.ToString());
+                                var mp1Sync = _myMC.getObjectByIndex("0x" + indexSync.ToString("X"), "0x" + subIndexSync.ToString("X"));
                                 if (mp1Sync != null && currentSyncPDO.NumberOfMappedObjects > currentSyncPDO.MappedObjects.Count)
                                 {
                                     var Present_subIndex = _dt.getNumericValueU8(mp1Sync.SubIndex);

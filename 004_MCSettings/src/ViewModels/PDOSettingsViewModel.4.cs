@@ -65,7 +65,7 @@ namespace MCSettings.ViewModels
                         {
                             pdoActivationObjValue |= PDO_VALID_BIT_FLAG;
                         }
-                        if (settingPDO.TransmissionType == PDOTransmissionType.SyncReadOnly)
+                        if (settingPDO.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY)
                         {
                             pdoActivationObjValue &= 0xBFFFFFFF;
                         }
@@ -150,7 +150,7 @@ namespace MCSettings.ViewModels
                         string pdoTransmissionTypeObjectValue = GetTransmissionTypeObjectValueFromPDOSetting(settingPDO);
                         pdoTransmissionTypeObj.Value = pdoTransmissionTypeObjectValue;
                         MCObjectIOResult ioResult = _myMC.writeMCObjectToNetworkConfirmed(pdoTransmissionTypeObj);
-                        if (settingPDO.TransmissionType == PDOTransmissionType.SyncReadOnly && pdoTransmissionTypeObj != null)
+                        if (settingPDO.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY && pdoTransmissionTypeObj != null)
                         {
                             UInt32 pdoCobIdObjValue = _dt.getNumericValueU32(pdoCobIdObj.Value);
                             pdoCobIdObjValue &= 0xBFFFFFFF;
@@ -210,10 +210,10 @@ namespace MCSettings.ViewModels
                     }
                 }
 
-                var tpdo1EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_1_INHIBIT_TIME_REVIEW_VALUE_TEXT);
-                var tpdo2EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_2_INHIBIT_TIME_REVIEW_VALUE_TEXT);
-                var tpdo3EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_3_INHIBIT_TIME_REVIEW_VALUE_TEXT);
-                var tpdo4EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_4_INHIBIT_TIME_REVIEW_VALUE_TEXT);
+                var tpdo1EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_1_EVENT_TIME_REVIEW_VALUE_TEXT);
+                var tpdo2EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_2_EVENT_TIME_REVIEW_VALUE_TEXT);
+                var tpdo3EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_3_EVENT_TIME_REVIEW_VALUE_TEXT);
+                var tpdo4EventTimeValue = valuesToSave.FirstOrDefault(value => value.Name == TPDO_4_EVENT_TIME_REVIEW_VALUE_TEXT);
 
                 var pdoEventTimeTuples = new List<Tuple<SettingsPDO, MCObject, ValueInfo>>();
                 pdoEventTimeTuples.Add(new Tuple<SettingsPDO, MCObject, ValueInfo>(_tpdo1, tpdo1EventTimeObject, tpdo1EventTimeValue));
@@ -411,7 +411,7 @@ namespace MCSettings.ViewModels
                                 UInt32 mappingValue = _dt.getNumericValueU32(readResult.Object.SyncValue);
                                 UInt16 indexSync = (UInt16)((mappingValue & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                                 Byte subIndexSync = (Byte)((mappingValue & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
-                                MCObject mcObject = _myMC.getObjectByIndex(indexSync.ToString(), subIndexSync.ToString());
+                                MCObject mcObject = _myMC.getObjectByIndex("0x" + indexSync.ToString("X"), "0x" + subIndexSync.ToString("X"));
                                 if (mcObject != null)
                                 {
                                     Byte subIndex = _dt.getNumericValueU8(mcObject.SubIndex);

@@ -334,7 +334,7 @@ namespace MCSettings.ViewModels
                         uint uintValue = _dt.getNumericValueU32(mappedObject.Value);
                         UInt16 index = (UInt16)((uintValue & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                         byte subIndex = (byte)((uintValue & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
-                        MCObject dictionaryObject = _myMC.getObjectByIndex(index.ToString(), subIndex.ToString());
+                        MCObject dictionaryObject = _myMC.getObjectByIndex("0x" + index.ToString("X"), "0x" + subIndex.ToString("X"));
                         if (dictionaryObject != null)
                         {
                             byte subIndexValue = _dt.getNumericValueU8(dictionaryObject.SubIndex);
@@ -363,7 +363,7 @@ namespace MCSettings.ViewModels
                         uint uintValueSync = _dt.getNumericValueU32(mappedObject.SyncValue);
                         UInt16 indexSync = (UInt16)((uintValueSync & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                         byte subIndexSync = (byte)((uintValueSync & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
-                        MCObject dictionaryObjectSync = _myMC.getObjectByIndex(indexSync.ToString(), subIndexSync.ToString());
+                        MCObject dictionaryObjectSync = _myMC.getObjectByIndex("0x" + indexSync.ToString("X"), "0x" + subIndexSync.ToString("X"));
                         if (dictionaryObjectSync != null && pdoSync.NumberOfMappedObjects > pdoSync.MappedObjects.Count)
                         {
                             byte subIndexValue = _dt.getNumericValueU8(dictionaryObjectSync.SubIndex);

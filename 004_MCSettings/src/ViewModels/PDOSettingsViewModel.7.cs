@@ -52,7 +52,7 @@ namespace MCSettings.ViewModels
                             newCobIdObjVal = newCobIdObjVal | PDO_VALID_BIT_FLAG;
                         }
 
-                        if(newPdoSet.TransmissionType == PDOTransmissionType.FirstEventRemote)
+                        if(newPdoSet.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY)
                         {
                             newCobIdObjVal = newCobIdObjVal & 0xBFFFFFFF;
                         }
@@ -81,7 +81,7 @@ namespace MCSettings.ViewModels
                         string transmissionTypeValue = GetTransmissionTypeObjectValueFromPDOSetting(newPdoSet);
                         _myMC.setObjectValue(pdoTransTypeObj, transmissionTypeValue);
 
-                        if (newPdoSet.TransmissionType == PDOTransmissionType.FirstEventRemote && pdoCobIdObj != null)
+                        if (newPdoSet.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY && pdoCobIdObj != null)
                         {
                             UInt32 cobIdObjVal = _dt.getNumericValueU32(pdoCobIdObj.Value);
                             cobIdObjVal = cobIdObjVal & 0xBFFFFFFF;
@@ -375,26 +375,26 @@ namespace MCSettings.ViewModels
                     {
                         if (transmissionTypeObjValue == 0)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.AcyclicUncSynchronous;
+                            pdo.TransmissionType = PDOTransmissionType.TPDO_SYNC_ACYCLIC;
 
                             return;
                         }
                         if (transmissionTypeObjValue >= 1 && transmissionTypeObjValue <= 240)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.CyclicSynchronous;
+                            pdo.TransmissionType = PDOTransmissionType.TPDO_SYNC_CYCLIC;
                             pdo.NumberOfSYNCToSendPDO = (byte)transmissionTypeObjValue;
                             
                             return;
                         }
                         if (transmissionTypeObjValue >= 252 && transmissionTypeObjValue <= 253)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.FirstEventRemote;
+                            pdo.TransmissionType = PDOTransmissionType.TPDO_RTR_ONLY;
                             
                             return;
                         }
                         if (transmissionTypeObjValue >= 254 && transmissionTypeObjValue <= 255)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.FirstEventMC;
+                            pdo.TransmissionType = PDOTransmissionType.TPDO_EVENT_DRIVEN;
                             
                             return;
                         }
@@ -405,13 +405,13 @@ namespace MCSettings.ViewModels
                     {
                         if (transmissionTypeObjValue >= 0 && transmissionTypeObjValue <= 240)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.CyclicSemiSynchronous;
+                            pdo.TransmissionType = PDOTransmissionType.RPDO_SYNC;
 
                             return;
                         }
                         if (transmissionTypeObjValue >= 254 && transmissionTypeObjValue <= 255)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.CyclicAsynchronous;
+                            pdo.TransmissionType = PDOTransmissionType.RPDO_ASYNC;
 
                             return;
                         }
@@ -426,22 +426,22 @@ namespace MCSettings.ViewModels
 
             switch (pdo.TransmissionType)
             {
-                case PDOTransmissionType.AcyclicUncSynchronous:
+                case PDOTransmissionType.TPDO_SYNC_ACYCLIC:
                     transmissionTypeObjectValue = 0;
                     break;
-                case PDOTransmissionType.CyclicSynchronous:
+                case PDOTransmissionType.TPDO_SYNC_CYCLIC:
                     transmissionTypeObjectValue = pdo.NumberOfSYNCToSendPDO;
                     break;
-                case PDOTransmissionType.FirstEventRemote:
+                case PDOTransmissionType.TPDO_RTR_ONLY:
                     transmissionTypeObjectValue = 253;
                     break;
-                case PDOTransmissionType.FirstEventMC:
+                case PDOTransmissionType.TPDO_EVENT_DRIVEN:
                     transmissionTypeObjectValue = 255;
                     break;
-                case PDOTransmissionType.CyclicSemiSynchronous:
+                case PDOTransmissionType.RPDO_SYNC:
                     transmissionTypeObjectValue = 0;
                     break;
-                case PDOTransmissionType.CyclicAsynchronous:
+                case PDOTransmissionType.RPDO_ASYNC:
                     transmissionTypeObjectValue = 255;
                     break;
             }

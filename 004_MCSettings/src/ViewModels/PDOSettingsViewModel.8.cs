@@ -295,7 +295,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator separatorTools = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(separatorTools);
 
-                EStateMachineStatusManaged eStatus = EStateMachineStatusManaged.ESMSM_ERROR;
+                EStateMachineStatusManaged eStatus = EStateMachineStatusManaged.Unknown;
 
                 // Try to get status
                 try
@@ -316,13 +316,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton buttonFaultReset = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
                     // Offer "Disable" if motor is enabled
-                    if (eStatus == EStateMachineStatusManaged.ESMSM_ENABLED)
+                    if (eStatus == EStateMachineStatusManaged.OperationEnabled)
                     {
                         buttonEnable = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         buttonEnable.IsEnabled = true;
                         buttonFaultReset.IsEnabled = false;
                     }
-                    else if (eStatus == EStateMachineStatusManaged.ESMSM_FAULT)
+                    else if (eStatus == EStateMachineStatusManaged.Fault)
                     {
                         buttonEnable.IsEnabled = false;
                         buttonFaultReset.IsEnabled = true;
