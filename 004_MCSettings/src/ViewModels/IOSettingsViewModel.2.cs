@@ -17,7 +17,7 @@ namespace MCSettings.ViewModels
         {
             if (AreNotSynchedValues())
             {
-                UserInteractionWindow userInteractionWindow = new UserInteractionWindow(UserWindowType.UploadFromDrive, "Upload from drive", 
+                UserInteractionWindow userInteractionWindow = new UserInteractionWindow(UserWindowType.YesNo, "Upload from drive", 
                     "Actual modified values will be lost.\nContinue anyway?");
                 userInteractionWindow.Owner = System.Windows.Application.Current.MainWindow;
                 userInteractionWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;

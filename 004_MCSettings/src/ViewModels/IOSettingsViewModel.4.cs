@@ -8,7 +8,6 @@ using System.Diagnostics;
 using Telerik.Windows.Controls;
 
 using MCManager.Models;
-using MCSettings.Resources.Languages;
 
 namespace MCSettings.ViewModels
 {

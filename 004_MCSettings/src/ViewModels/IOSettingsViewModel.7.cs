@@ -5,13 +5,11 @@ using Telerik.Windows.Data;
 using System.Windows;
 using System.Windows.Controls;
 using MCManager.Models;
-using MCManager.Upload;
 using MCManager.Views;
 using MCLocalization.Resources;
 using COMMNETAPI;
 using Microsoft.Practices.Prism.Regions;
 using NavigationManager;
-using MCSettings.Helpers;
 
 namespace MCSettings.ViewModels
 {
@@ -970,7 +968,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow userWindow = new UserInteractionWindow(UserWindowType.OkOnly, sHeader, sMessage);
+                UserInteractionWindow userWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 userWindow.Owner = Application.Current.MainWindow;
                 userWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 userWindow.ShowDialog();

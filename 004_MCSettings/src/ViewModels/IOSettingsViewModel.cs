@@ -8,7 +8,6 @@ namespace MCSettings.ViewModels
 	using MCSettings.Views;
 	using Microsoft.Practices.Prism.Commands;
 	using Microsoft.Practices.Prism.Regions;
-	using Microsoft.Practices.Prism.ViewModel;
 	using Microsoft.Practices.ServiceLocation;
 	using System;
 	using System.Collections.Generic;

@@ -787,7 +787,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                var w = new UserInteractionWindow(UserWindowType.SimpleOK, sHeader, sMessage);
+                var w = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 w.Owner = (ContentControl)Application.Current.MainWindow;
                 w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 w.ShowDialog();

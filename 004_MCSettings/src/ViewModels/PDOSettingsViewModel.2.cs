@@ -10,11 +10,9 @@ using System.Windows.Controls;
 using System.Windows;
 using Telerik.Windows.Data;
 using MCLocalization.Resources;
-using MCSettings.Tools;
 using COMMNETAPI;
 using MCManager.Views;
 using MCSettings.Models;
-using CommandWpf;
 using MCSettings.Views;
 
 namespace MCSettings.ViewModels

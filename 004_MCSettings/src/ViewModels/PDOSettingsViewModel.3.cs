@@ -1,13 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
 using System.Windows.Controls;
 using MCManager.Models;
-using MCManager.Services;
-using MCLocalization.Services;
 using MCSettings.Models;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,14 +1,11 @@
 using Microsoft.Practices.Prism.Regions;
 using Telerik.Windows.Controls;
 using MCManager.Models;
-using MCManager.Mediator;
 
 using Telerik.Windows.Controls.Navigation;
 
 using System.Windows;
-using MCManager.Commands;
 using System.Xml.Serialization;
-using NavigationManager.NavParams;
 using NavigationManager.Views;
 
 namespace MCSettings.ViewModels
