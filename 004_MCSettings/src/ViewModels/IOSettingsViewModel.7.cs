@@ -5,13 +5,11 @@ using Telerik.Windows.Data;
 using System.Windows;
 using System.Windows.Controls;
 using MCManager.Models;
-using MCManager.Upload;
 using MCManager.Views;
 using MCLocalization.Resources;
 using COMMNETAPI;
 using Microsoft.Practices.Prism.Regions;
 using NavigationManager;
-using MCSettings.Helpers;
 
 namespace MCSettings.ViewModels
 {
@@ -726,7 +724,7 @@ namespace MCSettings.ViewModels
             i32Mask >>= 16;
             u8SubIndex = (byte)i32Mask;
 
-            MCObject Obj = _myMC.getObjectByIndex(u16Index.ToString(), u8SubIndex.ToString());
+            MCObject Obj = _myMC.getObjectByIndex("0x" + u16Index.ToString("X"), "0x" + u8SubIndex.ToString("X"));
 
             if (Obj != null)
             {
@@ -865,7 +863,7 @@ namespace MCSettings.ViewModels
                 _upperToolbarItems.Add(toolsSeparator);
 
                 // get status
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.SMD_UNDEF;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -892,7 +890,7 @@ namespace MCSettings.ViewModels
                         "Execute Fault Reset",
                         FaultResetCommand);
 
-                    if (currentState == EStateMachineStatusManaged.SMD_OP_ENABLED)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableButton = new ToolbarButton(
                             "EnableButton",
@@ -904,7 +902,7 @@ namespace MCSettings.ViewModels
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.SMD_FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;
@@ -970,7 +968,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow userWindow = new UserInteractionWindow(UserWindowType.OkOnly, sHeader, sMessage);
+                UserInteractionWindow userWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 userWindow.Owner = Application.Current.MainWindow;
                 userWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 userWindow.ShowDialog();
