@@ -157,6 +157,8 @@ namespace COMMNETAPI
                 int result = CheckAccess(u32Index);
                 if (result != 0)
                     return result;
+                if (IsPdoLocked(u32Index, u8SubIndex))
+                    return unchecked((int)SimulatedErrors.INVALID_PARAMETERS);
                 long[] limits;
                 if (_limits.TryGetValue(Key(u32Index, u8SubIndex), out limits))
                 {
@@ -510,6 +512,23 @@ namespace COMMNETAPI
             if (u32Index < 0x1000 || u32Index > 0x9FFF)
                 return unchecked((int)SimulatedErrors.UNKNOWN_PARAMETER);
             return 0;
+        }
+
+        /// <summary>
+        /// CiA 301: a PDO's mapping (0x1600-0x17FF, 0x1A00-0x1BFF) and its inhibit time (sub 3 of
+        /// 0x1400-0x15FF, 0x1800-0x19FF) change only while the PDO is invalid, bit 31 of its COB-ID
+        /// (sub 1 of the communication object) set.
+        /// </summary>
+        private bool IsPdoLocked(uint u32Index, byte u8SubIndex)
+        {
+            uint u32Communication;
+            if ((u32Index >= 0x1600 && u32Index <= 0x17FF) || (u32Index >= 0x1A00 && u32Index <= 0x1BFF))
+                u32Communication = u32Index - 0x200;
+            else if (u8SubIndex == 3 && ((u32Index >= 0x1400 && u32Index <= 0x15FF) || (u32Index >= 0x1800 && u32Index <= 0x19FF)))
+                u32Communication = u32Index;
+            else
+                return false;
+            return (ValueGet(u32Communication, 1) & 0x80000000) == 0;
         }
 
         private IntPtr[] HandlersGet(uint u32Key)
