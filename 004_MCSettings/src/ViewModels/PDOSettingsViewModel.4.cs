@@ -65,7 +65,7 @@ namespace MCSettings.ViewModels
                         {
                             pdoActivationObjValue |= PDO_VALID_BIT_FLAG;
                         }
-                        if (settingPDO.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY)
+                        if (settingPDO.TransmissionType == PDOTransmissionType.FirstEventRemote)
                         {
                             pdoActivationObjValue &= 0xBFFFFFFF;
                         }
@@ -150,7 +150,7 @@ namespace MCSettings.ViewModels
                         string pdoTransmissionTypeObjectValue = GetTransmissionTypeObjectValueFromPDOSetting(settingPDO);
                         pdoTransmissionTypeObj.Value = pdoTransmissionTypeObjectValue;
                         MCObjectIOResult ioResult = _myMC.writeMCObjectToNetworkConfirmed(pdoTransmissionTypeObj);
-                        if (settingPDO.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY && pdoTransmissionTypeObj != null)
+                        if (settingPDO.TransmissionType == PDOTransmissionType.FirstEventRemote && pdoTransmissionTypeObj != null)
                         {
                             UInt32 pdoCobIdObjValue = _dt.getNumericValueU32(pdoCobIdObj.Value);
                             pdoCobIdObjValue &= 0xBFFFFFFF;

@@ -52,7 +52,7 @@ namespace MCSettings.ViewModels
                             newCobIdObjVal = newCobIdObjVal | PDO_VALID_BIT_FLAG;
                         }
 
-                        if(newPdoSet.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY)
+                        if(newPdoSet.TransmissionType == PDOTransmissionType.FirstEventRemote)
                         {
                             newCobIdObjVal = newCobIdObjVal & 0xBFFFFFFF;
                         }
@@ -81,7 +81,7 @@ namespace MCSettings.ViewModels
                         string transmissionTypeValue = GetTransmissionTypeObjectValueFromPDOSetting(newPdoSet);
                         _myMC.setObjectValue(pdoTransTypeObj, transmissionTypeValue);
 
-                        if (newPdoSet.TransmissionType == PDOTransmissionType.TPDO_RTR_ONLY && pdoCobIdObj != null)
+                        if (newPdoSet.TransmissionType == PDOTransmissionType.FirstEventRemote && pdoCobIdObj != null)
                         {
                             UInt32 cobIdObjVal = _dt.getNumericValueU32(pdoCobIdObj.Value);
                             cobIdObjVal = cobIdObjVal & 0xBFFFFFFF;
@@ -375,26 +375,26 @@ namespace MCSettings.ViewModels
                     {
                         if (transmissionTypeObjValue == 0)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.TPDO_SYNC_ACYCLIC;
+                            pdo.TransmissionType = PDOTransmissionType.AcyclicUncSynchronous;
 
                             return;
                         }
                         if (transmissionTypeObjValue >= 1 && transmissionTypeObjValue <= 240)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.TPDO_SYNC_CYCLIC;
+                            pdo.TransmissionType = PDOTransmissionType.CyclicSynchronous;
                             pdo.NumberOfSYNCToSendPDO = (byte)transmissionTypeObjValue;
                             
                             return;
                         }
                         if (transmissionTypeObjValue >= 252 && transmissionTypeObjValue <= 253)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.TPDO_RTR_ONLY;
+                            pdo.TransmissionType = PDOTransmissionType.FirstEventRemote;
                             
                             return;
                         }
                         if (transmissionTypeObjValue >= 254 && transmissionTypeObjValue <= 255)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.TPDO_EVENT_DRIVEN;
+                            pdo.TransmissionType = PDOTransmissionType.FirstEventMC;
                             
                             return;
                         }
@@ -405,13 +405,13 @@ namespace MCSettings.ViewModels
                     {
                         if (transmissionTypeObjValue >= 0 && transmissionTypeObjValue <= 240)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.RPDO_SYNC;
+                            pdo.TransmissionType = PDOTransmissionType.CyclicSemiSynchronous;
 
                             return;
                         }
                         if (transmissionTypeObjValue >= 254 && transmissionTypeObjValue <= 255)
                         {
-                            pdo.TransmissionType = PDOTransmissionType.RPDO_ASYNC;
+                            pdo.TransmissionType = PDOTransmissionType.CyclicAsynchronous;
 
                             return;
                         }
@@ -426,22 +426,22 @@ namespace MCSettings.ViewModels
 
             switch (pdo.TransmissionType)
             {
-                case PDOTransmissionType.TPDO_SYNC_ACYCLIC:
+                case PDOTransmissionType.AcyclicUncSynchronous:
                     transmissionTypeObjectValue = 0;
                     break;
-                case PDOTransmissionType.TPDO_SYNC_CYCLIC:
+                case PDOTransmissionType.CyclicSynchronous:
                     transmissionTypeObjectValue = pdo.NumberOfSYNCToSendPDO;
                     break;
-                case PDOTransmissionType.TPDO_RTR_ONLY:
+                case PDOTransmissionType.FirstEventRemote:
                     transmissionTypeObjectValue = 253;
                     break;
-                case PDOTransmissionType.TPDO_EVENT_DRIVEN:
+                case PDOTransmissionType.FirstEventMC:
                     transmissionTypeObjectValue = 255;
                     break;
-                case PDOTransmissionType.RPDO_SYNC:
+                case PDOTransmissionType.CyclicSemiSynchronous:
                     transmissionTypeObjectValue = 0;
                     break;
-                case PDOTransmissionType.RPDO_ASYNC:
+                case PDOTransmissionType.CyclicAsynchronous:
                     transmissionTypeObjectValue = 255;
                     break;
             }

@@ -153,22 +153,22 @@ namespace MCSettings.ViewModels
             String text = "";
             switch (pdoTransmissionType)
             {
-                case PDOTransmissionType.TPDO_SYNC_ACYCLIC:
+                case PDOTransmissionType.AcyclicUncSynchronous:
                     text = TRANSMISSION_TYPE_TPDO_SYNC_ACYCLIC_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_SYNC_CYCLIC:
+                case PDOTransmissionType.CyclicSynchronous:
                     text = TRANSMISSION_TYPE_TPDO_SYNC_CYCLIC_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_RTR_ONLY:
+                case PDOTransmissionType.FirstEventRemote:
                     text = TRANSMISSION_TYPE_TPDO_RTR_ONLY_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_EVENT_DRIVEN:
+                case PDOTransmissionType.FirstEventMC:
                     text = TRANSMISSION_TYPE_TPDO_EVENT_DRIVEN_TEXT;
                     break;
-                case PDOTransmissionType.RPDO_SYNC:
+                case PDOTransmissionType.CyclicSemiSynchronous:
                     text = TRANSMISSION_TYPE_RPDO_SYNC_TEXT;
                     break;
-                case PDOTransmissionType.RPDO_ASYNC:
+                case PDOTransmissionType.CyclicAsynchronous:
                     text = TRANSMISSION_TYPE_RPDO_ASYNC_TEXT;
                     break;
                 default:
