@@ -79,9 +79,9 @@ namespace CONTLIB
         internal static bool DesignPI(double k, double tau, double damping, double bw, out double kp, out double ki)
         {
             double wn = 2 * Math.PI * bw;
-            kp = ((2 * damping * wn * tau) - 1) / k;
+            kp = Math.Max(0, ((2 * damping * wn * tau) - 1) / k);
             ki = (wn * wn * tau) / k;
-            return (damping > 0) && (bw > 0) && (kp >= 0);
+            return (damping > 0) && (bw > 0) && ((2 * damping * wn * tau) >= 1 - 1e-9);
         }
 
         /// <summary>
