@@ -7,7 +7,6 @@
  * Completion restores the buttons and shows the results. Closing saves them, or an empty list
  * after Cancel, through the drive's config saver.
  */
-using CommandHandlerTest;
 using CONTLIB;
 using MCManager.Models;
 using MCManager.Views;

@@ -5,7 +5,6 @@ using Telerik.Windows.Controls;
 using System.Timers;
 using MCManager.Diagnostic;
 using Microsoft.Practices.Prism.Regions;
-using CommunicationManager;
 using MCManager;
 using MCManager.Models;
 using MCLocalization;

@@ -5,7 +5,6 @@
  * handlers let a right click or Escape cancel a drag-to-zoom and set the cursor while the right
  * button is held.
  */
-using CommandHandlerTest;
 using CONTLIB;
 using MCManager.Models;
 using MCManager.Views;

@@ -2,7 +2,6 @@
  * Code-behind for the tachometer sensor view: it binds a new view model, commits numeric box text
  * on Enter and opens the tachometer documentation page from the help text.
  */
-using CommandHandlerTest;
 using MCSettings.ViewModels;
 using System;
 using System.Linq;
