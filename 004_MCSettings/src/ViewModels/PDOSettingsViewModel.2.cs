@@ -84,17 +84,17 @@ namespace MCSettings.ViewModels
             {
                 switch ((int)_currentPDO.TransmissionType)
                 {
-                    case ((int)PDOTransmissionType.TPDO_SYNC_ACYCLIC):
+                    case ((int)PDOTransmissionType.AcyclicUncSynchronous):
                         return 0;
-                    case ((int)PDOTransmissionType.TPDO_SYNC_CYCLIC):
+                    case ((int)PDOTransmissionType.CyclicSynchronous):
                         return 1;
-                    case ((int)PDOTransmissionType.TPDO_RTR_ONLY):
+                    case ((int)PDOTransmissionType.FirstEventRemote):
                         return 2;
-                    case ((int)PDOTransmissionType.TPDO_EVENT_DRIVEN):
+                    case ((int)PDOTransmissionType.FirstEventMC):
                         return 3;
-                    case ((int)PDOTransmissionType.RPDO_SYNC):
+                    case ((int)PDOTransmissionType.CyclicSemiSynchronous):
                         return 4;
-                    case ((int)PDOTransmissionType.RPDO_ASYNC):
+                    case ((int)PDOTransmissionType.CyclicAsynchronous):
                         return 5;
                     default:
                         return 0;
@@ -106,22 +106,22 @@ namespace MCSettings.ViewModels
                 switch (ind)
                 {
                     case 0:
-                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_SYNC_ACYCLIC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.AcyclicUncSynchronous;
                         break;
                     case 1:
-                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_SYNC_CYCLIC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicSynchronous;
                         break;
                     case 2:
-                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_RTR_ONLY;
+                        _currentPDO.TransmissionType = PDOTransmissionType.FirstEventRemote;
                         break;
                     case 3:
-                        _currentPDO.TransmissionType = PDOTransmissionType.TPDO_EVENT_DRIVEN;
+                        _currentPDO.TransmissionType = PDOTransmissionType.FirstEventMC;
                         break;
                     case 4:
-                        _currentPDO.TransmissionType = PDOTransmissionType.RPDO_SYNC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicSemiSynchronous;
                         break;
                     case 5:
-                        _currentPDO.TransmissionType = PDOTransmissionType.RPDO_ASYNC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicAsynchronous;
                         break;
                 }
                 OnPropertyChanged("CurrentPDOTransmissionTypeIndex");
