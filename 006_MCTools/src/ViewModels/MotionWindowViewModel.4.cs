@@ -60,14 +60,14 @@ namespace MCTools.ViewModels
                    MotionModes readMotionMode = (MotionModes)int.Parse(settingsSrReader.ReadLine());
                    // A saved mode the current drive does not offer falls back to ProfilePosition.
                    // For example, a file saved with Home selected, loaded on a drive that does not
-                   // list MODE_HOME, opens in ProfilePosition.
+                   // list Homing, opens in ProfilePosition.
                    if (MotionModeValues.Contains(readMotionMode))
                    {
                        MotionMode = readMotionMode;
                    }
                    else
                    {
-                       MotionMode = MotionModes.ProfilePosition;
+                       MotionMode = MotionModes.Position;
                    }
 
                    bool readCurrentPosition = bool.Parse(settingsSrReader.ReadLine());
@@ -112,7 +112,7 @@ namespace MCTools.ViewModels
            {
                _windowLeft = null;
                _windowTop = null;
-               MotionMode = MotionModes.ProfilePosition;
+               MotionMode = MotionModes.Position;
                IsCurrentPosInitial = true;
                InitialPosition = 0;
                IsRelativePosition = true;
@@ -136,7 +136,7 @@ namespace MCTools.ViewModels
         {
             // DC is the default when the motor type object is absent or the read fails, which
             // classifies the motor as not brushless.
-            MotorTypes motorType = MotorTypes.DC;
+            MotorTypes motorType = MotorTypes.DCBrushed;
             try
             {
                 const string indexMotorType = "0x6402";
@@ -157,10 +157,7 @@ namespace MCTools.ViewModels
             // including unknown ones, sets the brushless flag.
             switch (motorType)
             {
-                case MotorTypes.DC:
-                case MotorTypes.SINE_COMMUTATED_BLDC:
-                case MotorTypes.SIGNED_INT_USB_MODE:
-                case MotorTypes.UNSIGNED_INT16_USB_MODE:
+                case MotorTypes.DCBrushed:
                     _isBrushlessMotorType = false;
                     break;
                 default:
@@ -245,66 +242,57 @@ namespace MCTools.ViewModels
                     {
                         switch (action)
                         {
-                            case EDriveModesManaged.MODE_INTERPOLATED_POSITION:
-                            case EDriveModesManaged.MODE_NOT_DEFINED:
-                            case EDriveModesManaged.MODE_PING_PONG:
-                            case EDriveModesManaged.MODE_UNDEFINDED_AUTO_TUNING:
+                            case EDriveModesManaged.InterpolatedPosition:
+                            case EDriveModesManaged.NoModeChange:
                                 // These drive modes never become a selectable motion mode on their
-                                // own. MODE_NOT_DEFINED is still used below as a condition for the
+                                // own. NoModeChange is still used below as a condition for the
                                 // oscillation test.
                                 continue;
 
-                            case EDriveModesManaged.MODE_HOME:
-                                _motionModeValues.Add(MotionModes.Home);
+                            case EDriveModesManaged.Homing:
+                                _motionModeValues.Add(MotionModes.Homing);
                                 break;
 
-                            case EDriveModesManaged.MODE_UNDEFINDED_TORQUE_COMMAND:
+                            case EDriveModesManaged.OpenLoopVector:
                                 // Torque command and voltage command both map to
                                 // CurrentLoopAutotuning, and the Contains check keeps it from
                                 // being listed twice when both are supported.
-                                if (!_motionModeValues.Contains(MotionModes.CurrentLoopAutotuning))
+                                if (!_motionModeValues.Contains(MotionModes.OpenLoop))
                                 {
-                                    _motionModeValues.Add(MotionModes.CurrentLoopAutotuning);
+                                    _motionModeValues.Add(MotionModes.OpenLoop);
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_UNDEFINDED_VOLTAGE_COMMAND:
+                            case EDriveModesManaged.OpenLoopScalar:
                                 // Voltage command adds autotuning unless the motor is brushless
                                 // without a configured commutation sensor. For example, a
                                 // brushless motor whose sensor object reads 9 gets no autotuning
                                 // from this case. It can still get autotuning from the torque
                                 // command case.
-                                if (!(_isBrushlessMotorType && !_isCommutationSensorConfigured) && !_motionModeValues.Contains(MotionModes.CurrentLoopAutotuning))
+                                if (!(_isBrushlessMotorType && !_isCommutationSensorConfigured) && !_motionModeValues.Contains(MotionModes.OpenLoop))
                                 {
-                                    _motionModeValues.Add(MotionModes.CurrentLoopAutotuning);
+                                    _motionModeValues.Add(MotionModes.OpenLoop);
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_PROFILE_POSITION:
-                                _motionModeValues.Add(MotionModes.ProfilePosition);
+                            case EDriveModesManaged.ProfilePosition:
+                                _motionModeValues.Add(MotionModes.Position);
                                 break;
 
-                            case EDriveModesManaged.MODE_TORQUE:
+                            case EDriveModesManaged.ProfileTorque:
                                 // This switch uses the motor type from ConfigHelper settings, not
                                 // the motorType read from the network above, so the two sources
                                 // can disagree.
                                 switch (_myMC.ConfigHelper.MotorSettings.MotorType)
                                 {
-                                    case MotorTypes.SIGNED_INT16_USB_MODE:
-                                    case MotorTypes.SIGNED_INT32_USB_MODE:
-                                    case MotorTypes.SIGNED_INT_USB_MODE:
-                                    case MotorTypes.UNSIGNED_INT16_USB_MODE:
-                                        _motionModeValues.Add(MotionModes.DigitalTorque);
-                                        break;
-
                                     default:
-                                        _motionModeValues.Add(MotionModes.ProfileTorque);
+                                        _motionModeValues.Add(MotionModes.Torque);
                                         break;
                                 }
                                 break;
 
-                            case EDriveModesManaged.MODE_VELOCITY:
-                                _motionModeValues.Add(MotionModes.ProfileVelocity);
+                            case EDriveModesManaged.ProfileVelocity:
+                                _motionModeValues.Add(MotionModes.Velocity);
                                 break;
 
                             default:
@@ -314,13 +302,13 @@ namespace MCTools.ViewModels
                 }
 
                 // The oscillation test is appended last and needs profile position,
-                // MODE_NOT_DEFINED, the AnalogOut0 command source and _canUseMacros. When both
+                // NoModeChange, the internal generator command source and _canUseMacros. When both
                 // capability reads fell back to full enum lists, only _canUseMacros decides.
-                if ((supportedDriveModes.Contains(EDriveModesManaged.MODE_PROFILE_POSITION)) &&
-                     (supportedDriveModes.Contains(EDriveModesManaged.MODE_NOT_DEFINED)) &&
-                     (supportedSources.Contains(ECommandSourcesManaged.ECCommandSource_AnalogOut0)) && _canUseMacros)
+                if ((supportedDriveModes.Contains(EDriveModesManaged.ProfilePosition)) &&
+                     (supportedDriveModes.Contains(EDriveModesManaged.NoModeChange)) &&
+                     (supportedSources.Contains(ECommandSourcesManaged.InternalGenerator)) && _canUseMacros)
                 {
-                    _motionModeValues.Add(MotionModes.OscillationTest);
+                    _motionModeValues.Add(MotionModes.Oscillation);
                 }
 
                 _supportedOperationModes = supportedDriveModes;
@@ -359,43 +347,43 @@ namespace MCTools.ViewModels
 
             switch (motionMode)
             {
-                case MotionModes.ProfilePosition:
+                case MotionModes.Position:
                     _statusValues.Add(new MotionStatusInfo("10", "Target position reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Moving to new position", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("13", "Following error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
 
-                case MotionModes.ProfileVelocity:
+                case MotionModes.Velocity:
                     _statusValues.Add(new MotionStatusInfo("10", "Target velocity reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Motor moving", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     break;
 
 
-                case MotionModes.DigitalTorque:
+                case MotionModes.Current:
                     _statusValues.Add(new MotionStatusInfo("10", "Target force reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     break;
 
-                case MotionModes.ProfileTorque:
+                case MotionModes.Torque:
                     _statusValues.Add(new MotionStatusInfo("10", "Target torque reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     break;
 
-                case MotionModes.Home:
+                case MotionModes.Homing:
                     _statusValues.Add(new MotionStatusInfo("10", "Target position reached", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("11", "Internal limit", false, MotionStatusInfo.MotionStatusInfoMeaning.Warning));
                     _statusValues.Add(new MotionStatusInfo("12", "Homing attained", false, MotionStatusInfo.MotionStatusInfoMeaning.Achieved));
                     _statusValues.Add(new MotionStatusInfo("13", "Homing error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
                 // The oscillation test shows only the following error bit, as an error.
-                case MotionModes.OscillationTest:
+                case MotionModes.Oscillation:
                     _statusValues.Add(new MotionStatusInfo("13", "Following error", false, MotionStatusInfo.MotionStatusInfoMeaning.Error));
                     break;
 
                 // Current loop autotuning leaves the list empty, so no status rows are shown.
-                case MotionModes.CurrentLoopAutotuning:
+                case MotionModes.OpenLoop:
                     break;
 
                 default:
