@@ -349,7 +349,7 @@ namespace MCSettings.ViewModels
                         {
                             // The state change is requested before the button is relabelled, so if
                             // it throws the button keeps its old label and the error is shown.
-                            _myMC.setStateMachine(EStateMachineStatusManaged.enOperationEnabled);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             enableButton.setText(ResourceTexts.DisableMotorText);
                             enableButton.setImage("../Resources/toolbar_disable.png");
                             enableButton.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -359,7 +359,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.enSwitchedOn);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                             enableButton.setText(ResourceTexts.EnableMotorText);
                             enableButton.setImage("../Resources/toolbar_enable.png");
                             enableButton.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -385,7 +385,7 @@ namespace MCSettings.ViewModels
                 {
                     // A successful request disables Fault Reset and re-enables the Enable button,
                     // matching the button states addToolbarIcons sets outside a fault.
-                    _myMC.setStateMachine(EStateMachineStatusManaged.enQuickStopTransition);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     faultResetButton.IsEnabled = false;
                     enableButton.IsEnabled = true;
                 }
@@ -734,7 +734,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator toolsSeparator = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(toolsSeparator);
 
-                EStateMachineStatusManaged curState = EStateMachineStatusManaged.enSwitchedOnDisabled;
+                EStateMachineStatusManaged curState = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     // If the drive state cannot be read, the method returns early, skipping the
@@ -754,13 +754,13 @@ namespace MCSettings.ViewModels
 
                     // Operation enabled shows the Disable label; a fault allows only Fault Reset;
                     // any other state allows only Enable.
-                    if (curState == EStateMachineStatusManaged.enOperationEnabled)
+                    if (curState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         enableButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (curState == EStateMachineStatusManaged.enFault)
+                    else if (curState == EStateMachineStatusManaged.Fault)
                     {
                         enableButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;
@@ -815,7 +815,7 @@ namespace MCSettings.ViewModels
             // opens over the main window.
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Info, sHeader, sMessage);
+                UserInteractionWindow interactionWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 interactionWindow.Owner = Application.Current.MainWindow;
                 interactionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 interactionWindow.ShowDialog();

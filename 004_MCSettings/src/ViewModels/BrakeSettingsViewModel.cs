@@ -408,7 +408,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SMSM_OUTPUT_STAGE_ENABLED);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
                             enableMotorToolbarItem.setText(ResourceTexts.DisableMotorText);
                             enableMotorToolbarItem.setImage("../Resources/toolbar_disable.png");
                             enableMotorToolbarItem.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -418,7 +418,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SMSM_SWITCH_ON_DISABLED);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
                             enableMotorToolbarItem.setText(ResourceTexts.EnableMotorText);
                             enableMotorToolbarItem.setImage("../Resources/toolbar_enable.png");
                             enableMotorToolbarItem.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -444,7 +444,7 @@ namespace MCSettings.ViewModels
             {
                 try
                 {
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SMSM_FAULT_RESET);
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
                     faultResetToolbarItem.IsEnabled = false;
                     enableMotorToolbarItem.IsEnabled = true;
                 }
@@ -466,7 +466,7 @@ namespace MCSettings.ViewModels
                 String sHeader = "Upload from drive";
                 String sMessage = "Actual modified values will be lost.\n" +
                                     "Continue anyway?";
-                UserInteractionWindow loadWindow = new UserInteractionWindow(UserWindowType.YesNoQuestion, sHeader, sMessage);
+                UserInteractionWindow loadWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
                 loadWindow.Owner = Application.Current.MainWindow;
                 loadWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 loadWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedRead);
@@ -909,7 +909,7 @@ namespace MCSettings.ViewModels
                 _upperToolbarItems.Add(convsTBButton);
                 ToolbarSeparator toolsTBSep = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(toolsTBSep);
-                COMMNETAPI.EStateMachineStatusManaged iCurrentState = COMMNETAPI.EStateMachineStatusManaged.SMSM_UNDEFINED;
+                COMMNETAPI.EStateMachineStatusManaged iCurrentState = COMMNETAPI.EStateMachineStatusManaged.Unknown;
                 try
                 {
                     iCurrentState = _myMC.getCurrentState();
@@ -927,14 +927,14 @@ namespace MCSettings.ViewModels
                             ResourceTexts.EnableMotorDescriptionText, ToolbarEnableCommand);
                         ToolbarButton resetFaultTBButton = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png",
                             "Execute Fault Reset", FaultResetCommand);
-                        if (iCurrentState == COMMNETAPI.EStateMachineStatusManaged.SMSM_OUTPUT_STAGE_ENABLED)
+                        if (iCurrentState == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                         {
                             enableTBButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png",
                                 ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                             enableTBButton.IsEnabled = true;
                             resetFaultTBButton.IsEnabled = false;
                         }
-                        else if (iCurrentState == COMMNETAPI.EStateMachineStatusManaged.SMSM_FAULT_MODE)
+                        else if (iCurrentState == COMMNETAPI.EStateMachineStatusManaged.Fault)
                         {
                             enableTBButton.IsEnabled = false;
                             resetFaultTBButton.IsEnabled = true;

@@ -10,7 +10,6 @@
  */
 using MCManager.Models;
 using MCManager.Views;
-using MCSettings.Extensions;
 using MCSettings.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
@@ -760,10 +759,10 @@ namespace MCSettings.ViewModels
                     // _bEnable keeps its earlier value.
                     if (proposedObjects.Count == 4)
                     {
-                        MCObject objSinusOld = this._myMC.getObjectByIndex(proposedObjects[0].u32ObjectIndex.ToString(), proposedObjects[0].u8ObjectSubindex.ToString());
-                        MCObject objCosinusOld = this._myMC.getObjectByIndex(proposedObjects[1].u32ObjectIndex.ToString(), proposedObjects[1].u8ObjectSubindex.ToString());
-                        MCObject objSinusGainOld = this._myMC.getObjectByIndex(proposedObjects[2].u32ObjectIndex.ToString(), proposedObjects[2].u8ObjectSubindex.ToString());
-                        MCObject objCosinusGainOld = this._myMC.getObjectByIndex(proposedObjects[3].u32ObjectIndex.ToString(), proposedObjects[3].u8ObjectSubindex.ToString());
+                        MCObject objSinusOld = this._myMC.getObjectByIndex("0x" + proposedObjects[0].u32ObjectIndex.ToString("X"), "0x" + proposedObjects[0].u8ObjectSubindex.ToString("X"));
+                        MCObject objCosinusOld = this._myMC.getObjectByIndex("0x" + proposedObjects[1].u32ObjectIndex.ToString("X"), "0x" + proposedObjects[1].u8ObjectSubindex.ToString("X"));
+                        MCObject objSinusGainOld = this._myMC.getObjectByIndex("0x" + proposedObjects[2].u32ObjectIndex.ToString("X"), "0x" + proposedObjects[2].u8ObjectSubindex.ToString("X"));
+                        MCObject objCosinusGainOld = this._myMC.getObjectByIndex("0x" + proposedObjects[3].u32ObjectIndex.ToString("X"), "0x" + proposedObjects[3].u8ObjectSubindex.ToString("X"));
 
                         // Each value is shown as a percentage of the 16-bit range with one
                         // decimal: round(v * 1000 / 65535) / 10. For example, 32768 gives
@@ -1029,7 +1028,7 @@ namespace MCSettings.ViewModels
             // centered over the main window and blocks until it is dismissed.
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow error = new UserInteractionWindow(UserWindowType.Ok, sHeader, sMessage);
+                UserInteractionWindow error = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 error.Owner = Application.Current.MainWindow;
                 error.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 error.ShowDialog();

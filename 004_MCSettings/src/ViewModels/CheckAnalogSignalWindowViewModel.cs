@@ -16,7 +16,6 @@ using Microsoft.Practices.Prism.Regions;
 
 using MCSettings.Models;
 using MCManager.Models;
-using MCManager.Helpers;
 using MCManager.Views;
 
 namespace MCSettings.ViewModels

@@ -13,7 +13,6 @@ using MCManager.Views;
 using MCSettings.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.ServiceLocation;
 using System;
 using System.Collections.Generic;
@@ -599,7 +598,7 @@ namespace MCSettings.ViewModels
             // centred on the main window blocks until it is closed.
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow infoInteractionWindow = new UserInteractionWindow(UserWindowType.USER_MESSAGE, sHeader, sMessage);
+                UserInteractionWindow infoInteractionWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 infoInteractionWindow.Owner = Application.Current.MainWindow;
                 infoInteractionWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 infoInteractionWindow.ShowDialog();

@@ -377,7 +377,7 @@ namespace MCSettings.ViewModels
                 _results.Clear();
             }
 
-            _myMC.ConfigSaver.addSavedObject("AnHallsWizardResult", _results);
+            _myMC.ConfigSaver.addSavedObject("DigHallsWizardResult", _results);
         }
 
         #endregion
@@ -620,7 +620,7 @@ namespace MCSettings.ViewModels
         {
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow dlgMessageWindow = new UserInteractionWindow(UserWindowType.UIMsg, sHeader, sMessage);
+                UserInteractionWindow dlgMessageWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 dlgMessageWindow.Owner = (Application.Current.MainWindow);
                 dlgMessageWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 dlgMessageWindow.ShowDialog();

@@ -16,9 +16,7 @@ using MCManager.Models.Enums;
 using MCManager.Views;
 using MCSettings.Models;
 using MCLocalization.Resources;
-using MCSettings.ViewModels.Interfaces;
 using MCManager.ViewModels.ViewHelpers;
-using ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -175,7 +173,7 @@ namespace MCSettings.ViewModels
             {
                 // The header icon goes through ImageConverter with the file name passed as the
                 // converter parameter, and the result is cast to a string path for binding.
-                return (String)ImageConverter.Convert(null, null, "commutation_48.png", null);
+                return (String)ResourceNames.ImageConverter.Convert(null, null, "commutation_48.png", null);
             }
         }
 
@@ -773,7 +771,7 @@ namespace MCSettings.ViewModels
                         {
                             // Requested before the button is relabeled, so the button's face
                             // follows only a state change that did not throw.
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.StateMachineOperationEnabled);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
                             enableButton.setText(ResourceTexts.DisableMotorText);
                             enableButton.setImage("../Resources/toolbar_disable.png");
@@ -784,7 +782,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.StateMachineSwitchedOn);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
 
                             enableButton.setText(ResourceTexts.EnableMotorText);
                             enableButton.setImage("../Resources/toolbar_enable.png");
@@ -821,7 +819,7 @@ namespace MCSettings.ViewModels
                 {
                     // On failure the buttons keep their state and a fixed message is shown instead
                     // of the exception text.
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.StateMachineSwitchedOnDisabled);
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
 
                     faultResetButton.IsEnabled = false;
                     enableButton.IsEnabled = true;
@@ -1618,8 +1616,8 @@ namespace MCSettings.ViewModels
         }
 
         /// <summary>
-        /// Warns only when HALLSM is selected and the motor type in ConfigHelper is
-        /// BLDC_ENCODERHALLS or EXTERNAL; every call also brings ConfigHelper's warning list in
+        /// Warns only when HALLSM is selected and the motor type in ConfigHelper is a brushed DC
+        /// one; every call also brings ConfigHelper's warning list in
         /// line with the result.
         /// </summary>
         private Visibility getCommutationSensorWarningVisibility()
@@ -1631,7 +1629,7 @@ namespace MCSettings.ViewModels
             {
                 // Check the motor type
                 SettingsMotor motor = _myMC.ConfigHelper.MotorSettings;
-                if (motor.MotorType == MotorTypes.BLDC_ENCODERHALLS || motor.MotorType == MotorTypes.EXTERNAL)
+                if (motor.MotorType == MotorTypes.DCBrushed || motor.MotorType == MotorTypes.LinearDCBrushed)
                 {
                     warningVisibility = Visibility.Visible;
                 }
@@ -1745,7 +1743,7 @@ namespace MCSettings.ViewModels
 
                 // The starting value is replaced by getCurrentState; if that call throws, the
                 // method returns before this value is used.
-                COMMNETAPI.EStateMachineStatusManaged currentState = COMMNETAPI.EStateMachineStatusManaged.StateMachineNewStartUp;
+                COMMNETAPI.EStateMachineStatusManaged currentState = COMMNETAPI.EStateMachineStatusManaged.Unknown;
 
                 try
                 {
@@ -1768,13 +1766,13 @@ namespace MCSettings.ViewModels
                     // For example, a drive in operation enabled gets a Disable button and a
                     // disabled fault reset; in fault the enable button is disabled and fault reset
                     // enabled; any other state enables only the enable button.
-                    if (currentState == COMMNETAPI.EStateMachineStatusManaged.StateMachineOperationEnabled)
+                    if (currentState == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                     {
                         ebutton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, this.ToolbarEnableCommand);
                         ebutton.IsEnabled = true;
                         frbutton.IsEnabled = false;
                     }
-                    else if (currentState == COMMNETAPI.EStateMachineStatusManaged.StateMachineFault)
+                    else if (currentState == COMMNETAPI.EStateMachineStatusManaged.Fault)
                     {
                         ebutton.IsEnabled = false;
                         frbutton.IsEnabled = true;
@@ -1849,7 +1847,7 @@ namespace MCSettings.ViewModels
         {
             if (_myMC.ConnectionLost == false)
             {
-                UserInteractionWindow info = new UserInteractionWindow(UserWindowType.Info, sHeader, sMessage);
+                UserInteractionWindow info = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 info.Owner = Application.Current.MainWindow;
                 info.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 info.ShowDialog();

@@ -22,7 +22,6 @@ using Microsoft.Practices.ServiceLocation;
 
 using Telerik.Windows.Controls;
 
-using ResourceNames = MCManager.ViewModels.ViewHelpers.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -230,7 +229,7 @@ namespace MCSettings.ViewModels
                     {
                         if(_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.ST_ENABLED);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
                             button.setText(ResourceTexts.DisableMotorText);
                             button.setImage("../Resources/toolbar_disable.png");
@@ -241,7 +240,7 @@ namespace MCSettings.ViewModels
                     {
                         if(_myMC != null)
                         {
-                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.ST_QUICK_STOP);
+                            _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOn);
 
                             button.setText(ResourceTexts.EnableMotorText);
                             button.setImage("../Resources/toolbar_enable.png");
@@ -273,7 +272,7 @@ namespace MCSettings.ViewModels
             {
                 try
                 {
-                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.ST_FAULT_RESET);
+                    _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
                     button.IsEnabled = false;
                     buttonEnable.IsEnabled = true;       
                 }
@@ -298,7 +297,7 @@ namespace MCSettings.ViewModels
             {
                 string headerMessage = "Upload from drive";
                 string message = "Actual modified values will be lost.\nContinue anyway?";
-                var wdYesNo = new UserInteractionWindow(UserWindowType.TYPE_YESNO, headerMessage, message)
+                var wdYesNo = new UserInteractionWindow(UserWindowType.YesNo, headerMessage, message)
                 { 
                     Owner = Application.Current.MainWindow,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
@@ -713,7 +712,7 @@ namespace MCSettings.ViewModels
                 _upperToolbarItems.Add(toolsSeparator);
 
                 // Default Enable Button values
-                COMMNETAPI.EStateMachineStatusManaged sMStatus = COMMNETAPI.EStateMachineStatusManaged.ST_NOT_READY_TO_START;
+                COMMNETAPI.EStateMachineStatusManaged sMStatus = COMMNETAPI.EStateMachineStatusManaged.Unknown;
                 try
                 {
                     sMStatus = _myMC.getCurrentState();
@@ -731,13 +730,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton faultResetButton = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
                     // update just depending on MC status    
-                    if (sMStatus == COMMNETAPI.EStateMachineStatusManaged.ST_ENABLED)
+                    if (sMStatus == COMMNETAPI.EStateMachineStatusManaged.OperationEnabled)
                     {
                         enableMotorButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         enableMotorButton.IsEnabled = true;
                         faultResetButton.IsEnabled = false;
                     }
-                    else if (sMStatus == COMMNETAPI.EStateMachineStatusManaged.ST_FAULT)
+                    else if (sMStatus == COMMNETAPI.EStateMachineStatusManaged.Fault)
                     {
                         enableMotorButton.IsEnabled = false;
                         faultResetButton.IsEnabled = true;
@@ -798,7 +797,7 @@ namespace MCSettings.ViewModels
             // show message
             if (_myMC.ConnectionLost == false)
             {
-                var wdConnectionError = new UserInteractionWindow(UserWindowType.TYPE_ERROR, sHeader, sMessage)
+                var wdConnectionError = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage)
                 {
                     Owner = Application.Current.MainWindow,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner

@@ -297,8 +297,8 @@ namespace MCSettings.ViewModels
 
         /// <summary>
         /// Reads the motor type from _myMC's configuration, so it needs OnNavigatedTo to have run
-        /// first. The eight linear non-stepper types get "Force offset"; linear steppers and every
-        /// other type fall through to "Torque offset". The same text names the review row, so
+        /// first. The linear motor types get "Force offset"; every
+        /// other type falls through to "Torque offset". The same text names the review row, so
         /// OnSaveValues must look the row up by this property rather than by a fixed resource.
         /// </summary>
         public string TorqueOffsetText
@@ -309,17 +309,11 @@ namespace MCSettings.ViewModels
 
                 switch (motorType)
                 {
-                    case MotorTypes.MotorTypeLinearBrushedAC_Async:
-                    case MotorTypes.MotorTypeLinearBrushedAC_Sync:
-                    case MotorTypes.MotorTypeLinearBrushedDC:
-                    case MotorTypes.MotorTypeLinearBrushlessAC_Async:
-                    case MotorTypes.MotorTypeLinearBrushlessAC_Sync:
-                    case MotorTypes.MotorTypeLinearBrushlessDC:
-                    case MotorTypes.MotorTypeLinearReluctance:
-                    case MotorTypes.MotorTypeLinear_Other:
+                    case MotorTypes.LinearDCBrushed:
+                    case MotorTypes.LinearBrushlessAC:
+                    case MotorTypes.LinearBrushlessDC:
+                    case MotorTypes.LinearVoiceCoil:
                         return "Force offset";
-                    case MotorTypes.MotorTypeLinearStepper_MicroStepping:
-                    case MotorTypes.MotorTypeLinearStepper_Resonance:
                     default:
                         return "Torque offset";
                 }
@@ -722,7 +716,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             toolbarEnableButton.setText(ResourceTexts.DisableMotorText);
                             toolbarEnableButton.setImage("../Resources/toolbar_disable.png");
                             toolbarEnableButton.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -733,7 +727,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.Ready);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                             toolbarEnableButton.setText(ResourceTexts.EnableMotorText);
                             toolbarEnableButton.setImage("../Resources/toolbar_enable.png");
                             toolbarEnableButton.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -801,7 +795,7 @@ namespace MCSettings.ViewModels
                         string sHeader = "Upload from drive";
                         string sMessage = "Actual modified values will be lost.\nContinue anyway?";
 
-                        UserInteractionWindow window = new UserInteractionWindow(UserWindowType.Warning, sHeader, sMessage);
+                        UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
 
                         window.Owner = Application.Current.MainWindow;
                         window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -879,7 +873,7 @@ namespace MCSettings.ViewModels
                         // becomes 14; the offset is therefore always shown in whole user units.
                         TorqueOffset = Math.Round(dValue16);
 
-                        short sync16 = _dt.getNumericValue16(ioResult.Object.Value);
+                        short sync16 = _dt.getNumericValue16(ioResult.Object.SyncValue);
                         double dsync16 = sync16;
 
                         if (_units != null)
@@ -1090,7 +1084,7 @@ namespace MCSettings.ViewModels
 
                             MCObjectIOResult ioResult = _myMC.writeMCObjectToNetworkConfirmed(this._torqueOffset_mcObj);
 
-                            short sync16 = _dt.getNumericValue16(ioResult.Object.Value);
+                            short sync16 = _dt.getNumericValue16(ioResult.Object.SyncValue);
                             double dsync16 = sync16;
 
                             if (_units != null)
@@ -1288,7 +1282,7 @@ namespace MCSettings.ViewModels
                     // on both sides of the color comparison.
                     TorqueOffset = Math.Round(dValue16); 
 
-                    short sync16 = _dt.getNumericValue16(_torqueOffset_mcObj.Value);
+                    short sync16 = _dt.getNumericValue16(_torqueOffset_mcObj.SyncValue);
                     double dsync16 = sync16;
 
                     if (_units != null)
@@ -1519,7 +1513,7 @@ namespace MCSettings.ViewModels
                 this._upperToolbarItems.Add(toolbarTools);
 
                 // get current state to know actual state of control (not in Toolbar)
-                EStateMachineStatusManaged stateCurrent = EStateMachineStatusManaged.Error;
+                EStateMachineStatusManaged stateCurrent = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     stateCurrent = _myMC.getCurrentState();
@@ -1538,13 +1532,13 @@ namespace MCSettings.ViewModels
                     // Initial layout follows the drive state: SwitchOn swaps in a button showing
                     // the disable text, FaultReact enables only reset, and any other state enables
                     // only Enable.
-                    if (stateCurrent == EStateMachineStatusManaged.SwitchOn)
+                    if (stateCurrent == EStateMachineStatusManaged.OperationEnabled)
                     {
                         toolbarEnableButton = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         toolbarEnableButton.IsEnabled = true;
                         toolbarResetButton.IsEnabled = false;
                     }
-                    else if (stateCurrent == EStateMachineStatusManaged.FaultReact)
+                    else if (stateCurrent == EStateMachineStatusManaged.Fault)
                     {
                         toolbarEnableButton.IsEnabled = false;
                         toolbarResetButton.IsEnabled = true;

@@ -665,7 +665,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MC_SM_STATUS_ACTIVE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                             enableButton.setText(ResourceTexts.DisableMotorText);
                             enableButton.setImage("../Resources/toolbar_disable.png");
@@ -676,7 +676,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.MC_SM_STATUS_STANDBY);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                             enableButton.setText(ResourceTexts.EnableMotorText);
                             enableButton.setImage("../Resources/toolbar_enable.png");
@@ -712,7 +712,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.MC_SM_STATUS_RESET_FAULT);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                         btnFaultReset.IsEnabled = false;
                         btnEnable.IsEnabled = true;
                     }
@@ -740,7 +740,7 @@ namespace MCSettings.ViewModels
 
                 String caption = "Upload from drive";
                 String message = "Actual modified values will be lost.\nContinue anyway?";
-                UserInteractionWindow w = new UserInteractionWindow(UserWindowType.Question, caption, message);
+                UserInteractionWindow w = new UserInteractionWindow(UserWindowType.YesNo, caption, message);
                 w.Owner = Application.Current.MainWindow;
                 w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 w.Closed += OnClosedRead;
@@ -953,7 +953,7 @@ namespace MCSettings.ViewModels
                             if (_units != null)
                             {
                                 Double dValue = _myMC.UnitsConverter.velocityUserToNative(ProfileVelocity, VelocityUnits);
-                                _profileVelocity.Value = _dt.checkBoundaries(Math.Round(dValue), DataTypeValue.error).ToString();
+                                _profileVelocity.Value = _dt.checkBoundaries(Math.Round(dValue), _profileVelocity.DataType).ToString();
                             }
                             else
                                 _profileVelocity.Value = Math.Round(ProfileVelocity).ToString();
@@ -1231,7 +1231,7 @@ namespace MCSettings.ViewModels
                 if (_units != null)
                 {
                     Double dValue = _myMC.UnitsConverter.velocityUserToNative(ProfileVelocity, VelocityUnits);
-                    _profileVelocity.Value = _dt.checkBoundaries(Math.Round(dValue), DataTypeValue.error).ToString();
+                    _profileVelocity.Value = _dt.checkBoundaries(Math.Round(dValue), _profileVelocity.DataType).ToString();
                 }
                 else
                     _profileVelocity.Value = Math.Round(ProfileVelocity).ToString();
@@ -1366,7 +1366,7 @@ namespace MCSettings.ViewModels
                 toolbarItems.Add(toolbarSeparator1);
 
                 // boton enable y fault reset
-                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.MC_SM_STATUS_NOT_READY;
+                EStateMachineStatusManaged currentState = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     currentState = _myMC.getCurrentState();
@@ -1390,7 +1390,7 @@ namespace MCSettings.ViewModels
                                                                   "Execute Fault Reset",
                                                                   this.FaultResetCommand);
 
-                    if (currentState == EStateMachineStatusManaged.MC_SM_STATUS_ACTIVE)
+                    if (currentState == EStateMachineStatusManaged.OperationEnabled)
                     {
                         toolButton5 = new ToolbarButton("EnableButton",
                                                         ResourceTexts.DisableMotorText,
@@ -1400,7 +1400,7 @@ namespace MCSettings.ViewModels
                         toolButton5.IsEnabled = true;
                         toolButton6.IsEnabled = false;
                     }
-                    else if (currentState == EStateMachineStatusManaged.MC_SM_STATUS_FAULT)
+                    else if (currentState == EStateMachineStatusManaged.Fault)
                     {
                         toolButton5.IsEnabled = false;
                         toolButton6.IsEnabled = true;

@@ -507,7 +507,7 @@ namespace MCSettings.ViewModels
                 mcMaximumOutput.Value = "5000";
                 _myMC.writeMCObjectToNetwork(mcMaximumOutput);
 
-                _myMC.setStateMachine(EStateMachineStatusManaged.SM_OPERATION_ENABLE);         // enable Drive
+                _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);         // enable Drive
 
                 // Start the analog check moving until velocity is reached
                 bool bError = false;
@@ -516,9 +516,9 @@ namespace MCSettings.ViewModels
                 while (TimeToWait > DateTime.Now)
                 {
                     EStateMachineStatusManaged mcStatus = _myMC.getCurrentState();
-                    if (mcStatus != EStateMachineStatusManaged.SM_OPERATION_ENABLE)
+                    if (mcStatus != EStateMachineStatusManaged.OperationEnabled)
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.SM_SWITCH_ON_DISABLED);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                         bError = true;
                         break;
                     }
@@ -538,7 +538,7 @@ namespace MCSettings.ViewModels
                 }
 
                 // Restore drive
-                _myMC.setStateMachine(EStateMachineStatusManaged.SM_READY_TO_SWITCH_ON);
+                _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                 objControlword.Value = controlword;
                 _myMC.writeMCObjectToNetwork(objControlword);
@@ -779,7 +779,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.SM_OPERATION_ENABLE);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
 
                             tbButtonEnableDisable.setText(ResourceTexts.DisableMotorText);
                             tbButtonEnableDisable.setImage(@"../Resources/toolbar_disable.png");
@@ -790,7 +790,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.SM_READY_TO_SWITCH_ON);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                             tbButtonEnableDisable.setText(ResourceTexts.EnableMotorText);
                             tbButtonEnableDisable.setImage(@"../Resources/toolbar_enable.png");
@@ -820,7 +820,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.SM_NOT_READY_TO_SWITCH_ON);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
 
                         tbButtonFaultReset.IsEnabled = false;
                         tbButtonEnableDisable.IsEnabled = true;
@@ -844,7 +844,7 @@ namespace MCSettings.ViewModels
                 String sHeader = "Upload from drive";
                 String sMessage = "Actual modified values will be lost.\nContinue anyway?";
 
-                UserInteractionWindow tmpUIWindow = new UserInteractionWindow(UserWindowType.PopupNotificationOkCancel, sHeader, sMessage);
+                UserInteractionWindow tmpUIWindow = new UserInteractionWindow(UserWindowType.YesNo, sHeader, sMessage);
                 tmpUIWindow.Owner = Application.Current.MainWindow;
                 tmpUIWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 tmpUIWindow.Closed += new EventHandler<WindowClosedEventArgs>(OnClosedRead);
@@ -1287,7 +1287,7 @@ namespace MCSettings.ViewModels
                 _upperToolbarItems.Add(tbSepTools);
 
 
-                EStateMachineStatusManaged mcStateMachine = EStateMachineStatusManaged.SM_UNKNOWN;
+                EStateMachineStatusManaged mcStateMachine = EStateMachineStatusManaged.Unknown;
                 try
                 {
                     mcStateMachine = _myMC.getCurrentState();
@@ -1302,13 +1302,13 @@ namespace MCSettings.ViewModels
                 {
                     ToolbarButton tbButtonEnableDisable = new ToolbarButton("EnableButton", ResourceTexts.EnableMotorText, @"../Resources/toolbar_enable.png", ResourceTexts.EnableMotorDescriptionText, ToolbarEnableCommand);
                     ToolbarButton tbButtonFaultReset = new ToolbarButton("FaultResetButton", "Fault Reset", @"../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
-                    if (mcStateMachine == EStateMachineStatusManaged.SM_OPERATION_ENABLE)
+                    if (mcStateMachine == EStateMachineStatusManaged.OperationEnabled)
                     {
                         tbButtonEnableDisable = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, @"../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         tbButtonEnableDisable.IsEnabled = true;
                         tbButtonFaultReset.IsEnabled = false;
                     }
-                    else if (mcStateMachine == EStateMachineStatusManaged.SM_FAULT)
+                    else if (mcStateMachine == EStateMachineStatusManaged.Fault)
                     {
                         tbButtonEnableDisable.IsEnabled = false;
                         tbButtonFaultReset.IsEnabled = true;
@@ -1365,7 +1365,7 @@ namespace MCSettings.ViewModels
         {
             if (_myMC.ConnectionLost == false)
             {
-                UserInteractionWindow errorWindow = new UserInteractionWindow(UserWindowType.PopupNotificationOk, sHeader, sMessage);
+                UserInteractionWindow errorWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 errorWindow.Owner = Application.Current.MainWindow;
                 errorWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 errorWindow.ShowDialog();

@@ -20,7 +20,6 @@ using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager;
 using MCManager.Models;
-using MCManager.Utils;
 using MCManager.Views;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
@@ -574,7 +573,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.EM_EDPOWERED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             syncBtn.setText(ResourceTexts.DisableMotorText);
                             syncBtn.setImage("../Resources/toolbar_disable.png");
                             syncBtn.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -585,7 +584,7 @@ namespace MCSettings.ViewModels
                         // Estado actual es Enable (Potencia habilitada) Cambio a Disable
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.EM_OPERATIONENABLED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                             syncBtn.setText(ResourceTexts.EnableMotorText);
                             syncBtn.setImage("../Resources/toolbar_enable.png");
                             syncBtn.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -622,7 +621,7 @@ namespace MCSettings.ViewModels
                 {
                     try
                     {
-                        this._myMC.setStateMachine(EStateMachineStatusManaged.EM_EXECUTION);
+                        this._myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                         faultBtn.IsEnabled = false;
                         enableBtn.IsEnabled = true;
                     }
@@ -653,7 +652,7 @@ namespace MCSettings.ViewModels
                     "Actual modified values will be lost." +
                     "\n" + "Continue anyway?";
 
-                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.CONFIRM_CANCEL, header, message);
+                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.YesNo, header, message);
 
                 window.Owner = Application.Current.MainWindow;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -1252,7 +1251,7 @@ namespace MCSettings.ViewModels
                     _upperToolbarItems.Add(tools_separator);
 
                     // Obtener el Estado del PA
-                    EStateMachineStatusManaged es_state = EStateMachineStatusManaged.EM_IDLE;
+                    EStateMachineStatusManaged es_state = EStateMachineStatusManaged.Unknown;
                     // If the state cannot be read, the tool buttons already added stay, but the
                     // enable, fault-reset, upload and download buttons are never added.
                     try
@@ -1270,13 +1269,13 @@ namespace MCSettings.ViewModels
                     // the enable button and offers fault reset. Any other state shows the enable
                     // variant with fault reset off. The text chosen here is what OnToolbarEnable
                     // later compares.
-                    if (es_state == EStateMachineStatusManaged.EM_EDPOWERED)
+                    if (es_state == EStateMachineStatusManaged.OperationEnabled)
                     {
                         sync_btn = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, this.ToolbarEnableCommand);
                         sync_btn.IsEnabled = true;
                         fault_btn.IsEnabled = false;
                     }
-                    else if (es_state == EStateMachineStatusManaged.EM_FAULT)
+                    else if (es_state == EStateMachineStatusManaged.Fault)
                     {
                         sync_btn.IsEnabled = false;
                         fault_btn.IsEnabled = true;
@@ -1336,7 +1335,7 @@ namespace MCSettings.ViewModels
             // connection lost they are dropped without a message.
             if (!_myMC.ConnectionLost)
             {
-                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.CONFIRM, sHeader, sMessage);
+                UserInteractionWindow window = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
                 window.Owner = Application.Current.MainWindow;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 window.ShowDialog();

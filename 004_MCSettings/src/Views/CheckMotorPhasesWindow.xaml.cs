@@ -38,6 +38,10 @@ namespace MCSettings.Views
         {
             try
             {
+                if (e.Key != Key.Return)
+                {
+                    return;
+                }
 
                 if (string.IsNullOrEmpty((sender as RadNumericUpDown).ContentText))
                 {

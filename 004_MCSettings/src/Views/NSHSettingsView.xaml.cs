@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
 using MCSettings.ViewModels;
-using MCManager.Helpers;
 using MCManager.Models;
 using Telerik.Windows.Controls.GridView;
 
