@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace MCManager.Models
 {
-    public class ConfigHelper
+    public partial class ConfigHelper
     {
         private const string sCGPOMappingParameterIndex = "0x2A11";
         private const string sCBrakeWarningName = "Brake output";

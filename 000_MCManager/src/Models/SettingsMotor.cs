@@ -11,7 +11,7 @@ using MCManager.Models.Enums;
 
 namespace MCManager.Models
 {
-    public class SettingsMotor : INotifyPropertyChanged
+    public partial class SettingsMotor : INotifyPropertyChanged
     {
         private MotorTypes _motorType;
         private ObservableCollection<MotorTypes> _motorTypes;

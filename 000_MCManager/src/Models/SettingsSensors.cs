@@ -3,7 +3,7 @@
  */
 namespace MCManager.Models
 {
-    public class SettingsSensors
+    public partial class SettingsSensors
     {
         public string LinearHall1Offset { get; set; }
 
