@@ -1272,10 +1272,10 @@ namespace MCSettings.ViewModels
         /// </summary>
         private void UpdateParametersColor()
         {
-            OnPropertyChanged("ProfileVelocity");
-            OnPropertyChanged("ProfileAcceleration");
-            OnPropertyChanged("ProfileDeceleration");
-            OnPropertyChanged("TorqueSlope");
+            OnPropertyChanged("ProfileVelocityColor");
+            OnPropertyChanged("ProfileAccelerationColor");
+            OnPropertyChanged("ProfileDecelerationColor");
+            OnPropertyChanged("TorqueSlopeColor");
         }
 
         /// <summary>
