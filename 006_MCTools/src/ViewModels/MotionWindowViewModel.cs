@@ -25,7 +25,6 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Controls.GridView;
-using MCManager.ViewModels.Extensions;
 using System.Windows;
 using System.Windows.Threading;
 using System.ComponentModel;
@@ -725,7 +724,7 @@ namespace MCTools.ViewModels
                 // unknown node ID, is treated as not a CAN node.
                 ENodeTypeManaged type = _myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_myMC.OnlineInfo.NodeID).NodeTypeGet();
 
-                if (type == ENodeTypeManaged.ENTY_CAN)
+                if (type == ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -902,7 +901,7 @@ namespace MCTools.ViewModels
                 // Any exception here is swallowed, and bIsFault keeps its default of false.
                 EStateMachineStatusManaged state = _myMC.getCurrentState();
 
-                if (state == EStateMachineStatusManaged.ESMS_FAULT)
+                if (state == EStateMachineStatusManaged.Fault)
                 {
                     bIsFault = true;
                 }
@@ -1051,9 +1050,9 @@ namespace MCTools.ViewModels
                 // configuration button.
                 switch (value)
                 {
-                    case MotionModes.Profile_Position:
-                    case MotionModes.Profile_Velocity:
-                    case MotionModes.Profile_Torque:
+                    case MotionModes.Position:
+                    case MotionModes.Velocity:
+                    case MotionModes.Torque:
                     case MotionModes.Oscillation:
                     case MotionModes.OpenLoop:
                         ChartVisible = Visibility.Visible;
@@ -1120,9 +1119,9 @@ namespace MCTools.ViewModels
                 // mode, including unlisted ones, shows the section.
                 switch (MotionMode)
                 {
-                    case MotionModes.Profile_Position:
-                    case MotionModes.Profile_Velocity:
-                    case MotionModes.Profile_Torque:
+                    case MotionModes.Position:
+                    case MotionModes.Velocity:
+                    case MotionModes.Torque:
                     case MotionModes.Oscillation:
                     case MotionModes.OpenLoop:
                         return Visibility.Visible;
