@@ -153,22 +153,22 @@ namespace MCSettings.ViewModels
             String text = "";
             switch (pdoTransmissionType)
             {
-                case PDOTransmissionType.TPDO_SYNC_ACYCLIC:
+                case PDOTransmissionType.AcyclicUncSynchronous:
                     text = TRANSMISSION_TYPE_TPDO_SYNC_ACYCLIC_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_SYNC_CYCLIC:
+                case PDOTransmissionType.CyclicSynchronous:
                     text = TRANSMISSION_TYPE_TPDO_SYNC_CYCLIC_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_RTR_ONLY:
+                case PDOTransmissionType.FirstEventRemote:
                     text = TRANSMISSION_TYPE_TPDO_RTR_ONLY_TEXT;
                     break;
-                case PDOTransmissionType.TPDO_EVENT_DRIVEN:
+                case PDOTransmissionType.FirstEventMC:
                     text = TRANSMISSION_TYPE_TPDO_EVENT_DRIVEN_TEXT;
                     break;
-                case PDOTransmissionType.RPDO_SYNC:
+                case PDOTransmissionType.CyclicSemiSynchronous:
                     text = TRANSMISSION_TYPE_RPDO_SYNC_TEXT;
                     break;
-                case PDOTransmissionType.RPDO_ASYNC:
+                case PDOTransmissionType.CyclicAsynchronous:
                     text = TRANSMISSION_TYPE_RPDO_ASYNC_TEXT;
                     break;
                 default:
@@ -295,7 +295,7 @@ namespace MCSettings.ViewModels
                 ToolbarSeparator separatorTools = new ToolbarSeparator("ToolsSeparator");
                 _upperToolbarItems.Add(separatorTools);
 
-                EStateMachineStatusManaged eStatus = EStateMachineStatusManaged.ESMSM_ERROR;
+                EStateMachineStatusManaged eStatus = EStateMachineStatusManaged.Unknown;
 
                 // Try to get status
                 try
@@ -316,13 +316,13 @@ namespace MCSettings.ViewModels
                     ToolbarButton buttonFaultReset = new ToolbarButton("FaultResetButton", "Fault Reset", "../Resources/toolbar_freset.png", "Execute Fault Reset", FaultResetCommand);
 
                     // Offer "Disable" if motor is enabled
-                    if (eStatus == EStateMachineStatusManaged.ESMSM_ENABLED)
+                    if (eStatus == EStateMachineStatusManaged.OperationEnabled)
                     {
                         buttonEnable = new ToolbarButton("EnableButton", ResourceTexts.DisableMotorText, "../Resources/toolbar_disable.png", ResourceTexts.DisableMotorDescriptionText, ToolbarEnableCommand);
                         buttonEnable.IsEnabled = true;
                         buttonFaultReset.IsEnabled = false;
                     }
-                    else if (eStatus == EStateMachineStatusManaged.ESMSM_FAULT)
+                    else if (eStatus == EStateMachineStatusManaged.Fault)
                     {
                         buttonEnable.IsEnabled = false;
                         buttonFaultReset.IsEnabled = true;
