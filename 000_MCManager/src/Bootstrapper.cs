@@ -1,12 +1,10 @@
 /*
  * Joins the program: the Unity container and the service locator over it (the view models ask
  * the locator for the region manager in their constructors), the region manager, the shell with
- * its regions, the modules, the start page in MainRegion, and the scan for the online drives.
+ * its regions, the modules, and the start page in MainRegion.
  */
 using System;
 using System.Windows;
-
-using MCManager.Models;
 
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
@@ -62,9 +60,6 @@ namespace MCManager
 
             shell.Show();
             regionManager.RequestNavigate("MainRegion", new Uri("StartView", UriKind.Relative));
-
-            // The drives found on the network become the online drives (and the tree's drives).
-            MCManagerClass.Instance.ScanOnlineDrives();
         }
     }
 }
