@@ -282,6 +282,11 @@ namespace NavigationManager.Models
             {
                 changeWindowName("Options", current_name, future_name);
             }
+            id = "UnitsConverter" + current_name;
+            if (_windows.ContainsKey(id))
+            {
+                changeWindowName("UnitsConverter", current_name, future_name);
+            }
         }
 
         /// <summary>
@@ -299,7 +304,7 @@ namespace NavigationManager.Models
          /// </summary>
          private void ShowError(String sHeader, String sMessage)
         {
-            UserInteractionWindow communicationErrorWindow = new UserInteractionWindow(UserWindowType.ERROR, sHeader, sMessage);
+            UserInteractionWindow communicationErrorWindow = new UserInteractionWindow(UserWindowType.Error, sHeader, sMessage);
             communicationErrorWindow.Owner = (System.Windows.Controls.ContentControl)Application.Current.MainWindow;
             communicationErrorWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             communicationErrorWindow.ShowDialog();
@@ -312,7 +317,7 @@ namespace NavigationManager.Models
         private void ShowInfo(String sHeader, String sMessage)
         {
 
-            UserInteractionWindow communicationErrorWindow = new UserInteractionWindow(UserWindowType.INFORMATION, sHeader, sMessage);
+            UserInteractionWindow communicationErrorWindow = new UserInteractionWindow(UserWindowType.Information, sHeader, sMessage);
             communicationErrorWindow.Owner = (System.Windows.Controls.ContentControl)Application.Current.MainWindow;
             communicationErrorWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             communicationErrorWindow.ShowDialog();
