@@ -24,7 +24,7 @@ namespace MCManager
         private static readonly string[] ModuleTypes =
         {
             // Each is listed once its project is in the build:
-            // "NavigationManager.NavigationManagerModule, NavigationManager",
+            "NavigationManager.NavigationManagerModule, NavigationManager",
             "MCStatus.MCStatusModule, MCStatus",
             // "MCSettings.MCSettingsModule, MCSettings",
             "MCComposer.MCComposerModule, MCComposer",
