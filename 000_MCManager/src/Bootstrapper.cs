@@ -26,7 +26,7 @@ namespace MCManager
             // Each is listed once its project is in the build:
             "NavigationManager.NavigationManagerModule, NavigationManager",
             "MCStatus.MCStatusModule, MCStatus",
-            // "MCSettings.MCSettingsModule, MCSettings",
+            "MCSettings.MCSettingsModule, MCSettings",
             "MCComposer.MCComposerModule, MCComposer",
             "MCTools.MCToolsModule, MCTools",
         };
