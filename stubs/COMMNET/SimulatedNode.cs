@@ -4,7 +4,8 @@
  * object dictionary held in memory, the CiA 402 state machine driven by the controlword (0x6040)
  * and shown in the statusword (0x6041), a motor whose actual position and velocity follow their
  * targets while operation is enabled, the macro memory (reset through 0x2C04, written and read
- * through 0x2C05), and the event handlers raised on reads and writes.
+ * through 0x2C05) and its macros run through 0x2C04/07, and the event handlers raised on reads
+ * and writes.
  */
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,8 @@ namespace COMMNETAPI
         private const uint MAX_MOTOR_SPEED = 0x6080;
         private const uint PROFILE_VELOCITY = 0x6081;
         private const uint TARGET_VELOCITY = 0x60FF;
+        private const uint MACRO_ACCUMULATOR = 0x2C01;
+        private const uint MACRO_EXECUTION = 0x2C02;
         private const uint MACRO_COMMAND = 0x2C04;
         private const uint MACRO_DATA = 0x2C05;
 
@@ -152,6 +155,7 @@ namespace COMMNETAPI
         internal int Write(uint u32Index, byte u8SubIndex, uint u32Size, long i64Value)
         {
             IntPtr[] handlers;
+            bool runMacro = false;
             lock (_lock)
             {
                 int result = CheckAccess(u32Index);
@@ -186,14 +190,58 @@ namespace COMMNETAPI
                         ApplyControlword((ushort)previous, (ushort)i64Value);
                     else if (u32Index == MACRO_COMMAND && u8SubIndex == 4)
                         _macros.Remove(i64Value);   // reset: every slot of the macro empty
+                    else if (u32Index == MACRO_COMMAND && u8SubIndex == 7)
+                        runMacro = true;
                     else if (u32Index == MACRO_DATA && u8SubIndex == 3)
                         MacroSlotSet(i64Value);     // to the slot of the macro 0x2C05 sub 2/sub 1 select
                 }
                 handlers = HandlersGet(Key(u32Index, u8SubIndex));
             }
             RaiseEvent(handlers, u32Index, u8SubIndex, u32Size, i64Value, false);
+            if (runMacro)
+                MacroRun(i64Value);
             SendStatuswordChange();
             return 0;
+        }
+
+        /// <summary>
+        /// Runs the macro once, slot by slot, up to its first empty slot, a failed write or an End
+        /// Program (a write to 0x2C02/03, which also stops a macro from outside). An instruction
+        /// is a write: sub-index (bits 56-63), index (40-55), size (32-39: 0x10, 0x20, 0x40 for 8,
+        /// 16, 32 bits) and value (0-31). The macro's own operations: 0x2C01/16 loads the
+        /// accumulator from the object the value names (sub-index bits 16-23, index 0-15),
+        /// 0x2C01/15 stores it there, 0x2C02/06 runs the next instruction only if the accumulator
+        /// equals the value.
+        /// </summary>
+        private void MacroRun(long i64Macro)
+        {
+            long[] slots;
+            lock (_lock)
+            {
+                if (!_macros.TryGetValue(i64Macro, out slots))
+                    return;
+                slots = (long[])slots.Clone();
+            }
+            long accumulator = 0;
+            for (int slot = 0; slot < MACRO_SIZE && slots[slot] != EMPTY_SLOT; slot++)
+            {
+                long code = slots[slot];
+                byte subIndex = (byte)(code >> 56);
+                uint index = (uint)(code >> 40) & 0xFFFF;
+                uint size = (uint)(code >> 32) & 0xFF;
+                long value = size == 0x10 ? (sbyte)code : size == 0x20 ? (short)code : (long)(int)code;
+                int result = 0;
+                if (index == MACRO_ACCUMULATOR && subIndex == 0x16)
+                    result = Read((uint)code & 0xFFFF, (byte)(code >> 16), 4, out accumulator);
+                else if (index == MACRO_ACCUMULATOR && subIndex == 0x15)
+                    result = Write((uint)code & 0xFFFF, (byte)(code >> 16), 4, accumulator);
+                else if (index == MACRO_EXECUTION && subIndex == 0x06)
+                    slot += accumulator == value ? 0 : 1;
+                else
+                    result = Write(index, subIndex, size >> 4, value);
+                if (result != 0 || (index == MACRO_EXECUTION && subIndex == 3))
+                    return;
+            }
         }
 
         /// <summary>
