@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using MCManager.Models;
 
 namespace MCTools.Models
@@ -37,7 +38,7 @@ namespace MCTools.Models
         {
             try
             {
-                string sMacrosDir = MCManagerClass.Instance.GetCurrentDirectory() + "\\macros\\";
+                string sMacrosDir = Path.Combine(MCManagerClass.Instance.GetCurrentDirectory(), "macros") + Path.DirectorySeparatorChar;
                 List<EmclMacro> macros = new MacroFileSerializer().LoadMacrosFromMlmFile(sMacrosDir, sFileName);
                 if (macros.Count > 0)
                 {
