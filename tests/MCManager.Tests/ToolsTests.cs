@@ -11,8 +11,9 @@ namespace MCManager.Tests
     /// <summary>
     /// The tools (006) on the simulated drive. The register watcher is driven through its own view
     /// model; the scope's acquisition through ScopeAcquisition, which the scope's view model runs
-    /// on its worker; the Motion window's position test motion through the drive-model calls its
-    /// motion worker makes (the window's view model holds WPF types, which Mono can't load).
+    /// on its worker; the Motion window's position test motion through its macro file and the
+    /// drive-model calls its macro download and motion workers make (the window's view model holds
+    /// WPF types, which Mono can't load).
     /// </summary>
     public class ToolsTests
     {
@@ -63,39 +64,43 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void APositionTestMotionReachesItsTarget()
+        public void APositionTestMotionThroughTheMotionMacroReachesItsTarget()
         {
             MotionController mc = Drive();
-            bool targetReached = false;
-            cCOMMNETAPINode.NodeEventHandlerDelegate statusWord = (id, index, sub, size, data, isRead) => targetReached = (data & 1024) == 1024;
-            MCObject statusWordObject = mc.getObjectByIndex("0x6041", "0x00");
-            mc.addEventReaderDelegate(statusWordObject, statusWord);
+            MCObject position = mc.getObjectByIndex("0x6064", "0x0");
             try
             {
-                int start = int.Parse(mc.readMCObjectFromNetwork("0x6064", "0x00").Value);
-                mc.writeMCObjectToNetwork("0x6081", "0x00", "20000");
-                mc.writeMCObjectToNetwork("0x2430", "0x0", "0x0");
-                mc.writeMCObjectToNetwork("0x6060", "0x0", "1");
-                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-                mc.writeMCObjectToNetwork("0x607a", "0x0", (start + 2000).ToString());
-                mc.writeMCObjectToNetwork("0x6040", "0x0", "0xF");
-                mc.writeMCObjectToNetwork("0x6040", "0x0", "0x3F");
-                targetReached = false;
-
-                for (int i = 0; i < 100 && !targetReached; i++)
+                // The macro download (MacroDownloadWorkerDoWork): clear macro 60, write the file's instructions.
+                Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2c04", "0x04", "0x3c").ErrorFound);
+                EmclMacro macro = new MotionMacros().PositionMacro;
+                Assert.NotEmpty(macro.Instructions);
+                foreach (MacroInstruction instruction in macro.Instructions)
                 {
-                    System.Threading.Thread.Sleep(20);
-                    mc.readMCObjectFromNetwork(statusWordObject);
+                    Assert.False(mc.writeMCObjectToNetworkConfirmed(instruction.Index, instruction.Subindex, instruction.Value).ErrorFound);
                 }
 
-                Assert.True(targetReached);
-                Assert.Equal((start + 2000).ToString(), mc.readMCObjectFromNetwork("0x6064", "0x0").Value);
-                mc.setStateMachine(EStateMachineStatusManaged.SwitchOn);
-                Assert.Equal(EStateMachineStatusManaged.SwitchOn, mc.getCurrentState());
+                // setUserMotionValues (relative move of 2000), then WorkerMotionWithMacrosDoWork.
+                int start = int.Parse(mc.readMCObjectFromNetwork(position).Value);
+                mc.writeMCObjectToNetwork("0x6081", "0x0", "20000");
+                mc.writeMCObjectToNetwork("0x2c00", "0x50", "0x1");
+                mc.writeMCObjectToNetwork("0x2c00", "0x56", "2000");
+                Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2430", "0x0", "0").ErrorFound);
+                mc.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "1");
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                // Run twice: each run moves 2000 on from where the last one ended.
+                for (int run = 1; run <= 2; run++)
+                {
+                    mc.writeMCObjectToNetwork("0x2c04", "0x07", "0x3c");
+                    string target = (start + 2000 * run).ToString();
+                    for (int i = 0; i < 100 && mc.readMCObjectFromNetwork(position).Value != target; i++)
+                    {
+                        System.Threading.Thread.Sleep(20);
+                    }
+                    Assert.Equal(target, mc.readMCObjectFromNetwork(position).Value);
+                }
             }
             finally
             {
-                mc.deleteEventReaderDelegate(statusWordObject, statusWord);
                 mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
             }
         }
