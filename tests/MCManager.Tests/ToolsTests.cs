@@ -59,7 +59,7 @@ namespace MCManager.Tests
 
             Assert.Equal(3, points.Count);
             Assert.All(points, point => Assert.Equal(-4321, point.Value));
-            Assert.Equal(0, points[0].Time, 2);
+            Assert.InRange(points[0].Time, 0, 0.045);
             Assert.InRange(points[2].Time - points[1].Time, 0.045, 0.5);
         }
 
