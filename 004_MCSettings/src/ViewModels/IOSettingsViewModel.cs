@@ -8,7 +8,6 @@ namespace MCSettings.ViewModels
 	using MCSettings.Views;
 	using Microsoft.Practices.Prism.Commands;
 	using Microsoft.Practices.Prism.Regions;
-	using Microsoft.Practices.Prism.ViewModel;
 	using Microsoft.Practices.ServiceLocation;
 	using System;
 	using System.Collections.Generic;
@@ -796,7 +795,7 @@ namespace MCSettings.ViewModels
 						// Enable motor
 						if (_myMC != null)
 						{
-							_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.EnableOperation);
+							_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
 
 							// Change to disable state
 							button.setText(ResourceTexts.DisableMotorText);
@@ -845,7 +844,7 @@ namespace MCSettings.ViewModels
 			{
 				try
 				{
-					_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.FaultReset);
+					_myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.SwitchOnDisabled);
 					buttonFR.IsEnabled = false;
 					// Change to enable state
 					buttonEnable.IsEnabled = true;

@@ -10,11 +10,9 @@ using System.Windows.Controls;
 using System.Windows;
 using Telerik.Windows.Data;
 using MCLocalization.Resources;
-using MCSettings.Tools;
 using COMMNETAPI;
 using MCManager.Views;
 using MCSettings.Models;
-using CommandWpf;
 using MCSettings.Views;
 
 namespace MCSettings.ViewModels
@@ -55,7 +53,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (this._currentPDO.PDOType !=  PDOType.TRANSMIT)
+                if (this._currentPDO.PDOType !=  PDOType.TPDO)
                 {
                     return Visibility.Collapsed;
                 }
@@ -70,7 +68,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (this._currentPDO.PDOType != PDOType.RECEIVE)
+                if (this._currentPDO.PDOType != PDOType.RPDO)
                 {
                     return Visibility.Collapsed;
                 }
@@ -86,17 +84,17 @@ namespace MCSettings.ViewModels
             {
                 switch ((int)_currentPDO.TransmissionType)
                 {
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_ACYCLIC):
+                    case ((int)PDOTransmissionType.AcyclicUncSynchronous):
                         return 0;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_1):
+                    case ((int)PDOTransmissionType.CyclicSynchronous):
                         return 1;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_2):
+                    case ((int)PDOTransmissionType.FirstEventRemote):
                         return 2;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_3):
+                    case ((int)PDOTransmissionType.FirstEventMC):
                         return 3;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_4):
+                    case ((int)PDOTransmissionType.CyclicSemiSynchronous):
                         return 4;
-                    case ((int)PDOTransmissionType.SYNCHRONOUS_5):
+                    case ((int)PDOTransmissionType.CyclicAsynchronous):
                         return 5;
                     default:
                         return 0;
@@ -108,22 +106,22 @@ namespace MCSettings.ViewModels
                 switch (ind)
                 {
                     case 0:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_ACYCLIC;
+                        _currentPDO.TransmissionType = PDOTransmissionType.AcyclicUncSynchronous;
                         break;
                     case 1:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_1;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicSynchronous;
                         break;
                     case 2:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_2;
+                        _currentPDO.TransmissionType = PDOTransmissionType.FirstEventRemote;
                         break;
                     case 3:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_3;
+                        _currentPDO.TransmissionType = PDOTransmissionType.FirstEventMC;
                         break;
                     case 4:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_4;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicSemiSynchronous;
                         break;
                     case 5:
-                        _currentPDO.TransmissionType = PDOTransmissionType.SYNCHRONOUS_5;
+                        _currentPDO.TransmissionType = PDOTransmissionType.CyclicAsynchronous;
                         break;
                 }
                 OnPropertyChanged("CurrentPDOTransmissionTypeIndex");
@@ -524,7 +522,7 @@ namespace MCSettings.ViewModels
                     {
                         if (_myMC != null)
                         {
-                            _myMC.setStateMachine(EStateMachineStatusManaged.E_ENABLED);
+                            _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                             b.setText(ResourceTexts.DisableMotorText);
                             b.setImage("../Resources/toolbar_disable.png");
                             b.setToolTip(ResourceTexts.DisableMotorDescriptionText);
@@ -532,7 +530,7 @@ namespace MCSettings.ViewModels
                     }
                     else if (b.Text == ResourceTexts.DisableMotorText && _myMC != null)
                     {
-                        _myMC.setStateMachine(EStateMachineStatusManaged.E_SWITCHED_ON);
+                        _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                         b.setText(ResourceTexts.EnableMotorText);
                         b.setImage("../Resources/toolbar_enable.png");
                         b.setToolTip(ResourceTexts.EnableMotorDescriptionText);
@@ -561,7 +559,7 @@ namespace MCSettings.ViewModels
                 //Fault reset sent and switch to on disable
                 try
                 {
-                    _myMC.setStateMachine(EStateMachineStatusManaged.E_RESET);
+                    _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     faultButton.IsEnabled = false;
                     enableButton.IsEnabled = true;
                 }
