@@ -110,6 +110,8 @@ namespace COMMNETAPI
             NodeID = u8NodeID;
             NodeType = eNodeType;
             SinCosTest = new SimulatedSinCosTest(this);
+            foreach (long[] entry in SimulatedDriveDefaults.Values)
+                _values[Key((uint)entry[0], (byte)entry[1])] = entry[2];
             // A serial drive sends its statusword by itself whenever it changes.
             if (eNodeType == ENodeType.Serial)
                 _statuswordTimer = new Timer(t => SendStatuswordChange(), null, 20, 20);

@@ -1,0 +1,36 @@
+/*
+ * Stand-in for the native drive-communication library (COMMNET) and the drive behind it: part of
+ * the simulated drive, written for this project, not the maker's code. The drive's own identity
+ * and configuration as it comes from the factory, for the objects the program reads to learn its
+ * hardware and motor: 4 digital inputs, 2 digital outputs, 2 analog inputs, 1 analog output, a
+ * 48 V bus and a 2 A motor of 1.2 Ohm and 1.2 mH with a 4000 counts/rev encoder. A new node holds
+ * these values; every other object starts at 0.
+ */
+namespace COMMNETAPI
+{
+    internal static class SimulatedDriveDefaults
+    {
+        /// <summary>
+        /// Index, subindex and value of each object.
+        /// </summary>
+        internal static readonly long[][] Values =
+        {
+            new long[] { 0x2FF0, 0x1E, 0x000F },    // digital inputs mask: GPI1-4
+            new long[] { 0x2FF0, 0x1F, 0x0003 },    // digital outputs mask: GPO1-2
+            new long[] { 0x2FF0, 0x20, 0x0003 },    // analog inputs mask: AIN1-2
+            new long[] { 0x2FF0, 0x21, 0x0001 },    // analog outputs mask: AOUT1
+            new long[] { 0x2A03, 0x00, 2 },         // number of analog inputs
+            new long[] { 0x2A04, 0x00, 1 },         // number of analog outputs
+            new long[] { 0x2A10, 0x00, 4 },         // GPI mapping entries, one per input
+            new long[] { 0x2A11, 0x00, 2 },         // GPO mapping entries, one per output
+            new long[] { 0x2701, 0x01, 1200 },      // motor phase resistance, mOhm
+            new long[] { 0x2701, 0x02, 120 },       // motor phase inductance, 10 uH
+            new long[] { 0x6075, 0x00, 2000 },      // motor rated current, mA
+            new long[] { 0x6079, 0x00, 48000 },     // DC bus voltage, mV
+            new long[] { 0x608F, 0x01, 4000 },      // position encoder: increments
+            new long[] { 0x608F, 0x02, 1 },         // per motor revolution
+            new long[] { 0x6090, 0x01, 4000 },      // velocity encoder: increments per second
+            new long[] { 0x6090, 0x02, 1 }          // per motor revolution per second
+        };
+    }
+}
