@@ -638,6 +638,7 @@ namespace MCSettings.ViewModels
                 // option lists and IsEnabled come from there; _settingsSynch keeps its own
                 // instance.
                 _settings = _myMC.ConfigHelper.LoopsConfigSettings;
+                onSettingEnabledChanged();
 
                 MCObject torque = _myMC.getObjectByIndex("0x2507", "0x01");
                 if (torque != null)

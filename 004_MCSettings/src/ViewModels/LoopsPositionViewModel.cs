@@ -2016,13 +2016,14 @@ namespace MCSettings.ViewModels
                         _settingsSynch.IsFilterEnabled = false;
                     else
                         _settingsSynch.IsFilterEnabled = true;
+                    OnPropertyChanged("IsFilterEnabled");
                 }
 
                 _torqueDemandLowPassFilterCutoffFrecuencyObject = _myMC.getObjectByIndex("0x2504", "0x02");
                 if (_torqueDemandLowPassFilterCutoffFrecuencyObject != null)
                 {
                     ushort value9 = _dt.getNumericValueU16(_torqueDemandLowPassFilterCutoffFrecuencyObject.Value);
-                    _settings.CutOffFrequency = value9.ToString();
+                    CutOffFrequency = value9.ToString();
 
                     ushort sync9 = _dt.getNumericValueU16(_torqueDemandLowPassFilterCutoffFrecuencyObject.SyncValue);
                     _settingsSynch.CutOffFrequency = sync9.ToString();

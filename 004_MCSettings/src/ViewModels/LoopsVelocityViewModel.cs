@@ -2087,7 +2087,7 @@ namespace MCSettings.ViewModels
                     {
                         _settingsSynch.IsFilterEnabled = true;
                     }
-
+                    OnPropertyChanged("IsFilterEnabled");
                 }
 
                 //x2504 s2 VelocityLoopTorquejcmdCutoffFrequency
@@ -2097,7 +2097,7 @@ namespace MCSettings.ViewModels
                 {
                     //Read LP Filter Cut Off Frequency
                     ushort val16 = _dt.getNumericValueU16(_torqueDemandLowPassFilterCutoffFrecuencyObject.Value);
-                    _settings.CutOffFrequency = val16.ToString();
+                    CutOffFrequency = val16.ToString();
 
                     ushort valsync16 = _dt.getNumericValueU16(_torqueDemandLowPassFilterCutoffFrecuencyObject.SyncValue);
                     _settingsSynch.CutOffFrequency = valsync16.ToString();
