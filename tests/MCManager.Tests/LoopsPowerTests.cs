@@ -73,7 +73,7 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void VelocityAndPositionLoopValuesAreDownloadedAndUploaded()
+        public void LoopAndControlFunctionValuesAreDownloadedAndUploaded()
         {
             MotionController mc = Drive();
             List<string[]> values = new List<string[]>();
@@ -87,6 +87,11 @@ namespace MCManager.Tests
             }
             values.Add(new[] { "0x2504", "0x01", "0x1" });
             values.Add(new[] { "0x2504", "0x02", "250" });
+            // Control functions: following error, position and velocity windows, velocity threshold.
+            foreach (string index in new[] { "0x6065", "0x6067", "0x606D", "0x606F" })
+            {
+                values.Add(new[] { index, "0x00", "100" });
+            }
 
             foreach (string[] value in values)
             {
