@@ -27,6 +27,7 @@ namespace COMMNETAPI
             new long[] { 0x2701, 0x02, 120 },       // motor phase inductance, 10 uH
             new long[] { 0x6075, 0x00, 2000 },      // motor rated current, mA
             new long[] { 0x6079, 0x00, 48000 },     // DC bus voltage, mV
+            new long[] { 0x2101, 0x01, 48000 },     // bus actual voltage (power page), mV
             new long[] { 0x608F, 0x01, 4000 },      // position encoder: increments
             new long[] { 0x608F, 0x02, 1 },         // per motor revolution
             new long[] { 0x6090, 0x01, 4000 },      // velocity encoder: increments per second
