@@ -118,6 +118,23 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void LoopsConfigurationOptionsAreWrittenAsTheirFlags()
+        {
+            MotionController mc = Drive();
+            SettingsLoopsConfig settings = mc.ConfigHelper.LoopsConfigSettings;
+
+            // Download (LoopsConfigurationViewModel.OnSaveValues): option text to flag, written
+            // with confirmation; the drive's flag gives the synchronised option text back.
+            foreach (string option in new[] { "Enabled", "Disabled" })
+            {
+                MCObjectIOResult torque = Download(mc, "0x2507", "0x01", settings.getNativeFromValueTorque(option));
+                MCObjectIOResult velocity = Download(mc, "0x2507", "0x05", settings.getNativeFromValueVelocity(option));
+                Assert.Equal(option, settings.getValueFromNativeTorque(_dt.getNumericValueU8(torque.Object.SyncValue)));
+                Assert.Equal(option, settings.getValueFromNativeVelocity(_dt.getNumericValueU8(velocity.Object.SyncValue)));
+            }
+        }
+
+        [Fact]
         public void PowerRangeChoiceIsWrittenAsItsObject()
         {
             MotionController mc = Drive();
