@@ -1938,22 +1938,22 @@ namespace MCSettings.ViewModels
             // Bus over voltage
             sPrevValue = _settingsSynch.BusOverVoltage.ToString();
             sNextValue = _settings.BusOverVoltage.ToString();
-            newValueList.Add(new MCSettings.Models.ValueInfo(sCBusOverVoltage, sPrevValue, sNextValue, "mV", (_settingsSynch.BusOverVoltage == _settings.BusOverVoltage)));
+            newValueList.Add(new MCSettings.Models.ValueInfo(sCBusOverVoltage, sPrevValue, sNextValue, "V", (_settingsSynch.BusOverVoltage == _settings.BusOverVoltage)));
 
             // Bus under voltage
             sPrevValue = _settingsSynch.BusUnderVoltage.ToString();
             sNextValue = _settings.BusUnderVoltage.ToString();
-            newValueList.Add(new MCSettings.Models.ValueInfo(sCBusUnderVoltage, sPrevValue, sNextValue, "mV", (_settingsSynch.BusUnderVoltage == _settings.BusUnderVoltage)));
+            newValueList.Add(new MCSettings.Models.ValueInfo(sCBusUnderVoltage, sPrevValue, sNextValue, "V", (_settingsSynch.BusUnderVoltage == _settings.BusUnderVoltage)));
 
             // Over temperature warning
             sPrevValue = _settingsSynch.OverTemperatureWarning.ToString();
             sNextValue = _settings.OverTemperatureWarning.ToString();
-            newValueList.Add(new MCSettings.Models.ValueInfo(sCOverTemperatureWarning, sPrevValue, sNextValue, "mºC", (_settingsSynch.OverTemperatureWarning == _settings.OverTemperatureWarning)));
+            newValueList.Add(new MCSettings.Models.ValueInfo(sCOverTemperatureWarning, sPrevValue, sNextValue, "ºC", (_settingsSynch.OverTemperatureWarning == _settings.OverTemperatureWarning)));
 
             // Under temperature warning
             sPrevValue = _settingsSynch.UnderTemperatureWarning.ToString();
             sNextValue = _settings.UnderTemperatureWarning.ToString();
-            newValueList.Add(new MCSettings.Models.ValueInfo(sCUnderTemperatureWarning, sPrevValue, sNextValue, "mºC", (_settingsSynch.UnderTemperatureWarning == _settings.UnderTemperatureWarning)));
+            newValueList.Add(new MCSettings.Models.ValueInfo(sCUnderTemperatureWarning, sPrevValue, sNextValue, "ºC", (_settingsSynch.UnderTemperatureWarning == _settings.UnderTemperatureWarning)));
 
             // With bOnlyChanged, only rows whose in-sync flag is false are kept, as the leave
             // dialog needs; the review window passes false and sees every row.
