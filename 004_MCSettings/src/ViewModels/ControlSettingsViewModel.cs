@@ -121,6 +121,15 @@ namespace MCSettings.ViewModels
             AddValue(sCVelocityThreshold, "0x606F", "0x00", VelocityUnits, () => _velocityThreshold, v => _velocityThreshold = v, v => velocityToUser(v).ToString());
         }
 
+        protected override void OnValuesChanged()
+        {
+            base.OnValuesChanged();
+            if (UpdateTooltips != null)
+            {
+                UpdateTooltips();
+            }
+        }
+
         private void onValueEdited(string propertyName)
         {
             OnPropertyChanged(propertyName);
