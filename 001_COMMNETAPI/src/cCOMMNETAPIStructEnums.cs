@@ -55,10 +55,6 @@ namespace COMMNETAPI
 		ProfileTorque = 4,
 		ProfileVelocity = 3,
 		ProfilePosition = 1,
-		/// <summary>
-		/// Mode 0 of 0x6060: no mode change (no mode assigned).
-		/// </summary>
-		NoModeChange = 0,
 		OpenLoopVector = -2,
 		OpenLoopScalar = -1 
 	}

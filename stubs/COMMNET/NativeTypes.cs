@@ -146,10 +146,10 @@ namespace COMMNETAPI
     {
         internal IntPtr hSim;
 
-        internal void SetCommunicationTimeout(uint u32CommunicationTimeout)
-        {
-            SimulatedObject.Get<SimulatedNode>(hSim).CommunicationTimeout = u32CommunicationTimeout;
-        }
+        /// <summary>
+        /// The simulated node answers at once, so no timeout ever runs out.
+        /// </summary>
+        internal void SetCommunicationTimeout(uint u32CommunicationTimeout) { }
     }
 
     /// <summary>
@@ -183,7 +183,10 @@ namespace COMMNETAPI
         private SimulatedNode Node { get { return SimulatedObject.Get<SimulatedNode>(hSim); } }
 
         internal int SetStateMachineStatus(EStateMachineStatus eStatus) { return Node.SetStatus(eStatus); }
-        internal void SetStatusTransitionTimeout(uint u32Timeout) { Node.StatusTransitionTimeout = u32Timeout; }
+        /// <summary>
+        /// Transitions are immediate, so no timeout ever runs out.
+        /// </summary>
+        internal void SetStatusTransitionTimeout(uint u32Timeout) { }
         internal int SendStateMachineCommand(EStateMachineCommand eCommand) { return Node.SendCommand(eCommand); }
     }
 
@@ -227,6 +230,5 @@ namespace COMMNETAPI
         internal byte GetRatedVoltagePercentageUsed() { return Test.Voltage; }
         internal int SetRatedVoltagePercentageUsed(byte u8Voltage) { return Test.SetVoltage(u8Voltage); }
         internal int Stop() { return Test.Stop(); }
-        internal int SetEventHandler(ETestEvent eEvent, IntPtr pHandler) { return Test.SetEventHandler(eEvent, pHandler); }
     }
 }

@@ -81,8 +81,6 @@ namespace COMMNETAPI
         internal readonly byte NodeID;
         internal readonly ENodeType NodeType;
         internal readonly SimulatedSinCosTest SinCosTest;
-        internal uint CommunicationTimeout = 1000;
-        internal uint StatusTransitionTimeout = 1000;
 
         private readonly SimulatedChannel _channel;
         private readonly object _lock = new object();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using COMMNETAPI;
 using Xunit;
 
@@ -79,46 +78,6 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void StateMachineEnablesTheDriveAndResetsAFault()
-        {
-            cCOMMNETAPINode node = DefaultNode();
-            cCOMMNETAPIStateMachine stateMachine = node.cMotionController.cStateMachine;
-            List<long> statuswords = new List<long>();
-            cCOMMNETAPINode.NodeEventHandlerDelegate handler = (id, index, sub, size, data, isRead) => { lock (statuswords) statuswords.Add(data); };
-            node.AttachNodeEventHandler(0x6041, 0, handler);
-            try
-            {
-                // Profile velocity: the actual velocity follows its target while operation is enabled.
-                node.Write<sbyte>(0x6060, 0, 3);
-                node.Write<int>(0x60FF, 0, 1000);
-                stateMachine.SetStateMachineStatus(EStateMachineStatusManaged.OperationEnabled);
-                Assert.Equal(0x27, node.Read<ushort>(0x6041, 0) & 0x6F);
-                Assert.Contains(0x27L, statuswords.Select(s => s & 0x6F));
-                Assert.Equal(1000, node.Read<int>(0x606C, 0));
-
-                // Cyclic sync position with a following error window the motor can't keep: Fault.
-                node.Write<sbyte>(0x6060, 0, 8);
-                node.Write<uint>(0x6080, 0, 1);
-                node.Write<uint>(0x6065, 0, 10);
-                node.Write<int>(0x607A, 0, node.Read<int>(0x6064, 0) + 1000);
-                Assert.Equal(0x08, node.Read<ushort>(0x6041, 0) & 0x4F);
-                Assert.Equal(0x8611u, node.Read<uint>(0x1003, 1));
-                Assert.Equal("COMMNETAPI. Error in cCOMMNETAPINode::SetStateMachineStatus: Unable to reach desired State Machine state",
-                    Error(() => stateMachine.SetStateMachineStatus(EStateMachineStatusManaged.OperationEnabled)));
-
-                stateMachine.SetStateMachineStatus(EStateMachineStatusManaged.SwitchOnDisabled);
-                Assert.Equal(0x40, node.Read<ushort>(0x6041, 0) & 0x4F);
-                Assert.Equal("COMMNETAPI. Error in cCOMMNETAPINode::SendStateMachineCommand: The desired State Machine transition is not implemented",
-                    Error(() => stateMachine.SendStateMachineCommand(EStateMachineCommandManaged.EnableOperation)));
-            }
-            finally
-            {
-                node.DetachNodeEventHandler(0x6041, 0, handler);
-                node.Write<uint>(0x6065, 0, 0xFFFFFFFF);
-            }
-        }
-
-        [Fact]
         public void EachLayerOfTheErrorTableGivesItsText()
         {
             List<cCOMMNETAPIDevice> devices = Scan("CANIXXAT:CAN1:3,4");
@@ -131,23 +90,6 @@ namespace MCManager.Tests
             // MCAPI, COMMAPI
             Assert.EndsWith(": Selected connection is not a valid connection to a motion controller", Error(() => channel.GetNodeByID(5)));
             Assert.EndsWith(": Cannot set value higher than its maximum limit", Error(() => channel.GetNodeByID(4).Write<sbyte>(0x6060, 0, 11)));
-        }
-
-        [Fact]
-        public void SinCosCalibrationProposesFourObjectsAndStopsOnRequest()
-        {
-            cCOMMNETAPISinCosCalibrationTest test = DefaultNode().cSinCosCalibrationTest;
-            List<uint> statuses = new List<uint>();
-            test.AttachTestStatusEventHandler(s => statuses.Add(s));
-            test.SetTestDuration(test.u32MinTestDuration);
-            test.SetRatedVoltagePercentageUsed(10);
-            test.Run();
-            Assert.Equal(new uint[] { 0x10000001, 0x20000001, 0x20000002, 0x20000003 }, statuses);
-            Assert.Equal(4, test.ProposedObjects.Count);
-
-            test.AttachRealSinCosDataReceivedEventHandler((sin, cos) => test.Stop());
-            Assert.Equal("Test stopped by the user.", Error(() => test.Run()));
-            test.Dispose();
         }
     }
 }

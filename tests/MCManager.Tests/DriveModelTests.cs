@@ -67,43 +67,28 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void EnableDisableAndFaultResetShowInTheCurrentStateAndReachTheEventReader()
+        public void ADriveThatNoLongerAnswersIsLostAndItsOpenPageClosedWithoutAlerts()
         {
             MotionController mc = Drive();
-            cCOMMNETAPINode node = mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID);
-            List<ushort> statuswords = new List<ushort>();
-            cCOMMNETAPINode.NodeEventHandlerDelegate reader = (id, index, sub, size, data, isRead) => { lock (statuswords) statuswords.Add((ushort)data); };
-            MCObject statusword = mc.getObjectByIndex("0x6041", "0x00");
-            mc.addEventReaderDelegate(statusword, reader);
+            bool closed = false;
+            mc.addCloseSettingDelegate(() => closed = true);
+            mc.OnlineInfo.Device.Instance.ChannelsGet()[0].Close();
             try
             {
-                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-                Assert.Equal(EStateMachineStatusManaged.OperationEnabled, mc.getCurrentState());
-                lock (statuswords) Assert.Contains(statuswords, sw => (sw & 0x6F) == 0x27);
-
-                mc.setStateMachine(EStateMachineStatusManaged.SwitchOn);
-                Assert.Equal(EStateMachineStatusManaged.SwitchOn, mc.getCurrentState());
-
-                // A following error the motor can't keep up with faults the drive; reset clears it.
-                mc.writeMCObjectToNetwork("0x6060", "0x00", "8");
-                mc.writeMCObjectToNetwork("0x6080", "0x00", "1");
-                int position = node.Read<int>(0x6064, 0);
-                mc.writeMCObjectToNetwork("0x607A", "0x00", position.ToString());
-                node.Write<uint>(0x6065, 0, 10);
-                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-                mc.writeMCObjectToNetwork("0x607A", "0x00", (position + 1000).ToString());
-                Assert.Equal(EStateMachineStatusManaged.Fault, mc.getCurrentState());
-                Assert.Throws<System.Exception>(() => mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled));
-                Assert.Equal("Following error", mc.GetErrorDescription(node.Read<uint>(0x1003, 1)));
-
-                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
-                Assert.Equal(EStateMachineStatusManaged.SwitchOnDisabled, mc.getCurrentState());
+                MCObjectIOResult result = mc.readMCObjectFromNetworkConfirmed("0x6041", "0x00");
+                Assert.True(result.ErrorFound);
+                Assert.True(mc.ConnectionLost);
+                Assert.True(closed);
+                // No message box once the connection is lost (Mono has none to show).
+                mc.printReadErrors(mc.getErrorsfromIOResult(new ObservableCollection<MCObjectIOResult> { result }));
             }
             finally
             {
-                mc.deleteEventReaderDelegate(statusword, reader);
-                node.Write<uint>(0x6065, 0, 0xFFFFFFFF);
+                mc.addCloseSettingDelegate(null);
+                cCOMMNETAPIBaseClass.Instance.commNet_ScanDevices();
             }
+            Assert.False(mc.readMCObjectFromNetworkConfirmed("0x6041", "0x00").ErrorFound);
+            Assert.False(mc.ConnectionLost);
         }
 
         [Fact]

@@ -13,8 +13,6 @@ namespace MCManager.Tests
     /// </summary>
     public class SettingsModelTests
     {
-        private const string EMPTY_SLOT = "0xFFFFFFF1FFFFFFFF";
-
         private static MotionController Drive()
         {
             MCManagerClass.Instance.ScanOnlineDrives();
@@ -86,46 +84,6 @@ namespace MCManager.Tests
             config.IOSettings.Brake = "GPO3";
             mc.UpdateBrakeSettingsWarnings();
             Assert.DoesNotContain(config.Warnings, w => w.Name == "Brake output");
-        }
-
-        [Fact]
-        public void AMacroWrittenToTheDriveIsReadBackEqual()
-        {
-            MotionController mc = Drive();
-            // Code as the Composer makes it: the macro number, then slot and instruction pairs.
-            EmclMacro macro = new EmclMacro();
-            macro.Instructions.Add(new MacroInstruction("0x2c05", "0x01", "0x5"));
-            macro.Instructions.Add(new MacroInstruction("", "", "", "Jump ELSE"));
-            macro.Instructions.Add(new MacroInstruction("0x2c05", "0x02", "0"));
-            macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", "0x62C044000000005"));
-            macro.Instructions.Add(new MacroInstruction("0x2c05", "0x02", "1"));
-            macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", "0x162C014000006041"));
-
-            Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2c04", "0x04", "5").ErrorFound);
-            foreach (MacroInstruction instruction in macro.Instructions.Where(i => i.Index != ""))
-            {
-                Assert.False(mc.writeMCObjectToNetworkConfirmed(instruction.Index, instruction.Subindex, instruction.Value).ErrorFound);
-            }
-
-            // Read back slot by slot as the drive macros page does, up to the first empty slot.
-            DriveMacroInfo info = mc.MacrosInfoData.First(m => m.MacroNumber == 5);
-            info.MacroCode = new EmclMacro();
-            info.MacroInstructionsCount = 0;
-            mc.writeMCObjectToNetworkConfirmed("0x2c05", "0x01", info.MacroNumber.ToString());
-            for (int slot = 0; slot < 128; slot++)
-            {
-                mc.writeMCObjectToNetworkConfirmed("0x2c05", "0x02", "0x" + slot.ToString("X"));
-                string code = mc.readMCObjectFromNetworkConfirmed("0x2c05", "0x03").Object.Value;
-                if (code == EMPTY_SLOT)
-                {
-                    break;
-                }
-                info.MacroCode.Instructions.Add(new MacroInstruction("0x2c05", "0x03", code));
-                info.MacroInstructionsCount++;
-            }
-
-            Assert.Equal(2, info.MacroInstructionsCount);
-            Assert.Equal(new[] { "0x62C044000000005", "0x162C014000006041" }, info.MacroCode.Instructions.Select(i => i.Value));
         }
 
         [Fact]

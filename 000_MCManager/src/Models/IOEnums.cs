@@ -52,12 +52,10 @@ namespace MCManager.Models
     }
 
     /// <summary>
-    /// Values of the GPIO mapping: the brake function (a 0x2A11 value) and the output numbers
-    /// GPO1..GPO8.
+    /// Output numbers GPO1..GPO8 of the GPIO mapping.
     /// </summary>
     public enum EGPIOMappingValue : ushort
     {
-        EGPIOMV_BRAKE = (ushort)GPOMappingParameter.MAPPING_BRAKE,
         EGPIOM_GPO1 = 1,
         EGPIOM_GPO2 = 2,
         EGPIOM_GPO3 = 3,

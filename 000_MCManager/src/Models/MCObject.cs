@@ -35,7 +35,6 @@ namespace MCManager.Models
             IsPDOMappable = other.IsPDOMappable;
             Minimum = other.Minimum;
             Maximum = other.Maximum;
-            DefaultValue = other.DefaultValue;
             Value = other.Value;
             SyncValue = other.SyncValue;
             _subObjects = other._subObjects;
@@ -80,8 +79,6 @@ namespace MCManager.Models
         public string Minimum { get; set; }
 
         public string Maximum { get; set; }
-
-        public string DefaultValue { get; set; }
 
         /// <summary>
         /// Value edited in the program, decimal or "0x" text.

@@ -49,7 +49,6 @@ namespace MCManager.Models
                 obj.AccessType = (AccessTypeValue)Enum.Parse(typeof(AccessTypeValue), row[4]);
                 obj.Minimum = row[5];
                 obj.Maximum = row[6];
-                obj.DefaultValue = row[7];
                 obj.IsPDOMappable = row[8] == "1";
                 obj.Value = row[7];
                 obj.SyncValue = row[7];

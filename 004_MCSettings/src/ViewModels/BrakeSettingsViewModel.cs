@@ -703,7 +703,7 @@ namespace MCSettings.ViewModels
                     for (Byte u8Iterator = 1; u8Iterator <= u16GPOLength; u8Iterator++)
                     {
                         MCObject mcObj = _myMC.getObjectByIndex(REGISTER_GPO_MAPPING_PARAMETER_INDEX, Convert.ToString("0x" + u8Iterator.ToString("X")));
-                        if (_dt.getNumericValueU16(mcObj.Value) == (UInt16)EGPIOMappingValue.EGPIOMV_BRAKE)
+                        if (_dt.getNumericValueU16(mcObj.Value) == (UInt16)GPOMappingParameter.MAPPING_BRAKE)
                         {
                             _brakeOutputIndex = u8Iterator;
                             break;
@@ -715,7 +715,7 @@ namespace MCSettings.ViewModels
                     for (Byte u8Iterator = 1; u8Iterator <= u16GPOLength; u8Iterator++)
                     {
                         MCObject mcObj = _myMC.readMCObjectFromNetwork(REGISTER_GPO_MAPPING_PARAMETER_INDEX, "0x" + u8Iterator.ToString("X"));
-                        if (_dt.getNumericValueU16(mcObj.Value) == (UInt16)EGPIOMappingValue.EGPIOMV_BRAKE)
+                        if (_dt.getNumericValueU16(mcObj.Value) == (UInt16)GPOMappingParameter.MAPPING_BRAKE)
                         {
                             u8InputIndex = u8Iterator;
                             break;

@@ -1339,8 +1339,8 @@ namespace MCTools.ViewModels
                 Visibility visibility;
                 // Visible in exactly the case where the UseFeedbackForCommutate getter keeps the
                 // user's own choice: brushless motor, commutation sensor configured, and both
-                // OpenLoopVector and NoModeChange supported.
-                if (_isBrushlessMotorType && _isCommutationSensorConfigured && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.NoModeChange))
+                // OpenLoopVector and OpenLoopScalar supported.
+                if (_isBrushlessMotorType && _isCommutationSensorConfigured && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar))
                 {
                     visibility = Visibility.Visible;
                 }
@@ -1359,18 +1359,18 @@ namespace MCTools.ViewModels
                 bool flag;
 
                 // The three conditions reduce to: OpenLoopVector is supported and the motor is not
-                // brushless, or it is brushless without NoModeChange. In that case open-loop
+                // brushless, or it is brushless without OpenLoopScalar. In that case open-loop
                 // vector use is forced on. Example: a non-brushless motor supporting
                 // OpenLoopVector always reads true, whatever was set.
-                if ((!_isBrushlessMotorType && (_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && !_supportedOperationModes.Contains(EDriveModesManaged.NoModeChange))) ||
-                    (!_isBrushlessMotorType && (_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.NoModeChange))) ||
-                    (_isBrushlessMotorType && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && !_supportedOperationModes.Contains(EDriveModesManaged.NoModeChange)))
+                if ((!_isBrushlessMotorType && (_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && !_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar))) ||
+                    (!_isBrushlessMotorType && (_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar))) ||
+                    (_isBrushlessMotorType && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && !_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar)))
                 {
                     flag = true;
                     _useOpenLoopVector = true;
 
                 }
-                else if (_isBrushlessMotorType && _isCommutationSensorConfigured && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.NoModeChange))
+                else if (_isBrushlessMotorType && _isCommutationSensorConfigured && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar))
                 {
                     //Do nothing
                     flag = _useOpenLoopVector;
@@ -1401,15 +1401,15 @@ namespace MCTools.ViewModels
         {
             get
             {
-                // Both conditions require a brushless motor with NoModeChange, and together they
+                // Both conditions require a brushless motor with OpenLoopScalar, and together they
                 // cover OpenLoopVector both supported and unsupported. So this is visible exactly
-                // when the motor is brushless and NoModeChange is supported.
+                // when the motor is brushless and OpenLoopScalar is supported.
                 if ((_isBrushlessMotorType &&
                 _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) &&
-                _supportedOperationModes.Contains(EDriveModesManaged.NoModeChange)) ||
+                _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar)) ||
                 (_isBrushlessMotorType &&
                 !_supportedOperationModes.Contains(EDriveModesManaged.OpenLoopVector) &&
-                _supportedOperationModes.Contains(EDriveModesManaged.NoModeChange)))
+                _supportedOperationModes.Contains(EDriveModesManaged.OpenLoopScalar)))
                 {
                     return Visibility.Visible;
                 }

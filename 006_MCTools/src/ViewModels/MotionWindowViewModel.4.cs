@@ -243,9 +243,9 @@ namespace MCTools.ViewModels
                         switch (action)
                         {
                             case EDriveModesManaged.InterpolatedPosition:
-                            case EDriveModesManaged.NoModeChange:
+                            case EDriveModesManaged.CyclicSyncPosition:
                                 // These drive modes never become a selectable motion mode on their
-                                // own. NoModeChange is still used below as a condition for the
+                                // own. CyclicSyncPosition is still used below as a condition for the
                                 // oscillation test.
                                 continue;
 
@@ -302,10 +302,10 @@ namespace MCTools.ViewModels
                 }
 
                 // The oscillation test is appended last and needs profile position,
-                // NoModeChange, the internal generator command source and _canUseMacros. When both
+                // CyclicSyncPosition, the internal generator command source and _canUseMacros. When both
                 // capability reads fell back to full enum lists, only _canUseMacros decides.
                 if ((supportedDriveModes.Contains(EDriveModesManaged.ProfilePosition)) &&
-                     (supportedDriveModes.Contains(EDriveModesManaged.NoModeChange)) &&
+                     (supportedDriveModes.Contains(EDriveModesManaged.CyclicSyncPosition)) &&
                      (supportedSources.Contains(ECommandSourcesManaged.InternalGenerator)) && _canUseMacros)
                 {
                     _motionModeValues.Add(MotionModes.Oscillation);

@@ -142,8 +142,6 @@ namespace MCManager.Models.Enums
         Velocity,
         [LocalizableDescription("MotionModesTorque", typeof(ResourceTexts))]
         Torque,
-        [LocalizableDescription("MotionModesForce", typeof(ResourceTexts))]
-        Force,
         /// <summary>Torque given as a current command (digital torque).</summary>
         Current,
         [LocalizableDescription("MotionModesHoming", typeof(ResourceTexts))]
@@ -154,8 +152,6 @@ namespace MCManager.Models.Enums
         OpenLoop,
         InterpolatedPosition,
         CyclicSyncTorque,
-        HardMoving,
-        Inertia,
-        FollowingError
+        Inertia
     }
 }
