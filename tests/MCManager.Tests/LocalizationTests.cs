@@ -43,6 +43,7 @@ namespace MCManager.Tests
             ResourceTexts.Culture = CultureInfo.InvariantCulture;
             Assert.Equal("Setup Tools v2", ResourceTexts.AboutWindowHeaderText);
             Assert.Equal("Estimate from Position", ResourceTexts.VelocityFeedbacksEstimateFromPosition);
+            Assert.Equal("Step & Direction", ResourceTexts.CommandSourcesStepAndDirection);
         }
     }
 }
