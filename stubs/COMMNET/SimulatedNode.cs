@@ -272,6 +272,9 @@ namespace COMMNETAPI
             lock (_lock)
             {
                 _handlers.Add(new KeyValuePair<uint, IntPtr>(Key(u32Index, u8SubIndex), pHandler));
+                // A new reader of the statusword gets its current value with the next send.
+                if (Key(u32Index, u8SubIndex) == Key(STATUSWORD, 0))
+                    _lastStatuswordSent = -1;
                 return 0;
             }
         }

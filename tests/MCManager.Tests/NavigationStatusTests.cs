@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager.Models;
@@ -99,6 +100,9 @@ namespace MCManager.Tests
             ToolbarButton enable = Button("EnableButton");
             try
             {
+                // The drive's present statusword reaches the page without waiting for a change.
+                SpinWait.SpinUntil(() => page.States.Any(s => s.Active), 2000);
+                Assert.Equal("SWITCH ON DISABLED", page.States.Single(s => s.Active).State);
                 Assert.Equal(ResourceTexts.EnableMotorText, enable.Text);
                 Assert.False(Button("FaultResetButton").IsEnabled);
 
