@@ -35,7 +35,7 @@ namespace Microsoft.Practices.Prism.Commands
         }
 
         /// <summary>
-        /// Raised by RaiseCanExecuteChanged.
+        /// Never raised: the program's can-execute methods don't change their answer.
         /// </summary>
         public event EventHandler CanExecuteChanged;
 
@@ -53,18 +53,6 @@ namespace Microsoft.Practices.Prism.Commands
         public void Execute(object parameter)
         {
             _executeMethod((T)parameter);
-        }
-
-        /// <summary>
-        /// Tells the bound controls to ask CanExecute again.
-        /// </summary>
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 }

@@ -9,7 +9,7 @@ using Microsoft.Practices.ServiceLocation;
 namespace Microsoft.Practices.Prism.Regions
 {
     /// <summary>
-    /// A region on a shell control: a ContentControl shows the active view, an ItemsControl shows all its views.
+    /// A region on a shell control: the ContentControl shows the active view.
     /// </summary>
     public class Region : IRegion
     {
@@ -18,7 +18,6 @@ namespace Microsoft.Practices.Prism.Regions
         /// </summary>
         private readonly Dictionary<object, string> _views = new Dictionary<object, string>();
         private readonly ContentControl _contentHost;
-        private readonly ItemsControl _itemsHost;
         private object _activeView;
 
         /// <summary>
@@ -27,10 +26,9 @@ namespace Microsoft.Practices.Prism.Regions
         public Region(string name, DependencyObject host)
         {
             _contentHost = host as ContentControl;
-            _itemsHost = host as ItemsControl;
-            if (_contentHost == null && _itemsHost == null)
+            if (_contentHost == null)
             {
-                throw new NotSupportedException("The region " + name + " needs a ContentControl or an ItemsControl.");
+                throw new NotSupportedException("The region " + name + " needs a ContentControl.");
             }
 
             Name = name;
@@ -104,10 +102,6 @@ namespace Microsoft.Practices.Prism.Regions
         private void Add(object view, string viewName)
         {
             _views[view] = viewName;
-            if (_itemsHost != null)
-            {
-                _itemsHost.Items.Add(view);
-            }
         }
 
         private void Activate(object view)
@@ -119,19 +113,12 @@ namespace Microsoft.Practices.Prism.Regions
             }
 
             _activeView = view;
-            if (_contentHost != null)
-            {
-                _contentHost.Content = view;
-            }
+            _contentHost.Content = view;
 
             IRegionMemberLifetime lifetime = previous == null ? null : Find<IRegionMemberLifetime>(previous);
             if (lifetime != null && !lifetime.KeepAlive)
             {
                 _views.Remove(previous);
-                if (_itemsHost != null)
-                {
-                    _itemsHost.Items.Remove(previous);
-                }
             }
         }
 

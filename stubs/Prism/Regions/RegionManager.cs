@@ -11,7 +11,7 @@ namespace Microsoft.Practices.Prism.Regions
     public class RegionManager : IRegionManager
     {
         /// <summary>
-        /// Set on a ContentControl or ItemsControl of the shell, it makes the control the region of that name in the
+        /// Set on a ContentControl of the shell, it makes the control the region of that name in the
         /// IRegionManager that the service locator returns (so the locator must be set up before the shell is built).
         /// </summary>
         public static readonly DependencyProperty RegionNameProperty = DependencyProperty.RegisterAttached(
