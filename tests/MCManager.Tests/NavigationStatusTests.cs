@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager.Models;
 using MCStatus.ViewModels;
 using Microsoft.Practices.Prism;
+using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace MCManager.Tests
@@ -53,6 +57,7 @@ namespace MCManager.Tests
             TreeNode drives = (TreeNode)Tree.Instance.Items.Single();
             Assert.Equal("Online Drives", drives.Name);
             Assert.Equal(MCManagerClass.Instance.OnlineMControllers.Count, drives.Children.Count);
+            Assert.Equal(drives.Children.Count, Statusbar.Instance.OnlineDrives);
             TreeNode drive = Child(drives, mc.Name);
             NavigationInfo status = Child(drive, "Status").NavInfo;
             Assert.Equal("StatusView", status.page_url);
@@ -76,6 +81,30 @@ namespace MCManager.Tests
             {
                 mc.Name = name;
             }
+        }
+
+        [Fact]
+        public void EachModuleOfTheStartsCatalogIsInTheBuildWithTheConstructorUnityFills()
+        {
+            string[] modules = (string[])typeof(Bootstrapper).GetField("ModuleTypes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(5, modules.Length);
+            foreach (string module in modules)
+            {
+                Type type = Type.GetType(module, true);
+                Assert.True(typeof(IModule).IsAssignableFrom(type), module);
+                Assert.NotNull(type.GetConstructor(new[] { typeof(IUnityContainer), typeof(IRegionManager) }));
+            }
+        }
+
+        [Fact]
+        public void TheDrivesToolWindowsReportTheirCloseToTheWindowManagerUnderTheDrivesName()
+        {
+            MotionController mc = Drive();
+            List<string> closed = new List<string>();
+            mc.addWindowClosedDelegate((type, name) => closed.Add(type + name));
+            mc.ComposerWindowOpen = true;
+            mc.ComposerWindowOpen = false;
+            Assert.Equal(new[] { "Composer" + mc.Name }, closed);
         }
 
         [Theory]
