@@ -1,5 +1,5 @@
 /*
- * The motor page: phase resistance (0x2701/01, mOhm) and inductance (0x2701/02, uH), rated
+ * The motor page: phase resistance (0x2701/01, mOhm) and inductance (0x2701/02, 10 uH), rated
  * current (0x6075, mA) and torque (0x6076, mNm), and maximum speed (0x6080, in the velocity user
  * unit). Rated torque = torque constant x rated current: while the values are linked, the one
  * chosen to be calculated follows the other two. The page opens the motor phases check.
@@ -156,7 +156,8 @@ namespace MCSettings.ViewModels
         }
 
         /// <summary>
-        /// True while rated torque, torque constant and rated current are kept related.
+        /// True while rated torque, torque constant and rated current are kept related: linking
+        /// calculates again the value last chosen, unlinking calculates none.
         /// </summary>
         public bool AreParameterValuesRelated
         {
@@ -164,6 +165,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _areParameterValuesRelated = value;
+                _parameterCalculatedAutomatically = value ? LastParameterCalculatedAutomatically : CalculateAutomatically.None;
                 OnPropertyChanged("AreParameterValuesRelated");
                 calculateRelatedValue(CalculateAutomatically.None);
             }
@@ -311,7 +313,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         public void OnCheckMotor(object arg)
         {
-            ShowCheckWindow(new MotorPhasesWindow(), null);
+            ShowCheckWindow<MotorPhasesWindow>(null);
         }
 
         #endregion
@@ -326,7 +328,7 @@ namespace MCSettings.ViewModels
             _settings = _myMC.ConfigHelper.MotorSettings;
             _myMC.UnitsConverter.calculateResolution();
             AddValue(sCMotorResistance, "0x2701", "0x01", "mOhm", () => _settings.MotorResistance, v => _settings.MotorResistance = v, ToDecimal);
-            AddValue(sCMotorInductance, "0x2701", "0x02", "uH", () => _settings.MotorInductance, v => _settings.MotorInductance = v, ToDecimal);
+            AddValue(sCMotorInductance, "0x2701", "0x02", "10 uH", () => _settings.MotorInductance, v => _settings.MotorInductance = v, ToDecimal);
             AddValue(sCMotorRatedCurrent, "0x6075", "0x00", "mA", () => _settings.MotorRatedCurrent, v => _settings.MotorRatedCurrent = v, ToDecimal);
             AddValue(sCMotorRatedTorque, "0x6076", "0x00", "mNm", () => _settings.MotorRatedTorque, v => _settings.MotorRatedTorque = v, ToDecimal);
             AddValue(sCMaxMotorSpeed, "0x6080", "0x00", VelocityUnits, () => _settings.MaxMotorSpeed, v => _settings.MaxMotorSpeed = v, v => _myMC.UnitsConverter.velocityNativeToUser(ToNumber(v), VelocityUnits).ToString());

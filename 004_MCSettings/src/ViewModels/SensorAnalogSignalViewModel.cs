@@ -24,7 +24,7 @@ namespace MCSettings.ViewModels
 
         public void OnCheckAnalogSignal(object arg)
         {
-            ShowCheckWindow(new CheckAnalogSignalWindow(), null);
+            ShowCheckWindow<CheckAnalogSignalWindow>(null);
         }
 
         protected override string PageTitle

@@ -105,7 +105,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         public void OnCheckEncoder(object arg)
         {
-            ObservableCollection<WizardResults> results = ShowCheckWindow(new CheckDigitalEncoderWindow(), "DigEncoderWizardResult");
+            ObservableCollection<WizardResults> results = ShowCheckWindow<CheckDigitalEncoderWindow>("DigEncoderWizardResult");
             WizardResults swapMode = (results != null) ? results.FirstOrDefault() : null;
             if ((swapMode != null) && SwapModeValues.Contains(swapMode.SuggestedValue))
             {

@@ -100,7 +100,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         public void OnCheckDigitalHalls(object arg)
         {
-            ObservableCollection<WizardResults> results = ShowCheckWindow(new CheckDigitalHallsWindow(), "DigHallsWizardResult");
+            ObservableCollection<WizardResults> results = ShowCheckWindow<CheckDigitalHallsWindow>("DigHallsWizardResult");
             if ((results != null) && (results.Count == 2))
             {
                 if (PolarityValues.Contains(results[0].SuggestedValue))

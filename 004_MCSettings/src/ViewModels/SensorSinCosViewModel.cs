@@ -1,9 +1,9 @@
 /*
  * The sin/cos encoder page: the offsets (0x2341/01 sine, /02 cosine) and gains (0x2342/01,
  * /02) the drive corrects the encoder's signals with, shown as percentages of their 16-bit range
- * as the calibration shows them; 32768 is no offset and a gain of one. The page restores those
- * neutral values, draws the trajectory the corrected signals take over one turn, and opens the
- * calibration, whose applied results become the page's edited values.
+ * as the calibration shows them; 32768 is no offset and a gain of one. The page draws the
+ * trajectory the corrected signals take over one turn, and opens the calibration, whose applied
+ * results become the page's edited values.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -23,7 +23,6 @@ namespace MCSettings.ViewModels
         private const string sCCosinusOffset = "Cosinus offset";
         private const string sCSinusGain = "Sinus gain";
         private const string sCCosinusGain = "Cosinus gain";
-        private const string sCNeutralValue = "32768";
         private const double FULL_SCALE = 65535.0;
         private const double UNITY = 32768.0;
         private const int TRAJECTORY_POINTS = 100;
@@ -35,7 +34,6 @@ namespace MCSettings.ViewModels
             _settings = new SettingsSensors();
             TrajectoryChartValues = new RadObservableCollection<SinCosChartValue>();
             CreateTrajectoryCommand = new DelegateCommand<object>(OnCreateTrajectory);
-            RestoreDefaultSinCosValues = new DelegateCommand<object>(OnRestoreDefaultSinCosValues);
             CalibrateSinCosCommand = new DelegateCommand<object>(OnCalibrateSinCos);
         }
 
@@ -117,20 +115,6 @@ namespace MCSettings.ViewModels
             OnPropertyChanged("TrajectoryChartValues");
         }
 
-        public ICommand RestoreDefaultSinCosValues { get; private set; }
-
-        /// <summary>
-        /// No offset and a gain of one for both signals.
-        /// </summary>
-        public void OnRestoreDefaultSinCosValues(object arg)
-        {
-            _settings.LinearHall1Offset = sCNeutralValue;
-            _settings.LinearHall2Offset = sCNeutralValue;
-            _settings.LinearGain1 = sCNeutralValue;
-            _settings.LinearGain2 = sCNeutralValue;
-            OnValuesChanged();
-        }
-
         public ICommand CalibrateSinCosCommand { get; private set; }
 
         /// <summary>
@@ -139,7 +123,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         public void OnCalibrateSinCos(object arg)
         {
-            ObservableCollection<WizardResults> results = ShowCheckWindow(new CalibrateSinCosWindow(), "AutoCalibrateSinCosWizardResults");
+            ObservableCollection<WizardResults> results = ShowCheckWindow<CalibrateSinCosWindow>("AutoCalibrateSinCosWizardResults");
             if ((results != null) && (results.Count == 4))
             {
                 _settings.LinearHall1Offset = fromPercentage(ToNumber(results[0].SuggestedValue));

@@ -580,11 +580,13 @@ namespace MCSettings.ViewModels
 
         /// <summary>
         /// Opens a check window of this drive: the window reads the drive's name from the main
-        /// region's context. Its results are then read from the drive's ConfigSaver under the key.
+        /// region's context when it is made, so the name is put there first. Its results are then
+        /// read from the drive's ConfigSaver under the key.
         /// </summary>
-        protected ObservableCollection<WizardResults> ShowCheckWindow(RadWindow window, string resultsKey)
+        protected ObservableCollection<WizardResults> ShowCheckWindow<T>(string resultsKey) where T : RadWindow, new()
         {
             _regionManager.Regions["MainRegion"].Context = _myMC.Name;
+            T window = new T();
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
