@@ -72,7 +72,7 @@ namespace MCSettings.Views
 
         private void HelpTextBlock_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            Process.Start("http://doc.example//display/i02201/SinCos+Encoder");
+            Process.Start("http://doc.example/display/i02201/SinCos+Encoder");
         }
 
         private void ConfigurationUpDownBox_ValueChanged(object sender, Telerik.Windows.Controls.RadRangeBaseValueChangedEventArgs e)
