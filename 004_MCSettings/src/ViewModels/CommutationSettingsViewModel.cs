@@ -1616,8 +1616,9 @@ namespace MCSettings.ViewModels
         }
 
         /// <summary>
-        /// Warns only when HALLSM is selected and the motor type in ConfigHelper is a brushed DC
-        /// one; every call also brings ConfigHelper's warning list in
+        /// Warns only when HALLSM is selected and the motor type in ConfigHelper is
+        /// RotaryBrushlessAC (commutated from its encoder) or DCBrushed (commutated outside the
+        /// drive); every call also brings ConfigHelper's warning list in
         /// line with the result.
         /// </summary>
         private Visibility getCommutationSensorWarningVisibility()
@@ -1629,7 +1630,7 @@ namespace MCSettings.ViewModels
             {
                 // Check the motor type
                 SettingsMotor motor = _myMC.ConfigHelper.MotorSettings;
-                if (motor.MotorType == MotorTypes.DCBrushed || motor.MotorType == MotorTypes.LinearDCBrushed)
+                if (motor.MotorType == MotorTypes.RotaryBrushlessAC || motor.MotorType == MotorTypes.DCBrushed)
                 {
                     warningVisibility = Visibility.Visible;
                 }
