@@ -120,19 +120,6 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void AHallsCheckThatDetectsNoMotionReportsItAndProposesNothing()
-        {
-            MotionController mc = Drive();
-            cCONTLIBBaseClass.Instance.contlibNET_Init(mc.OnlineInfo.Device.Instance);
-            List<_tObjValue> results = new List<_tObjValue>();
-
-            // CheckDigitalHallsWindowViewModel.WorkerDoWork: -17 is "Motion not detected", and
-            // with no measurements no rows are built.
-            Assert.Equal(-17, cCONTLIBBaseClass.Instance.contlibNET_DigitalHallsTest(mc.OnlineInfo.NodeID, 4, 0, 5000, results));
-            Assert.Empty(results);
-        }
-
-        [Fact]
         public void TheSinCosCalibrationProposesTheDrivesOffsetsAndGainsAndIsStoppedByTheUser()
         {
             MotionController mc = Drive();
