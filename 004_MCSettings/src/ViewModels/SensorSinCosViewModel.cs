@@ -1,9 +1,9 @@
 /*
  * The sin/cos encoder page: the offsets (0x2341/01 sine, /02 cosine) and gains (0x2342/01,
  * /02) the drive corrects the encoder's signals with, shown as percentages of their 16-bit range
- * as the calibration shows them; 32768 is no offset and a gain of one. The page draws the
- * trajectory the corrected signals take over one turn, and opens the calibration, whose applied
- * results become the page's edited values.
+ * as the calibration shows them; as on the analog halls page, 32767 is no offset and 65535 a gain
+ * of one. The page draws the trajectory the corrected signals take over one turn, and opens the
+ * calibration, whose applied results become the page's edited values.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -24,7 +24,7 @@ namespace MCSettings.ViewModels
         private const string sCSinusGain = "Sinus gain";
         private const string sCCosinusGain = "Cosinus gain";
         private const double FULL_SCALE = 65535.0;
-        private const double UNITY = 32768.0;
+        private const double ZERO_OFFSET = 32767.0;
         private const int TRAJECTORY_POINTS = 100;
 
         private SettingsSensors _settings;
@@ -101,10 +101,10 @@ namespace MCSettings.ViewModels
 
         public void OnCreateTrajectory(object arg)
         {
-            double sinGain = ToNumber(_settings.LinearGain1) / UNITY;
-            double cosGain = ToNumber(_settings.LinearGain2) / UNITY;
-            double sinOffset = (ToNumber(_settings.LinearHall1Offset) - UNITY) / UNITY;
-            double cosOffset = (ToNumber(_settings.LinearHall2Offset) - UNITY) / UNITY;
+            double sinGain = ToNumber(_settings.LinearGain1) / FULL_SCALE;
+            double cosGain = ToNumber(_settings.LinearGain2) / FULL_SCALE;
+            double sinOffset = (ToNumber(_settings.LinearHall1Offset) - ZERO_OFFSET) / ZERO_OFFSET;
+            double cosOffset = (ToNumber(_settings.LinearHall2Offset) - ZERO_OFFSET) / ZERO_OFFSET;
 
             TrajectoryChartValues.Clear();
             for (int i = 0; i <= TRAJECTORY_POINTS; i++)
