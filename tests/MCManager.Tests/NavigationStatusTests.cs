@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager.Models;
 using MCStatus.ViewModels;
 using Microsoft.Practices.Prism;
+using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace MCManager.Tests
@@ -52,6 +57,7 @@ namespace MCManager.Tests
             TreeNode drives = (TreeNode)Tree.Instance.Items.Single();
             Assert.Equal("Online Drives", drives.Name);
             Assert.Equal(MCManagerClass.Instance.OnlineMControllers.Count, drives.Children.Count);
+            Assert.Equal(drives.Children.Count, Statusbar.Instance.OnlineDrives);
             TreeNode drive = Child(drives, mc.Name);
             NavigationInfo status = Child(drive, "Status").NavInfo;
             Assert.Equal("StatusView", status.page_url);
@@ -77,6 +83,30 @@ namespace MCManager.Tests
             }
         }
 
+        [Fact]
+        public void EachModuleOfTheStartsCatalogIsInTheBuildWithTheConstructorUnityFills()
+        {
+            string[] modules = (string[])typeof(Bootstrapper).GetField("ModuleTypes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(5, modules.Length);
+            foreach (string module in modules)
+            {
+                Type type = Type.GetType(module, true);
+                Assert.True(typeof(IModule).IsAssignableFrom(type), module);
+                Assert.NotNull(type.GetConstructor(new[] { typeof(IUnityContainer), typeof(IRegionManager) }));
+            }
+        }
+
+        [Fact]
+        public void TheDrivesToolWindowsReportTheirCloseToTheWindowManagerUnderTheDrivesName()
+        {
+            MotionController mc = Drive();
+            List<string> closed = new List<string>();
+            mc.addWindowClosedDelegate((type, name) => closed.Add(type + name));
+            mc.ComposerWindowOpen = true;
+            mc.ComposerWindowOpen = false;
+            Assert.Equal(new[] { "Composer" + mc.Name }, closed);
+        }
+
         [Theory]
         [InlineData(0x0237, "OPERATION ENABLED", "0x237 ( 0000 0010 0011 0111 )")]
         [InlineData(0x0250, "SWITCH ON DISABLED", "0x250 ( 0000 0010 0101 0000 )")]
@@ -99,6 +129,9 @@ namespace MCManager.Tests
             ToolbarButton enable = Button("EnableButton");
             try
             {
+                // The drive's present statusword reaches the page without waiting for a change.
+                SpinWait.SpinUntil(() => page.States.Any(s => s.Active), 2000);
+                Assert.Equal("SWITCH ON DISABLED", page.States.Single(s => s.Active).State);
                 Assert.Equal(ResourceTexts.EnableMotorText, enable.Text);
                 Assert.False(Button("FaultResetButton").IsEnabled);
 
