@@ -115,12 +115,6 @@ namespace MCManager.Models
             return value / getTorqueFactor(units);
         }
 
-        /// <summary>Thousandths of rated torque to mN·m, mN on linear motors (unchanged while the rated torque is unknown).</summary>
-        public double torqueRatedToValue(short value)
-        {
-            return (_ratedTorque > 0) ? value * _ratedTorque / 1000.0 : value;
-        }
-
         /// <summary>Thousandths of rated current to mA (unchanged while the rated current is unknown).</summary>
         public double currentRatedToValue(double value)
         {

@@ -299,9 +299,7 @@ namespace MCTools.ViewModels
                     {
                         torque = _myMC.readMCObjectFromNetwork(torque);
                         actual_torque = _dt.getNumericValue16(torque.Value);
-                        // The raw torque goes through torqueRatedToValue before the optional
-                        // user-unit conversion.
-                        torque_user = _myMC.UnitsConverter.torqueRatedToValue(actual_torque);
+                        torque_user = actual_torque;
 
                         if (null != _units)
                         {
