@@ -142,9 +142,8 @@ namespace MCManager.Models.Enums
         Velocity,
         [LocalizableDescription("MotionModesTorque", typeof(ResourceTexts))]
         Torque,
+        /// <summary>Torque given as a current command (digital torque; force on the status rows).</summary>
         [LocalizableDescription("MotionModesForce", typeof(ResourceTexts))]
-        Force,
-        /// <summary>Torque given as a current command (digital torque).</summary>
         Current,
         [LocalizableDescription("MotionModesHoming", typeof(ResourceTexts))]
         Homing,
@@ -154,8 +153,6 @@ namespace MCManager.Models.Enums
         OpenLoop,
         InterpolatedPosition,
         CyclicSyncTorque,
-        HardMoving,
-        Inertia,
-        FollowingError
+        Inertia
     }
 }
