@@ -31,11 +31,14 @@ namespace MCManager.Tests
             MotionController mc = Drive();
             RegisterWatcherViewModel watcher = new RegisterWatcherViewModel();
             RegisterWatchValue row = watcher.RegistersWatchList[0];
-            row.Index = "0x607A";
-            row.SubIndex = "0x00";
-            row.IsValidRegister = true;
+            // As the view does when the index box loses focus: the register is looked up and a
+            // blank row follows it.
+            watcher.ValidateIndex(row, "24698");
+            watcher.NewGridRow();
+            Assert.Equal(new[] { "0x607A", "0x00", "Target position", "INTEGER32" }, new[] { row.Index, row.SubIndex, row.Name, row.DataType });
+            Assert.Equal(2, watcher.RegistersWatchList.Count);
 
-            row.Value = "-1234";
+            watcher.ValidateValue(row, "-1234");
             watcher.WriteSingleRegisterValueCommand.Execute(row);
             Assert.Equal(-1234, mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID).Read<int>(0x607A, 0));
             Assert.Equal("0xFFFFFB2E", row.Value);
