@@ -969,7 +969,7 @@ namespace MCTools.ViewModels {
                     // changes the mode.
                     this._bModeChangedFromComand = true;
                     MotorTypes motorType = _myMC.ConfigHelper.MotorSettings.MotorType;
-                    // A Homing command does not select the Homing mode. The four rotatory motor
+                    // A Homing command does not select the Homing mode. The rotary motor
                     // types get Current, and every other motor type gets Torque.
                     switch (motorType) {
                         case MotorTypes.DCBrushed:
