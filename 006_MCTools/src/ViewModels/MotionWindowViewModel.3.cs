@@ -969,17 +969,10 @@ namespace MCTools.ViewModels {
                     // changes the mode.
                     this._bModeChangedFromComand = true;
                     MotorTypes motorType = _myMC.ConfigHelper.MotorSettings.MotorType;
-                    // A Homing command does not select the Homing mode. The rotary motor
-                    // types get Current, and every other motor type gets Torque.
+                    // A Homing command does not select the Homing mode. It selects the torque
+                    // mode the mode list offers for the motor type: Torque for every motor type
+                    // (createMotionModeValueList offers Current for none).
                     switch (motorType) {
-                        case MotorTypes.DCBrushed:
-                        case MotorTypes.RotaryBrushlessAC:
-                        case MotorTypes.RotaryBrushlessDC:
-                        case MotorTypes.SquirrelCageInduction:
-                        case MotorTypes.Stepper:
-                        case MotorTypes.RotaryVoiceCoil:
-                            this.MotionMode = MotionModes.Current;
-                            break;
                         default:
                             this.MotionMode = MotionModes.Torque;
                             break;
