@@ -165,7 +165,7 @@ namespace COMMNETAPI
         internal bool CanConfigureDigitalHalls() { return true; }
         internal int[] SupportedFeedbacks() { return new[] { 0, 1, 2, 3, 4, 5, 6, 7 }; }
         internal int[] SupportedCommunicationInterfaces() { return new[] { 0, 2 }; }
-        internal int[] SupportedDriveModes() { return new[] { 0, 1, 2, 3, 4, 6, 7, 8, 9, 10, -1, -2 }; }
+        internal int[] SupportedDriveModes() { return new[] { 1, 2, 3, 4, 6, 7, 8, 9, 10, -1, -2 }; }
         internal int[] SupportedCommandSources() { return new[] { 0, 1, 2, 3, 5, 6 }; }
         internal int[] SupportedMotorTypes() { return new[] { 7, 9, 10, 11, 13, 32768, 32769, 32770, 32771, 32772 }; }
     }
