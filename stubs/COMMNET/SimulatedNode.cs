@@ -81,8 +81,6 @@ namespace COMMNETAPI
         internal readonly byte NodeID;
         internal readonly ENodeType NodeType;
         internal readonly SimulatedSinCosTest SinCosTest;
-        internal uint CommunicationTimeout = 1000;
-        internal uint StatusTransitionTimeout = 1000;
 
         private readonly SimulatedChannel _channel;
         private readonly object _lock = new object();
@@ -110,6 +108,8 @@ namespace COMMNETAPI
             NodeID = u8NodeID;
             NodeType = eNodeType;
             SinCosTest = new SimulatedSinCosTest(this);
+            foreach (long[] entry in SimulatedDriveDefaults.Values)
+                _values[Key((uint)entry[0], (byte)entry[1])] = entry[2];
             // A serial drive sends its statusword by itself whenever it changes.
             if (eNodeType == ENodeType.Serial)
                 _statuswordTimer = new Timer(t => SendStatuswordChange(), null, 20, 20);
@@ -272,6 +272,9 @@ namespace COMMNETAPI
             lock (_lock)
             {
                 _handlers.Add(new KeyValuePair<uint, IntPtr>(Key(u32Index, u8SubIndex), pHandler));
+                // A new reader of the statusword gets its current value with the next send.
+                if (Key(u32Index, u8SubIndex) == Key(STATUSWORD, 0))
+                    _lastStatuswordSent = -1;
                 return 0;
             }
         }
