@@ -142,7 +142,8 @@ namespace MCManager.Models.Enums
         Velocity,
         [LocalizableDescription("MotionModesTorque", typeof(ResourceTexts))]
         Torque,
-        /// <summary>Torque given as a current command (digital torque).</summary>
+        /// <summary>Torque given as a current command (digital torque; force on the status rows).</summary>
+        [LocalizableDescription("MotionModesForce", typeof(ResourceTexts))]
         Current,
         [LocalizableDescription("MotionModesHoming", typeof(ResourceTexts))]
         Homing,
