@@ -2172,7 +2172,7 @@ namespace MCSettings.ViewModels
                 windowsManager.createWindow("Motion", _myMC.Name);
 
                 windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
-                windowsManager.sendMotionCommand(MotionCommands.DRVSTART, _myMC.Name);
+                windowsManager.sendMotionCommand(MotionCommands.Homing, _myMC.Name);
                 windowsManager.sendScopeCommand("Stop", _myMC.Name);
                 windowsManager.sendScopeCommand("MonitoringMode", _myMC.Name);
             }
