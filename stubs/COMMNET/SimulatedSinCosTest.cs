@@ -37,8 +37,8 @@ namespace COMMNETAPI
         private const double COS_OFFSET = -300;
 
         /// <summary>
-        /// Sin offset, cos offset (0x2341 subs 1, 2: 32768 = no offset) and sin gain, cos gain
-        /// (0x2342 subs 1, 2: 32768 = gain 1), the analog inputs' offset and gain objects.
+        /// Sin offset, cos offset (0x2341 subs 1, 2: 32767 = no offset) and sin gain, cos gain
+        /// (0x2342 subs 1, 2: 65535 = gain 1), the analog inputs' offset and gain objects.
         /// </summary>
         private const uint OFFSET_OBJECT = 0x2341;
         private const uint GAIN_OBJECT = 0x2342;
@@ -126,9 +126,9 @@ namespace COMMNETAPI
             }
 
             Raise(ETestEvent.TestStatus, TEST_STATUS_PROCESSING_SENSOR_DATA);
-            // The ideal amplitude is the mean of the two; each gain brings its signal to it.
+            // The ideal amplitude is the smaller of the two (a gain is at most 1, 65535); each gain brings its signal to it.
             double sinOffset = (sinMax + sinMin) / 2, cosOffset = (cosMax + cosMin) / 2;
-            double idealAmplitude = ((sinMax - sinMin) + (cosMax - cosMin)) / 4;
+            double idealAmplitude = Math.Min(sinMax - sinMin, cosMax - cosMin) / 2;
             double sinGain = idealAmplitude / ((sinMax - sinMin) / 2), cosGain = idealAmplitude / ((cosMax - cosMin) / 2);
             Raise(ETestEvent.IdealSinCosParametersCalculated, idealAmplitude, 0.0);
             Raise(ETestEvent.EstimatedSinCosParametersCalculated, sinGain, cosGain, sinOffset * sinGain, cosOffset * cosGain);
@@ -145,10 +145,10 @@ namespace COMMNETAPI
 
             ProposedObjects = new List<ProposedObject>
             {
-                new ProposedObject { Index = OFFSET_OBJECT, SubIndex = 1, Value = 32768 + (long)Math.Round(sinOffset) },
-                new ProposedObject { Index = OFFSET_OBJECT, SubIndex = 2, Value = 32768 + (long)Math.Round(cosOffset) },
-                new ProposedObject { Index = GAIN_OBJECT, SubIndex = 1, Value = (long)Math.Round(sinGain * 32768) },
-                new ProposedObject { Index = GAIN_OBJECT, SubIndex = 2, Value = (long)Math.Round(cosGain * 32768) }
+                new ProposedObject { Index = OFFSET_OBJECT, SubIndex = 1, Value = 32767 + (long)Math.Round(sinOffset) },
+                new ProposedObject { Index = OFFSET_OBJECT, SubIndex = 2, Value = 32767 + (long)Math.Round(cosOffset) },
+                new ProposedObject { Index = GAIN_OBJECT, SubIndex = 1, Value = (long)Math.Round(sinGain * 65535) },
+                new ProposedObject { Index = GAIN_OBJECT, SubIndex = 2, Value = (long)Math.Round(cosGain * 65535) }
             };
             return 0;
         }
