@@ -492,6 +492,7 @@ namespace MCComposer.Models
                     val = Convert.ToInt32(loopSizeOffset);
                     instruction = (long)(0x062C044000000000UL | ((uint)val & 0xffffffff));
                     macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", instruction.ToString(), "Loop until Condition"));
+                    Size += 1;
                 }
             }
 
