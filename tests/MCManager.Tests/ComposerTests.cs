@@ -136,29 +136,61 @@ namespace MCManager.Tests
         }
 
         [Fact]
-        public void UndoAndRedoOfAFunctionEdit()
+        public void UndoAndRedoOfAnAddedFunction()
         {
             MotionController mc = Drive();
             ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(1);
             JumpFunction jump = (JumpFunction)Add(macro, EFunctionType.Jump, mc);
-
-            // An edit recorded as the macro editor records an undo step.
             jump.InstructionNumber = 4;
-            macro.CreateUnDo();
+            Add(macro, EFunctionType.Stop, mc);
 
+            // Undo returns to the state the jump was added in; redo to the one the stop was added in.
             macro.UnDo();
             JumpFunction restored = (JumpFunction)macro.Functions.Single();
             Assert.Equal(EJumpFunctionType.Instruction, restored.JumpType);
             Assert.Equal(0u, restored.InstructionNumber);
             macro.ReDo();
-            Assert.Equal(4u, ((JumpFunction)macro.Functions.Single()).InstructionNumber);
+            Assert.Equal(2, macro.Functions.Count);
+            Assert.Equal(4u, ((JumpFunction)macro.Functions[0]).InstructionNumber);
 
             // An edit made on an undone state leaves the state undo returns to unchanged.
             macro.UnDo();
             ((JumpFunction)macro.Functions.Single()).InstructionNumber = 8;
-            macro.CreateUnDo();
+            macro.ReDo();
             macro.UnDo();
             Assert.Equal(0u, ((JumpFunction)macro.Functions.Single()).InstructionNumber);
+        }
+
+        [Fact]
+        public void AConditionalWaitCountsItsLoopInstruction()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(4);
+            WaitFunction wait = (WaitFunction)Add(macro, EFunctionType.Wait, mc);
+            wait.WaitType = EWaitFunctionType.Conditional;
+            wait.Condition = EWaitFunctionCondition.ActualPosition;
+
+            // As the memory charts count it: the macro's code, then its used memory.
+            int instructions = Code(macro).Count(i => i.StartsWith("0x2c05/0x03"));
+            macro.UpdateMemoryUsage();
+            Assert.Equal(3, instructions);
+            Assert.Equal(instructions, macro.Memory.UsedMemory);
+        }
+
+        [Fact]
+        public void ClosingTheComposerForgetsTheDrivesMacros()
+        {
+            MotionController mc = Drive();
+            ComposerFile file = ComposerFileManager.Instance.GetDriveFile(mc.Name);
+            IComposerFunction stop = Add(file.GetMacro(2), EFunctionType.Stop, mc);
+
+            // As the Composer's view model does when its window closes.
+            ComposerFileManager.Instance.ClearFile(mc.Name);
+
+            Assert.Null(stop.Delegate);
+            ComposerFile reopened = ComposerFileManager.Instance.GetDriveFile(mc.Name);
+            Assert.NotSame(file, reopened);
+            Assert.Empty(reopened.GetMacro(2).Functions);
         }
 
         [Fact]

@@ -1276,14 +1276,16 @@ namespace MCComposer.ViewModels
         }
 
         /// <summary>
-        /// Drops the selection and file references and clears the ComposerWindowOpen flag set in
-        /// the constructor. Members that read _composerFile can't be used after this call.
+        /// Drops the selection and file references, forgets the drive's macro file (its functions
+        /// report changes to this view model) and clears the ComposerWindowOpen flag set in the
+        /// constructor. Members that read _composerFile can't be used after this call.
         /// </summary>
         public void onWindowClosed()
         {
             _selectedFunction = null;
             _currentMacro = null;
             _composerFile = null;
+            ComposerFileManager.Instance.ClearFile(_myMC.Name);
 
             _myMC.ComposerWindowOpen = false;
         }
