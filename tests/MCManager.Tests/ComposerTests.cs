@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using MCComposer.Models;
@@ -159,6 +160,25 @@ namespace MCManager.Tests
             macro.ReDo();
             macro.UnDo();
             Assert.Equal(0u, ((JumpFunction)macro.Functions.Single()).InstructionNumber);
+        }
+
+        [Fact]
+        public void DeletedFunctionsCanBeUndone()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(5);
+            IComposerFunction wait = Add(macro, EFunctionType.Wait, mc);
+            IComposerFunction stop = Add(macro, EFunctionType.Stop, mc);
+            IComposerFunction motor = Add(macro, EFunctionType.Motor, mc);
+
+            // The editor passes the grid's selected rows, then deletes all.
+            macro.DeleteFunctions(new ObservableCollection<object> { wait, motor });
+            Assert.Same(stop, macro.Functions.Single());
+            macro.deleteAllFunctions();
+            Assert.Empty(macro.Functions);
+
+            macro.UnDo();
+            Assert.Equal(EFunctionType.Stop, macro.Functions.Single().Type);
         }
 
         [Fact]
