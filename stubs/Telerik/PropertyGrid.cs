@@ -116,7 +116,10 @@ namespace Telerik.Windows.Controls.Data.PropertyGrid
             Binding binding = new Binding(property.Name) { Source = item, Mode = property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay };
             if (property.PropertyType.IsEnum)
             {
-                ComboBox combo = new ComboBox { ItemsSource = Enum.GetValues(property.PropertyType), IsEnabled = property.CanWrite };
+                // Editable but read-only, so that its text box shows the choice, as every field has one (the
+                // grid's Return key selects the field's text).
+                ComboBox combo = new ComboBox { ItemsSource = Enum.GetValues(property.PropertyType), IsEnabled = property.CanWrite,
+                                                IsEditable = true, IsReadOnly = true };
                 combo.SetBinding(ComboBox.SelectedItemProperty, binding);
                 _editor = combo;
             }
