@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MCManager.Models;
 using Xunit;
@@ -28,6 +29,40 @@ namespace MCManager.Tests
             MCObject obj = mc.getObjectByIndex(sIndex, sSubIndex);
             obj.Value = sValue;
             return mc.writeMCObjectToNetworkConfirmed(obj);
+        }
+
+        /// <summary>
+        /// Names the I/O page lists (IOSettingsViewModel.GetParameters): inputs or outputs 1 to
+        /// the count whose bit is set in the hardware configuration mask (0x2FF0 sub-index).
+        /// </summary>
+        private List<string> Listed(MotionController mc, string sMaskSubIndex, uint u32Count, string sName)
+        {
+            uint u32Mask = _dt.getNumericValueU32(mc.getObjectByIndex("0x2FF0", sMaskSubIndex).Value);
+            List<string> names = new List<string>();
+            for (int i = 1; i <= u32Count; i++)
+            {
+                if ((u32Mask & (1u << (i - 1))) != 0)
+                {
+                    names.Add(sName + i);
+                }
+            }
+            return names;
+        }
+
+        [Fact]
+        public void TheIOPageListsTheInputsAndOutputsOfAScannedDrive()
+        {
+            MotionController mc = Drive();
+            uint u32AnalogInputs = _dt.getNumericValueU32(mc.getObjectByIndex("0x2a03", "0x00").Value);
+            uint u32AnalogOutputs = _dt.getNumericValueU32(mc.getObjectByIndex("0x2a04", "0x00").Value);
+
+            Assert.Equal(new[] { "GPI1", "GPI2", "GPI3", "GPI4" }, Listed(mc, "0x1e", 8, "GPI"));
+            Assert.Equal(new[] { "GPO1", "GPO2" }, Listed(mc, "0x1f", 8, "GPO"));
+            Assert.Equal(new[] { "AIN1", "AIN2" }, Listed(mc, "0x20", u32AnalogInputs, "AIN"));
+            Assert.Equal(new[] { "AOUT1" }, Listed(mc, "0x21", u32AnalogOutputs, "AOUT"));
+            // The function of each is read from the GPI and GPO mapping entries 1 to sub 0.
+            Assert.Equal(4, _dt.getNumericValueU16(mc.getObjectByIndex("0x2A10", "0x00").Value));
+            Assert.Equal(2, _dt.getNumericValueU16(mc.getObjectByIndex("0x2A11", "0x00").Value));
         }
 
         [Fact]

@@ -15,6 +15,9 @@ namespace MCManager.Models
             DigitalOutputs = new ObservableCollection<IOTypeValue>();
             AnalogInputs = new ObservableCollection<IOTypeValue>();
             AnalogOutputs = new ObservableCollection<IOTypeValue>();
+            // Unmapped until read: the page compares a function the drive leaves unmapped with "None".
+            PositiveSwitch = NegativeSwitch = HomeSwitch = EnableSignal = FaultReset = "None";
+            Brake = Health = InternalGenerator = InternalLimit = TargetReached = "None";
             SourceRegister = "";
             SourceRegisterValues = new ObservableCollection<string>();
             DestinationOutputValues = new ObservableCollection<string>();

@@ -143,6 +143,10 @@ namespace MCSettings.ViewModels
 
                         UInt16 digOutputsPolarity = _dt.getNumericValueU16(valuePolarityResult.Object.Value);
                         _settings.DigitalOutputs = CreateDigitalOutputsFromValue(digOutputsBits, outputsCount, digOutputsPolarity);
+                        foreach (IOTypeValue ionormalval in _settings.DigitalOutputs)
+                        {
+                            ionormalval.DOUpdateDelegate = DigitalOutClicked;
+                        }
 
                         UInt32 digOutputsBitsSync = _dt.getNumericValueU32(valueResult.Object.SyncValue);
                         digOutputsBitsSync = digOutputsBitsSync >> 16;

@@ -395,6 +395,7 @@ namespace MCSettings.ViewModels
 
             UpdateMappableObjectList();
             UpdateMappedObjectList();
+            UpdatePDOSettings();
             UpdateParametersColor();
         }
         #endregion

@@ -241,8 +241,8 @@ namespace MCSettings.ViewModels
                         {
                             if (mcSubObject.IsPDOMappable)
                             {
-                                if ((_currentPDO.PDOType == PDOType.TPDO && IsTPDOMappable(mcObject)) ||
-                                    (_currentPDO.PDOType == PDOType.RPDO && IsRPDOMappable(mcObject)))
+                                if ((_currentPDO.PDOType == PDOType.TPDO && IsTPDOMappable(mcSubObject)) ||
+                                    (_currentPDO.PDOType == PDOType.RPDO && IsRPDOMappable(mcSubObject)))
                                 {
                                     _mappableObjects.Add(new MCObject(mcSubObject) { Name= "[" + mcObject.Name + "]" + Environment.NewLine + mcSubObject.Name });
                                 }
