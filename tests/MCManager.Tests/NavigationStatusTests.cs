@@ -6,6 +6,7 @@ using System.Threading;
 using COMMNETAPI;
 using MCLocalization.Resources;
 using MCManager.Models;
+using MCManager.Models.Enums;
 using MCStatus.ViewModels;
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Modularity;
@@ -64,22 +65,63 @@ namespace MCManager.Tests
             Assert.Equal(mc.Name, status.object_id);
 
             string name = mc.Name;
-            TreeNode brake = Child(Child(Child(drive, "Settings"), "Actuator"), "Brake");
-            Tree.Instance.SelectNode("Online Drives/" + name + "/Settings/Actuator/Brake");
-            Assert.True(brake.IsSelected);
+            TreeNode motor = Child(Child(Child(drive, "Settings"), "Actuator"), "Motor");
+            Tree.Instance.SelectNode("Online Drives/" + name + "/Settings/Actuator/Motor");
+            Assert.True(motor.IsSelected);
             Assert.True(Child(drive, "Settings").IsExpanded);
-            Assert.Equal("BrakeSettings", brake.NavInfo.page_url);
+            Assert.Equal("MotorSettings", motor.NavInfo.page_url);
             try
             {
                 mc.Name = name + " renamed";
                 Assert.Same(drive, Child(drives, name + " renamed"));
-                Assert.Equal(name + " renamed", brake.NavInfo.object_id);
-                Assert.True(Tree.Instance.IsNodeVisible("Online Drives/" + name + " renamed/Settings/Actuator/Brake"));
-                Assert.False(Tree.Instance.IsNodeVisible("Online Drives/" + name + "/Settings/Actuator/Brake"));
+                Assert.Equal(name + " renamed", motor.NavInfo.object_id);
+                Assert.True(Tree.Instance.IsNodeVisible("Online Drives/" + name + " renamed/Settings/Actuator/Motor"));
+                Assert.False(Tree.Instance.IsNodeVisible("Online Drives/" + name + "/Settings/Actuator/Motor"));
             }
             finally
             {
                 mc.Name = name;
+            }
+        }
+
+        [Fact]
+        public void TheTreeShowsTheSensorPagesOfTheChosenSensorsOrAllWhileShowAllSettingsIsOn()
+        {
+            MotionController mc = Drive();
+            ConfigHelper config = mc.ConfigHelper;
+            string actuator = "Online Drives/" + mc.Name + "/Settings/Actuator/";
+            PositionFeedbacks position = config.FeedbacksSettings.PositionSensor;
+            PositionFeedbacks commutation = config.CommutationSettings.CommutationSensor;
+            MotorTypes motorType = config.MotorSettings.MotorType;
+            try
+            {
+                config.MotorSettings.MotorType = MotorTypes.RotaryBrushlessAC;
+                config.FeedbacksSettings.PositionSensor = PositionFeedbacks.DigitalEncoder;
+                config.CommutationSettings.CommutationSensor = PositionFeedbacks.DigitalEncoder;
+                mc.setTreeNodesVisibility();
+                Assert.True(Tree.Instance.IsNodeVisible(actuator + "Digital Encoder"));
+                Assert.False(Tree.Instance.IsNodeVisible(actuator + "SinCos Encoder"));
+                Tree.Instance.OnShowAllSettings(null);
+                Assert.True(Tree.Instance.IsNodeVisible(actuator + "SinCos Encoder"));
+                Tree.Instance.OnShowAllSettings(null);
+                Assert.False(Tree.Instance.IsNodeVisible(actuator + "SinCos Encoder"));
+
+                // The encoder stays while it commutates the motor; a brushed DC one is not commutated.
+                config.FeedbacksSettings.PositionSensor = PositionFeedbacks.SinCos;
+                mc.setTreeNodesVisibility();
+                Assert.True(Tree.Instance.IsNodeVisible(actuator + "SinCos Encoder"));
+                Assert.True(Tree.Instance.IsNodeVisible(actuator + "Digital Encoder"));
+                config.MotorSettings.MotorType = MotorTypes.DCBrushed;
+                mc.setTreeNodesVisibility();
+                Assert.False(Tree.Instance.IsNodeVisible(actuator + "Digital Encoder"));
+                Assert.False(Tree.Instance.IsNodeVisible(actuator + "Commutation"));
+            }
+            finally
+            {
+                config.FeedbacksSettings.PositionSensor = position;
+                config.CommutationSettings.CommutationSensor = commutation;
+                config.MotorSettings.MotorType = motorType;
+                mc.setTreeNodesVisibility();
             }
         }
 

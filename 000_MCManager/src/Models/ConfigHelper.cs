@@ -37,6 +37,10 @@ namespace MCManager.Models
             ProfileSettings = new SettingsProfile();
             MotionSettings = new SettingsMotion(mc);
             HomingSettings = new SettingsHoming();
+            if (mc != null)
+            {
+                readPageChoices(mc);
+            }
         }
 
         public SettingsMotor MotorSettings { get; set; }
@@ -83,6 +87,42 @@ namespace MCManager.Models
 
         /// <summary>Warnings of this drive, one per setting name and message.</summary>
         public ObservableCollection<WarningMessage> Warnings { get; private set; }
+
+        /// <summary>
+        /// Starts the settings that decide which pages apply (Tree) from the drive's objects, as
+        /// SettingsMotor does the motor type; the pages load the rest when opened.
+        /// </summary>
+        private void readPageChoices(MotionController mc)
+        {
+            DataTransformer dt = new DataTransformer();
+            FeedbacksSettings.PositionSensor = FeedbacksSettings.getPositionSensor(mc);
+            FeedbacksSettings.VelocitySensor = FeedbacksSettings.getVelocitySensor(mc);
+            MCObject obj = mc.getObjectByIndex("0x2305", "0x01");
+            if (obj != null)
+            {
+                CommutationSettings.CommutationSensor = CommutationSettings.getCommutationSensorByValue(obj.Value);
+            }
+            obj = mc.getObjectByIndex("0x2305", "0x02");
+            if (obj != null)
+            {
+                CommutationSettings.InitialAngleDetermination = CommutationSettings.getInitialAngleFromValue(dt.getNumericValueU8(obj.Value));
+            }
+            obj = mc.getObjectByIndex("0x2A05", "0x01");
+            if (obj != null)
+            {
+                BrakeSettings.IsAvailable = BrakeSettings.getAvailableBrakeFromValue(obj.Value);
+            }
+            obj = mc.getObjectByIndex("0x2507", "0x01");
+            if (obj != null)
+            {
+                LoopsConfigSettings.EnableTorqueValue = LoopsConfigSettings.getValueFromNativeTorque(dt.getNumericValueU8(obj.Value));
+            }
+            obj = mc.getObjectByIndex("0x2507", "0x05");
+            if (obj != null)
+            {
+                LoopsConfigSettings.EnableVelocityValue = LoopsConfigSettings.getValueFromNativeVelocity(dt.getNumericValueU8(obj.Value));
+            }
+        }
 
         /// <summary>
         /// Lists a warning about a setting, with the page (view name) where it is set; a warning

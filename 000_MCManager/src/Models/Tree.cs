@@ -3,17 +3,21 @@
  * pages (status, program memory, settings and their sub-pages). Each node knows the page it opens
  * (NavInfo: page name, drive name and type). The tree follows the online drives of MCManagerClass
  * and their renames. A node is addressed by its path of names, e.g.
- * "Online Drives/<drive>/Settings/Actuator/Brake".
+ * "Online Drives/<drive>/Settings/Actuator/Brake". Of a drive's settings pages the tree holds
+ * those that apply to the drive's present settings (MotionController.isSettingsPageUsed), or
+ * all of them while ShowAllSettings is on.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 
 namespace MCManager.Models
 {
     /// <summary>
-    /// Called when the settings shown in the tree change (show all settings toggled).
+    /// Called when the settings pages shown in the tree change.
     /// </summary>
     public delegate void SettingsUpdatedDelegate();
 
@@ -31,6 +35,7 @@ namespace MCManager.Models
             _sName = name;
             NavInfo = navInfo;
             Children = new ObservableCollection<ITreeItem>();
+            AllChildren = new List<TreeNode>();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -47,7 +52,11 @@ namespace MCManager.Models
 
         public NavigationInfo NavInfo { get; private set; }
 
+        /// <summary>The child nodes shown.</summary>
         public ObservableCollection<ITreeItem> Children { get; private set; }
+
+        /// <summary>Every child node, shown or not, in tree order.</summary>
+        internal List<TreeNode> AllChildren { get; private set; }
 
         public bool IsSelected
         {
@@ -152,6 +161,10 @@ namespace MCManager.Models
             set
             {
                 _bShowAllSettings = value;
+                foreach (ITreeItem drive in MCManagerClass.Instance.OnlineMControllers)
+                {
+                    showDrivePages((MotionController)drive);
+                }
                 SettingsUpdatedDelegate settingsUpdated = SettingsUpdatedDelegate;
                 if (settingsUpdated != null)
                 {
@@ -199,6 +212,36 @@ namespace MCManager.Models
         public bool IsNodeVisible(string path)
         {
             return ShowAllSettings || findNode(path) != null;
+        }
+
+        /// <summary>
+        /// Shows the drive's pages that apply to its present settings (all while ShowAllSettings is
+        /// on) and hides the others.
+        /// </summary>
+        internal void showDrivePages(MotionController mc)
+        {
+            TreeNode driveNode = findChild(_onlineDrives, mc.Name);
+            if (driveNode != null)
+            {
+                showPages(driveNode, mc);
+            }
+        }
+
+        private void showPages(TreeNode node, MotionController mc)
+        {
+            List<TreeNode> shown = node.AllChildren.Where(child => ShowAllSettings || mc.isSettingsPageUsed(child.NavInfo.page_url)).ToList();
+            if (!shown.SequenceEqual(node.Children.Cast<TreeNode>()))
+            {
+                node.Children.Clear();
+                foreach (TreeNode child in shown)
+                {
+                    node.Children.Add(child);
+                }
+            }
+            foreach (TreeNode child in node.AllChildren)
+            {
+                showPages(child, mc);
+            }
         }
 
         private TreeNode findNode(string path)
@@ -253,8 +296,9 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Adds the drive's node, which opens the drive's own page, with its pages below it; a
-        /// rename of the drive renames the node and points the pages at the new name.
+        /// Adds the drive's node, which opens the drive's own page, with its pages below it (those
+        /// that apply shown); a rename of the drive renames the node and points the pages at the
+        /// new name.
         /// </summary>
         private void addDrive(MotionController mc)
         {
@@ -269,10 +313,11 @@ namespace MCManager.Models
                 TreeNode parent = driveNode;
                 for (int j = 0; j < names.Length - 1; j++)
                 {
-                    parent = findChild(parent, names[j]);
+                    parent = parent.AllChildren.Single(child => child.Name == names[j]);
                 }
-                parent.Children.Add(new TreeNode(names[names.Length - 1], new NavigationInfo(mc.Name, mc.Type, DrivePages[i, 1])));
+                parent.AllChildren.Add(new TreeNode(names[names.Length - 1], new NavigationInfo(mc.Name, mc.Type, DrivePages[i, 1])));
             }
+            showPages(driveNode, mc);
             mc.addNameDelegate((currentName, futureName) => renameDrive(driveNode, futureName));
             _onlineDrives.Children.Add(driveNode);
         }
@@ -285,10 +330,10 @@ namespace MCManager.Models
 
         private static void renamePages(TreeNode node, string name)
         {
-            foreach (ITreeItem child in node.Children)
+            foreach (TreeNode child in node.AllChildren)
             {
                 child.NavInfo.object_id = name;
-                renamePages((TreeNode)child, name);
+                renamePages(child, name);
             }
         }
     }
