@@ -81,8 +81,6 @@ namespace COMMNETAPI
         internal readonly byte NodeID;
         internal readonly ENodeType NodeType;
         internal readonly SimulatedSinCosTest SinCosTest;
-        internal uint CommunicationTimeout = 1000;
-        internal uint StatusTransitionTimeout = 1000;
 
         private readonly SimulatedChannel _channel;
         private readonly object _lock = new object();
@@ -274,6 +272,9 @@ namespace COMMNETAPI
             lock (_lock)
             {
                 _handlers.Add(new KeyValuePair<uint, IntPtr>(Key(u32Index, u8SubIndex), pHandler));
+                // A new reader of the statusword gets its current value with the next send.
+                if (Key(u32Index, u8SubIndex) == Key(STATUSWORD, 0))
+                    _lastStatuswordSent = -1;
                 return 0;
             }
         }
