@@ -43,8 +43,8 @@ namespace MCManager.Models
     }
 
     /// <summary>
-    /// Commands sent to a drive's Motion window: stop the running motion, or select the position,
-    /// speed or homing motion mode.
+    /// Commands sent to a drive's Motion window: stop the running motion (DRVSTART), or select the
+    /// position, speed or torque mode (Homing: the window takes it as its torque command).
     /// </summary>
     public enum MotionCommands
     {
