@@ -129,12 +129,6 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty SelectedColorProperty =
             DependencyProperty.Register("SelectedColor", typeof(Color), typeof(RadColorPicker), new PropertyMetadata(Colors.Black));
 
-        public Color SelectedColor
-        {
-            get { return (Color)GetValue(SelectedColorProperty); }
-            set { SetValue(SelectedColorProperty, value); }
-        }
-
         public ColorPreset MainPalette { get; set; }
 
         public Visibility NoColorVisibility { get; set; }

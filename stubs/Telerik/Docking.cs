@@ -87,9 +87,7 @@ namespace Telerik.Windows.Controls
             RadSplitContainer container = element as RadSplitContainer;
             if (container != null && item != _documentHost)
             {
-                DockPanel.SetDock(container, container.InitialPosition == DockState.DockedRight ? Dock.Right
-                    : container.InitialPosition == DockState.DockedTop ? Dock.Top
-                    : container.InitialPosition == DockState.DockedBottom ? Dock.Bottom : Dock.Left);
+                DockPanel.SetDock(container, container.InitialPosition == DockState.DockedRight ? Dock.Right : Dock.Left);
             }
         }
 
@@ -359,9 +357,7 @@ namespace Telerik.Windows.Controls.Docking
     public enum DockState
     {
         DockedLeft,
-        DockedRight,
-        DockedTop,
-        DockedBottom
+        DockedRight
     }
 
     /// <summary>

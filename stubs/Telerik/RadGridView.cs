@@ -154,7 +154,7 @@ namespace Telerik.Windows.Controls
             EventHandler<SelectionChangeEventArgs> handler = SelectionChanged;
             if (handler != null)
             {
-                handler(this, new SelectionChangeEventArgs(newlyAdded, removed.ToList()));
+                handler(this, new SelectionChangeEventArgs(newlyAdded));
             }
         }
 
@@ -169,19 +169,16 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// Selection change of a RadGridView; AddedItems and RemovedItems are read-only collections.
+    /// Selection change of a RadGridView; AddedItems is a read-only collection.
     /// </summary>
     public class SelectionChangeEventArgs : EventArgs
     {
-        public SelectionChangeEventArgs(IList<object> addedItems, IList<object> removedItems)
+        public SelectionChangeEventArgs(IList<object> addedItems)
         {
             AddedItems = new ReadOnlyCollection<object>(addedItems);
-            RemovedItems = new ReadOnlyCollection<object>(removedItems);
         }
 
         public IList<object> AddedItems { get; private set; }
-
-        public IList<object> RemovedItems { get; private set; }
     }
 
     /// <summary>

@@ -9,8 +9,8 @@ namespace Telerik.Windows.Controls
 {
     /// <summary>
     /// A window made of a control: Show and ShowDialog put it as the content of a new WPF Window (its host, so
-    /// Parent is that Window), which it keeps in step with its own window properties. PreviewClosed can cancel a
-    /// close; Closed reports the DialogResult set before closing. After a close the window can be shown again.
+    /// Parent is that Window), which it keeps in step with its own window properties. An OnPreviewClosed override
+    /// can cancel a close; Closed reports the DialogResult set before closing. After a close the window can be shown again.
     /// </summary>
     public class RadWindow : HeaderedContentControl
     {
@@ -42,11 +42,6 @@ namespace Telerik.Windows.Controls
         /// Raised after the window has closed, with the DialogResult it closed with.
         /// </summary>
         public event EventHandler<WindowClosedEventArgs> Closed;
-
-        /// <summary>
-        /// Raised before the window closes; setting Cancel to true keeps it open.
-        /// </summary>
-        public event EventHandler<WindowPreviewClosedEventArgs> PreviewClosed;
 
         /// <summary>
         /// Kept for the title bar icon; the host shows the system icon.
@@ -187,13 +182,11 @@ namespace Telerik.Windows.Controls
             ShowMessage(dialogParameters, MessageBoxButton.OKCancel);
         }
 
+        /// <summary>
+        /// Called before the window closes; an override that sets Cancel to true keeps it open.
+        /// </summary>
         protected virtual void OnPreviewClosed(WindowPreviewClosedEventArgs args)
         {
-            EventHandler<WindowPreviewClosedEventArgs> handler = PreviewClosed;
-            if (handler != null)
-            {
-                handler(this, args);
-            }
         }
 
         protected virtual void OnClosed(WindowClosedEventArgs args)
