@@ -9,11 +9,6 @@ namespace Microsoft.Practices.Prism.Regions
     public interface IRegion
     {
         /// <summary>
-        /// The region's name.
-        /// </summary>
-        string Name { get; }
-
-        /// <summary>
         /// A value shared by the views of the region and the windows they open.
         /// </summary>
         object Context { get; set; }

@@ -4,7 +4,7 @@ using System;
 namespace Microsoft.Practices.Prism.Regions
 {
     /// <summary>
-    /// One navigation request: the target URI and the parameters of its query.
+    /// One navigation request: the parameters of its target URI's query.
     /// </summary>
     public class NavigationContext
     {
@@ -15,14 +15,8 @@ namespace Microsoft.Practices.Prism.Regions
         {
             string source = uri.OriginalString;
             int queryStart = source.IndexOf('?');
-            Uri = uri;
             Parameters = new UriQuery(queryStart < 0 ? string.Empty : source.Substring(queryStart));
         }
-
-        /// <summary>
-        /// The requested URI.
-        /// </summary>
-        public Uri Uri { get; private set; }
 
         /// <summary>
         /// The parameters of the URI's query (e.g. Parameters["ID"]).
