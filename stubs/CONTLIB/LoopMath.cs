@@ -102,12 +102,12 @@ namespace CONTLIB
         }
 
         /// <summary>
-        /// Controller frequency response Kp + Ki/s + Kd*s at f (Hz).
+        /// Controller frequency response Kp + Ki/s at f (Hz).
         /// </summary>
         internal static Complex Controller(ref _tController controller, double f)
         {
             Complex s = new Complex(0, 2 * Math.PI * f);
-            return controller.dKp + (controller.dKi / s) + (controller.dKd * s);
+            return controller.dKp + (controller.dKi / s);
         }
 
         /// <summary>

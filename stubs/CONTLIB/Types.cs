@@ -36,13 +36,12 @@ namespace CONTLIB
     }
 
     /// <summary>
-    /// Designed controller (PID gains in model units); opaque to the callers.
+    /// Designed controller (PI gains in model units); opaque to the callers.
     /// </summary>
     public struct _tController
     {
         internal double dKp;
         internal double dKi;
-        internal double dKd;
     }
 
     /// <summary>

@@ -190,7 +190,6 @@ namespace CONTLIB
             }
             controller.dKp = kp;
             controller.dKi = ki;
-            controller.dKd = 0;
             dPhaseMarginAchieved = LoopMath.PhaseMargin(ref model, ref controller);
 
             if (u8Loop == 0)
