@@ -10,7 +10,8 @@ namespace Telerik.Windows.Controls
     /// <summary>
     /// A window made of a control: Show and ShowDialog put it as the content of a new WPF Window (its host, so
     /// Parent is that Window), which it keeps in step with its own window properties. An OnPreviewClosed override
-    /// can cancel a close; Closed reports the DialogResult set before closing. After a close the window can be shown again.
+    /// can cancel a close; Closed reports the DialogResult set before closing. After a close the window can be
+    /// shown again.
     /// </summary>
     public class RadWindow : HeaderedContentControl
     {
