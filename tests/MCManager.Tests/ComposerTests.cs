@@ -6,6 +6,7 @@ using System.Linq;
 using MCComposer.Models;
 using MCManager.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -19,12 +20,6 @@ namespace MCManager.Tests
         private const string EMPTY_SLOT = "0xFFFFFFF1FFFFFFFF";
 
         private static readonly OnChangedValuesDelegate Refresh = () => { };
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
 
         private static IComposerFunction Add(ComposerMacro macro, EFunctionType type, MotionController mc)
         {

@@ -15,8 +15,7 @@ namespace MCManager.Tests
         [Fact]
         public void TheCurrentLoopIsDesignedFromTheMotorDataOfAScannedDrive()
         {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            MotionController mc = (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
+            MotionController mc = OnlineDrive.Drive();
 
             // LoopsCurrentViewModel.OnCalcController, design by motor parameters: phase resistance
             // (mOhm) and inductance (10 uH) from 0x2701, rated current (mA) from 0x6075, bus

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MCManager.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -14,22 +15,6 @@ namespace MCManager.Tests
     public class IoPdoMainTests
     {
         private readonly DataTransformer _dt = new DataTransformer();
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
-        /// <summary>
-        /// Writes the value as the pages do: into the dictionary object, then a confirmed write.
-        /// </summary>
-        private static MCObjectIOResult Write(MotionController mc, string sIndex, string sSubIndex, string sValue)
-        {
-            MCObject obj = mc.getObjectByIndex(sIndex, sSubIndex);
-            obj.Value = sValue;
-            return mc.writeMCObjectToNetworkConfirmed(obj);
-        }
 
         /// <summary>
         /// Names the I/O page lists (IOSettingsViewModel.GetParameters): inputs or outputs 1 to

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using CONTLIB;
 using MCManager.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -14,24 +15,6 @@ namespace MCManager.Tests
     public class LoopsPowerTests
     {
         private static readonly DataTransformer _dt = new DataTransformer();
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
-        /// <summary>
-        /// Writes the value as the pages' download does and returns the drive's reply.
-        /// </summary>
-        private static MCObjectIOResult Download(MotionController mc, string index, string subIndex, string value)
-        {
-            MCObject obj = mc.getObjectByIndex(index, subIndex);
-            obj.Value = value;
-            MCObjectIOResult result = mc.writeMCObjectToNetworkConfirmed(obj);
-            Assert.False(result.ErrorFound);
-            return result;
-        }
 
         [Fact]
         public void CurrentLoopGainsDesignedOnTheIdentifiedPlantAreWrittenToTheDrive()

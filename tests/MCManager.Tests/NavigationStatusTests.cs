@@ -13,6 +13,7 @@ using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -24,12 +25,6 @@ namespace MCManager.Tests
     /// </summary>
     public class NavigationStatusTests
     {
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
         private static TreeNode Child(ITreeItem node, string name)
         {
             return ((TreeNode)node).Children.Cast<TreeNode>().Single(child => child.Name == name);

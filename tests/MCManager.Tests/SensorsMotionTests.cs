@@ -8,6 +8,7 @@ using MCManager.Models;
 using MCManager.Models.Enums;
 using MCSettings.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -21,24 +22,6 @@ namespace MCManager.Tests
     public class SensorsMotionTests
     {
         private static readonly DataTransformer _dt = new DataTransformer();
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
-        /// <summary>
-        /// Writes the value as the pages' download does and returns the drive's reply.
-        /// </summary>
-        private static MCObjectIOResult Download(MotionController mc, string index, string subIndex, string value)
-        {
-            MCObject obj = mc.getObjectByIndex(index, subIndex);
-            obj.Value = value;
-            MCObjectIOResult result = mc.writeMCObjectToNetworkConfirmed(obj);
-            Assert.False(result.ErrorFound);
-            return result;
-        }
 
         [Fact]
         public void MotionSettingsAreDownloadedToAndUploadedFromTheDrive()

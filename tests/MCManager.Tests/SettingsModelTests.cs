@@ -4,6 +4,7 @@ using System.Linq;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -13,12 +14,6 @@ namespace MCManager.Tests
     /// </summary>
     public class SettingsModelTests
     {
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
         [Fact]
         public void PositionAndVelocityConvertWithTheResolutionOfTheActiveFeedback()
         {

@@ -19,8 +19,7 @@ namespace MCManager.Tests
     {
         private static MotionController Drive()
         {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            MotionController mc = (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
+            MotionController mc = OnlineDrive.Drive();
             MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
             return mc;
         }

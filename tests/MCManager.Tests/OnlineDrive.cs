@@ -1,0 +1,42 @@
+using MCManager.Models;
+using Xunit;
+
+namespace MCManager.Tests
+{
+    /// <summary>
+    /// The online drive the tests share: the simulated drive as MCManagerClass scans it, and its
+    /// objects written as the pages write them.
+    /// </summary>
+    internal static class OnlineDrive
+    {
+        /// <summary>
+        /// Scans the network and returns the first online drive.
+        /// </summary>
+        public static MotionController Drive()
+        {
+            MCManagerClass.Instance.ScanOnlineDrives();
+            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
+        }
+
+        /// <summary>
+        /// Writes the value as the pages do: into the dictionary object, then a confirmed write.
+        /// </summary>
+        public static MCObjectIOResult Write(MotionController mc, string index, string subIndex, string value)
+        {
+            MCObject obj = mc.getObjectByIndex(index, subIndex);
+            obj.Value = value;
+            return mc.writeMCObjectToNetworkConfirmed(obj);
+        }
+
+        /// <summary>
+        /// Writes the value as the pages' download does and returns the drive's reply, which must
+        /// report no error.
+        /// </summary>
+        public static MCObjectIOResult Download(MotionController mc, string index, string subIndex, string value)
+        {
+            MCObjectIOResult result = Write(mc, index, subIndex, value);
+            Assert.False(result.ErrorFound);
+            return result;
+        }
+    }
+}
