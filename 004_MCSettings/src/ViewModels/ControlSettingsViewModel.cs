@@ -28,7 +28,7 @@ namespace MCSettings.ViewModels
         public double ErrorWindow
         {
             get { return positionToUser(_errorWindow); }
-            set { _errorWindow = positionToNative(value); onValueEdited("ErrorWindow"); }
+            set { _errorWindow = positionToNative(value); OnValueEdited("ErrorWindow"); }
         }
 
         public Brush ErrorWindowColor
@@ -39,7 +39,7 @@ namespace MCSettings.ViewModels
         public double PositionWindow
         {
             get { return positionToUser(_positionWindow); }
-            set { _positionWindow = positionToNative(value); onValueEdited("PositionWindow"); }
+            set { _positionWindow = positionToNative(value); OnValueEdited("PositionWindow"); }
         }
 
         public Brush PositionWindowColor
@@ -50,7 +50,7 @@ namespace MCSettings.ViewModels
         public double VelocityWindow
         {
             get { return velocityToUser(_velocityWindow); }
-            set { _velocityWindow = velocityToNative(value); onValueEdited("VelocityWindow"); }
+            set { _velocityWindow = velocityToNative(value); OnValueEdited("VelocityWindow"); }
         }
 
         public Brush VelocityWindowColor
@@ -61,7 +61,7 @@ namespace MCSettings.ViewModels
         public double VelocityThreshold
         {
             get { return velocityToUser(_velocityThreshold); }
-            set { _velocityThreshold = velocityToNative(value); onValueEdited("VelocityThreshold"); }
+            set { _velocityThreshold = velocityToNative(value); OnValueEdited("VelocityThreshold"); }
         }
 
         public Brush VelocityThresholdColor
@@ -128,12 +128,6 @@ namespace MCSettings.ViewModels
             {
                 UpdateTooltips();
             }
-        }
-
-        private void onValueEdited(string propertyName)
-        {
-            OnPropertyChanged(propertyName);
-            OnPropertyChanged(propertyName + "Color");
         }
 
         private double positionToUser(string value)

@@ -45,7 +45,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MaxCurrent = FromNumber((_myMC != null) ? _myMC.UnitsConverter.currentValueToRated(value) : value, DataTypeValue.UNSIGNED16);
-                onValueEdited("MaxCurrent");
+                OnValueEdited("MaxCurrent");
             }
         }
 
@@ -57,7 +57,7 @@ namespace MCSettings.ViewModels
         public double MinPositionLimit
         {
             get { return positionToUser(_settings.MinPositionLimit); }
-            set { _settings.MinPositionLimit = positionToNative(value); onValueEdited("MinPositionLimit"); }
+            set { _settings.MinPositionLimit = positionToNative(value); OnValueEdited("MinPositionLimit"); }
         }
 
         public Brush MinPositionLimitColor
@@ -68,7 +68,7 @@ namespace MCSettings.ViewModels
         public double MaxPositionLimit
         {
             get { return positionToUser(_settings.MaxPositionLimit); }
-            set { _settings.MaxPositionLimit = positionToNative(value); onValueEdited("MaxPositionLimit"); }
+            set { _settings.MaxPositionLimit = positionToNative(value); OnValueEdited("MaxPositionLimit"); }
         }
 
         public Brush MaxPositionLimitColor
@@ -82,7 +82,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MaxTorque = FromNumber((_myMC != null) ? _myMC.UnitsConverter.torqueUserToNative(value, TorqueUnits) : value, DataTypeValue.UNSIGNED16);
-                onValueEdited("MaxTorque");
+                OnValueEdited("MaxTorque");
             }
         }
 
@@ -97,7 +97,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MaxProfileVelocity = FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MaxProfVelocity");
+                OnValueEdited("MaxProfVelocity");
                 OnPropertyChanged("MaxProfVelocityWarningVisible");
             }
         }
@@ -110,7 +110,7 @@ namespace MCSettings.ViewModels
         public double MaxAcceleration
         {
             get { return accelerationToUser(_settings.MaxAcceleration); }
-            set { _settings.MaxAcceleration = accelerationToNative(value); onValueEdited("MaxAcceleration"); }
+            set { _settings.MaxAcceleration = accelerationToNative(value); OnValueEdited("MaxAcceleration"); }
         }
 
         public Brush MaxAccelerationColor
@@ -121,7 +121,7 @@ namespace MCSettings.ViewModels
         public double MaxDeceleration
         {
             get { return accelerationToUser(_settings.MaxDeceleration); }
-            set { _settings.MaxDeceleration = accelerationToNative(value); onValueEdited("MaxDeceleration"); }
+            set { _settings.MaxDeceleration = accelerationToNative(value); OnValueEdited("MaxDeceleration"); }
         }
 
         public Brush MaxDecelerationColor
@@ -262,12 +262,6 @@ namespace MCSettings.ViewModels
             {
                 UpdateTooltips();
             }
-        }
-
-        private void onValueEdited(string propertyName)
-        {
-            OnPropertyChanged(propertyName);
-            OnPropertyChanged(propertyName + "Color");
         }
 
         private double positionToUser(string value)

@@ -63,7 +63,7 @@ namespace MCSettings.ViewModels
         public double MotorResistance
         {
             get { return ToNumber(_settings.MotorResistance); }
-            set { _settings.MotorResistance = FromNumber(value, DataTypeValue.UNSIGNED16); onValueEdited("MotorResistance"); }
+            set { _settings.MotorResistance = FromNumber(value, DataTypeValue.UNSIGNED16); OnValueEdited("MotorResistance"); }
         }
 
         public Brush MotorResistanceColor
@@ -74,7 +74,7 @@ namespace MCSettings.ViewModels
         public double MotorInductance
         {
             get { return ToNumber(_settings.MotorInductance); }
-            set { _settings.MotorInductance = FromNumber(value, DataTypeValue.UNSIGNED16); onValueEdited("MotorInductance"); }
+            set { _settings.MotorInductance = FromNumber(value, DataTypeValue.UNSIGNED16); OnValueEdited("MotorInductance"); }
         }
 
         public Brush MotorInductanceColor
@@ -91,7 +91,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MotorRatedCurrent = FromNumber(value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MotorRatedCurrent");
+                OnValueEdited("MotorRatedCurrent");
                 OnPropertyChanged("MotorRatedCurrentWarningVisibility");
                 calculateRelatedValue(CalculateAutomatically.RatedCurrent);
             }
@@ -111,7 +111,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MotorRatedTorque = FromNumber(value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MotorRatedTorque");
+                OnValueEdited("MotorRatedTorque");
                 calculateRelatedValue(CalculateAutomatically.RatedTorque);
             }
         }
@@ -141,7 +141,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MaxMotorSpeed = FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MaxMotorSpeed");
+                OnValueEdited("MaxMotorSpeed");
             }
         }
 
@@ -347,12 +347,6 @@ namespace MCSettings.ViewModels
             }
         }
 
-        private void onValueEdited(string propertyName)
-        {
-            OnPropertyChanged(propertyName);
-            OnPropertyChanged(propertyName + "Color");
-        }
-
         /// <summary>
         /// While the values are linked, works out the one chosen to be calculated from the other
         /// two (unless it is the one just edited): torque (mNm) = constant (mNm/A) x current (mA) / 1000.
@@ -367,7 +361,7 @@ namespace MCSettings.ViewModels
             {
                 case CalculateAutomatically.RatedTorque:
                     _settings.MotorRatedTorque = FromNumber(TorqueConstant * MotorRatedCurrent / 1000.0, DataTypeValue.UNSIGNED32);
-                    onValueEdited("MotorRatedTorque");
+                    OnValueEdited("MotorRatedTorque");
                     break;
                 case CalculateAutomatically.TorqueConstant:
                     if (MotorRatedCurrent > 0)
@@ -380,7 +374,7 @@ namespace MCSettings.ViewModels
                     if (TorqueConstant > 0)
                     {
                         _settings.MotorRatedCurrent = FromNumber(MotorRatedTorque * 1000.0 / TorqueConstant, DataTypeValue.UNSIGNED32);
-                        onValueEdited("MotorRatedCurrent");
+                        OnValueEdited("MotorRatedCurrent");
                         OnPropertyChanged("MotorRatedCurrentWarningVisibility");
                     }
                     break;

@@ -45,8 +45,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.EncoderIncrements = FromNumber(value, DataTypeValue.UNSIGNED32);
-                OnPropertyChanged("EncoderIncrements");
-                OnPropertyChanged("EncoderIncrementsColor");
+                OnValueEdited("EncoderIncrements");
             }
         }
 
@@ -61,8 +60,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.EncoderRevolutions = FromNumber(value, DataTypeValue.UNSIGNED32);
-                OnPropertyChanged("MotorRevolutions");
-                OnPropertyChanged("MotorRevolutionsColor");
+                OnValueEdited("MotorRevolutions");
             }
         }
 
@@ -77,8 +75,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.EncoderSwapMode = (value == sCInverted) ? "1" : "0";
-                OnPropertyChanged("SwapMode");
-                OnPropertyChanged("SwapModeColor");
+                OnValueEdited("SwapMode");
             }
         }
 

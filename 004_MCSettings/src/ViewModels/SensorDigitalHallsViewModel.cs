@@ -51,8 +51,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.HallsPolarity = (value == sCPolarityInverted) ? "0" : "1";
-                OnPropertyChanged("Polarity");
-                OnPropertyChanged("PolarityColor");
+                OnValueEdited("Polarity");
                 updateHallsStates();
             }
         }
@@ -73,8 +72,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.HallsOffset = FromNumber(value / OFFSET_STEP_DEGREES, DataTypeValue.UNSIGNED16);
-                OnPropertyChanged("Offset");
-                OnPropertyChanged("OffsetColor");
+                OnValueEdited("Offset");
                 updateHallsStates();
             }
         }

@@ -47,7 +47,7 @@ namespace MCSettings.ViewModels
         public double SinusOffset
         {
             get { return toPercentage(_settings.LinearHall1Offset); }
-            set { _settings.LinearHall1Offset = fromPercentage(value); onValueEdited("SinusOffset"); }
+            set { _settings.LinearHall1Offset = fromPercentage(value); OnValueEdited("SinusOffset"); }
         }
 
         public Brush SinusOffsetColor
@@ -58,7 +58,7 @@ namespace MCSettings.ViewModels
         public double CosinusOffset
         {
             get { return toPercentage(_settings.LinearHall2Offset); }
-            set { _settings.LinearHall2Offset = fromPercentage(value); onValueEdited("CosinusOffset"); }
+            set { _settings.LinearHall2Offset = fromPercentage(value); OnValueEdited("CosinusOffset"); }
         }
 
         public Brush CosinusOffsetColor
@@ -69,7 +69,7 @@ namespace MCSettings.ViewModels
         public double SinusGain
         {
             get { return toPercentage(_settings.LinearGain1); }
-            set { _settings.LinearGain1 = fromPercentage(value); onValueEdited("SinusGain"); }
+            set { _settings.LinearGain1 = fromPercentage(value); OnValueEdited("SinusGain"); }
         }
 
         public Brush SinusGainColor
@@ -80,7 +80,7 @@ namespace MCSettings.ViewModels
         public double CosinusGain
         {
             get { return toPercentage(_settings.LinearGain2); }
-            set { _settings.LinearGain2 = fromPercentage(value); onValueEdited("CosinusGain"); }
+            set { _settings.LinearGain2 = fromPercentage(value); OnValueEdited("CosinusGain"); }
         }
 
         public Brush CosinusGainColor
@@ -154,12 +154,6 @@ namespace MCSettings.ViewModels
         {
             base.OnValuesChanged();
             OnCreateTrajectory(null);
-        }
-
-        private void onValueEdited(string propertyName)
-        {
-            OnPropertyChanged(propertyName);
-            OnPropertyChanged(propertyName + "Color");
         }
 
         /// <summary>

@@ -33,8 +33,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.TachometerIncrements = FromNumber(value, DataTypeValue.UNSIGNED32);
-                OnPropertyChanged("Increments");
-                OnPropertyChanged("IncrementsColor");
+                OnValueEdited("Increments");
             }
         }
 
@@ -49,8 +48,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.TachometerRevolutions = FromNumber(value, DataTypeValue.UNSIGNED32);
-                OnPropertyChanged("Revolutions");
-                OnPropertyChanged("RevolutionsColor");
+                OnValueEdited("Revolutions");
             }
         }
 

@@ -134,6 +134,15 @@ namespace MCSettings.ViewModels
         }
 
         /// <summary>
+        /// Tells the view an edited value and its colour changed.
+        /// </summary>
+        protected void OnValueEdited(string propertyName)
+        {
+            OnPropertyChanged(propertyName);
+            OnPropertyChanged(propertyName + "Color");
+        }
+
+        /// <summary>
         /// Called after the values were loaded, read or written; the page refreshes what it shows.
         /// </summary>
         protected virtual void OnValuesChanged()

@@ -46,8 +46,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.CommandSource = ((int)value).ToString();
-                OnPropertyChanged("CommandSource");
-                OnPropertyChanged("CommandSourceColor");
+                OnValueEdited("CommandSource");
             }
         }
 
