@@ -121,15 +121,6 @@ namespace MCSettings.ViewModels
             AddValue(sCVelocityThreshold, "0x606F", "0x00", VelocityUnits, () => _velocityThreshold, v => _velocityThreshold = v, v => velocityToUser(v).ToString());
         }
 
-        protected override void OnValuesChanged()
-        {
-            base.OnValuesChanged();
-            if (UpdateTooltips != null)
-            {
-                UpdateTooltips();
-            }
-        }
-
         private double positionToUser(string value)
         {
             return (_myMC != null) ? _myMC.UnitsConverter.positionNativeToUser(ToNumber(value), PositionUnits) : ToNumber(value);

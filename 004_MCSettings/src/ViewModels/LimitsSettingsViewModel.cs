@@ -255,15 +255,6 @@ namespace MCSettings.ViewModels
             AddValue(sCMaxDeceleration, "0x60C6", "0x00", AccelerationUnits, () => _settings.MaxDeceleration, v => _settings.MaxDeceleration = v, v => accelerationToUser(v).ToString());
         }
 
-        protected override void OnValuesChanged()
-        {
-            base.OnValuesChanged();
-            if (UpdateTooltips != null)
-            {
-                UpdateTooltips();
-            }
-        }
-
         private double positionToUser(string value)
         {
             return (_myMC != null) ? _myMC.UnitsConverter.positionNativeToUser(ToNumber(value), PositionUnits) : ToNumber(value);

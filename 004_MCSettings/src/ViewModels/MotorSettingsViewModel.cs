@@ -341,10 +341,6 @@ namespace MCSettings.ViewModels
                 _settings.TorqueConstant = MotorRatedTorque * 1000.0 / MotorRatedCurrent;
             }
             base.OnValuesChanged();
-            if (UpdateTooltips != null)
-            {
-                UpdateTooltips();
-            }
         }
 
         /// <summary>

@@ -143,11 +143,16 @@ namespace MCSettings.ViewModels
         }
 
         /// <summary>
-        /// Called after the values were loaded, read or written; the page refreshes what it shows.
+        /// Called after the values were loaded, read or written; the page refreshes what it shows
+        /// and, when its view handed it UpdateTooltips, the units-warning tooltips.
         /// </summary>
         protected virtual void OnValuesChanged()
         {
             OnPropertyChanged(string.Empty);
+            if (UpdateTooltips != null)
+            {
+                UpdateTooltips();
+            }
         }
 
         /// <summary>
