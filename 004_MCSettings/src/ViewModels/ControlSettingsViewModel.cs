@@ -4,7 +4,6 @@
  * (counts); the page shows them in the drive's position and velocity units, and its view warns on
  * their boxes while those units can't be estimated from the feedbacks.
  */
-using System.Windows;
 using System.Windows.Media;
 using MCManager.Models;
 
@@ -27,8 +26,8 @@ namespace MCSettings.ViewModels
 
         public double ErrorWindow
         {
-            get { return positionToUser(_errorWindow); }
-            set { _errorWindow = positionToNative(value); OnValueEdited("ErrorWindow"); }
+            get { return PositionToUser(_errorWindow); }
+            set { _errorWindow = PositionToNative(value, DataTypeValue.UNSIGNED32); OnValueEdited("ErrorWindow"); }
         }
 
         public Brush ErrorWindowColor
@@ -38,8 +37,8 @@ namespace MCSettings.ViewModels
 
         public double PositionWindow
         {
-            get { return positionToUser(_positionWindow); }
-            set { _positionWindow = positionToNative(value); OnValueEdited("PositionWindow"); }
+            get { return PositionToUser(_positionWindow); }
+            set { _positionWindow = PositionToNative(value, DataTypeValue.UNSIGNED32); OnValueEdited("PositionWindow"); }
         }
 
         public Brush PositionWindowColor
@@ -49,8 +48,8 @@ namespace MCSettings.ViewModels
 
         public double VelocityWindow
         {
-            get { return velocityToUser(_velocityWindow); }
-            set { _velocityWindow = velocityToNative(value); OnValueEdited("VelocityWindow"); }
+            get { return VelocityToUser(_velocityWindow); }
+            set { _velocityWindow = VelocityToNative(value, DataTypeValue.UNSIGNED16); OnValueEdited("VelocityWindow"); }
         }
 
         public Brush VelocityWindowColor
@@ -60,49 +59,13 @@ namespace MCSettings.ViewModels
 
         public double VelocityThreshold
         {
-            get { return velocityToUser(_velocityThreshold); }
-            set { _velocityThreshold = velocityToNative(value); OnValueEdited("VelocityThreshold"); }
+            get { return VelocityToUser(_velocityThreshold); }
+            set { _velocityThreshold = VelocityToNative(value, DataTypeValue.UNSIGNED16); OnValueEdited("VelocityThreshold"); }
         }
 
         public Brush VelocityThresholdColor
         {
             get { return ValueColor(sCVelocityThreshold); }
-        }
-
-        public string PositionUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.PositionUnit : ""; }
-        }
-
-        public string VelocityUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.VelocityUnit : ""; }
-        }
-
-        public string PositionUnitsWarningMessage
-        {
-            get { return "Position units cannot be estimated from Feedback"; }
-        }
-
-        /// <summary>
-        /// Visible when no position feedback is active.
-        /// </summary>
-        public Visibility PositionUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsPositionFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
-        public string VelocityUnitsWarningMessage
-        {
-            get { return "Velocity units cannot be estimated from Feedback"; }
-        }
-
-        /// <summary>
-        /// Visible when no velocity feedback is active.
-        /// </summary>
-        public Visibility VelocityUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsVelocityFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         #endregion
@@ -115,30 +78,10 @@ namespace MCSettings.ViewModels
         protected override void CreateValues()
         {
             _myMC.UnitsConverter.calculateResolution();
-            AddValue(sCErrorWindow, "0x6065", "0x00", PositionUnits, () => _errorWindow, v => _errorWindow = v, v => positionToUser(v).ToString());
-            AddValue(sCPositionWindow, "0x6067", "0x00", PositionUnits, () => _positionWindow, v => _positionWindow = v, v => positionToUser(v).ToString());
-            AddValue(sCVelocityWindow, "0x606D", "0x00", VelocityUnits, () => _velocityWindow, v => _velocityWindow = v, v => velocityToUser(v).ToString());
-            AddValue(sCVelocityThreshold, "0x606F", "0x00", VelocityUnits, () => _velocityThreshold, v => _velocityThreshold = v, v => velocityToUser(v).ToString());
-        }
-
-        private double positionToUser(string value)
-        {
-            return (_myMC != null) ? _myMC.UnitsConverter.positionNativeToUser(ToNumber(value), PositionUnits) : ToNumber(value);
-        }
-
-        private string positionToNative(double value)
-        {
-            return FromNumber((_myMC != null) ? _myMC.UnitsConverter.positionUserToNative(value, PositionUnits) : value, DataTypeValue.UNSIGNED32);
-        }
-
-        private double velocityToUser(string value)
-        {
-            return (_myMC != null) ? _myMC.UnitsConverter.velocityNativeToUser(ToNumber(value), VelocityUnits) : ToNumber(value);
-        }
-
-        private string velocityToNative(double value)
-        {
-            return FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED16);
+            AddValue(sCErrorWindow, "0x6065", "0x00", PositionUnits, () => _errorWindow, v => _errorWindow = v, v => PositionToUser(v).ToString());
+            AddValue(sCPositionWindow, "0x6067", "0x00", PositionUnits, () => _positionWindow, v => _positionWindow = v, v => PositionToUser(v).ToString());
+            AddValue(sCVelocityWindow, "0x606D", "0x00", VelocityUnits, () => _velocityWindow, v => _velocityWindow = v, v => VelocityToUser(v).ToString());
+            AddValue(sCVelocityThreshold, "0x606F", "0x00", VelocityUnits, () => _velocityThreshold, v => _velocityThreshold = v, v => VelocityToUser(v).ToString());
         }
     }
 }

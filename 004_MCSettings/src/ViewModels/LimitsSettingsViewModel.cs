@@ -56,8 +56,8 @@ namespace MCSettings.ViewModels
 
         public double MinPositionLimit
         {
-            get { return positionToUser(_settings.MinPositionLimit); }
-            set { _settings.MinPositionLimit = positionToNative(value); OnValueEdited("MinPositionLimit"); }
+            get { return PositionToUser(_settings.MinPositionLimit); }
+            set { _settings.MinPositionLimit = PositionToNative(value, DataTypeValue.INTEGER32); OnValueEdited("MinPositionLimit"); }
         }
 
         public Brush MinPositionLimitColor
@@ -67,8 +67,8 @@ namespace MCSettings.ViewModels
 
         public double MaxPositionLimit
         {
-            get { return positionToUser(_settings.MaxPositionLimit); }
-            set { _settings.MaxPositionLimit = positionToNative(value); OnValueEdited("MaxPositionLimit"); }
+            get { return PositionToUser(_settings.MaxPositionLimit); }
+            set { _settings.MaxPositionLimit = PositionToNative(value, DataTypeValue.INTEGER32); OnValueEdited("MaxPositionLimit"); }
         }
 
         public Brush MaxPositionLimitColor
@@ -93,10 +93,10 @@ namespace MCSettings.ViewModels
 
         public double MaxProfVelocity
         {
-            get { return velocityToUser(_settings.MaxProfileVelocity); }
+            get { return VelocityToUser(_settings.MaxProfileVelocity); }
             set
             {
-                _settings.MaxProfileVelocity = FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED32);
+                _settings.MaxProfileVelocity = VelocityToNative(value, DataTypeValue.UNSIGNED32);
                 OnValueEdited("MaxProfVelocity");
                 OnPropertyChanged("MaxProfVelocityWarningVisible");
             }
@@ -127,16 +127,6 @@ namespace MCSettings.ViewModels
         public Brush MaxDecelerationColor
         {
             get { return ValueColor(sCMaxDeceleration); }
-        }
-
-        public string PositionUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.PositionUnit : ""; }
-        }
-
-        public string VelocityUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.VelocityUnit : ""; }
         }
 
         public string AccelerationUnits
@@ -205,26 +195,6 @@ namespace MCSettings.ViewModels
             }
         }
 
-        public string PositionUnitsWarningMessage
-        {
-            get { return "Position units cannot be estimated from Feedback"; }
-        }
-
-        public Visibility PositionUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsPositionFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
-        public string VelocityUnitsWarningMessage
-        {
-            get { return "Velocity units cannot be estimated from Feedback"; }
-        }
-
-        public Visibility VelocityUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsVelocityFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
         public string AccelerationUnitsWarningMessage
         {
             get { return "Acceleration units cannot be estimated from Feedback"; }
@@ -247,27 +217,12 @@ namespace MCSettings.ViewModels
             _settings = _myMC.ConfigHelper.LimitsSettings;
             _myMC.UnitsConverter.calculateResolution();
             AddValue(sCMaxCurrent, "0x6073", "0x00", "mA", () => _settings.MaxCurrent, v => _settings.MaxCurrent = v, v => _myMC.UnitsConverter.currentRatedToValue(ToNumber(v)).ToString());
-            AddValue(sCMinPositionLimit, "0x607D", "0x01", PositionUnits, () => _settings.MinPositionLimit, v => _settings.MinPositionLimit = v, v => positionToUser(v).ToString());
-            AddValue(sCMaxPositionLimit, "0x607D", "0x02", PositionUnits, () => _settings.MaxPositionLimit, v => _settings.MaxPositionLimit = v, v => positionToUser(v).ToString());
+            AddValue(sCMinPositionLimit, "0x607D", "0x01", PositionUnits, () => _settings.MinPositionLimit, v => _settings.MinPositionLimit = v, v => PositionToUser(v).ToString());
+            AddValue(sCMaxPositionLimit, "0x607D", "0x02", PositionUnits, () => _settings.MaxPositionLimit, v => _settings.MaxPositionLimit = v, v => PositionToUser(v).ToString());
             AddValue(sCMaxTorque, "0x6072", "0x00", TorqueUnits, () => _settings.MaxTorque, v => _settings.MaxTorque = v, v => _myMC.UnitsConverter.torqueNativeToUser(ToNumber(v), TorqueUnits).ToString());
-            AddValue(sCMaxProfVelocity, "0x607F", "0x00", VelocityUnits, () => _settings.MaxProfileVelocity, v => _settings.MaxProfileVelocity = v, v => velocityToUser(v).ToString());
+            AddValue(sCMaxProfVelocity, "0x607F", "0x00", VelocityUnits, () => _settings.MaxProfileVelocity, v => _settings.MaxProfileVelocity = v, v => VelocityToUser(v).ToString());
             AddValue(sCMaxAcceleration, "0x60C5", "0x00", AccelerationUnits, () => _settings.MaxAcceleration, v => _settings.MaxAcceleration = v, v => accelerationToUser(v).ToString());
             AddValue(sCMaxDeceleration, "0x60C6", "0x00", AccelerationUnits, () => _settings.MaxDeceleration, v => _settings.MaxDeceleration = v, v => accelerationToUser(v).ToString());
-        }
-
-        private double positionToUser(string value)
-        {
-            return (_myMC != null) ? _myMC.UnitsConverter.positionNativeToUser(ToNumber(value), PositionUnits) : ToNumber(value);
-        }
-
-        private string positionToNative(double value)
-        {
-            return FromNumber((_myMC != null) ? _myMC.UnitsConverter.positionUserToNative(value, PositionUnits) : value, DataTypeValue.INTEGER32);
-        }
-
-        private double velocityToUser(string value)
-        {
-            return (_myMC != null) ? _myMC.UnitsConverter.velocityNativeToUser(ToNumber(value), VelocityUnits) : ToNumber(value);
         }
 
         private double accelerationToUser(string value)

@@ -137,10 +137,10 @@ namespace MCSettings.ViewModels
 
         public double MaxMotorSpeed
         {
-            get { return (_myMC != null) ? _myMC.UnitsConverter.velocityNativeToUser(ToNumber(_settings.MaxMotorSpeed), VelocityUnits) : ToNumber(_settings.MaxMotorSpeed); }
+            get { return VelocityToUser(_settings.MaxMotorSpeed); }
             set
             {
-                _settings.MaxMotorSpeed = FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED32);
+                _settings.MaxMotorSpeed = VelocityToNative(value, DataTypeValue.UNSIGNED32);
                 OnValueEdited("MaxMotorSpeed");
             }
         }
@@ -148,11 +148,6 @@ namespace MCSettings.ViewModels
         public Brush MaxMotorSpeedColor
         {
             get { return ValueColor(sCMaxMotorSpeed); }
-        }
-
-        public string VelocityUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.VelocityUnit : ""; }
         }
 
         /// <summary>
@@ -292,16 +287,6 @@ namespace MCSettings.ViewModels
             get { return Visibility.Collapsed; }
         }
 
-        public string VelocityUnitsWarningMessage
-        {
-            get { return "Velocity units cannot be estimated from Feedback"; }
-        }
-
-        public Visibility VelocityUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsVelocityFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
         #endregion
 
         #region Commands
@@ -331,7 +316,7 @@ namespace MCSettings.ViewModels
             AddValue(sCMotorInductance, "0x2701", "0x02", "10 uH", () => _settings.MotorInductance, v => _settings.MotorInductance = v, ToDecimal);
             AddValue(sCMotorRatedCurrent, "0x6075", "0x00", "mA", () => _settings.MotorRatedCurrent, v => _settings.MotorRatedCurrent = v, ToDecimal);
             AddValue(sCMotorRatedTorque, "0x6076", "0x00", "mNm", () => _settings.MotorRatedTorque, v => _settings.MotorRatedTorque = v, ToDecimal);
-            AddValue(sCMaxMotorSpeed, "0x6080", "0x00", VelocityUnits, () => _settings.MaxMotorSpeed, v => _settings.MaxMotorSpeed = v, v => _myMC.UnitsConverter.velocityNativeToUser(ToNumber(v), VelocityUnits).ToString());
+            AddValue(sCMaxMotorSpeed, "0x6080", "0x00", VelocityUnits, () => _settings.MaxMotorSpeed, v => _settings.MaxMotorSpeed = v, v => VelocityToUser(v).ToString());
         }
 
         protected override void OnValuesChanged()

@@ -181,6 +181,84 @@ namespace MCSettings.ViewModels
 
         #endregion
 
+        #region Units
+
+        /// <summary>
+        /// The drive's position unit ("" without a drive).
+        /// </summary>
+        public string PositionUnits
+        {
+            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.PositionUnit : ""; }
+        }
+
+        /// <summary>
+        /// The drive's velocity unit ("" without a drive).
+        /// </summary>
+        public string VelocityUnits
+        {
+            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.VelocityUnit : ""; }
+        }
+
+        public string PositionUnitsWarningMessage
+        {
+            get { return "Position units cannot be estimated from Feedback"; }
+        }
+
+        /// <summary>
+        /// Visible when no position feedback is active.
+        /// </summary>
+        public Visibility PositionUnitsWarningVisibility
+        {
+            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsPositionFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        public string VelocityUnitsWarningMessage
+        {
+            get { return "Velocity units cannot be estimated from Feedback"; }
+        }
+
+        /// <summary>
+        /// Visible when no velocity feedback is active.
+        /// </summary>
+        public Visibility VelocityUnitsWarningVisibility
+        {
+            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsVelocityFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        /// <summary>
+        /// A position in native units (a drive value's text) in the drive's position unit.
+        /// </summary>
+        protected double PositionToUser(string value)
+        {
+            return (_myMC != null) ? _myMC.UnitsConverter.positionNativeToUser(ToNumber(value), PositionUnits) : ToNumber(value);
+        }
+
+        /// <summary>
+        /// A position in the drive's position unit as a native drive value of the data type.
+        /// </summary>
+        protected string PositionToNative(double value, DataTypeValue dataType)
+        {
+            return FromNumber((_myMC != null) ? _myMC.UnitsConverter.positionUserToNative(value, PositionUnits) : value, dataType);
+        }
+
+        /// <summary>
+        /// A velocity in native units (a drive value's text) in the drive's velocity unit.
+        /// </summary>
+        protected double VelocityToUser(string value)
+        {
+            return (_myMC != null) ? _myMC.UnitsConverter.velocityNativeToUser(ToNumber(value), VelocityUnits) : ToNumber(value);
+        }
+
+        /// <summary>
+        /// A velocity in the drive's velocity unit as a native drive value of the data type.
+        /// </summary>
+        protected string VelocityToNative(double value, DataTypeValue dataType)
+        {
+            return FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, dataType);
+        }
+
+        #endregion
+
         #region Properties
 
         public string InfoImage

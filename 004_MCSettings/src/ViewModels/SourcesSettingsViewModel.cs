@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using COMMNETAPI;
@@ -94,16 +93,6 @@ namespace MCSettings.ViewModels
         {
             get { return _pwmQuickTest; }
             set { _pwmQuickTest = value; UpdatePWMQuickTest(); }
-        }
-
-        public string PositionUnitsWarningMessage
-        {
-            get { return "Position units cannot be estimated from Feedback"; }
-        }
-
-        public Visibility PositionUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsPositionFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         #endregion
