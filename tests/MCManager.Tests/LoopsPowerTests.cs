@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using CONTLIB;
 using MCManager.Models;
 using Xunit;
@@ -84,13 +83,7 @@ namespace MCManager.Tests
             }
 
             // Upload (OnClosedRead/OnReadValues): confirmed reads, then the drive's values are kept.
-            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult>();
-            foreach (string[] value in values)
-            {
-                results.Add(mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex(value[0], value[1])));
-            }
-            Assert.Empty(mc.getErrorsfromIOResult(results));
-            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(results));
+            Upload(mc, values);
 
             foreach (string[] value in values)
             {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using MCManager.Models;
 using Xunit;
 
@@ -37,6 +39,21 @@ namespace MCManager.Tests
             MCObjectIOResult result = Write(mc, index, subIndex, value);
             Assert.False(result.ErrorFound);
             return result;
+        }
+
+        /// <summary>
+        /// Reads the objects ({index, subindex, ...}) as the pages' upload does: confirmed reads,
+        /// none failing, then the drive's values are kept.
+        /// </summary>
+        public static void Upload(MotionController mc, IEnumerable<string[]> objects)
+        {
+            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult>();
+            foreach (string[] obj in objects)
+            {
+                results.Add(mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex(obj[0], obj[1])));
+            }
+            Assert.Empty(mc.getErrorsfromIOResult(results));
+            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(results));
         }
     }
 }

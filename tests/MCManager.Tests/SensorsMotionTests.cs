@@ -42,13 +42,7 @@ namespace MCManager.Tests
             mc.setObjectValue("0x6060", "0x00", "1");
 
             // Upload (OnClosedRead): confirmed reads, then the drive's values are kept.
-            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult>();
-            foreach (string[] obj in new[] { new[] { "0x6060", "0x00" }, new[] { "0x2400", "0x00" }, new[] { "0x60B2", "0x00" }, new[] { "0x60C2", "0x02" } })
-            {
-                results.Add(mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex(obj[0], obj[1])));
-            }
-            Assert.Empty(mc.getErrorsfromIOResult(results));
-            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(results));
+            Upload(mc, new[] { new[] { "0x6060", "0x00" }, new[] { "0x2400", "0x00" }, new[] { "0x60B2", "0x00" }, new[] { "0x60C2", "0x02" } });
 
             Assert.Equal(OperationMode.CyclicalSynchronousPosition, settings.getOpModeFromValue(_dt.getNumericValue8(mc.getObjectByIndex("0x6060", "0x00").Value)));
             Assert.Equal(inverted, settings.getPolarityFromValue(_dt.getNumericValueU32(mc.getObjectByIndex("0x2400", "0x00").SyncValue)));
