@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace MCManager.Models
 {
-    public partial class ConfigHelper
+    public class ConfigHelper
     {
         private const string sCGPOMappingParameterIndex = "0x2A11";
         private const string sCBrakeWarningName = "Brake output";
@@ -37,6 +37,8 @@ namespace MCManager.Models
             ProfileSettings = new SettingsProfile();
             MotionSettings = new SettingsMotion(mc);
             HomingSettings = new SettingsHoming();
+            LimitsSettings = new SettingsLimits();
+            SourcesSettings = new SettingsSources();
             if (mc != null)
             {
                 readPageChoices(mc);
@@ -70,6 +72,10 @@ namespace MCManager.Models
         public SettingsMotion MotionSettings { get; set; }
 
         public SettingsHoming HomingSettings { get; set; }
+
+        public SettingsLimits LimitsSettings { get; private set; }
+
+        public SettingsSources SourcesSettings { get; private set; }
 
         /// <summary>Made on first use: its rows are WPF-bound objects.</summary>
         public SettingsIO IOSettings
