@@ -1,6 +1,9 @@
 /*
  * Motor settings as edited on the actuator page: the motor type (0x6402) among the types the
- * drive supports, and the motor resistance used by the analog halls check.
+ * drive supports, and the motor resistance used by the analog halls check. As edited on the motor
+ * page: phase inductance (0x2701/02), rated current (0x6075, mA), rated torque (0x6076, mNm) and
+ * maximum speed (0x6080, velocity counts/s), each the text of its drive object, and the torque
+ * constant worked out from them (mNm/A).
  */
 using System;
 using System.Collections.Generic;
@@ -11,7 +14,7 @@ using MCManager.Models.Enums;
 
 namespace MCManager.Models
 {
-    public partial class SettingsMotor : INotifyPropertyChanged
+    public class SettingsMotor : INotifyPropertyChanged
     {
         private MotorTypes _motorType;
         private ObservableCollection<MotorTypes> _motorTypes;
@@ -80,6 +83,16 @@ namespace MCManager.Models
                 OnPropertyChanged("MotorResistance");
             }
         }
+
+        public string MotorInductance { get; set; }
+
+        public string MotorRatedCurrent { get; set; }
+
+        public string MotorRatedTorque { get; set; }
+
+        public string MaxMotorSpeed { get; set; }
+
+        public double TorqueConstant { get; set; }
 
         /// <summary>
         /// True for the motor types that move along a line (force instead of torque).
