@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using CONTLIB;
 using MCManager.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -14,24 +14,6 @@ namespace MCManager.Tests
     public class LoopsPowerTests
     {
         private static readonly DataTransformer _dt = new DataTransformer();
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
-        /// <summary>
-        /// Writes the value as the pages' download does and returns the drive's reply.
-        /// </summary>
-        private static MCObjectIOResult Download(MotionController mc, string index, string subIndex, string value)
-        {
-            MCObject obj = mc.getObjectByIndex(index, subIndex);
-            obj.Value = value;
-            MCObjectIOResult result = mc.writeMCObjectToNetworkConfirmed(obj);
-            Assert.False(result.ErrorFound);
-            return result;
-        }
 
         [Fact]
         public void CurrentLoopGainsDesignedOnTheIdentifiedPlantAreWrittenToTheDrive()
@@ -101,13 +83,7 @@ namespace MCManager.Tests
             }
 
             // Upload (OnClosedRead/OnReadValues): confirmed reads, then the drive's values are kept.
-            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult>();
-            foreach (string[] value in values)
-            {
-                results.Add(mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex(value[0], value[1])));
-            }
-            Assert.Empty(mc.getErrorsfromIOResult(results));
-            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(results));
+            Upload(mc, values);
 
             foreach (string[] value in values)
             {

@@ -8,6 +8,7 @@ using MCManager.Models;
 using MCManager.Models.Enums;
 using MCSettings.Models;
 using Xunit;
+using static MCManager.Tests.OnlineDrive;
 
 namespace MCManager.Tests
 {
@@ -21,24 +22,6 @@ namespace MCManager.Tests
     public class SensorsMotionTests
     {
         private static readonly DataTransformer _dt = new DataTransformer();
-
-        private static MotionController Drive()
-        {
-            MCManagerClass.Instance.ScanOnlineDrives();
-            return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
-        }
-
-        /// <summary>
-        /// Writes the value as the pages' download does and returns the drive's reply.
-        /// </summary>
-        private static MCObjectIOResult Download(MotionController mc, string index, string subIndex, string value)
-        {
-            MCObject obj = mc.getObjectByIndex(index, subIndex);
-            obj.Value = value;
-            MCObjectIOResult result = mc.writeMCObjectToNetworkConfirmed(obj);
-            Assert.False(result.ErrorFound);
-            return result;
-        }
 
         [Fact]
         public void MotionSettingsAreDownloadedToAndUploadedFromTheDrive()
@@ -59,13 +42,7 @@ namespace MCManager.Tests
             mc.setObjectValue("0x6060", "0x00", "1");
 
             // Upload (OnClosedRead): confirmed reads, then the drive's values are kept.
-            ObservableCollection<MCObjectIOResult> results = new ObservableCollection<MCObjectIOResult>();
-            foreach (string[] obj in new[] { new[] { "0x6060", "0x00" }, new[] { "0x2400", "0x00" }, new[] { "0x60B2", "0x00" }, new[] { "0x60C2", "0x02" } })
-            {
-                results.Add(mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex(obj[0], obj[1])));
-            }
-            Assert.Empty(mc.getErrorsfromIOResult(results));
-            mc.setControllerNetworkValues(mc.getObjectsfromIOResult(results));
+            Upload(mc, new[] { new[] { "0x6060", "0x00" }, new[] { "0x2400", "0x00" }, new[] { "0x60B2", "0x00" }, new[] { "0x60C2", "0x02" } });
 
             Assert.Equal(OperationMode.CyclicalSynchronousPosition, settings.getOpModeFromValue(_dt.getNumericValue8(mc.getObjectByIndex("0x6060", "0x00").Value)));
             Assert.Equal(inverted, settings.getPolarityFromValue(_dt.getNumericValueU32(mc.getObjectByIndex("0x2400", "0x00").SyncValue)));

@@ -63,7 +63,7 @@ namespace MCSettings.ViewModels
         public double MotorResistance
         {
             get { return ToNumber(_settings.MotorResistance); }
-            set { _settings.MotorResistance = FromNumber(value, DataTypeValue.UNSIGNED16); onValueEdited("MotorResistance"); }
+            set { _settings.MotorResistance = FromNumber(value, DataTypeValue.UNSIGNED16); OnValueEdited("MotorResistance"); }
         }
 
         public Brush MotorResistanceColor
@@ -74,7 +74,7 @@ namespace MCSettings.ViewModels
         public double MotorInductance
         {
             get { return ToNumber(_settings.MotorInductance); }
-            set { _settings.MotorInductance = FromNumber(value, DataTypeValue.UNSIGNED16); onValueEdited("MotorInductance"); }
+            set { _settings.MotorInductance = FromNumber(value, DataTypeValue.UNSIGNED16); OnValueEdited("MotorInductance"); }
         }
 
         public Brush MotorInductanceColor
@@ -91,7 +91,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MotorRatedCurrent = FromNumber(value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MotorRatedCurrent");
+                OnValueEdited("MotorRatedCurrent");
                 OnPropertyChanged("MotorRatedCurrentWarningVisibility");
                 calculateRelatedValue(CalculateAutomatically.RatedCurrent);
             }
@@ -111,7 +111,7 @@ namespace MCSettings.ViewModels
             set
             {
                 _settings.MotorRatedTorque = FromNumber(value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MotorRatedTorque");
+                OnValueEdited("MotorRatedTorque");
                 calculateRelatedValue(CalculateAutomatically.RatedTorque);
             }
         }
@@ -137,22 +137,17 @@ namespace MCSettings.ViewModels
 
         public double MaxMotorSpeed
         {
-            get { return (_myMC != null) ? _myMC.UnitsConverter.velocityNativeToUser(ToNumber(_settings.MaxMotorSpeed), VelocityUnits) : ToNumber(_settings.MaxMotorSpeed); }
+            get { return VelocityToUser(_settings.MaxMotorSpeed); }
             set
             {
-                _settings.MaxMotorSpeed = FromNumber((_myMC != null) ? _myMC.UnitsConverter.velocityUserToNative(value, VelocityUnits) : value, DataTypeValue.UNSIGNED32);
-                onValueEdited("MaxMotorSpeed");
+                _settings.MaxMotorSpeed = VelocityToNative(value, DataTypeValue.UNSIGNED32);
+                OnValueEdited("MaxMotorSpeed");
             }
         }
 
         public Brush MaxMotorSpeedColor
         {
             get { return ValueColor(sCMaxMotorSpeed); }
-        }
-
-        public string VelocityUnits
-        {
-            get { return (_myMC != null) ? _myMC.ConfigHelper.UnitsSettings.VelocityUnit : ""; }
         }
 
         /// <summary>
@@ -292,16 +287,6 @@ namespace MCSettings.ViewModels
             get { return Visibility.Collapsed; }
         }
 
-        public string VelocityUnitsWarningMessage
-        {
-            get { return "Velocity units cannot be estimated from Feedback"; }
-        }
-
-        public Visibility VelocityUnitsWarningVisibility
-        {
-            get { return ((_myMC != null) && !_myMC.ConfigHelper.FeedbacksSettings.IsVelocityFeedBackActive(_myMC)) ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
         #endregion
 
         #region Commands
@@ -331,7 +316,7 @@ namespace MCSettings.ViewModels
             AddValue(sCMotorInductance, "0x2701", "0x02", "10 uH", () => _settings.MotorInductance, v => _settings.MotorInductance = v, ToDecimal);
             AddValue(sCMotorRatedCurrent, "0x6075", "0x00", "mA", () => _settings.MotorRatedCurrent, v => _settings.MotorRatedCurrent = v, ToDecimal);
             AddValue(sCMotorRatedTorque, "0x6076", "0x00", "mNm", () => _settings.MotorRatedTorque, v => _settings.MotorRatedTorque = v, ToDecimal);
-            AddValue(sCMaxMotorSpeed, "0x6080", "0x00", VelocityUnits, () => _settings.MaxMotorSpeed, v => _settings.MaxMotorSpeed = v, v => _myMC.UnitsConverter.velocityNativeToUser(ToNumber(v), VelocityUnits).ToString());
+            AddValue(sCMaxMotorSpeed, "0x6080", "0x00", VelocityUnits, () => _settings.MaxMotorSpeed, v => _settings.MaxMotorSpeed = v, v => VelocityToUser(v).ToString());
         }
 
         protected override void OnValuesChanged()
@@ -341,16 +326,6 @@ namespace MCSettings.ViewModels
                 _settings.TorqueConstant = MotorRatedTorque * 1000.0 / MotorRatedCurrent;
             }
             base.OnValuesChanged();
-            if (UpdateTooltips != null)
-            {
-                UpdateTooltips();
-            }
-        }
-
-        private void onValueEdited(string propertyName)
-        {
-            OnPropertyChanged(propertyName);
-            OnPropertyChanged(propertyName + "Color");
         }
 
         /// <summary>
@@ -367,7 +342,7 @@ namespace MCSettings.ViewModels
             {
                 case CalculateAutomatically.RatedTorque:
                     _settings.MotorRatedTorque = FromNumber(TorqueConstant * MotorRatedCurrent / 1000.0, DataTypeValue.UNSIGNED32);
-                    onValueEdited("MotorRatedTorque");
+                    OnValueEdited("MotorRatedTorque");
                     break;
                 case CalculateAutomatically.TorqueConstant:
                     if (MotorRatedCurrent > 0)
@@ -380,7 +355,7 @@ namespace MCSettings.ViewModels
                     if (TorqueConstant > 0)
                     {
                         _settings.MotorRatedCurrent = FromNumber(MotorRatedTorque * 1000.0 / TorqueConstant, DataTypeValue.UNSIGNED32);
-                        onValueEdited("MotorRatedCurrent");
+                        OnValueEdited("MotorRatedCurrent");
                         OnPropertyChanged("MotorRatedCurrentWarningVisibility");
                     }
                     break;
