@@ -32,6 +32,7 @@ namespace Telerik.Windows.Controls
         static RadNumericUpDown()
         {
             FrameworkElementFactory textBox = new FrameworkElementFactory(typeof(TextBox), "PART_TextBox");
+            textBox.SetValue(Control.ForegroundProperty, new TemplateBindingExtension(Control.ForegroundProperty));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(RadNumericUpDown), new FrameworkPropertyMetadata(typeof(RadNumericUpDown)));
             TemplateProperty.OverrideMetadata(typeof(RadNumericUpDown), new FrameworkPropertyMetadata(Templates.Make(typeof(RadNumericUpDown), textBox)));
         }
