@@ -110,9 +110,8 @@ namespace COMMNETAPI
             SinCosTest = new SimulatedSinCosTest(this);
             foreach (long[] entry in SimulatedDriveDefaults.Values)
                 _values[Key((uint)entry[0], (byte)entry[1])] = entry[2];
-            // A serial drive sends its statusword by itself whenever it changes.
-            if (eNodeType == ENodeType.Serial)
-                _statuswordTimer = new Timer(t => SendStatuswordChange(), null, 20, 20);
+            // The drive sends its statusword by itself whenever it changes (a CAN drive as its transmit PDO would).
+            _statuswordTimer = new Timer(t => SendStatuswordChange(), null, 20, 20);
         }
 
         private static uint Key(uint u32Index, byte u8SubIndex)
@@ -603,11 +602,11 @@ namespace COMMNETAPI
         }
 
         /// <summary>
-        /// On a serial node, sends the statusword to its handlers when it has changed.
+        /// Sends the statusword to its handlers when it has changed.
         /// </summary>
         private void SendStatuswordChange()
         {
-            if (NodeType != ENodeType.Serial || !_channel.Started)
+            if (!_channel.Started)
                 return;
             IntPtr[] handlers;
             long statusword;

@@ -17,7 +17,7 @@ namespace MCManager.Tests
     {
         private static MotionController Drive()
         {
-            MCManagerClass.Instance.ScanOnlineDrives();
+            OnlineDrive.Drive();
             Assert.NotEmpty(MCManagerClass.Instance.OnlineMControllers);
             MotionController mc = (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
             Assert.Same(mc, MCManagerClass.Instance.getOnlineMCByName(mc.Name));

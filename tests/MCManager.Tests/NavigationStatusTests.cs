@@ -196,6 +196,28 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void TheStatusPageOfACanDriveFollowsTheStatusWordItReports()
+        {
+            Drive();
+            MotionController mc = MCManagerClass.Instance.getOnlineMCByName("CAN0_1");
+            mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+            MCStatusViewModel page = OpenStatusPage(mc);
+            try
+            {
+                SpinWait.SpinUntil(() => page.States.Any(s => s.Active), 2000);
+                Assert.Equal("SWITCH ON DISABLED", page.States.Single(s => s.Active).State);
+                Button("EnableButton").ToolbarCommand.Execute(null);
+                Assert.Equal("OPERATION ENABLED", page.States.Single(s => s.Active).State);
+                Button("EnableButton").ToolbarCommand.Execute(null);
+                Assert.Equal("SWITCH ON DISABLED", page.States.Single(s => s.Active).State);
+            }
+            finally
+            {
+                page.OnNavigatedFrom(null);
+            }
+        }
+
+        [Fact]
         public void TheStatusPageListsTheDrivesStoredErrorsAndResetsItsFault()
         {
             MotionController mc = Drive();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MCManager.Models;
@@ -12,11 +13,20 @@ namespace MCManager.Tests
     internal static class OnlineDrive
     {
         /// <summary>
-        /// Scans the network and returns the first online drive.
+        /// Scans the network (once for the whole run; it holds the default serial drive, then a
+        /// CAN drive, CAN0_1) and returns the first online drive.
         /// </summary>
         public static MotionController Drive()
         {
-            MCManagerClass.Instance.ScanOnlineDrives();
+            Environment.SetEnvironmentVariable("COMMNET_SIMULATED_DEVICES", "SerialRS232:COM1:1;CANKvaser:CAN0:1");
+            try
+            {
+                MCManagerClass.Instance.ScanOnlineDrives();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMMNET_SIMULATED_DEVICES", null);
+            }
             return (MotionController)MCManagerClass.Instance.OnlineMControllers[0];
         }
 
