@@ -3,8 +3,10 @@
  * the simulated drive, written for this project, not the maker's code. The drive's own identity
  * and configuration as it comes from the factory, for the objects the program reads to learn its
  * hardware and motor: 4 digital inputs, 2 digital outputs, 2 analog inputs, 1 analog output, a
- * 48 V bus and a 2 A motor of 1.2 Ohm and 1.2 mH with a 4000 counts/rev encoder. A new node holds
- * these values; every other object starts at 0.
+ * 48 V bus and a 2 A motor of 1.2 Ohm and 1.2 mH with a 4000 counts/rev encoder; the power stage
+ * as the power page reads it (4 A continuous, 8 A peak, current measured to +-10 A in 20 mA steps
+ * with half and quarter ranges, gauges 0-60 V and -20-100 degC). A new node holds these values;
+ * every other object starts at 0.
  */
 namespace COMMNETAPI
 {
@@ -19,6 +21,15 @@ namespace COMMNETAPI
             new long[] { 0x2FF0, 0x1F, 0x0003 },    // digital outputs mask: GPO1-2
             new long[] { 0x2FF0, 0x20, 0x0003 },    // analog inputs mask: AIN1-2
             new long[] { 0x2FF0, 0x21, 0x0001 },    // analog outputs mask: AOUT1
+            new long[] { 0x2FF0, 0x01, 1000 },      // half current parameter: the page's gain 100000 / 1000 A/V (10 mOhm)
+            new long[] { 0x2FF0, 0x02, 1500 },      // quarter current parameter: the page's rate 100 / 1500 (amplifier gain 15)
+            new long[] { 0x2FF0, 0x03, 1 },         // duty used: the half and quarter current ranges exist
+            new long[] { 0x2FF0, 0x05, 100000 },    // temperature gauge maximum, m degC
+            new long[] { 0x2FF0, 0x06, -20000 },    // temperature gauge minimum, m degC
+            new long[] { 0x2FF0, 0x08, 60000 },     // bus voltage gauge maximum, mV
+            new long[] { 0x2FF0, 0x09, 0 },         // bus voltage gauge minimum, mV (the factory under-voltage 0x2101/03 is 0)
+            new long[] { 0x2FF0, 0x0A, 4000 },      // drive continuous (nominal) current, mA
+            new long[] { 0x2FF0, 0x0B, 8000 },      // drive peak current, mA
             new long[] { 0x2A03, 0x00, 2 },         // number of analog inputs
             new long[] { 0x2A04, 0x00, 1 },         // number of analog outputs
             new long[] { 0x2A10, 0x00, 4 },         // GPI mapping entries, one per input
