@@ -3,9 +3,9 @@
  * simulation written for this project, not the maker's code. One simulated drive (node): its
  * object dictionary held in memory, the CiA 402 state machine driven by the controlword (0x6040)
  * and shown in the statusword (0x6041), a motor whose actual position and velocity follow their
- * targets while operation is enabled, the macro memory (reset through 0x2C04, written and read
- * through 0x2C05) and its macros run through 0x2C04/07, and the event handlers raised on reads
- * and writes.
+ * targets while operation is enabled, the analog hall signals of its rotor (0x2340), the macro
+ * memory (reset through 0x2C04, written and read through 0x2C05) and its macros run through
+ * 0x2C04/07, and the event handlers raised on reads and writes.
  */
 using System;
 using System.Collections.Generic;
@@ -40,6 +40,8 @@ namespace COMMNETAPI
         private const uint MAX_MOTOR_SPEED = 0x6080;
         private const uint PROFILE_VELOCITY = 0x6081;
         private const uint TARGET_VELOCITY = 0x60FF;
+        private const uint POSITION_ENCODER = 0x608F;
+        private const uint ANALOG_HALLS = 0x2340;
         private const uint MACRO_ACCUMULATOR = 0x2C01;
         private const uint MACRO_EXECUTION = 0x2C02;
         private const uint MACRO_COMMAND = 0x2C04;
@@ -72,6 +74,13 @@ namespace COMMNETAPI
         {
             { Key(FOLLOWING_ERROR_WINDOW, 0), FOLLOWING_ERROR_OFF }
         };
+
+        /// <summary>
+        /// The analog hall signals (0x2340 subs 1-3) in signed ADC counts, each with its own offset
+        /// and amplitude: the errors the analog halls check finds and its calibration corrects.
+        /// </summary>
+        private static readonly double[] _hallOffsets = { 1000, -1200, 600 };
+        private static readonly double[] _hallAmplitudes = { 10000, 9000, 11000 };
 
         /// <summary>
         /// Statusword bits of each state (mask 0x6F), indexed by EStateMachineStatus.
@@ -515,11 +524,27 @@ namespace COMMNETAPI
                     if (u8SubIndex == 3)
                         return MacroSlotGet();
                     break;
+                case ANALOG_HALLS:
+                    if (u8SubIndex >= 1 && u8SubIndex <= 3)
+                        return AnalogHall(u8SubIndex - 1);
+                    break;
             }
             long value;
             if (_values.TryGetValue(Key(u32Index, u8SubIndex), out value) || _defaults.TryGetValue(Key(u32Index, u8SubIndex), out value))
                 return value;
             return 0;
+        }
+
+        /// <summary>
+        /// Analog hall signal n (0-2) at the rotor's position: offset + amplitude * sin(electrical
+        /// angle - n * 120 degrees). The motor has one pole pair (no object holds its pole pairs),
+        /// so the electrical angle is the rotor's angle: the actual position over the encoder's
+        /// increments per revolution (0x608F subs 1, 2).
+        /// </summary>
+        private long AnalogHall(int n)
+        {
+            double turns = _position * ValueGet(POSITION_ENCODER, 2) / ValueGet(POSITION_ENCODER, 1);
+            return (long)Math.Round(_hallOffsets[n] + _hallAmplitudes[n] * Math.Sin(2 * Math.PI * (turns - n / 3.0)));
         }
 
         /// <summary>
