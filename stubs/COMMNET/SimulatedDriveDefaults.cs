@@ -5,8 +5,8 @@
  * hardware and motor: 4 digital inputs, 2 digital outputs, 2 analog inputs, 1 analog output, a
  * 48 V bus and a 2 A motor of 1.2 Ohm and 1.2 mH with a 4000 counts/rev encoder; the power stage
  * as the power page reads it (4 A continuous, 8 A peak, current measured to +-10 A in 20 mA steps
- * with half and quarter ranges, gauges 0-60 V and -20-100 degC). A new node holds these values;
- * every other object starts at 0.
+ * with half and quarter ranges, gauges 0-60 V and -20-100 degC); units in counts (0x60A8 is 0,
+ * the code of counts). A new node holds these values; every other object starts at 0.
  */
 namespace COMMNETAPI
 {
@@ -42,7 +42,9 @@ namespace COMMNETAPI
             new long[] { 0x608F, 0x01, 4000 },      // position encoder: increments
             new long[] { 0x608F, 0x02, 1 },         // per motor revolution
             new long[] { 0x6090, 0x01, 4000 },      // velocity encoder: increments per second
-            new long[] { 0x6090, 0x02, 1 }          // per motor revolution per second
+            new long[] { 0x6090, 0x02, 1 },         // per motor revolution per second
+            new long[] { 0x60A9, 0x00, 0x00000300 }, // velocity unit: counts per second (c/s)
+            new long[] { 0x60AA, 0x00, 0x00005700 }  // acceleration unit: counts per second squared (c/s2)
         };
     }
 }
