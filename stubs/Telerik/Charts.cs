@@ -100,10 +100,12 @@ namespace Telerik.Windows.Controls
             }
             foreach (FrameworkElement old in _children.Where(c => !wanted.Contains(c)).ToList())
             {
+                _children.Remove(old);
                 RemoveVisualChild(old);
             }
-            foreach (FrameworkElement added in wanted.Where(c => !_children.Contains(c)))
+            foreach (FrameworkElement added in wanted.Where(c => !_children.Contains(c)).ToList())
             {
+                _children.Add(added);
                 AddVisualChild(added);
             }
             _children = wanted;
@@ -142,6 +144,14 @@ namespace Telerik.Windows.Controls
         {
             Place(finalSize);
             return finalSize;
+        }
+
+        /// <summary>
+        /// The Background (transparent if none), so that the whole chart takes mouse clicks.
+        /// </summary>
+        protected override void OnRender(DrawingContext dc)
+        {
+            dc.DrawRectangle(Background ?? Brushes.Transparent, null, new Rect(RenderSize));
         }
     }
 
