@@ -580,6 +580,7 @@ namespace MCSettings.ViewModels
                 OnPropertyChanged("Bandwidth");
                 OnPropertyChanged("BandwidthDownBoundary");
                 OnPropertyChanged("BandwidthHighBoundary");
+                OnPropertyChanged("BandwidthBarEnabled");
             }
         }
 
@@ -1481,6 +1482,7 @@ namespace MCSettings.ViewModels
                             OnPropertyChanged("Bandwidth");
                             OnPropertyChanged("BandwidthDownBoundary");
                             OnPropertyChanged("BandwidthHighBoundary");
+                            OnPropertyChanged("BandwidthBarEnabled");
                             OnPropertyChanged("DumpingRate");
                             OnPropertyChanged("DumpingDownBoundary");
                             OnPropertyChanged("DumpingHighBoundary");
