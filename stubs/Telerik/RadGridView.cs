@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
@@ -19,7 +20,8 @@ namespace Telerik.Windows.Controls
     /// <summary>
     /// Grid of rows, one GridViewRow per item, with a cell per column (or, with AutoGenerateColumns and no columns,
     /// a text cell per property the item shows). A click selects the clicked row's item; Ctrl+click on the selected
-    /// row unselects it. Rows are not edited in place: cells edit through their own templates.
+    /// row unselects it. Rows are not edited in place: cells edit through their own templates. RowStyleSelector and
+    /// the columns' CellStyleSelector style rows and cells, chosen again whenever the item raises PropertyChanged.
     /// </summary>
     public class RadGridView : ItemsControl
     {
@@ -50,6 +52,11 @@ namespace Telerik.Windows.Controls
         }
 
         public bool AutoGenerateColumns { get; set; }
+
+        /// <summary>
+        /// Chooses each row's style (TargetType GridViewRow) from the row's item.
+        /// </summary>
+        public StyleSelector RowStyleSelector { get; set; }
 
         /// <summary>
         /// Kept only: the stand-in never edits rows in place.
@@ -124,6 +131,12 @@ namespace Telerik.Windows.Controls
             row.IsSelected = _selectedItems.Contains(item);
         }
 
+        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.ClearContainerForItemOverride(element, item);
+            ((GridViewRow)element).Clear();
+        }
+
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
@@ -189,6 +202,11 @@ namespace Telerik.Windows.Controls
         public object Header { get; set; }
 
         public DataTemplate CellTemplate { get; set; }
+
+        /// <summary>
+        /// Chooses the style of each cell of this column (TargetType GridViewCell) from the row's item.
+        /// </summary>
+        public StyleSelector CellStyleSelector { get; set; }
 
         /// <summary>
         /// The element a cell of this column shows for the item.
@@ -298,10 +316,29 @@ namespace Telerik.Windows.Controls.GridView
 
         internal void Build(RadGridView grid, object item)
         {
+            Clear();
             _grid = grid;
             Item = item;
             DataContext = item;
+            INotifyPropertyChanged notifying = item as INotifyPropertyChanged;
+            if (notifying != null)
+            {
+                notifying.PropertyChanged += OnItemPropertyChanged;
+            }
             FillCells();
+            SelectStyles();
+        }
+
+        /// <summary>
+        /// Stops following the item's changes.
+        /// </summary>
+        internal void Clear()
+        {
+            INotifyPropertyChanged notifying = Item as INotifyPropertyChanged;
+            if (notifying != null)
+            {
+                notifying.PropertyChanged -= OnItemPropertyChanged;
+            }
         }
 
         public override void OnApplyTemplate()
@@ -331,8 +368,9 @@ namespace Telerik.Windows.Controls.GridView
             List<FrameworkElement> elements = new List<FrameworkElement>();
             foreach (GridViewColumn column in _grid.Columns)
             {
-                GridViewCell cell = new GridViewCell();
+                GridViewCell cell = new GridViewCell { Column = column };
                 cell.Content = column.CreateCellElement(cell, Item);
+                SelectCellStyle(cell);
                 elements.Add(cell);
             }
             if (_grid.Columns.Count == 0 && _grid.AutoGenerateColumns && Item != null)
@@ -349,6 +387,46 @@ namespace Telerik.Windows.Controls.GridView
                 _cells.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = "Column" + i });
                 Grid.SetColumn(elements[i], i);
                 _cells.Children.Add(elements[i]);
+            }
+        }
+
+        private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(SelectStyles));
+                return;
+            }
+            SelectStyles();
+        }
+
+        /// <summary>
+        /// Chooses the row's style and its cells' styles again from the item.
+        /// </summary>
+        private void SelectStyles()
+        {
+            if (_grid == null)
+            {
+                return;
+            }
+            if (_grid.RowStyleSelector != null)
+            {
+                Style = _grid.RowStyleSelector.SelectStyle(Item, this);
+            }
+            if (_cells != null)
+            {
+                foreach (GridViewCell cell in _cells.Children.OfType<GridViewCell>())
+                {
+                    SelectCellStyle(cell);
+                }
+            }
+        }
+
+        private void SelectCellStyle(GridViewCell cell)
+        {
+            if (cell.Column != null && cell.Column.CellStyleSelector != null)
+            {
+                cell.Style = cell.Column.CellStyleSelector.SelectStyle(Item, cell);
             }
         }
 
@@ -382,5 +460,9 @@ namespace Telerik.Windows.Controls.GridView
     /// </summary>
     public class GridViewCell : ContentControl
     {
+        /// <summary>
+        /// The column that made the cell; none for a generated cell.
+        /// </summary>
+        internal GridViewColumn Column { get; set; }
     }
 }
