@@ -603,25 +603,29 @@ namespace Telerik.Windows.Controls.ChartView
     }
 
     /// <summary>
-    /// A numeric axis. Minimum and Maximum are -infinity and +infinity when that end is automatic: it then takes
-    /// the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the range drawn.
+    /// A numeric axis. Minimum and Maximum (bindable) are -infinity and +infinity when that end is automatic: it then
+    /// takes the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the range drawn.
     /// </summary>
     public abstract class NumericalAxis : CartesianAxis
     {
-        private double _minimum = double.NegativeInfinity;
-        private double _maximum = double.PositiveInfinity;
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
+            "Minimum", typeof(double), typeof(NumericalAxis), new PropertyMetadata(double.NegativeInfinity, OnLimitChanged));
+
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
+            "Maximum", typeof(double), typeof(NumericalAxis), new PropertyMetadata(double.PositiveInfinity, OnLimitChanged));
+
         private ValueRange<double>? _actualRange;
 
         public double Minimum
         {
-            get { return _minimum; }
-            set { _minimum = value; Changed(); }
+            get { return (double)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
         }
 
         public double Maximum
         {
-            get { return _maximum; }
-            set { _maximum = value; Changed(); }
+            get { return (double)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
         }
 
         /// <summary>
@@ -644,6 +648,11 @@ namespace Telerik.Windows.Controls.ChartView
         internal void SetRange(IEnumerable<double> values)
         {
             _actualRange = Fit(values.Where(IsValid).ToList());
+        }
+
+        private static void OnLimitChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((NumericalAxis)d).Changed();
         }
 
         internal virtual bool IsValid(double value)
