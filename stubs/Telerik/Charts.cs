@@ -159,7 +159,8 @@ namespace Telerik.Windows.Controls
     /// Cartesian chart: its series (and those its SeriesProvider makes, one per source item) drawn over a horizontal
     /// axis and one or more vertical axes. A series is drawn against its own VerticalAxis, else the chart's; series
     /// on one vertical axis share its range. Without axes set, a linear horizontal axis (categorical when the chart
-    /// has bars) and a linear vertical axis are used.
+    /// has bars) and a linear vertical axis are used. Of a numerical horizontal axis, the chart shows the part its
+    /// horizontal zoom range gives.
     /// </summary>
     public class RadCartesianChart : RadChartBase
     {
@@ -171,6 +172,12 @@ namespace Telerik.Windows.Controls
 
         public static readonly DependencyProperty SeriesProviderProperty = DependencyProperty.Register(
             "SeriesProvider", typeof(ChartSeriesProvider), typeof(RadCartesianChart), new PropertyMetadata(null, OnSeriesProviderChanged));
+
+        public static readonly DependencyProperty HorizontalZoomRangeStartProperty = DependencyProperty.Register(
+            "HorizontalZoomRangeStart", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(0.0, OnZoomRangeChanged));
+
+        public static readonly DependencyProperty HorizontalZoomRangeEndProperty = DependencyProperty.Register(
+            "HorizontalZoomRangeEnd", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(1.0, OnZoomRangeChanged));
 
         private readonly Collection<ChartPanAndZoomBehavior> _behaviors = new Collection<ChartPanAndZoomBehavior>();
         private readonly ObservableCollection<CartesianSeries> _series = new ObservableCollection<CartesianSeries>();
@@ -220,7 +227,49 @@ namespace Telerik.Windows.Controls
             get { return _behaviors; }
         }
 
+        /// <summary>
+        /// Where the shown part of the horizontal axis starts, as a fraction of the axis's whole range (0 to 1).
+        /// </summary>
+        public double HorizontalZoomRangeStart
+        {
+            get { return (double)GetValue(HorizontalZoomRangeStartProperty); }
+            set { SetValue(HorizontalZoomRangeStartProperty, value); }
+        }
+
+        /// <summary>
+        /// Where the shown part of the horizontal axis ends, as a fraction of the axis's whole range (0 to 1).
+        /// </summary>
+        public double HorizontalZoomRangeEnd
+        {
+            get { return (double)GetValue(HorizontalZoomRangeEndProperty); }
+            set { SetValue(HorizontalZoomRangeEndProperty, value); }
+        }
+
+        /// <summary>
+        /// The horizontal zoom range shown: the set one, kept within 0 and 1; the whole range when its end is not
+        /// after its start.
+        /// </summary>
+        internal ValueRange<double> ShownZoomRange
+        {
+            get
+            {
+                double start = Math.Max(0, HorizontalZoomRangeStart);
+                double end = Math.Min(1, HorizontalZoomRangeEnd);
+                return end > start ? new ValueRange<double>(start, end) : new ValueRange<double>(0, 1);
+            }
+        }
+
+        /// <summary>
+        /// Where the series are drawn, in the chart's coordinates.
+        /// </summary>
+        internal Rect PlotArea { get; private set; }
+
         private static void OnAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((RadCartesianChart)d).Refresh();
+        }
+
+        private static void OnZoomRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((RadCartesianChart)d).Refresh();
         }
@@ -348,6 +397,7 @@ namespace Telerik.Windows.Controls
             if (horizontal != null)
             {
                 horizontal.SetRange(shown.OfType<ScatterPointSeries>().SelectMany(s => s.Points.Select(p => p.X)));
+                horizontal.ZoomRange = ShownZoomRange;
             }
 
             // Stacked bars start where the previous stacked series of the same category ended.
@@ -383,6 +433,7 @@ namespace Telerik.Windows.Controls
             double bottomHeight = horizontalShown ? _horizontalAxis.Thickness() : 0;
             Rect plot = new Rect(leftWidth, 8, Math.Max(0, size.Width - leftWidth - rightWidth),
                 Math.Max(0, size.Height - 8 - bottomHeight));
+            PlotArea = plot;
 
             foreach (CartesianSeries series in _allSeries)
             {
@@ -604,7 +655,8 @@ namespace Telerik.Windows.Controls.ChartView
 
     /// <summary>
     /// A numeric axis. Minimum and Maximum (bindable) are -infinity and +infinity when that end is automatic: it then
-    /// takes the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the range drawn.
+    /// takes the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the axis's whole
+    /// range; ShownRange, the part of it drawn.
     /// </summary>
     public abstract class NumericalAxis : CartesianAxis
     {
@@ -629,7 +681,7 @@ namespace Telerik.Windows.Controls.ChartView
         }
 
         /// <summary>
-        /// The range drawn; before the axis is drawn, the set limits with an automatic end at 0.
+        /// The whole range (unzoomed); before the axis is drawn, the set limits with an automatic end at 0.
         /// </summary>
         public ValueRange<double> ActualRange
         {
@@ -642,6 +694,26 @@ namespace Telerik.Windows.Controls.ChartView
                 double minimum = double.IsInfinity(Minimum) ? 0 : Minimum;
                 double maximum = double.IsInfinity(Maximum) ? 0 : Maximum;
                 return new ValueRange<double>(minimum, Math.Max(minimum, maximum));
+            }
+        }
+
+        /// <summary>
+        /// The part of ActualRange drawn, as fractions of it: the chart's zoom range on a horizontal axis, all of it
+        /// on a vertical one.
+        /// </summary>
+        internal ValueRange<double> ZoomRange { get; set; } = new ValueRange<double>(0, 1);
+
+        /// <summary>
+        /// The range drawn: the zoom range's part of ActualRange.
+        /// </summary>
+        internal virtual ValueRange<double> ShownRange
+        {
+            get
+            {
+                ValueRange<double> range = ActualRange;
+                double span = range.Maximum - range.Minimum;
+                return new ValueRange<double>(range.Minimum + ZoomRange.Minimum * span,
+                    range.Minimum + ZoomRange.Maximum * span);
             }
         }
 
@@ -714,13 +786,13 @@ namespace Telerik.Windows.Controls.ChartView
 
         internal override double ToFraction(double value)
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             return range.Maximum > range.Minimum ? (value - range.Minimum) / (range.Maximum - range.Minimum) : double.NaN;
         }
 
         internal override IEnumerable<KeyValuePair<double, string>> Ticks()
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (!(range.Maximum > range.Minimum))
             {
                 yield break;
@@ -754,9 +826,23 @@ namespace Telerik.Windows.Controls.ChartView
             return new ValueRange<double>(low, high > low ? high : low * 10);
         }
 
+        /// <summary>
+        /// The zoom range's part of ActualRange, measured in decades.
+        /// </summary>
+        internal override ValueRange<double> ShownRange
+        {
+            get
+            {
+                ValueRange<double> range = ActualRange;
+                double ratio = range.Maximum / range.Minimum;
+                return new ValueRange<double>(range.Minimum * Math.Pow(ratio, ZoomRange.Minimum),
+                    range.Minimum * Math.Pow(ratio, ZoomRange.Maximum));
+            }
+        }
+
         internal override double ToFraction(double value)
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (value <= 0 || range.Minimum <= 0 || !(range.Maximum > range.Minimum))
             {
                 return double.NaN;
@@ -766,7 +852,7 @@ namespace Telerik.Windows.Controls.ChartView
 
         internal override IEnumerable<KeyValuePair<double, string>> Ticks()
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (range.Minimum <= 0 || !(range.Maximum > range.Minimum))
             {
                 yield break;
