@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
+using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Charting;
 using Telerik.Windows.Controls.ChartView;
@@ -160,7 +161,7 @@ namespace Telerik.Windows.Controls
     /// axis and one or more vertical axes. A series is drawn against its own VerticalAxis, else the chart's; series
     /// on one vertical axis share its range. Without axes set, a linear horizontal axis (categorical when the chart
     /// has bars) and a linear vertical axis are used. Of a numerical horizontal axis, the chart shows the part its
-    /// horizontal zoom range gives.
+    /// horizontal zoom range gives. It hands its mouse input to its behaviours.
     /// </summary>
     public class RadCartesianChart : RadChartBase
     {
@@ -190,6 +191,7 @@ namespace Telerik.Windows.Controls
         private CartesianAxis _horizontalAxis;
         private List<CartesianAxis> _verticalAxes = new List<CartesianAxis>();
         private List<CartesianSeries> _allSeries = new List<CartesianSeries>();
+        private Rect? _zoomRectangle;
 
         public RadCartesianChart()
         {
@@ -263,6 +265,76 @@ namespace Telerik.Windows.Controls
         /// Where the series are drawn, in the chart's coordinates.
         /// </summary>
         internal Rect PlotArea { get; private set; }
+
+        /// <summary>
+        /// The zoom rectangle being dragged, in the chart's coordinates; null when none.
+        /// </summary>
+        internal Rect? ZoomRectangle
+        {
+            get { return _zoomRectangle; }
+            set
+            {
+                _zoomRectangle = value;
+                InvalidateVisual();
+            }
+        }
+
+        /// <summary>
+        /// The background, and the zoom rectangle being dragged as a plain outline.
+        /// </summary>
+        protected override void OnRender(DrawingContext dc)
+        {
+            base.OnRender(dc);
+            if (_zoomRectangle.HasValue)
+            {
+                dc.DrawRectangle(null, new Pen(Brushes.Gray, 1), _zoomRectangle.Value);
+            }
+        }
+
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseDown(this, e);
+            }
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseMove(this, e);
+            }
+        }
+
+        protected override void OnMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseUp(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseUp(this, e);
+            }
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseWheel(this, e);
+            }
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnLostMouseCapture(this);
+            }
+        }
 
         private static void OnAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -497,15 +569,142 @@ namespace Telerik.Windows.Controls
 namespace Telerik.Windows.Controls.ChartView
 {
     /// <summary>
-    /// Pan and zoom of a chart by dragging.
+    /// Horizontal zoom and pan of the chart whose Behaviors hold it, through the chart's HorizontalZoomRangeStart and
+    /// End: a left-button drag over the plot draws a zoom rectangle, and on release the chart shows only its span; a
+    /// right-button drag pans the shown span; the mouse wheel zooms in (forward) and out around the pointer. The
+    /// chart never shows beyond its axis's whole range, nor less than a thousandth of it. The chart keeps the mouse
+    /// during a drag; its button events are left unhandled, for the chart's own handlers.
     /// </summary>
     public class ChartPanAndZoomBehavior : DependencyObject
     {
+        private const double MinimumSpan = 0.001;
+        private const double WheelNotchSpan = 0.8;
+        private const double MinimumRectangleWidth = 4;
+
+        private RadCartesianChart _chart;
+        private MouseButton _button;
+        private double _dragStartX;
+        private ValueRange<double> _dragStartZoom;
+
         /// <summary>
-        /// Ends a zoom drag in progress; the stand-in chart draws no zoom rectangle, so none is ever in progress.
+        /// Drops the zoom rectangle being drawn, without zooming.
         /// </summary>
         public void CancelDragToZoom()
         {
+            if (_chart != null && _button == MouseButton.Left)
+            {
+                EndDrag();
+            }
+        }
+
+        /// <summary>
+        /// A left press over the plot starts a zoom rectangle, a right press a pan.
+        /// </summary>
+        internal void OnMouseDown(RadCartesianChart chart, MouseButtonEventArgs e)
+        {
+            Point place = e.GetPosition(chart);
+            if (_chart != null || !OverPlot(chart, place)
+                || (e.ChangedButton != MouseButton.Left && e.ChangedButton != MouseButton.Right))
+            {
+                return;
+            }
+            _chart = chart;
+            _button = e.ChangedButton;
+            _dragStartX = place.X;
+            _dragStartZoom = chart.ShownZoomRange;
+            chart.CaptureMouse();
+        }
+
+        internal void OnMouseMove(RadCartesianChart chart, MouseEventArgs e)
+        {
+            if (chart != _chart)
+            {
+                return;
+            }
+            Rect plot = chart.PlotArea;
+            double x = e.GetPosition(chart).X;
+            if (_button == MouseButton.Left)
+            {
+                x = Math.Max(plot.Left, Math.Min(plot.Right, x));
+                chart.ZoomRectangle = new Rect(new Point(_dragStartX, plot.Top), new Point(x, plot.Bottom));
+            }
+            else
+            {
+                double span = _dragStartZoom.Maximum - _dragStartZoom.Minimum;
+                Show(chart, _dragStartZoom.Minimum - (x - _dragStartX) / plot.Width * span, span);
+            }
+        }
+
+        /// <summary>
+        /// Releasing the button that started the drag ends it; the chart then shows the zoom rectangle's span,
+        /// unless it is only a few pixels wide.
+        /// </summary>
+        internal void OnMouseUp(RadCartesianChart chart, MouseButtonEventArgs e)
+        {
+            if (chart != _chart || e.ChangedButton != _button)
+            {
+                return;
+            }
+            Rect? rectangle = chart.ZoomRectangle;
+            EndDrag();
+            if (rectangle.HasValue && rectangle.Value.Width >= MinimumRectangleWidth)
+            {
+                Rect plot = chart.PlotArea;
+                double span = _dragStartZoom.Maximum - _dragStartZoom.Minimum;
+                Show(chart, _dragStartZoom.Minimum + (rectangle.Value.Left - plot.Left) / plot.Width * span,
+                    rectangle.Value.Width / plot.Width * span);
+            }
+        }
+
+        /// <summary>
+        /// Each notch of the wheel over the plot shows 0.8 times the span (1.25 times backwards), the value under
+        /// the pointer staying in place.
+        /// </summary>
+        internal void OnMouseWheel(RadCartesianChart chart, MouseWheelEventArgs e)
+        {
+            Point place = e.GetPosition(chart);
+            if (_chart != null || !OverPlot(chart, place))
+            {
+                return;
+            }
+            Rect plot = chart.PlotArea;
+            ValueRange<double> zoom = chart.ShownZoomRange;
+            double span = zoom.Maximum - zoom.Minimum;
+            double newSpan = Math.Min(1, Math.Max(MinimumSpan, span * Math.Pow(WheelNotchSpan, e.Delta / 120.0)));
+            Show(chart, zoom.Minimum + (place.X - plot.Left) / plot.Width * (span - newSpan), newSpan);
+            e.Handled = true;
+        }
+
+        internal void OnLostMouseCapture(RadCartesianChart chart)
+        {
+            if (chart == _chart)
+            {
+                EndDrag();
+            }
+        }
+
+        private static bool OverPlot(RadCartesianChart chart, Point place)
+        {
+            return chart.PlotArea.Width > 0 && chart.PlotArea.Contains(place);
+        }
+
+        private void EndDrag()
+        {
+            RadCartesianChart chart = _chart;
+            _chart = null;
+            chart.ZoomRectangle = null;
+            chart.ReleaseMouseCapture();
+        }
+
+        /// <summary>
+        /// Shows the span from start (fractions of the axis's whole range), kept within the whole range.
+        /// </summary>
+        private static void Show(RadCartesianChart chart, double start, double span)
+        {
+            span = Math.Min(1, Math.Max(MinimumSpan, span));
+            start = Math.Max(0, Math.Min(1 - span, start));
+            chart.HorizontalZoomRangeStart = start;
+            chart.HorizontalZoomRangeEnd = start + span;
         }
     }
 
