@@ -2,10 +2,15 @@
  * Hosts a chart whose view model is built from the chart name, the XAML vertical axis and two
  * commands passed in by the caller. The code-behind handles mouse interaction: it shows a hand
  * cursor while the right button drives zoom, lets Escape cancel a drag-zoom while a button is
- * down, and opens the axis setup window when an axis is clicked.
+ * down, and opens the axis setup window when an axis is clicked. The chart's zoom is the view
+ * model's selection, which the scope shares between its charts.
  */
+using System;
+using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 using Telerik.Windows.Controls.ChartView;
@@ -31,6 +36,17 @@ namespace MCTools.Views
             _vm.Window = this.ParentOfType<RadWindow>();
 
             this.DataContext = _vm;
+
+            // The chart's horizontal zoom range is the view model's selection in seconds, as fractions of the
+            // axis's range MinX to MaxX, both ways: a zoom or pan here sets the selection, which the view model
+            // shares with the other charts, and a selection from them is shown here. A selection whose end is not
+            // after its start shows the whole range.
+            SelectionConverter selectionConverter = new SelectionConverter(_vm);
+            this.channelsChart.SetBinding(RadCartesianChart.HorizontalZoomRangeStartProperty,
+                new Binding("SelectionStart") { Mode = BindingMode.TwoWay, Converter = selectionConverter });
+            this.channelsChart.SetBinding(RadCartesianChart.HorizontalZoomRangeEndProperty,
+                new Binding("SelectionEnd") { Mode = BindingMode.TwoWay, Converter = selectionConverter });
+            _vm.PropertyChanged += ChartViewModel_PropertyChanged;
 
             // This is a static setting on ChartUtilities, so each new chart sets it for every
             // chart in the process, not just this one.
@@ -85,6 +101,18 @@ namespace MCTools.Views
             Mouse.OverrideCursor = null;    // Reset the cursor
         }
 
+        // A new axis range: the selection is shown again in the fractions of the new range.
+        private void ChartViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "MinX" || e.PropertyName == "MaxX")
+            {
+                BindingOperations.GetBindingExpression(this.channelsChart,
+                    RadCartesianChart.HorizontalZoomRangeStartProperty).UpdateTarget();
+                BindingOperations.GetBindingExpression(this.channelsChart,
+                    RadCartesianChart.HorizontalZoomRangeEndProperty).UpdateTarget();
+            }
+        }
+
         private void LinearAxis_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Only clicks whose sender is a LinearAxis open the axis dialog; the same handler
@@ -92,6 +120,29 @@ namespace MCTools.Views
             if (sender is Telerik.Windows.Controls.ChartView.LinearAxis)
             {
                 _vm.ShowAxisConfigureWindow();
+            }
+        }
+
+        /// <summary>
+        /// A time of the selection, in seconds, to a fraction of the horizontal axis's range MinX to MaxX, and back.
+        /// </summary>
+        private class SelectionConverter : IValueConverter
+        {
+            private ChartViewModel _vm;
+
+            public SelectionConverter(ChartViewModel vm)
+            {
+                _vm = vm;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return ((double)value - (double)_vm.MinX) / (double)(_vm.MaxX - _vm.MinX);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return (double)_vm.MinX + (double)value * (double)(_vm.MaxX - _vm.MinX);
             }
         }
     }
