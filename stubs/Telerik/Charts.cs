@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
+using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Charting;
 using Telerik.Windows.Controls.ChartView;
@@ -159,7 +160,8 @@ namespace Telerik.Windows.Controls
     /// Cartesian chart: its series (and those its SeriesProvider makes, one per source item) drawn over a horizontal
     /// axis and one or more vertical axes. A series is drawn against its own VerticalAxis, else the chart's; series
     /// on one vertical axis share its range. Without axes set, a linear horizontal axis (categorical when the chart
-    /// has bars) and a linear vertical axis are used.
+    /// has bars) and a linear vertical axis are used. Of a numerical horizontal axis, the chart shows the part its
+    /// horizontal zoom range gives. It hands its mouse input to its behaviours.
     /// </summary>
     public class RadCartesianChart : RadChartBase
     {
@@ -172,6 +174,12 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty SeriesProviderProperty = DependencyProperty.Register(
             "SeriesProvider", typeof(ChartSeriesProvider), typeof(RadCartesianChart), new PropertyMetadata(null, OnSeriesProviderChanged));
 
+        public static readonly DependencyProperty HorizontalZoomRangeStartProperty = DependencyProperty.Register(
+            "HorizontalZoomRangeStart", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(0.0, OnZoomRangeChanged));
+
+        public static readonly DependencyProperty HorizontalZoomRangeEndProperty = DependencyProperty.Register(
+            "HorizontalZoomRangeEnd", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(1.0, OnZoomRangeChanged));
+
         private readonly Collection<ChartPanAndZoomBehavior> _behaviors = new Collection<ChartPanAndZoomBehavior>();
         private readonly ObservableCollection<CartesianSeries> _series = new ObservableCollection<CartesianSeries>();
         private readonly List<CartesianSeries> _providedSeries = new List<CartesianSeries>();
@@ -183,6 +191,7 @@ namespace Telerik.Windows.Controls
         private CartesianAxis _horizontalAxis;
         private List<CartesianAxis> _verticalAxes = new List<CartesianAxis>();
         private List<CartesianSeries> _allSeries = new List<CartesianSeries>();
+        private Rect? _zoomRectangle;
 
         public RadCartesianChart()
         {
@@ -220,7 +229,119 @@ namespace Telerik.Windows.Controls
             get { return _behaviors; }
         }
 
+        /// <summary>
+        /// Where the shown part of the horizontal axis starts, as a fraction of the axis's whole range (0 to 1).
+        /// </summary>
+        public double HorizontalZoomRangeStart
+        {
+            get { return (double)GetValue(HorizontalZoomRangeStartProperty); }
+            set { SetValue(HorizontalZoomRangeStartProperty, value); }
+        }
+
+        /// <summary>
+        /// Where the shown part of the horizontal axis ends, as a fraction of the axis's whole range (0 to 1).
+        /// </summary>
+        public double HorizontalZoomRangeEnd
+        {
+            get { return (double)GetValue(HorizontalZoomRangeEndProperty); }
+            set { SetValue(HorizontalZoomRangeEndProperty, value); }
+        }
+
+        /// <summary>
+        /// The horizontal zoom range shown: the set one, kept within 0 and 1; the whole range when its end is not
+        /// after its start.
+        /// </summary>
+        internal ValueRange<double> ShownZoomRange
+        {
+            get
+            {
+                double start = Math.Max(0, HorizontalZoomRangeStart);
+                double end = Math.Min(1, HorizontalZoomRangeEnd);
+                return end > start ? new ValueRange<double>(start, end) : new ValueRange<double>(0, 1);
+            }
+        }
+
+        /// <summary>
+        /// Where the series are drawn, in the chart's coordinates.
+        /// </summary>
+        internal Rect PlotArea { get; private set; }
+
+        /// <summary>
+        /// The zoom rectangle being dragged, in the chart's coordinates; null when none.
+        /// </summary>
+        internal Rect? ZoomRectangle
+        {
+            get { return _zoomRectangle; }
+            set
+            {
+                _zoomRectangle = value;
+                InvalidateVisual();
+            }
+        }
+
+        /// <summary>
+        /// The background, and the zoom rectangle being dragged as a plain outline.
+        /// </summary>
+        protected override void OnRender(DrawingContext dc)
+        {
+            base.OnRender(dc);
+            if (_zoomRectangle.HasValue)
+            {
+                dc.DrawRectangle(null, new Pen(Brushes.Gray, 1), _zoomRectangle.Value);
+            }
+        }
+
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseDown(this, e);
+            }
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseMove(this, e);
+            }
+        }
+
+        protected override void OnMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseUp(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseUp(this, e);
+            }
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnMouseWheel(this, e);
+            }
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            foreach (ChartPanAndZoomBehavior behavior in _behaviors)
+            {
+                behavior.OnLostMouseCapture(this);
+            }
+        }
+
         private static void OnAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((RadCartesianChart)d).Refresh();
+        }
+
+        private static void OnZoomRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((RadCartesianChart)d).Refresh();
         }
@@ -348,6 +469,7 @@ namespace Telerik.Windows.Controls
             if (horizontal != null)
             {
                 horizontal.SetRange(shown.OfType<ScatterPointSeries>().SelectMany(s => s.Points.Select(p => p.X)));
+                horizontal.ZoomRange = ShownZoomRange;
             }
 
             // Stacked bars start where the previous stacked series of the same category ended.
@@ -383,6 +505,7 @@ namespace Telerik.Windows.Controls
             double bottomHeight = horizontalShown ? _horizontalAxis.Thickness() : 0;
             Rect plot = new Rect(leftWidth, 8, Math.Max(0, size.Width - leftWidth - rightWidth),
                 Math.Max(0, size.Height - 8 - bottomHeight));
+            PlotArea = plot;
 
             foreach (CartesianSeries series in _allSeries)
             {
@@ -446,15 +569,142 @@ namespace Telerik.Windows.Controls
 namespace Telerik.Windows.Controls.ChartView
 {
     /// <summary>
-    /// Pan and zoom of a chart by dragging.
+    /// Horizontal zoom and pan of the chart whose Behaviors hold it, through the chart's HorizontalZoomRangeStart and
+    /// End: a left-button drag over the plot draws a zoom rectangle, and on release the chart shows only its span; a
+    /// right-button drag pans the shown span; the mouse wheel zooms in (forward) and out around the pointer. The
+    /// chart never shows beyond its axis's whole range, nor less than a thousandth of it. The chart keeps the mouse
+    /// during a drag; its button events are left unhandled, for the chart's own handlers.
     /// </summary>
     public class ChartPanAndZoomBehavior : DependencyObject
     {
+        private const double MinimumSpan = 0.001;
+        private const double WheelNotchSpan = 0.8;
+        private const double MinimumRectangleWidth = 4;
+
+        private RadCartesianChart _chart;
+        private MouseButton _button;
+        private double _dragStartX;
+        private ValueRange<double> _dragStartZoom;
+
         /// <summary>
-        /// Ends a zoom drag in progress; the stand-in chart draws no zoom rectangle, so none is ever in progress.
+        /// Drops the zoom rectangle being drawn, without zooming.
         /// </summary>
         public void CancelDragToZoom()
         {
+            if (_chart != null && _button == MouseButton.Left)
+            {
+                EndDrag();
+            }
+        }
+
+        /// <summary>
+        /// A left press over the plot starts a zoom rectangle, a right press a pan.
+        /// </summary>
+        internal void OnMouseDown(RadCartesianChart chart, MouseButtonEventArgs e)
+        {
+            Point place = e.GetPosition(chart);
+            if (_chart != null || !OverPlot(chart, place)
+                || (e.ChangedButton != MouseButton.Left && e.ChangedButton != MouseButton.Right))
+            {
+                return;
+            }
+            _chart = chart;
+            _button = e.ChangedButton;
+            _dragStartX = place.X;
+            _dragStartZoom = chart.ShownZoomRange;
+            chart.CaptureMouse();
+        }
+
+        internal void OnMouseMove(RadCartesianChart chart, MouseEventArgs e)
+        {
+            if (chart != _chart)
+            {
+                return;
+            }
+            Rect plot = chart.PlotArea;
+            double x = e.GetPosition(chart).X;
+            if (_button == MouseButton.Left)
+            {
+                x = Math.Max(plot.Left, Math.Min(plot.Right, x));
+                chart.ZoomRectangle = new Rect(new Point(_dragStartX, plot.Top), new Point(x, plot.Bottom));
+            }
+            else
+            {
+                double span = _dragStartZoom.Maximum - _dragStartZoom.Minimum;
+                Show(chart, _dragStartZoom.Minimum - (x - _dragStartX) / plot.Width * span, span);
+            }
+        }
+
+        /// <summary>
+        /// Releasing the button that started the drag ends it; the chart then shows the zoom rectangle's span,
+        /// unless it is only a few pixels wide.
+        /// </summary>
+        internal void OnMouseUp(RadCartesianChart chart, MouseButtonEventArgs e)
+        {
+            if (chart != _chart || e.ChangedButton != _button)
+            {
+                return;
+            }
+            Rect? rectangle = chart.ZoomRectangle;
+            EndDrag();
+            if (rectangle.HasValue && rectangle.Value.Width >= MinimumRectangleWidth)
+            {
+                Rect plot = chart.PlotArea;
+                double span = _dragStartZoom.Maximum - _dragStartZoom.Minimum;
+                Show(chart, _dragStartZoom.Minimum + (rectangle.Value.Left - plot.Left) / plot.Width * span,
+                    rectangle.Value.Width / plot.Width * span);
+            }
+        }
+
+        /// <summary>
+        /// Each notch of the wheel over the plot shows 0.8 times the span (1.25 times backwards), the value under
+        /// the pointer staying in place.
+        /// </summary>
+        internal void OnMouseWheel(RadCartesianChart chart, MouseWheelEventArgs e)
+        {
+            Point place = e.GetPosition(chart);
+            if (_chart != null || !OverPlot(chart, place))
+            {
+                return;
+            }
+            Rect plot = chart.PlotArea;
+            ValueRange<double> zoom = chart.ShownZoomRange;
+            double span = zoom.Maximum - zoom.Minimum;
+            double newSpan = Math.Min(1, Math.Max(MinimumSpan, span * Math.Pow(WheelNotchSpan, e.Delta / 120.0)));
+            Show(chart, zoom.Minimum + (place.X - plot.Left) / plot.Width * (span - newSpan), newSpan);
+            e.Handled = true;
+        }
+
+        internal void OnLostMouseCapture(RadCartesianChart chart)
+        {
+            if (chart == _chart)
+            {
+                EndDrag();
+            }
+        }
+
+        private static bool OverPlot(RadCartesianChart chart, Point place)
+        {
+            return chart.PlotArea.Width > 0 && chart.PlotArea.Contains(place);
+        }
+
+        private void EndDrag()
+        {
+            RadCartesianChart chart = _chart;
+            _chart = null;
+            chart.ZoomRectangle = null;
+            chart.ReleaseMouseCapture();
+        }
+
+        /// <summary>
+        /// Shows the span from start (fractions of the axis's whole range), kept within the whole range.
+        /// </summary>
+        private static void Show(RadCartesianChart chart, double start, double span)
+        {
+            span = Math.Min(1, Math.Max(MinimumSpan, span));
+            start = Math.Max(0, Math.Min(1 - span, start));
+            chart.HorizontalZoomRangeStart = start;
+            chart.HorizontalZoomRangeEnd = start + span;
         }
     }
 
@@ -603,29 +853,34 @@ namespace Telerik.Windows.Controls.ChartView
     }
 
     /// <summary>
-    /// A numeric axis. Minimum and Maximum are -infinity and +infinity when that end is automatic: it then takes
-    /// the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the range drawn.
+    /// A numeric axis. Minimum and Maximum (bindable) are -infinity and +infinity when that end is automatic: it then
+    /// takes the data range of the series drawn on the axis, rounded out to a tick. ActualRange is the axis's whole
+    /// range; ShownRange, the part of it drawn.
     /// </summary>
     public abstract class NumericalAxis : CartesianAxis
     {
-        private double _minimum = double.NegativeInfinity;
-        private double _maximum = double.PositiveInfinity;
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
+            "Minimum", typeof(double), typeof(NumericalAxis), new PropertyMetadata(double.NegativeInfinity, OnLimitChanged));
+
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
+            "Maximum", typeof(double), typeof(NumericalAxis), new PropertyMetadata(double.PositiveInfinity, OnLimitChanged));
+
         private ValueRange<double>? _actualRange;
 
         public double Minimum
         {
-            get { return _minimum; }
-            set { _minimum = value; Changed(); }
+            get { return (double)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
         }
 
         public double Maximum
         {
-            get { return _maximum; }
-            set { _maximum = value; Changed(); }
+            get { return (double)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
         }
 
         /// <summary>
-        /// The range drawn; before the axis is drawn, the set limits with an automatic end at 0.
+        /// The whole range (unzoomed); before the axis is drawn, the set limits with an automatic end at 0.
         /// </summary>
         public ValueRange<double> ActualRange
         {
@@ -641,9 +896,34 @@ namespace Telerik.Windows.Controls.ChartView
             }
         }
 
+        /// <summary>
+        /// The part of ActualRange drawn, as fractions of it: the chart's zoom range on a horizontal axis, all of it
+        /// on a vertical one.
+        /// </summary>
+        internal ValueRange<double> ZoomRange { get; set; } = new ValueRange<double>(0, 1);
+
+        /// <summary>
+        /// The range drawn: the zoom range's part of ActualRange.
+        /// </summary>
+        internal virtual ValueRange<double> ShownRange
+        {
+            get
+            {
+                ValueRange<double> range = ActualRange;
+                double span = range.Maximum - range.Minimum;
+                return new ValueRange<double>(range.Minimum + ZoomRange.Minimum * span,
+                    range.Minimum + ZoomRange.Maximum * span);
+            }
+        }
+
         internal void SetRange(IEnumerable<double> values)
         {
             _actualRange = Fit(values.Where(IsValid).ToList());
+        }
+
+        private static void OnLimitChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((NumericalAxis)d).Changed();
         }
 
         internal virtual bool IsValid(double value)
@@ -705,13 +985,13 @@ namespace Telerik.Windows.Controls.ChartView
 
         internal override double ToFraction(double value)
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             return range.Maximum > range.Minimum ? (value - range.Minimum) / (range.Maximum - range.Minimum) : double.NaN;
         }
 
         internal override IEnumerable<KeyValuePair<double, string>> Ticks()
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (!(range.Maximum > range.Minimum))
             {
                 yield break;
@@ -745,9 +1025,23 @@ namespace Telerik.Windows.Controls.ChartView
             return new ValueRange<double>(low, high > low ? high : low * 10);
         }
 
+        /// <summary>
+        /// The zoom range's part of ActualRange, measured in decades.
+        /// </summary>
+        internal override ValueRange<double> ShownRange
+        {
+            get
+            {
+                ValueRange<double> range = ActualRange;
+                double ratio = range.Maximum / range.Minimum;
+                return new ValueRange<double>(range.Minimum * Math.Pow(ratio, ZoomRange.Minimum),
+                    range.Minimum * Math.Pow(ratio, ZoomRange.Maximum));
+            }
+        }
+
         internal override double ToFraction(double value)
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (value <= 0 || range.Minimum <= 0 || !(range.Maximum > range.Minimum))
             {
                 return double.NaN;
@@ -757,7 +1051,7 @@ namespace Telerik.Windows.Controls.ChartView
 
         internal override IEnumerable<KeyValuePair<double, string>> Ticks()
         {
-            ValueRange<double> range = ActualRange;
+            ValueRange<double> range = ShownRange;
             if (range.Minimum <= 0 || !(range.Maximum > range.Minimum))
             {
                 yield break;
