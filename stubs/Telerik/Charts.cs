@@ -166,19 +166,19 @@ namespace Telerik.Windows.Controls
     public class RadCartesianChart : RadChartBase
     {
         public static readonly DependencyProperty HorizontalAxisProperty = DependencyProperty.Register(
-            "HorizontalAxis", typeof(CartesianAxis), typeof(RadCartesianChart), new PropertyMetadata(null, OnAxisChanged));
+            "HorizontalAxis", typeof(CartesianAxis), typeof(RadCartesianChart), new PropertyMetadata(null, OnShownPropertyChanged));
 
         public static readonly DependencyProperty VerticalAxisProperty = DependencyProperty.Register(
-            "VerticalAxis", typeof(CartesianAxis), typeof(RadCartesianChart), new PropertyMetadata(null, OnAxisChanged));
+            "VerticalAxis", typeof(CartesianAxis), typeof(RadCartesianChart), new PropertyMetadata(null, OnShownPropertyChanged));
 
         public static readonly DependencyProperty SeriesProviderProperty = DependencyProperty.Register(
             "SeriesProvider", typeof(ChartSeriesProvider), typeof(RadCartesianChart), new PropertyMetadata(null, OnSeriesProviderChanged));
 
         public static readonly DependencyProperty HorizontalZoomRangeStartProperty = DependencyProperty.Register(
-            "HorizontalZoomRangeStart", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(0.0, OnZoomRangeChanged));
+            "HorizontalZoomRangeStart", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(0.0, OnShownPropertyChanged));
 
         public static readonly DependencyProperty HorizontalZoomRangeEndProperty = DependencyProperty.Register(
-            "HorizontalZoomRangeEnd", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(1.0, OnZoomRangeChanged));
+            "HorizontalZoomRangeEnd", typeof(double), typeof(RadCartesianChart), new PropertyMetadata(1.0, OnShownPropertyChanged));
 
         private readonly Collection<ChartPanAndZoomBehavior> _behaviors = new Collection<ChartPanAndZoomBehavior>();
         private readonly ObservableCollection<CartesianSeries> _series = new ObservableCollection<CartesianSeries>();
@@ -336,12 +336,7 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        private static void OnAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((RadCartesianChart)d).Refresh();
-        }
-
-        private static void OnZoomRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnShownPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((RadCartesianChart)d).Refresh();
         }

@@ -346,6 +346,7 @@ namespace Telerik.Windows.Controls.GridView
             base.OnApplyTemplate();
             _cells = GetTemplateChild("PART_Cells") as Grid;
             FillCells();
+            SelectStyles();
         }
 
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
@@ -370,7 +371,6 @@ namespace Telerik.Windows.Controls.GridView
             {
                 GridViewCell cell = new GridViewCell { Column = column };
                 cell.Content = column.CreateCellElement(cell, Item);
-                SelectCellStyle(cell);
                 elements.Add(cell);
             }
             if (_grid.Columns.Count == 0 && _grid.AutoGenerateColumns && Item != null)
@@ -417,16 +417,11 @@ namespace Telerik.Windows.Controls.GridView
             {
                 foreach (GridViewCell cell in _cells.Children.OfType<GridViewCell>())
                 {
-                    SelectCellStyle(cell);
+                    if (cell.Column != null && cell.Column.CellStyleSelector != null)
+                    {
+                        cell.Style = cell.Column.CellStyleSelector.SelectStyle(Item, cell);
+                    }
                 }
-            }
-        }
-
-        private void SelectCellStyle(GridViewCell cell)
-        {
-            if (cell.Column != null && cell.Column.CellStyleSelector != null)
-            {
-                cell.Style = cell.Column.CellStyleSelector.SelectStyle(Item, cell);
             }
         }
 
