@@ -68,6 +68,10 @@ namespace MCComposer.Models
 
         internal void MoveMacroFunctions(UInt16 u16MacroNumberFrom, UInt16 u16MacroNumberTo, bool bIsCutOperation)
         {
+            if (u16MacroNumberFrom == u16MacroNumberTo)
+            {
+                return;
+            }
             ComposerMacro macroOrigen = GetMacro(u16MacroNumberFrom);
             ComposerMacro macroTarget = GetMacro(u16MacroNumberTo);
 
