@@ -306,13 +306,25 @@ namespace MCComposer.Models
                                             throw new Exception();
                                         }
                                         UInt32 iJumpSize = 0;
+                                        UInt32 iInstruction = 0;
+                                        bool bFoundTarget = false;
                                         foreach (var target in Functions)
                                         {
-                                            if (target.Instruction == iTargetInstruction)
+                                            if (!target.Active)
                                             {
+                                                continue;
+                                            }
+                                            if (iInstruction == iTargetInstruction)
+                                            {
+                                                bFoundTarget = true;
                                                 break;
                                             }
                                             iJumpSize += target.Size;
+                                            iInstruction++;
+                                        }
+                                        if (!bFoundTarget)
+                                        {
+                                            throw new Exception();
                                         }
                                         mFunction = ((JumpFunction)f).getMacroCode(iJumpSize);
                                     }
