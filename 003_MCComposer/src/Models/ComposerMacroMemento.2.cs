@@ -112,6 +112,14 @@ namespace MCComposer.Models
         {
             _undoList.Clear();
             _redoList.Clear();
+
+            _bFirstUndo = true;
+            _bFirstRedo = true;
+
+            //Restore the initial state of the macro so we can always comeback to it
+            _undoList.Push(new ComposerMacroMemento(new ObservableCollection<IComposerFunction>()));
+
+            _bFirstOperation = true;
         }
 
         const int i32CMaxElements = 5;
