@@ -219,6 +219,7 @@ namespace MCComposer.Models
             {
                 _registerForceIndex = value;
                 OnPropertyChanged("RegisterForceIndex");
+                OnPropertyChanged("Description");
             }
         }
         [Display(Name = "Variable SubIndex", Order = 4)]
@@ -229,6 +230,7 @@ namespace MCComposer.Models
             {
                 _registerForceSubIndex = value;
                 OnPropertyChanged("RegisterForceSubIndex");
+                OnPropertyChanged("Description");
             }
         }
         [Display(Name = "Wait Mode", Order = 6)]
