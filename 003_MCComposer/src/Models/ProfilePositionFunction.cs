@@ -250,6 +250,7 @@ namespace MCComposer.Models
       set
       {
         _profileVelocity = value;
+        this.OnPropertyChanged("ProfileVelocity");
         this.OnPropertyChanged("Description");
       }
     }
