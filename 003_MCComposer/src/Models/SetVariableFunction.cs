@@ -775,7 +775,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
                         //add constant to accumulator
-                        instrValue = (UInt64)(0x012C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Add Acc with Constant"));
                     }
@@ -809,7 +809,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
 
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
 
@@ -831,7 +831,7 @@ namespace MCComposer.Models
 
                         //remove from accumulator constant value
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x072C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x072C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Substract Constant from Acc"));
                     }
@@ -875,7 +875,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
 
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
 
@@ -897,7 +897,7 @@ namespace MCComposer.Models
 
                         //divide accumulator by constant value
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x022C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x022C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Divide Constant from Acc"));
                     }
@@ -941,7 +941,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
 
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
 
@@ -1010,7 +1010,7 @@ namespace MCComposer.Models
                     {
                         //load source into accumulator
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
                     }
@@ -1051,7 +1051,7 @@ namespace MCComposer.Models
                     if (AndOperands == ESetVariableAndOperands.ConstantVariable)
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x052C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x052C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "AND Constant from Acc"));
                     }
@@ -1091,7 +1091,7 @@ namespace MCComposer.Models
                     if (OrOperands == ESetVariableOrOperands.ConstantVariable)
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x062C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x062C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "OR Constant from Acc"));
                     }
@@ -1131,7 +1131,7 @@ namespace MCComposer.Models
                     if (XorOperands == ESetVariableXorOperands.ConstantVariable)
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x032C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x032C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "XOR Constant from Acc"));
                     }
@@ -1165,7 +1165,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
 
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
 
@@ -1187,7 +1187,7 @@ namespace MCComposer.Models
 
                         //shift accumulator by constant value
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x082C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x082C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Shift Acc by constant"));
                     }
@@ -1231,7 +1231,7 @@ namespace MCComposer.Models
                     {
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
 
-                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x012C004000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Write Acc with Constant"));
 
@@ -1253,7 +1253,7 @@ namespace MCComposer.Models
 
                         //shift accumulator by constant value
                         Int64 Csource = dtrans.getNumericValue64(ConstantValue);
-                        instrValue = (UInt64)(0x092C014000000000 | ((UInt64)Csource));
+                        instrValue = (UInt64)(0x092C014000000000 | ((UInt64)(Csource & (Int64)0xFFFFFFFF)));
                         macro.Instructions.Add(new MCManager.Models.MacroInstruction
                             ("0x2c05", "0x03", instrValue.ToString(), "Shift Acc by constant"));
                     }
