@@ -70,7 +70,7 @@ namespace MCComposer.Models
             }
             catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
         }
         #endregion constructor
