@@ -824,10 +824,12 @@ namespace MCComposer.ViewModels
             _loadingViewModel.OnClose(null);
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
+                bool bResetError = _bErrorFound;
+                string sResetError = _sErrorDescription;
                 OnRefreshMacros(null);
-                if (_bErrorFound)
+                if (bResetError)
                 {
-                    ShowError(TOOLBAR_ITEM_RESET_ALL_MACROS_BUTTON_TOOLTIP_TEXT, _sErrorDescription);
+                    ShowError(TOOLBAR_ITEM_RESET_ALL_MACROS_BUTTON_TOOLTIP_TEXT, sResetError);
 
                 }
             }));
