@@ -80,8 +80,9 @@ namespace MCComposer.ViewModels
                 _regionManager.Regions["MainRegion"].Context = _config;
                 _window.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 _window.Close();
             }
         }
