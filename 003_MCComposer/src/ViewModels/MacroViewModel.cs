@@ -789,9 +789,10 @@ namespace MCComposer.ViewModels
             ComposerFile file = ComposerFileManager.Instance.GetDriveFile(this._myMC.Name);
             if (file != null)
             {
-                this._macro = file.GetMacro(this._macro.Number);
-                if (this._macro != null)
+                ComposerMacro macro = file.GetMacro(this._macro.Number);
+                if (macro != null)
                 {
+                   this._macro = macro;
                    OnPropertyChanged("Functions");
                    this.UpdateMemoryCharts();
                    this.SelectFunction(null);
