@@ -546,8 +546,9 @@ namespace MCSettings.ViewModels
         {
             if (_settingsSynch.DelayBefore != _settings.DelayBefore ||
                 _settingsSynch.DelayAfter != _settings.DelayAfter ||
-                _settingsSynch.DutyCycle != _settings.DutyCycle ||
-                _settingsSynch.FullReleaseBrakeTime != _settings.FullReleaseBrakeTime)
+                (_isBrakeModeFunctionalityAvailable == Visibility.Visible &&
+                (_settingsSynch.DutyCycle != _settings.DutyCycle ||
+                _settingsSynch.FullReleaseBrakeTime != _settings.FullReleaseBrakeTime)))
                 return true;
             return false;
         }
