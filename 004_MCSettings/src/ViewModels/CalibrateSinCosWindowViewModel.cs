@@ -756,7 +756,8 @@ namespace MCSettings.ViewModels
                     List<COMMNETAPI.tProposedObjectManaged> proposedObjects = this._sinCosCalibrationTest.ProposedObjects;
                     // Exactly four proposed objects are expected: sinus, cosinus, sinus gain and
                     // cosinus gain, in that order. With any other count no rows are added and
-                    // _bEnable keeps its earlier value.
+                    // _bEnable stays false.
+                    _bEnable = false;
                     if (proposedObjects.Count == 4)
                     {
                         MCObject objSinusOld = this._myMC.getObjectByIndex("0x" + proposedObjects[0].u32ObjectIndex.ToString("X"), "0x" + proposedObjects[0].u8ObjectSubindex.ToString("X"));
