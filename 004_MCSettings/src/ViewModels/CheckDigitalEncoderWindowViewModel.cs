@@ -513,6 +513,8 @@ namespace MCSettings.ViewModels
             {
                 // Any exception, including one from reading the drive object, ends with an error
                 // status; the completion handler still runs afterwards.
+                _bEnable = false;
+                _results = null;
                 updateStatusMessage(true, "Error found during execution");
             }
 
