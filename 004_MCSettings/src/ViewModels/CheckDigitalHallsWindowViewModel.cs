@@ -529,12 +529,15 @@ namespace MCSettings.ViewModels
                 else
                 {
                     _bEnable = false;
+                    _results = null;
                 }
             }
             catch (Exception)
             {
                 // Any exception, whether from the library, the object lookups or the result
                 // indexing, ends as this generic error status.
+                _bEnable = false;
+                _results = null;
                 updateStatusMessage(true, "Error found during execution");
             }
         }
