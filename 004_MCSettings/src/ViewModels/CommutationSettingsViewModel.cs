@@ -1220,14 +1220,14 @@ namespace MCSettings.ViewModels
                     {
                         // For example, if the converter gives a rated value of 1234.6 for the
                         // edited current, the object receives "1235"; the synchronized value is
-                        // converted back from the drive's integer and also rounded.
+                        // converted back from the drive's integer.
                         double processCurrentRated = _myMC.UnitsConverter.currentValueToRated(ProcessCurrent);
                         _processCurrentObject.Value = Math.Round(processCurrentRated).ToString();
                         MCObjectIOResult ioOprocessCurrent = _myMC.writeMCObjectToNetworkConfirmed(_processCurrentObject);
 
                         // Update the synchronized value
                         double processCurrentValue = _dt.getNumericValueU32(ioOprocessCurrent.Object.SyncValue);
-                        _settingsSynch.ProcessCurrent = Math.Round(_myMC.UnitsConverter.currentRatedToValue(processCurrentValue));
+                        _settingsSynch.ProcessCurrent = _myMC.UnitsConverter.currentRatedToValue(processCurrentValue);
                         OnPropertyChanged("ProcessCurrentColor");
 
                         // Add write result to list to check for error
