@@ -175,7 +175,7 @@ namespace MCSettings.ViewModels
         {
             try
             {
-                if (!_myMC.ConnectionLost)
+                if (_myMC != null && !_myMC.ConnectionLost)
                 {
                     // check if there are unsaved changes
                     if (AreNotSynchedValues())
@@ -196,12 +196,17 @@ namespace MCSettings.ViewModels
 
                 // remove toolbar
                 removeToolbarIcons();
-
+            }
+            catch(Exception e)
+            {
+                if (_myMC != null)
+                    ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch(Exception)
-            {}
         }
 
         public bool KeepAlive => false;
@@ -689,9 +694,9 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             if (_upperToolbarItems == null)
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
