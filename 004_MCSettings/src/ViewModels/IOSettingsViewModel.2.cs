@@ -157,6 +157,7 @@ namespace MCSettings.ViewModels
                         //Added to the result response list
                         mcObjectsIOResult.Add(valueResult);
                         mcObjectsIOResult.Add(valueResultInterlock);
+                        mcObjectsIOResult.Add(valuePolarityResult);
                         OnPropertyChanged("DigitalOutputs");
                     }
                 } 
