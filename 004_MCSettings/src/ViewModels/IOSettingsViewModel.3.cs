@@ -105,8 +105,9 @@ namespace MCSettings.ViewModels
                         UpdateDigitalInputsPolarityColor();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ShowError("Error found", ex.Message);
                 }
                 #endregion
 
@@ -116,6 +117,7 @@ namespace MCSettings.ViewModels
                 {
                     digitalOutputsMask = this._dt.getNumericValueU32(this._DOutsMask_HConfig_mcObj.Value);
                 }
+                string DOutsMask = null;
                 try
                 {
                     if(this._DOutsValues_mcObj != null && this._DOutsMask_mcObj != null)
@@ -126,7 +128,7 @@ namespace MCSettings.ViewModels
                         MCObjectIOResult DOutsMaskReadResult = _myMC.readMCObjectFromNetworkConfirmed(this._DOutsMask_mcObj);
                         if (DOutsMaskReadResult.ErrorFound)
                             throw new Exception();
-                        string DOutsMask = DOutsMaskReadResult.Object.Value;
+                        DOutsMask = DOutsMaskReadResult.Object.Value;
 
                         
                         //Obtain the Collection With Digital Outputs
@@ -184,7 +186,18 @@ namespace MCSettings.ViewModels
 
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    //Write Back the Old Mask if it was already read
+                    if (DOutsMask != null && this._DOutsMask_mcObj != null)
+                    {
+                        this._DOutsMask_mcObj.Value = DOutsMask;
+                        _myMC.writeMCObjectToNetworkConfirmed(this._DOutsMask_mcObj);
+                    }
+                    this.OnPropertyChanged("DigitalOutputs");
+                    UpdateDigitalOutputsPolarityColor();
+                    ShowError("Error found", ex.Message);
+                }
                 #endregion
                 //Continue only if Parameters are Available
                 if (this._isAvailableGPIOMappingParameters)
@@ -669,8 +682,10 @@ namespace MCSettings.ViewModels
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CommitParameters = false;
+                ShowError("Save Values", ex.Message);
             }
             //When all parameters are wrote to the ioResults object, return the result obtained from the Backup Write Function
             //Convert the IO Objects to MC Objects with Synch Values
