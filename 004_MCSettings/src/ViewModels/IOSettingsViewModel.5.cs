@@ -445,11 +445,12 @@ namespace MCSettings.ViewModels
             try
             {
                 UInt32 u32_DigitalOutputsMask = UInt32.MaxValue;
+                UInt32 u32_DigitalOutputsMaskSync = UInt32.MaxValue;
                 MCObject DigitalOutputsMask_mcObj = _myMC.getObjectByIndex(REGISTER_HW_CONFIGURATION_INDEX, "0x1f");
                 if (DigitalOutputsMask_mcObj != null)
                 {
                     u32_DigitalOutputsMask = _dt.getNumericValueU32(DigitalOutputsMask_mcObj.Value);
-                    _dt.getNumericValueU32(DigitalOutputsMask_mcObj.SyncValue);
+                    u32_DigitalOutputsMaskSync = _dt.getNumericValueU32(DigitalOutputsMask_mcObj.SyncValue);
                 }
 
                 UInt32 u32DigitalOutputsValue = 0,u32DigitalOutputsValueSync =0;
@@ -469,7 +470,7 @@ namespace MCSettings.ViewModels
                     u32DigitalInputsPolaritySync = _dt.getNumericValueU16(_digitalOutputsPolarity_mcObj.SyncValue);
                 }
                 _settings.DigitalOutputs = CreateDigitalOutputsFromValue(u32DigitalOutputsValue, u32_DigitalOutputsMask, u32DigitalInputsPolarityValue);
-                _settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(u32DigitalOutputsValueSync, u32_DigitalOutputsMask, u32DigitalInputsPolaritySync);
+                _settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(u32DigitalOutputsValueSync, u32_DigitalOutputsMaskSync, u32DigitalInputsPolaritySync);
                 
 
                 UpdateDigitalOutputsPolarityColor();
