@@ -610,7 +610,7 @@ namespace MCSettings.ViewModels
 					_bWorkerIO.CancelAsync();
 				}
 
-				if (!_myMC.ConnectionLost)
+				if (_myMC != null && !_myMC.ConnectionLost)
 				{
 					if (AreNotSynchedValues())
 					{
@@ -628,13 +628,17 @@ namespace MCSettings.ViewModels
 					SaveParameters();
 				}
 
+			}
+			catch (Exception e)
+			{
+				ShowError("Error found", e.Message);
+			}
+			finally
+			{
 				removeToolbarIcons();
 
 				MCMenu.Instance.addGetParametersDelegate(null);
 				MCMenu.Instance.addSaveParametersDelegate(null);
-			}
-			catch (Exception)
-			{
 			}
 		}
 
@@ -714,37 +718,43 @@ namespace MCSettings.ViewModels
 						_DOutsValues_mcObj.Value = "0x" + u32Mask.ToString("X");
 						//copy mask current value
 						_DOutsMask_mcObj.Value = getMaskFromDigitalIO(_settings.DigitalOutputs);
-						//download just before mask_0x2FF1_W
-						MCObjectIOResult writingFirstResult = _myMC.writeMCObjectToNetworkConfirmed(_DOutsMask_mcObj);
-						//download Values_0X4E39_W
-						MCObjectIOResult writingSecondResult = _myMC.writeMCObjectToNetworkConfirmed(_DOutsValues_mcObj);
-						//check for errors
-						if (writingFirstResult.ErrorFound || writingSecondResult.ErrorFound)
+						try
 						{
-							throw new Exception();
-						}
-						//update digital outputs
-						// Read from values
-						uint u32Values = _dt.getNumericValueU32(writingSecondResult.Object.SyncValue);
-						//only takes into account those available according with mask
-						u32Values = u32Values >> DataTransformer.SHIFT_16_BITS;
-						//default value
-						ushort u16DigitalOutputsPolarity = 0;
-						//now check polarities if available
-						if (_digitalOutputsPolarity_mcObj != null)
-						{
-							//calculate polarity from object
-							result = _myMC.readMCObjectFromNetworkConfirmed(_digitalOutputsPolarity_mcObj);
-							if (result.ErrorFound)
+							//download just before mask_0x2FF1_W
+							MCObjectIOResult writingFirstResult = _myMC.writeMCObjectToNetworkConfirmed(_DOutsMask_mcObj);
+							//download Values_0X4E39_W
+							MCObjectIOResult writingSecondResult = _myMC.writeMCObjectToNetworkConfirmed(_DOutsValues_mcObj);
+							//check for errors
+							if (writingFirstResult.ErrorFound || writingSecondResult.ErrorFound)
 							{
 								throw new Exception();
 							}
-							u16DigitalOutputsPolarity = _dt.getNumericValueU16(result.Object.SyncValue);
+							//update digital outputs
+							// Read from values
+							uint u32Values = _dt.getNumericValueU32(writingSecondResult.Object.SyncValue);
+							//only takes into account those available according with mask
+							u32Values = u32Values >> DataTransformer.SHIFT_16_BITS;
+							//default value
+							ushort u16DigitalOutputsPolarity = 0;
+							//now check polarities if available
+							if (_digitalOutputsPolarity_mcObj != null)
+							{
+								//calculate polarity from object
+								result = _myMC.readMCObjectFromNetworkConfirmed(_digitalOutputsPolarity_mcObj);
+								if (result.ErrorFound)
+								{
+									throw new Exception();
+								}
+								u16DigitalOutputsPolarity = _dt.getNumericValueU16(result.Object.SyncValue);
+							}
+							_settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(u32Values, u32DOutMask_HConfig, u16DigitalOutputsPolarity);
 						}
-						_settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(u32Values, u32DOutMask_HConfig, u16DigitalOutputsPolarity);
-						//restore mask value
-						_DOutsMask_mcObj.Value = sCurrentMaskValue;
-						_myMC.writeMCObjectToNetworkConfirmed(_DOutsMask_mcObj);
+						finally
+						{
+							//restore mask value
+							_DOutsMask_mcObj.Value = sCurrentMaskValue;
+							_myMC.writeMCObjectToNetworkConfirmed(_DOutsMask_mcObj);
+						}
 						//notify property changed
 						OnPropertyChanged("DigitalOutputs");
 						UpdateDigitalOutputsPolarityColor();
