@@ -1145,7 +1145,8 @@ namespace MCSettings.ViewModels
                 || (_settingsSynch.IntegralGain != _settings.IntegralGain)
                 || (_settingsSynch.IntegralAWGain != _settings.IntegralAWGain)
                 || (_settingsSynch.IntegralLimit != _settings.IntegralLimit)
-                || (_settingsSynch.CutOffFrequency != _settings.CutOffFrequency))
+                || (_settingsSynch.CutOffFrequency != _settings.CutOffFrequency)
+                || (_settingsSynch.IsFilterEnabled != _settings.IsFilterEnabled))
             {
                 return true;
             }
@@ -1314,6 +1315,7 @@ namespace MCSettings.ViewModels
                         _torqueDemandLowPassFilterEnabledObject.Value = "0x0";
                     }
                     MCObjectIOResult lpfEnabledIOresult = _myMC.writeMCObjectToNetworkConfirmed(_torqueDemandLowPassFilterEnabledObject);
+                    _settingsSynch.IsFilterEnabled = _dt.getNumericValueU8(lpfEnabledIOresult.Object.SyncValue) != 0;
                     retValuesIO.Add(lpfEnabledIOresult);
                 }
 
