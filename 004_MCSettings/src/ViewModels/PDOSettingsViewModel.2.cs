@@ -489,13 +489,17 @@ namespace MCSettings.ViewModels
                 
 
 
+            }
+            catch (System.Exception error)
+            {
+                ShowError("Error found", error.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (System.Exception)
-            {
             }
 
         }
