@@ -246,7 +246,8 @@ namespace MCSettings.ViewModels
                         if (mappingParameter1Object != null)
                         {
 
-                            if (currentPDO.NumberOfMappedObjects > currentPDO.MappedObjects.Count)
+                            if (currentPDO.NumberOfMappedObjects > currentPDO.MappedObjects.Count ||
+                                currentSyncPDO.NumberOfMappedObjects > currentSyncPDO.MappedObjects.Count)
                             {
                                 var mappingParmaterRead = _myMC.readMCObjectFromNetworkConfirmed(mappingParameter1Object);
                                 var resultU32 = _dt.getNumericValueU32(mappingParmaterRead.Object.Value);
@@ -254,7 +255,7 @@ namespace MCSettings.ViewModels
                                 var subIndex = (byte)((resultU32 & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
 
                                 var mp1 = _myMC.getObjectByIndex("0x" + index.ToString("X"), "0x" + subIndex.ToString("X"));
-                                if (mp1 != null)
+                                if (mp1 != null && currentPDO.NumberOfMappedObjects > currentPDO.MappedObjects.Count)
                                 {
                                     var Present_subIndex = _dt.getNumericValueU8(mp1.SubIndex);
                                     if (Present_subIndex == 0)
@@ -265,7 +266,7 @@ namespace MCSettings.ViewModels
                                     {
                                         var regs = _myMC.RegisterList.Where(mcObject => (index == _dt.getNumericValueU32(mcObject.Index) &&
                                                                                             mcObject.SubIndex == ""));
-                                        if (regs != null && regs.First() != null)
+                                        if (regs != null && regs.FirstOrDefault() != null)
                                         {
                                             var regt = regs.First();
                                             currentPDO.MappedObjects.Add(new MCObject(mp1) { Name = '[' + regt.Name + ']' + Environment.NewLine + mp1.Name });
@@ -289,7 +290,7 @@ namespace MCSettings.ViewModels
                                     {
                                         var regs = _myMC.RegisterList.Where(mcObjectSync => (indexSync == _dt.getNumericValueU32(mcObjectSync.Index) &&
                                                                                         mcObjectSync.SubIndex == ""));
-                                        if (regs != null && regs.First() != null)
+                                        if (regs != null && regs.FirstOrDefault() != null)
                                         {
                                             var regt = regs.First();
                                             currentSyncPDO.MappedObjects.Add(new MCObject(mp1Sync) { Name = '[' + regt.Name + ']' + Environment.NewLine + mp1Sync.Name });
