@@ -423,7 +423,7 @@ namespace MCSettings.ViewModels
                                     {
                                         ObservableCollection<MCObject> registerList = _myMC.RegisterList;
                                         var resultList = from mcObjectSync in registerList where ((indexSync == _dt.getNumericValueU32(mcObjectSync.Index)) && (mcObjectSync.SubIndex == "")) select mcObjectSync;
-                                        if (resultList != null && resultList.First() != null)
+                                        if (resultList != null && resultList.FirstOrDefault() != null)
                                         {
                                             MCObject parentMCObject = resultList.First();
                                             MCObject subObject = new MCObject(mcObject);
