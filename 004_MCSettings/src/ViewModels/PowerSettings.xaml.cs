@@ -965,6 +965,10 @@ namespace MCSettings.ViewModels
             }
             catch (Exception e)
             {
+                MCMenu.Instance.addGetParametersDelegate(null);
+                MCMenu.Instance.addSaveParametersDelegate(null);
+                removeToolbarIcons();
+                ShowError("Error found", e.Message);
             }
 
         }
@@ -1437,6 +1441,7 @@ namespace MCSettings.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    ShowError("Error found", ex.Message);
                 }
 
                 // Over temperature warning
@@ -1475,6 +1480,8 @@ namespace MCSettings.ViewModels
             }
             catch (Exception e)
             {
+                ShowError("Error found", e.Message);
+                bCommit = false;
             }
 
             // Store the objects in the controller database
@@ -1578,6 +1585,7 @@ namespace MCSettings.ViewModels
                     }
                     catch (Exception ex)
                     {
+                        startTime = timer.getTick();
                     }
                 }
             }
