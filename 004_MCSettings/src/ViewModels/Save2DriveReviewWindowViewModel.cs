@@ -219,7 +219,7 @@ namespace MCSettings.ViewModels {
         /// </summary>
         private void UpdateSelectedValues(Nullable<Boolean> bValue)
         {
-            if (bValue != null)
+            if (bValue != null && _saveReview != null && _saveReview.SaveValues != null)
             {
                 bool bIsActive = (bool) bValue;
                 foreach (MCSettings.Models.ValueInfo value in _saveReview.SaveValues)
