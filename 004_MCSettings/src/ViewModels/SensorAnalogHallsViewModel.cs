@@ -356,14 +356,23 @@ namespace MCSettings.ViewModels
                     SaveParameters();
                 }
 
-                removeToolbarIcons();
-
-                // detach callback functions
-                MCMenu.Instance.addGetParametersDelegate(null);
-                MCMenu.Instance.addSaveParametersDelegate(null);
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // detach callback functions
+                MCMenu.Instance.addGetParametersDelegate(null);
+                MCMenu.Instance.addSaveParametersDelegate(null);
+
+                try
+                {
+                    removeToolbarIcons();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -590,6 +599,18 @@ namespace MCSettings.ViewModels
             }
             catch (Exception)
             {
+                try
+                {
+                    _myMC.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn);
+                }
+                catch (Exception)
+                {
+                }
+                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                    new Action(delegate()
+                    {
+                        RadWindow.Alert(new DialogParameters() { Content = "Error found during execution", Header = "Analog Halls Check" });
+                    }));
             }
         }
 
@@ -680,7 +701,7 @@ namespace MCSettings.ViewModels
 
         public void OnCalibrateAnalogHalls(object arg)
         {
-            if (_analogHallsValues != null)
+            if (_analogHallsValues != null && _analogHallsValues.Count > 0)
             {
                 if (_bWorkerCalibrateAnalogHalls.IsBusy == false)
                 {
