@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Telerik.Windows.DragDrop;
 using Telerik.Windows.Controls;
 using System.Windows;
@@ -15,7 +16,7 @@ namespace MCSettings.ViewModels.ViewHelpers
         {
             get        {            return _associatedObject;           }            set            {            _associatedObject = value;             }
         }
-        private static Dictionary<RadGridView, GridViewDraggableBehavior> instances = new Dictionary<RadGridView, GridViewDraggableBehavior>();
+        private static ConditionalWeakTable<RadGridView, GridViewDraggableBehavior> instances = new ConditionalWeakTable<RadGridView, GridViewDraggableBehavior>();
 
 
         public static bool GetIsEnabled(DependencyObject obj)
@@ -39,12 +40,7 @@ namespace MCSettings.ViewModels.ViewHelpers
 
         private static GridViewDraggableBehavior GetAttachedBehavior(RadGridView gridview)
         {
-            if (!instances.ContainsKey(gridview))
-            {
-                instances[gridview] = new GridViewDraggableBehavior();
-                instances[gridview].AssociatedObject = gridview;
-            }
-            return instances[gridview];
+            return instances.GetValue(gridview, g => new GridViewDraggableBehavior { AssociatedObject = g });
         }
 
         protected virtual void Initialize()
@@ -55,6 +51,8 @@ namespace MCSettings.ViewModels.ViewHelpers
         protected virtual void CleanUp()
         {
             UnsubscribeFromDragDropEvents();
+            if (this.AssociatedObject != null)
+                instances.Remove(this.AssociatedObject);
         }
 
         private void SubscribeToDragDropEvents()
@@ -107,6 +105,8 @@ namespace MCSettings.ViewModels.ViewHelpers
         private void OnDragOver(object sender, Telerik.Windows.DragDrop.DragEventArgs e)
         {
             DropIndicationDetails dropDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
+            if (dropDetails == null)
+                return;
 
             dropDetails.CurrentDropPosition = DropIndicationDetails.CustomDropPosition.None;
             dropDetails.CurrentDraggedOverItem = null;
