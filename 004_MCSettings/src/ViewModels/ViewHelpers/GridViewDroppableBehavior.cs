@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -32,7 +33,7 @@ namespace MCSettings.ViewModels.ViewHelpers
         /// <summary>
         /// Remembers behavior instances that are being applied to different radgridview instances
         /// </summary>
-        static Dictionary<RadGridView, GridViewDroppableBehavior> instances;
+        static ConditionalWeakTable<RadGridView, GridViewDroppableBehavior> instances;
         public static readonly DependencyProperty IsEnabledProperty;
 
         /// <summary>
@@ -47,7 +48,7 @@ namespace MCSettings.ViewModels.ViewHelpers
               typeof(GridViewDroppableBehavior),
               new PropertyMetadata(OnIsEnabledPropertyChanged));
 
-            instances = new Dictionary<RadGridView, GridViewDroppableBehavior>();
+            instances = new ConditionalWeakTable<RadGridView, GridViewDroppableBehavior>();
         }
 
         public static bool GetIsEnabled(DependencyObject obj)
@@ -81,13 +82,7 @@ namespace MCSettings.ViewModels.ViewHelpers
         /// </summary>
         private static GridViewDroppableBehavior GetAttachedBehavior(RadGridView gridview)
         {
-            if (!GridViewDroppableBehavior.instances.ContainsKey(gridview))
-            {
-                GridViewDroppableBehavior.instances[gridview] = new GridViewDroppableBehavior();
-                GridViewDroppableBehavior.instances[gridview].AssociatedObject = gridview;
-            }
-
-            return GridViewDroppableBehavior.instances[gridview];
+            return GridViewDroppableBehavior.instances.GetValue(gridview, g => new GridViewDroppableBehavior { AssociatedObject = g });
         }
 
         protected virtual void Initialize()
@@ -103,6 +98,10 @@ namespace MCSettings.ViewModels.ViewHelpers
         protected virtual void CleanUp()
         {
             UnsubscribeFromDragDropEvents();
+            if (AssociatedObject != null)
+            {
+                GridViewDroppableBehavior.instances.Remove(AssociatedObject);
+            }
         }
 
         /// <summary>
@@ -149,9 +148,15 @@ namespace MCSettings.ViewModels.ViewHelpers
 
                 MCManager.Models.MCObject draggedObject = payload as MCManager.Models.MCObject;
 
-                if (payload.GetType() != collectionType)
+                if (payload == null || payload.GetType() != collectionType)
                 {
                     e.Effects = DragDropEffects.None;
+                }
+
+                if (draggedObject == null)
+                {
+                    e.Handled = true;
+                    return;
                 }
 
                 DropIndicationDetails dropDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
