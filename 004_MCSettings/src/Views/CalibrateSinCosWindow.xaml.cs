@@ -94,6 +94,7 @@ namespace MCSettings.Views
             Window window = Window.GetWindow(this);
             if (window != null)
             {
+                window.KeyDown -= Window_KeyDown;
                 window.KeyDown += Window_KeyDown;
             }
 
