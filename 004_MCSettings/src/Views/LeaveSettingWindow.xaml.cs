@@ -37,7 +37,8 @@ namespace MCSettings.Views
 
         private void RadWindow_KeyUp(object sender, KeyEventArgs e)
         {
-            _vm.Window.Close();
+            if (e.Key == Key.Escape)
+                _vm.Window.Close();
         }
         #endregion
     }
