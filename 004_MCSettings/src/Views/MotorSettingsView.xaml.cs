@@ -73,13 +73,17 @@ namespace MCSettings.Views
                     RadNumericUpDown r = (RadNumericUpDown)sender;
                     System.Windows.Controls.TextBox t = r.ChildrenOfType<System.Windows.Controls.TextBox>().FirstOrDefault();
 
-                    t.SelectAll();
+                    if (t != null)
+                    {
+                        t.SelectAll();
+                    }
                     e.Handled = true;
                     UpdateAllTooltips();
                 }
             }
             catch (Exception excep)
             {
+                Debug.WriteLine(excep);
             }
         }
         #endregion
