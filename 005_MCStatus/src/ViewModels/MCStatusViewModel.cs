@@ -396,7 +396,7 @@ namespace MCStatus.ViewModels
             _bDelegateAdded = false;
 
             //set status word reading subscription
-            _statusword_mcObj = _myMC.getObjectByIndex("0x6041", "0x00");
+            _statusword_mcObj = (_myMC != null) ? _myMC.getObjectByIndex("0x6041", "0x00") : null;
             if (_statusword_mcObj != null)
             {
                 // The handler is stored in a field so that deleteEventReaderDelegate receives the
@@ -679,8 +679,11 @@ namespace MCStatus.ViewModels
             // UpperItems is the same collection this page appended to, so clearing it drops the
             // added buttons before the saved copy replaces it; this relies on addToolbarIcons
             // having run first.
-            Toolbar.Instance.UpperItems.Clear();
-            Toolbar.Instance.UpperItems = _toolbarItemsBak;
+            if (_toolbarItemsBak != null)
+            {
+                Toolbar.Instance.UpperItems.Clear();
+                Toolbar.Instance.UpperItems = _toolbarItemsBak;
+            }
 
             Toolbar.Instance.UpdateStatusEnabled = true;
         }
