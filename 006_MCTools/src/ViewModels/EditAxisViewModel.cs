@@ -85,6 +85,7 @@ namespace MCTools.ViewModels
                 this._isMaximumAutoSizeActive = value;
                 this._editedLinearAxis.Maximum = this._isMaximumAutoSizeActive ? Double.PositiveInfinity : this.MaximumLimit;
                 this.OnPropertyChanged("IsMaximumAutoSizeActive");
+                this.OnPropertyChanged("MaximumMinimumValue");
             }
         }
 
