@@ -955,8 +955,7 @@ namespace MCTools.ViewModels
 
         /// <summary>
         /// Switches TargetPositionWarningVisibility between absolute and relative interpretation.
-        /// This setter does not raise that warning; the warning re-evaluates when TargetPosition
-        /// next notifies.
+        /// This setter raises that warning so it re-evaluates for the new mode.
         /// </summary>
         public bool IsRelativePosition
         {
@@ -975,6 +974,7 @@ namespace MCTools.ViewModels
 
                 OnPropertyChanged("IsRelativePosition");
                 OnPropertyChanged("IsAbsolutePosition");
+                OnPropertyChanged("TargetPositionWarningVisibility");
 
             }
         }
@@ -999,6 +999,7 @@ namespace MCTools.ViewModels
 
                 OnPropertyChanged("IsAbsolutePosition");
                 OnPropertyChanged("IsRelativePosition");
+                OnPropertyChanged("TargetPositionWarningVisibility");
 
             }
         }
