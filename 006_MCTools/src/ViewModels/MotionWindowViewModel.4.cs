@@ -552,7 +552,7 @@ namespace MCTools.ViewModels
                 if (vel_integral_gain != null)
                 {
                     VelocityIntegralGain = _dt.getNumericValueU32(vel_integral_gain.Value).ToString();
-                    _sVelocityIntegralGainSynched = _dt.getNumericValueU32(vel_integral_gain.Value).ToString();
+                    _sVelocityIntegralGainSynched = _dt.getNumericValueU32(vel_integral_gain.SyncValue).ToString();
                 }
                 else
                 {
@@ -596,7 +596,7 @@ namespace MCTools.ViewModels
                 if (vel_integral_limit != null)
                 {
                     VelocityIntegralLimit = _dt.getNumericValueU32(vel_integral_limit.Value).ToString();
-                    _sVelocityIntegralLimitSynched = _dt.getNumericValueU32(vel_integral_limit.Value).ToString();
+                    _sVelocityIntegralLimitSynched = _dt.getNumericValueU32(vel_integral_limit.SyncValue).ToString();
                 }
                 else
                 {
