@@ -229,13 +229,15 @@ namespace MCTools.ViewModels
                     _sVelocityIntegralLimitSynched = 0.ToString();
                 }
 
-                // The cut-off frequency is taken from the Value and SyncValue already held in
-                // cutoff_freq, with no network read, so it shows whatever that object last
-                // carried.
+                // The cut-off frequency is read from the drive like the gains above, but converted
+                // as a 16-bit unsigned value.
                 if (cutoff_freq != null)
                 {
-                    VelocityCutOffFrequency = _dt.getNumericValueU16(cutoff_freq.Value).ToString();
-                    _sVelocityCutOffFrequencySynched = _dt.getNumericValueU16(cutoff_freq.SyncValue).ToString();
+                    MCObjectIOResult result = _myMC.readMCObjectFromNetworkConfirmed(cutoff_freq);
+                    if (result.ErrorFound) throw new Exception();
+
+                    VelocityCutOffFrequency = _dt.getNumericValueU16(result.Object.Value).ToString();
+                    _sVelocityCutOffFrequencySynched = _dt.getNumericValueU16(result.Object.SyncValue).ToString();
                 }
                 else
                 {
