@@ -28,8 +28,8 @@ namespace MCTools.ViewModels
         /// <summary>
         /// Fills every motion property and its backup string from the drive. All reads share one
         /// try block, so the first failed read skips the remaining reads and the limit setup, and
-        /// the empty catch hides the error. Those later properties and backups keep whatever values
-        /// they had before.
+        /// the catch reports the error while the connection is up. Those later properties and
+        /// backups keep whatever values they had before.
         /// </summary>
         private void initMotionValues()
         {
@@ -242,7 +242,14 @@ namespace MCTools.ViewModels
             }
             catch (Exception)
             {
-                // No problem there
+                // Tell the user that the loaded values are incomplete while the connection is up.
+                if (_myMC.ConnectionLost == false)
+                {
+                    MCManager.Views.UserInteractionWindow i = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.Error, "Error found", "Error in initMotionValues");
+                    i.Owner = Window;
+                    i.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    i.ShowDialog();
+                }
             }
         }
 
