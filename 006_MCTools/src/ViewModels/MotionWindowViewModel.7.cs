@@ -281,9 +281,9 @@ namespace MCTools.ViewModels
             {
                 // The clear must be confirmed before any instruction is written; if it fails,
                 // nothing is written back.
+                EmclMacro macro = this._macroBackup.Macro;
                 this.clearMacro("0x3c");
 
-                EmclMacro macro = this._macroBackup.Macro;
                 MCObjectIOResult result;
 
                 foreach (MacroInstruction instruction in macro.Instructions)
@@ -516,8 +516,8 @@ namespace MCTools.ViewModels
         #region WORKER THREAD - RESTORE BACKUP
 
         /// <summary>
-        /// Restores the backup on a worker thread. Any failure is swallowed, so the completion
-        /// handler closes the busy view and no error is shown.
+        /// Restores the backup on a worker thread. Any failure sets bErrorFound and, when the
+        /// connection is up and the window has started, shows a modal message.
         /// </summary>
         private void MacroRestoreBackupWorkerDoWork(object sender, DoWorkEventArgs e)
         {
@@ -525,9 +525,21 @@ namespace MCTools.ViewModels
             {
                 this.restoreBackupMacro("0x3c");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                bErrorFound = true;
+                if (!_myMC.ConnectionLost && bWindowStarted)
+                {
+                    Application.Current.Dispatcher.Invoke(
+                        DispatcherPriority.Normal,
+                        (Action)(() => {
+                            var w = new MCManager.Views.UserInteractionWindow(MCManager.Views.UserWindowType.Error, "Error found", ex.Message);
+                            w.Owner = this.Window;
+                            w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                            w.ShowDialog();
+                        })
+                    );
+                }
             }
         }
 
