@@ -76,22 +76,27 @@ namespace MCTools.ViewModels
                 {
                     case MotionModes.Velocity:
                         {
-                            _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "3");
+                            res4 = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "3");
                             break;
                         }
                     case MotionModes.Torque:
                     case MotionModes.CyclicSyncTorque:
                         {
-                            _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "4");
+                            res4 = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "4");
                             break;
                         }
                     case MotionModes.InterpolatedPosition:
                     case MotionModes.Position:
                     default:
                         {
-                            _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "1");
+                            res4 = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "1");
                             break;
                         }
+                }
+
+                if (res4.ErrorFound == true)
+                {
+                    throw new Exception();
                 }
 
                 // The order is mode write, then enable, then macro start.
