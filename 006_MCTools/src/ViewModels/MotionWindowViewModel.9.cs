@@ -626,8 +626,8 @@ namespace MCTools.ViewModels
                     if (_MaxAccelerationObject != null)
                         dMaxAceleration = _dt.getNumericValueU32(_MaxAccelerationObject.Value);
 
-                    if (dDeceleration > dMaxAceleration)
-                        dDeceleration = dMaxAceleration;
+                    if (dAcceleration > dMaxAceleration)
+                        dAcceleration = dMaxAceleration;
 
                     // Sat7MaxDeceleration
                     dMaxDeceleration = 0;
@@ -720,7 +720,7 @@ namespace MCTools.ViewModels
                         if (SleepGoBack > 0)
                         {
                             dCurrentTime += ((double)SleepGoBack / 1000);
-                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.addPointToTrajectoryChart(0, new TrajectoryChartPoint(dCurrentTime, dVelocityDemand))));
+                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.addPointToTrajectoryChart(0, new TrajectoryChartPoint(dCurrentTime, velocityDemandUserUnits))));
                             num++;
                         }
 
