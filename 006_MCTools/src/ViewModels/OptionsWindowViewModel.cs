@@ -410,10 +410,11 @@ namespace MCTools.ViewModels
             config.SaveConfiguration();
 
             // Adjust communication related parameters now
+            bool bTimeoutFailed = false;
             try
             {
-                // One try covers every loop, so the first node that throws silently stops the
-                // update for all remaining nodes and controllers.
+                // A node that throws is skipped and the update goes on with the remaining nodes
+                // and controllers; any failure is reported once at the end.
                 foreach (ITreeItem item in MCManagerClass.Instance.OnlineMControllers)
                 {
                     MotionController mc = (MotionController)item;
@@ -425,15 +426,26 @@ namespace MCTools.ViewModels
                         {
                             // Each node gets the same two values, so changing them in the dialog
                             // affects every channel of every online controller at once.
-                            node.SetCommunicationTimeout(IOTimeout);
-                            node.cMotionController.cStateMachine.SetStatusTransitionTimeout(ChangeStateTimeout);
+                            try
+                            {
+                                node.SetCommunicationTimeout(IOTimeout);
+                                node.cMotionController.cStateMachine.SetStatusTransitionTimeout(ChangeStateTimeout);
+                            }
+                            catch
+                            {
+                                bTimeoutFailed = true;
+                            }
                         }
                     }
                 }
             }
             catch
             {
+                bTimeoutFailed = true;
             }
+
+            if (bTimeoutFailed)
+                System.Windows.MessageBox.Show("The communication timeouts could not be applied to every node.");
         }
 
         #endregion
