@@ -142,7 +142,9 @@ namespace MCTools.ViewModels
                     registerWatchValue = (RegisterWatchValue)arg;
 
                     // NOTE - Reading from 'Register' Table
-                    this.ReadRegisterValue(registerWatchValue);
+                    var objIOResult = this.ReadRegisterValue(registerWatchValue);
+                    // IMPORTANT - update Controller's object values using the value MCObject from ioResults
+                    this._myMC.setControllerNetworkValue(objIOResult.Object);
 
                     // Reconvert watcher's displayed values
                     this.RecalcWatcherValues();
