@@ -33,7 +33,7 @@ namespace MCTools.Views
             // assigned inside InitializeComponent, so that call must come first or a null axis is
             // passed.
             _vm = new ChartViewModel(sChartName, this.verticalLinearAxis, addDelegateCommand, callDelegateCommand);
-            _vm.Window = this.ParentOfType<RadWindow>();
+            this.Loaded += (s, e) => _vm.Window = this.ParentOfType<RadWindow>();
 
             this.DataContext = _vm;
 
@@ -65,8 +65,9 @@ namespace MCTools.Views
             if (mainWindow != null)
             {
                 // The Escape handler lives only between MouseDown and MouseUp, so Escape cancels a
-                // zoom only while a button is held; each down adds one subscription and each up
-                // removes one, so the two must pair.
+                // zoom only while a button is held; each down drops any earlier subscription before
+                // adding one, so a release outside the chart never leaves more than one.
+                mainWindow.KeyDown -= Window_KeyDown;
                 mainWindow.KeyDown += Window_KeyDown;
             }
 
