@@ -212,6 +212,7 @@ namespace MCTools.Views
             Window w = Window.GetWindow(this);
             if (w != null)
             {
+                w.KeyDown -= Window_KeyDown;
                 w.KeyDown += Window_KeyDown;
             }
             if (e.RightButton == MouseButtonState.Pressed)
