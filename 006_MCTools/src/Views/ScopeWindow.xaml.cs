@@ -120,14 +120,14 @@ namespace MCTools.Views
                 {
                     RadButton theButton = (RadButton)sender;
                     // IsChecked.Value throws when the toggle has no checked state; the catch then
-                    // swallows it and no command runs.
+                    // shows the error and no command runs.
                     RadToggleButton toggle = theButton.ParentOfType<RadToggleButton>();
                     ViewModels.ChartSelection selection = new ViewModels.ChartSelection{ IsActive = toggle.IsChecked.Value, ChartNumber = (string)toggle.Tag };
                     _vm.NewChartCommand.Execute(selection);
                     _vm.ConfigureChartCommand.Execute(selection);
                 }
             }
-            catch (Exception) { }    
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
 
         private void View_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -189,7 +189,7 @@ namespace MCTools.Views
                 ViewModels.ChartSelection selection = new ViewModels.ChartSelection { IsActive = selectedChart.IsChecked.Value, ChartNumber = (string)selectedChart.Tag};
                 _vm.NewChartCommand.Execute(selection);
             }
-            catch (Exception) { }     
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
 
     }
