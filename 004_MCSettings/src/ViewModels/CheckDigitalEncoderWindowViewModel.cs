@@ -507,6 +507,7 @@ namespace MCSettings.ViewModels
                 else
                 {
                     _bEnable = false;
+                    _results = null;
                 }
             }
             catch (Exception)
