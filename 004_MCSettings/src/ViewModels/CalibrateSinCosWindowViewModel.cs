@@ -781,6 +781,7 @@ namespace MCSettings.ViewModels
             catch (Exception ex)
             {
                 _bEnable = false;
+                _results = null;
                 updateStatusMessage(true, ex.Message);
             }
             // Reached after both success and failure, so the batch timer never keeps running
