@@ -1091,7 +1091,8 @@ namespace MCSettings.ViewModels
                 _settingsSynch.DerivativeGain != _settings.DerivativeGain ||
                 _settingsSynch.IntegralGain != _settings.IntegralGain ||
                 _settingsSynch.IntegralAWGain != _settings.IntegralAWGain ||
-                _settingsSynch.IntegralLimit != _settings.IntegralLimit)
+                _settingsSynch.IntegralLimit != _settings.IntegralLimit ||
+                _settingsSynch.IsFilterEnabled != _settings.IsFilterEnabled)
                 return true;
 
             if (IsFilterEnabled && _settingsSynch.CutOffFrequency != _settings.CutOffFrequency)
@@ -1253,6 +1254,7 @@ namespace MCSettings.ViewModels
                             _torqueDemandLowPassFilterEnabledObject.Value = "0x0";
 
                         MCObjectIOResult ioRes8 = _myMC.writeMCObjectToNetworkConfirmed(_torqueDemandLowPassFilterEnabledObject);
+                        _settingsSynch.IsFilterEnabled = _dt.getNumericValueU8(ioRes8.Object.SyncValue) != 0;
                         ioDataList.Add(ioRes8);
                     }
 
