@@ -121,11 +121,13 @@ namespace MCSettings.ViewModels
 
                     // Read the number of outputs available in order to create the model
                     UInt32 outputsCount = UInt32.MaxValue; // Max size required to avoid model creation before a correct number of DOuptus is readed
+                    UInt32 outputsCountSync = UInt32.MaxValue;
 
                     MCObject aOutputs = _myMC.getObjectByIndex(REGISTER_HW_CONFIGURATION_INDEX, "0x1f");
                     if (aOutputs != null)
                     {
                         outputsCount = _dt.getNumericValueU32(aOutputs.Value);
+                        outputsCountSync = _dt.getNumericValueU32(aOutputs.SyncValue);
                     }
 
                     MCObject digitalOutputs = _myMC.getObjectByIndex("0x60fe", "0x01");
@@ -152,7 +154,7 @@ namespace MCSettings.ViewModels
                         digOutputsBitsSync = digOutputsBitsSync >> 16;
 
                         UInt16 digOutputsPolaritySync = _dt.getNumericValueU16(valuePolarityResult.Object.SyncValue);
-                        _settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(digOutputsBitsSync, outputsCount, digOutputsPolaritySync);
+                        _settingsSynch.DigitalOutputs = CreateDigitalOutputsFromValue(digOutputsBitsSync, outputsCountSync, digOutputsPolaritySync);
 
                         //Added to the result response list
                         mcObjectsIOResult.Add(valueResult);
