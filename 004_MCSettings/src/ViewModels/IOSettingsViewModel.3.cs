@@ -115,7 +115,7 @@ namespace MCSettings.ViewModels
                 uint digitalOutputsMask = UInt32.MaxValue;
                 if (this._DOutsMask_HConfig_mcObj != null)
                 {
-                    digitalOutputsMask = this._dt.getNumericValueU32(this._DOutsMask_HConfig_mcObj.Value);
+                    digitalOutputsMask = this._dt.getNumericValueU32(this._DOutsMask_HConfig_mcObj.SyncValue);
                 }
                 string DOutsMask = null;
                 try
