@@ -667,7 +667,7 @@ namespace MCSettings.ViewModels
 					uint u32DOutMask_HConfig;
 					if (_DOutsMask_HConfig_mcObj != null)
 					{
-						u32DOutMask_HConfig = _dt.getNumericValueU32(_DOutsMask_HConfig_mcObj.Value);
+						u32DOutMask_HConfig = _dt.getNumericValueU32(_DOutsMask_HConfig_mcObj.SyncValue);
 					}
 					else
 					{
