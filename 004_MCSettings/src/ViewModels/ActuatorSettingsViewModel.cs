@@ -708,11 +708,11 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
+            if (_upperToolbarItems == null)
+                _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             // The snapshot is a separate collection, so the buttons added below to the live
             // collection do not appear in it.
             _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
-            if (_upperToolbarItems == null)
-                _upperToolbarItems = new ObservableCollection<IToolbarElement>();
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
