@@ -1710,14 +1710,14 @@ namespace MCSettings.ViewModels
 
             Toolbar toolbar = Toolbar.Instance;
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            // The backup is copied before any button is added, so removeToolbarIcons can bring
-            // back exactly the earlier upper items.
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            // The backup is copied before any button is added, so removeToolbarIcons can bring
+            // back exactly the earlier upper items.
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
