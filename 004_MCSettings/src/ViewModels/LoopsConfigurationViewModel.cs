@@ -736,12 +736,12 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            // Copy of the existing upper items, used by removeToolbarIcons to restore the toolbar.
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            // Copy of the existing upper items, used by removeToolbarIcons to restore the toolbar.
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
