@@ -1480,12 +1480,12 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             this._upperToolbarItems = Toolbar.Instance.UpperItems;
-            // A new collection built from the items, so the Adds below do not reach this backup.
-            this._upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(this._upperToolbarItems);
 
 
             if (this._upperToolbarItems == null)
                 this._upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            // A new collection built from the items, so the Adds below do not reach this backup.
+            this._upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(this._upperToolbarItems);
 
             this._lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (this._lowerToolbarItems == null)
