@@ -1331,12 +1331,12 @@ namespace MCSettings.ViewModels
 
             // esto lo anado porque lo quito en la función removeToolbarIcons() al salir de esta ventana y al intentar entrar otra vez, no hay iconos que añadir
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             toolbarItems = _upperToolbarItems;
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
