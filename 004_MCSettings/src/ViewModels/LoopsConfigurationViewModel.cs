@@ -247,7 +247,7 @@ namespace MCSettings.ViewModels
 
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
-            // Any exception raised while leaving is caught and ignored, so leaving the view does
+            // Any exception raised while leaving is caught and shown, so leaving the view does
             // not fail on it.
             try
             {
@@ -276,15 +276,19 @@ namespace MCSettings.ViewModels
                     // written to the drive.
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 //remove toolbar buttons
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception)
-            { }
         }
 
         /// <summary>
