@@ -312,12 +312,14 @@ namespace MCSettings.ViewModels
                     // ConfigHelper for the next visit.
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); }
+            finally
+            {
                 removeToolbarIcons();
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { }
         }
 
         public bool KeepAlive
