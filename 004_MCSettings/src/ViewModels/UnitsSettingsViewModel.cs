@@ -532,13 +532,16 @@ namespace MCSettings.ViewModels
                     }
                     this.SaveParameters();
                 }
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); }
+            finally
+            {
                 removeToolbarIcons();
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
                 // Unsubscribe from getsettings rights changed delegate
                 _myMC.setSettingsEnabledDelegate(null);
             }
-            catch (Exception) { }
         }
 
         public bool KeepAlive
