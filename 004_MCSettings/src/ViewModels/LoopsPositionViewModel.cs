@@ -826,12 +826,15 @@ namespace MCSettings.ViewModels
                     }
                     SaveParameters();
                 }
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); } //If connection was lost while trying to disconnect
+            finally
+            {
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { } //If connection was lost while trying to disconnect
         }
 
         public bool KeepAlive
