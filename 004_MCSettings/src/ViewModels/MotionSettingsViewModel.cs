@@ -668,17 +668,19 @@ namespace MCSettings.ViewModels
 
                     SaveParameters();                     
                 }
-                                
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 // Puts back the toolbar that existed before this page, then unhooks the menu
                 // delegates by passing null so menu actions no longer call into a page that has
                 // been left.
                 removeToolbarIcons();
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
-
             }
             
         }
