@@ -365,7 +365,10 @@ namespace MCSettings.ViewModels
                     // Save Parameters
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); }
+            finally
+            {
                 // Remove Toolbar icons
                 removeToolbarIcons();
 
@@ -373,7 +376,6 @@ namespace MCSettings.ViewModels
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { }
         }
 
         public bool KeepAlive
