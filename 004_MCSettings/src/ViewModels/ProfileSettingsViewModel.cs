@@ -621,15 +621,18 @@ namespace MCSettings.ViewModels
 
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
 
                 // Se desactivan las funciones globales
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
             }
         }
 
