@@ -326,14 +326,14 @@ namespace MCSettings.ViewModels
                     SettingsPDO pdo = tuplePDOMappedObject.Item1;
                     SettingsPDO pdoSync = GetAssociatedSyncSetting(tuplePDOMappedObject.Item1);
                     MCObject mappedObject = tuplePDOMappedObject.Item2;
-                    if (mappedObject != null && pdo.NumberOfMappedObjects > pdo.MappedObjects.Count)
+                    if (mappedObject != null && (pdo.NumberOfMappedObjects > pdo.MappedObjects.Count || pdoSync.NumberOfMappedObjects > pdoSync.MappedObjects.Count))
                     {
                         // Update the PDO
                         uint uintValue = _dt.getNumericValueU32(mappedObject.Value);
                         UInt16 index = (UInt16)((uintValue & MAPPING_PARAMETER_INDEX_BIT_FLAG) >> 16);
                         byte subIndex = (byte)((uintValue & MAPPING_PARAMETER_SUBINDEX_BIT_FLAG) >> 8);
                         MCObject dictionaryObject = _myMC.getObjectByIndex("0x" + index.ToString("X"), "0x" + subIndex.ToString("X"));
-                        if (dictionaryObject != null)
+                        if (dictionaryObject != null && pdo.NumberOfMappedObjects > pdo.MappedObjects.Count)
                         {
                             byte subIndexValue = _dt.getNumericValueU8(dictionaryObject.SubIndex);
                             if (subIndexValue == 0)
