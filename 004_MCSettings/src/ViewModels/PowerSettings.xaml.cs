@@ -2380,13 +2380,13 @@ namespace MCSettings.ViewModels
             // switched back on at every exit, including the early return below.
             Toolbar.Instance.UpdateStatusEnabled = false;
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            // The backup is a separate copy taken before anything is added, so clearing the live
-            // collection later does not empty it.
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            // The backup is a separate copy taken before anything is added, so clearing the live
+            // collection later does not empty it.
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
