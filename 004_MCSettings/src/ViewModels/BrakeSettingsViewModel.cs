@@ -375,14 +375,17 @@ namespace MCSettings.ViewModels
                     // Save parameter values back into Model
                     SaveParameters();
                 }
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
                 //  Remove GlobalGetParameters(), in case it has been set
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
-
             }
         }
 
