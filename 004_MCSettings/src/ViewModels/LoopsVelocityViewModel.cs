@@ -852,14 +852,17 @@ namespace MCSettings.ViewModels
                     SaveParameters();
                 }
 
+            }
+            catch (System.Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (System.Exception)
-            {
-
             }
         }
 
