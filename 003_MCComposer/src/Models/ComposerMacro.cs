@@ -345,6 +345,11 @@ namespace MCComposer.Models
                                                 break;
                                             }
 
+                                            if (!target.Active)
+                                            {
+                                                continue;
+                                            }
+
                                             //Calculate steps
                                             iJumpSize += target.Size;
                                         }
@@ -387,13 +392,25 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
+                                            UInt32 iInstruction = 0;
+                                            bool bFoundTarget = false;
                                             foreach (var target in Functions)
                                             {
-                                                if (target.Instruction == iTargetInstruction)
+                                                if (!target.Active)
                                                 {
+                                                    continue;
+                                                }
+                                                if (iInstruction == iTargetInstruction)
+                                                {
+                                                    bFoundTarget = true;
                                                     break;
                                                 }
                                                 iThenJumpSize += target.Size;
+                                                iInstruction++;
+                                            }
+                                            if (!bFoundTarget)
+                                            {
+                                                throw new Exception();
                                             }
                                         }
                                         break;
@@ -410,6 +427,11 @@ namespace MCComposer.Models
                                                 {
                                                     bFoundLabel = true;
                                                     break;
+                                                }
+
+                                                if (!target.Active)
+                                                {
+                                                    continue;
                                                 }
 
                                                 //Calculate steps
@@ -446,13 +468,25 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
+                                            UInt32 iInstruction = 0;
+                                            bool bFoundTarget = false;
                                             foreach (var target in Functions)
                                             {
-                                                if (target.Instruction == iTargetInstruction)
+                                                if (!target.Active)
                                                 {
+                                                    continue;
+                                                }
+                                                if (iInstruction == iTargetInstruction)
+                                                {
+                                                    bFoundTarget = true;
                                                     break;
                                                 }
                                                 iElseJumpSize += target.Size;
+                                                iInstruction++;
+                                            }
+                                            if (!bFoundTarget)
+                                            {
+                                                throw new Exception();
                                             }
                                         }
                                         break;
@@ -469,6 +503,11 @@ namespace MCComposer.Models
                                                 {
                                                     bFoundLabel = true;
                                                     break;
+                                                }
+
+                                                if (!target.Active)
+                                                {
+                                                    continue;
                                                 }
 
                                                 //Calculate steps
