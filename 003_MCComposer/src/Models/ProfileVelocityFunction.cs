@@ -223,6 +223,7 @@ namespace MCComposer.Models
             {
                 _registerVelocityIndex = value;
                 OnPropertyChanged("RegisterVelocityIndex");
+                OnPropertyChanged("Description");
             }
         }
 
@@ -234,6 +235,7 @@ namespace MCComposer.Models
             {
                 _registerVelocitySubIndex = value;
                 OnPropertyChanged("RegisterVelocitySubIndex");
+                OnPropertyChanged("Description");
             }
         }
 
