@@ -266,6 +266,7 @@ namespace MCComposer.Models
             {
                 _registerForceIndex = value;
                 OnPropertyChanged("RegisterForceIndex");
+                OnPropertyChanged("Description");
             }
         }
 
@@ -280,6 +281,7 @@ namespace MCComposer.Models
             {
                 _registerForceSubIndex = value;
                 OnPropertyChanged("RegisterForceSubIndex");
+                OnPropertyChanged("Description");
             }
         }
 
