@@ -71,7 +71,7 @@ namespace MCComposer.Models
                 this.RegisterForceSubIndex = ((ForceFunction)origin_func).RegisterForceSubIndex;
                 this.WaitMode = ((ForceFunction)origin_func).WaitMode;
             }
-            catch (Exception ex) { throw new Exception("Unable to create function by copy"); }
+            catch (Exception ex) { throw new Exception("Unable to create function by copy", ex); }
         }
         #endregion
 
