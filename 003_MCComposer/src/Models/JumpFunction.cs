@@ -69,7 +69,7 @@ namespace MCComposer.Models
                 
             }
             catch (Exception e)
-            { throw new Exception("Unable to create function by copy"); }
+            { throw new Exception("Unable to create function by copy", e); }
         }
 
         [Display(AutoGenerateField = false)]
