@@ -59,7 +59,7 @@ namespace MCComposer.Models
                 this.MacroNumber = ((MacroFunction)origin_func).MacroNumber;
                 this.NumRepetitions = ((MacroFunction)origin_func).NumRepetitions;
             }
-            catch (Exception ex) { throw new Exception("Unable to create function by copy"); }
+            catch (Exception ex) { throw new Exception("Unable to create function by copy", ex); }
         }
         #endregion
 
