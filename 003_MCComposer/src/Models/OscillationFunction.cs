@@ -72,9 +72,9 @@ namespace MCComposer.Models
                 this.AmplitudeConstant = ((OscillationFunction)origin_func).AmplitudeConstant;
                 this.FrequencyConstant = ((OscillationFunction)origin_func).FrequencyConstant; 
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
 
         }
