@@ -79,7 +79,7 @@ namespace MCComposer.Models
             }
             catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
         }
         #endregion constructor
