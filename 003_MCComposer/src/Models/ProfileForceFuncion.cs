@@ -68,7 +68,7 @@ namespace MCComposer.Models
                 this.WaitMode = func.WaitMode;
             }
             catch (Exception e)
-            { throw new Exception("Unable to create function by copy"); }
+            { throw new Exception("Unable to create function by copy", e); }
         }
 
         [Display(AutoGenerateField = false)]
