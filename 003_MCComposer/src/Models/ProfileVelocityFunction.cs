@@ -79,9 +79,9 @@ namespace MCComposer.Models
                 ProfileDeceleration = ((ProfileVelocityFunction)origin_func).ProfileDeceleration;
                 WaitMode = ((ProfileVelocityFunction)origin_func).WaitMode;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
         }
 
