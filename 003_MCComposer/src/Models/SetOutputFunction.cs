@@ -57,9 +57,9 @@ namespace MCComposer.Models
                 this.AnalogOutput = ((SetOutputFunction)origin_func).AnalogOutput;
                 this.AnalogValue = ((SetOutputFunction)origin_func).AnalogValue;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
-                throw (new System.Exception("Unable to create function by copy"));
+                throw (new System.Exception("Unable to create function by copy", e));
             }
         }
 
