@@ -232,9 +232,9 @@ namespace MCComposer.Models
                 //_bDelegateActive on
                 _bDelegateActive = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
             
         }
