@@ -47,7 +47,7 @@ namespace MCComposer.Models
             }
             catch (Exception ex)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", ex);
             }
 
         
