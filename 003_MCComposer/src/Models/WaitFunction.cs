@@ -93,9 +93,9 @@ namespace MCComposer.Models
                 WaitType = ((WaitFunction) origin_func).WaitType;
                 _bDelegateActive = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw (new Exception("Unable to create function by copy"));
+                throw (new Exception("Unable to create function by copy", e));
             }
 
         }
