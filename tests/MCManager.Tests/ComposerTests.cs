@@ -228,6 +228,21 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void CopyingAMacroOntoItselfKeepsItsFunctions()
+        {
+            MotionController mc = Drive();
+            ComposerFile file = new ComposerFile("Unnamed.ximf");
+            FillStopAndJump(file.GetMacro(1), mc);
+            List<string> before = Code(file.GetMacro(1));
+
+            // The copy/move window with its target set to the macro's own number.
+            file.MoveMacroFunctions(1, 1, true);
+
+            Assert.Equal(3, file.GetMacro(1).Functions.Count);
+            Assert.Equal(before, Code(file.GetMacro(1)));
+        }
+
+        [Fact]
         public void AMalformedFileIsNotLoaded()
         {
             string dir = Path.GetTempPath();
