@@ -243,6 +243,23 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void AJumpOverADisabledFunctionLandsOnItsTarget()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(6);
+            JumpFunction jump = (JumpFunction)Add(macro, EFunctionType.Jump, mc);
+            jump.InstructionNumber = 1;
+            Add(macro, EFunctionType.SetOutput, mc).Active = false;
+            Add(macro, EFunctionType.Stop, mc);
+
+            // As the macro editor numbers the active functions: the jump is 0, the stop 1.
+            macro.UpdateMemoryUsage();
+
+            // The disabled SetOutput emits nothing, so the stop follows the jump's 1 instruction.
+            Assert.Contains("0x2c05/0x03=0x" + (372677542089326592UL + 1).ToString("X"), Code(macro));
+        }
+
+        [Fact]
         public void AMalformedFileIsNotLoaded()
         {
             string dir = Path.GetTempPath();
