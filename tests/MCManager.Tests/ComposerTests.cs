@@ -260,6 +260,24 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void ANegativeConstantKeepsTheAddInstruction()
+        {
+            MotionController mc = Drive();
+            SetVariableFunction add = (SetVariableFunction)Add(new ComposerFile("Unnamed.ximf").GetMacro(8), EFunctionType.SetVariable, mc);
+            add.Operation = ESetVariableOperationType.Add;
+
+            Func<ulong> addition = () => ulong.Parse(add.getMacroCode().Instructions.Single(i => i.Comment == "Add Acc with Constant").Value);
+            add.ConstantValue = "5";
+            ulong positive = addition();
+            add.ConstantValue = "-5";
+            ulong negative = addition();
+
+            // Only the constant's 32 bits change; the operation and register bits stay.
+            Assert.Equal(positive >> 32, negative >> 32);
+            Assert.Equal(0xFFFFFFFBUL, negative & 0xFFFFFFFF);
+        }
+
+        [Fact]
         public void AMalformedFileIsNotLoaded()
         {
             string dir = Path.GetTempPath();
