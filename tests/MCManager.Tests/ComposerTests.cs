@@ -177,6 +177,22 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void AFunctionCanBeAddedAfterAnUndoAndClosingTheMacro()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(2);
+            Add(macro, EFunctionType.Wait, mc);
+            Add(macro, EFunctionType.Stop, mc);
+            macro.UnDo();
+
+            // As the macro editor does when its pane closes; the macro stays in the file and opens again.
+            macro.ClearMemento();
+            Add(macro, EFunctionType.Motor, mc);
+
+            Assert.Equal(new[] { EFunctionType.Wait, EFunctionType.Motor }, macro.Functions.Select(f => f.Type).ToArray());
+        }
+
+        [Fact]
         public void AConditionalWaitCountsItsLoopInstruction()
         {
             MotionController mc = Drive();
