@@ -1126,12 +1126,12 @@ namespace MCComposer.ViewModels
         {
             Toolbar.Instance.UpdateStatusEnabled = false;
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
                 Toolbar.Instance.UpperItems = _upperToolbarItems;
             }
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
             {
