@@ -74,6 +74,7 @@ namespace MCTools.ViewModels
                 // from ActualRange becomes the fixed limit.
                 this._editedLinearAxis.Minimum = this._isMinimumAutoSizeActive ? Double.NegativeInfinity : this.MinimumLimit;
                 this.OnPropertyChanged("IsMinimumAutoSizeActive");
+                this.OnPropertyChanged("MinimumMaximumValue");
             }
         }
 
