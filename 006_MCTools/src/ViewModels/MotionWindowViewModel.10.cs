@@ -682,7 +682,9 @@ namespace MCTools.ViewModels
                 // here are skipped.
                 if (_dt.getNumericValue8(_homing_method.Value) != 35)
                 {
-                    _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
+                    result = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
+                    if (result.ErrorFound)
+                        throw new Exception();
                     _myMC.setStateMachine(COMMNETAPI.EStateMachineStatusManaged.OperationEnabled);
                 }
 
@@ -694,7 +696,9 @@ namespace MCTools.ViewModels
                 }
                 else
                 {
-                    _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
+                    result = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
+                    if (result.ErrorFound)
+                        throw new Exception();
 
                     // Bit 0x0010 is first cleared and then set in two separate writes, so the
                     // device sees that bit go from 0 to 1. Example: value 0x000F gives "0xF" and
