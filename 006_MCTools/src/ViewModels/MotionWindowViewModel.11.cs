@@ -323,6 +323,10 @@ namespace MCTools.ViewModels
                 }
 
                 mcObjIO_Result = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", openLoopString);
+                if (mcObjIO_Result.ErrorFound)
+                {
+                    throw new Exception();
+                }
 
                 // Set Setpoint Voltage Value
                 if (mcObj_targetVoltage != null)
