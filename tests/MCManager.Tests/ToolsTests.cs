@@ -50,6 +50,23 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void ReadingOneRegisterInTheWatcherKeepsTheDrivesValueInTheDriveModel()
+        {
+            MotionController mc = Drive();
+            RegisterWatcherViewModel watcher = new RegisterWatcherViewModel();
+            RegisterWatchValue row = watcher.RegistersWatchList[0];
+            watcher.ValidateIndex(row, "24698");
+            watcher.ValidateValue(row, "-1234");
+            watcher.WriteSingleRegisterValueCommand.Execute(row);
+
+            // The drive's value changes elsewhere; reading the row brings it into the drive model,
+            // as reading all rows does.
+            mc.writeMCObjectToNetwork("0x607A", "0x00", "4660");
+            watcher.ReadSingleRegisterValueCommand.Execute(row);
+            Assert.Equal("4660", mc.getObjectByIndex("0x607A", "0x00").SyncValue);
+        }
+
+        [Fact]
         public void APollingAcquisitionSamplesTheRegisterEachPeriod()
         {
             MotionController mc = Drive();
