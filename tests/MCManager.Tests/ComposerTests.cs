@@ -177,6 +177,22 @@ namespace MCManager.Tests
         }
 
         [Fact]
+        public void AFunctionCanBeAddedAfterAnUndoAndClosingTheMacro()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(2);
+            Add(macro, EFunctionType.Wait, mc);
+            Add(macro, EFunctionType.Stop, mc);
+            macro.UnDo();
+
+            // As the macro editor does when its pane closes; the macro stays in the file and opens again.
+            macro.ClearMemento();
+            Add(macro, EFunctionType.Motor, mc);
+
+            Assert.Equal(new[] { EFunctionType.Wait, EFunctionType.Motor }, macro.Functions.Select(f => f.Type).ToArray());
+        }
+
+        [Fact]
         public void AConditionalWaitCountsItsLoopInstruction()
         {
             MotionController mc = Drive();
@@ -225,6 +241,56 @@ namespace MCManager.Tests
             Assert.Equal(before, Code(moved).Skip(1).ToList());
             // The jump to "end" passes over the 2 instructions of SetOutput.
             Assert.Contains("0x2c05/0x03=0x" + (372677542089326592UL + 2).ToString("X"), before);
+        }
+
+        [Fact]
+        public void CopyingAMacroOntoItselfKeepsItsFunctions()
+        {
+            MotionController mc = Drive();
+            ComposerFile file = new ComposerFile("Unnamed.ximf");
+            FillStopAndJump(file.GetMacro(1), mc);
+            List<string> before = Code(file.GetMacro(1));
+
+            // The copy/move window with its target set to the macro's own number.
+            file.MoveMacroFunctions(1, 1, true);
+
+            Assert.Equal(3, file.GetMacro(1).Functions.Count);
+            Assert.Equal(before, Code(file.GetMacro(1)));
+        }
+
+        [Fact]
+        public void AJumpOverADisabledFunctionLandsOnItsTarget()
+        {
+            MotionController mc = Drive();
+            ComposerMacro macro = new ComposerFile("Unnamed.ximf").GetMacro(6);
+            JumpFunction jump = (JumpFunction)Add(macro, EFunctionType.Jump, mc);
+            jump.InstructionNumber = 1;
+            Add(macro, EFunctionType.SetOutput, mc).Active = false;
+            Add(macro, EFunctionType.Stop, mc);
+
+            // As the macro editor numbers the active functions: the jump is 0, the stop 1.
+            macro.UpdateMemoryUsage();
+
+            // The disabled SetOutput emits nothing, so the stop follows the jump's 1 instruction.
+            Assert.Contains("0x2c05/0x03=0x" + (372677542089326592UL + 1).ToString("X"), Code(macro));
+        }
+
+        [Fact]
+        public void ANegativeConstantKeepsTheAddInstruction()
+        {
+            MotionController mc = Drive();
+            SetVariableFunction add = (SetVariableFunction)Add(new ComposerFile("Unnamed.ximf").GetMacro(8), EFunctionType.SetVariable, mc);
+            add.Operation = ESetVariableOperationType.Add;
+
+            Func<ulong> addition = () => ulong.Parse(add.getMacroCode().Instructions.Single(i => i.Comment == "Add Acc with Constant").Value);
+            add.ConstantValue = "5";
+            ulong positive = addition();
+            add.ConstantValue = "-5";
+            ulong negative = addition();
+
+            // Only the constant's 32 bits change; the operation and register bits stay.
+            Assert.Equal(positive >> 32, negative >> 32);
+            Assert.Equal(0xFFFFFFFBUL, negative & 0xFFFFFFFF);
         }
 
         [Fact]

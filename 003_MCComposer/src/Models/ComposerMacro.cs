@@ -306,13 +306,25 @@ namespace MCComposer.Models
                                             throw new Exception();
                                         }
                                         UInt32 iJumpSize = 0;
+                                        UInt32 iInstruction = 0;
+                                        bool bFoundTarget = false;
                                         foreach (var target in Functions)
                                         {
-                                            if (target.Instruction == iTargetInstruction)
+                                            if (!target.Active)
                                             {
+                                                continue;
+                                            }
+                                            if (iInstruction == iTargetInstruction)
+                                            {
+                                                bFoundTarget = true;
                                                 break;
                                             }
                                             iJumpSize += target.Size;
+                                            iInstruction++;
+                                        }
+                                        if (!bFoundTarget)
+                                        {
+                                            throw new Exception();
                                         }
                                         mFunction = ((JumpFunction)f).getMacroCode(iJumpSize);
                                     }
@@ -331,6 +343,11 @@ namespace MCComposer.Models
                                             {
                                                 bFoundLabel = true;
                                                 break;
+                                            }
+
+                                            if (!target.Active)
+                                            {
+                                                continue;
                                             }
 
                                             //Calculate steps
@@ -375,13 +392,25 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
+                                            UInt32 iInstruction = 0;
+                                            bool bFoundTarget = false;
                                             foreach (var target in Functions)
                                             {
-                                                if (target.Instruction == iTargetInstruction)
+                                                if (!target.Active)
                                                 {
+                                                    continue;
+                                                }
+                                                if (iInstruction == iTargetInstruction)
+                                                {
+                                                    bFoundTarget = true;
                                                     break;
                                                 }
                                                 iThenJumpSize += target.Size;
+                                                iInstruction++;
+                                            }
+                                            if (!bFoundTarget)
+                                            {
+                                                throw new Exception();
                                             }
                                         }
                                         break;
@@ -398,6 +427,11 @@ namespace MCComposer.Models
                                                 {
                                                     bFoundLabel = true;
                                                     break;
+                                                }
+
+                                                if (!target.Active)
+                                                {
+                                                    continue;
                                                 }
 
                                                 //Calculate steps
@@ -434,13 +468,25 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
+                                            UInt32 iInstruction = 0;
+                                            bool bFoundTarget = false;
                                             foreach (var target in Functions)
                                             {
-                                                if (target.Instruction == iTargetInstruction)
+                                                if (!target.Active)
                                                 {
+                                                    continue;
+                                                }
+                                                if (iInstruction == iTargetInstruction)
+                                                {
+                                                    bFoundTarget = true;
                                                     break;
                                                 }
                                                 iElseJumpSize += target.Size;
+                                                iInstruction++;
+                                            }
+                                            if (!bFoundTarget)
+                                            {
+                                                throw new Exception();
                                             }
                                         }
                                         break;
@@ -457,6 +503,11 @@ namespace MCComposer.Models
                                                 {
                                                     bFoundLabel = true;
                                                     break;
+                                                }
+
+                                                if (!target.Active)
+                                                {
+                                                    continue;
                                                 }
 
                                                 //Calculate steps

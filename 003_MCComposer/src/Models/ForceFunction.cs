@@ -71,7 +71,7 @@ namespace MCComposer.Models
                 this.RegisterForceSubIndex = ((ForceFunction)origin_func).RegisterForceSubIndex;
                 this.WaitMode = ((ForceFunction)origin_func).WaitMode;
             }
-            catch (Exception ex) { throw new Exception("Unable to create function by copy"); }
+            catch (Exception ex) { throw new Exception("Unable to create function by copy", ex); }
         }
         #endregion
 
@@ -219,6 +219,7 @@ namespace MCComposer.Models
             {
                 _registerForceIndex = value;
                 OnPropertyChanged("RegisterForceIndex");
+                OnPropertyChanged("Description");
             }
         }
         [Display(Name = "Variable SubIndex", Order = 4)]
@@ -229,6 +230,7 @@ namespace MCComposer.Models
             {
                 _registerForceSubIndex = value;
                 OnPropertyChanged("RegisterForceSubIndex");
+                OnPropertyChanged("Description");
             }
         }
         [Display(Name = "Wait Mode", Order = 6)]

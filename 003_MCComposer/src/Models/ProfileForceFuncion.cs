@@ -68,7 +68,7 @@ namespace MCComposer.Models
                 this.WaitMode = func.WaitMode;
             }
             catch (Exception e)
-            { throw new Exception("Unable to create function by copy"); }
+            { throw new Exception("Unable to create function by copy", e); }
         }
 
         [Display(AutoGenerateField = false)]
@@ -266,6 +266,7 @@ namespace MCComposer.Models
             {
                 _registerForceIndex = value;
                 OnPropertyChanged("RegisterForceIndex");
+                OnPropertyChanged("Description");
             }
         }
 
@@ -280,6 +281,7 @@ namespace MCComposer.Models
             {
                 _registerForceSubIndex = value;
                 OnPropertyChanged("RegisterForceSubIndex");
+                OnPropertyChanged("Description");
             }
         }
 

@@ -83,7 +83,7 @@ namespace MCComposer.Models
       }
       catch (Exception ex)
       {
-        throw new Exception("Unable to create function by copy");
+        throw new Exception("Unable to create function by copy", ex);
       }
     }
 
@@ -250,6 +250,7 @@ namespace MCComposer.Models
       set
       {
         _profileVelocity = value;
+        this.OnPropertyChanged("ProfileVelocity");
         this.OnPropertyChanged("Description");
       }
     }

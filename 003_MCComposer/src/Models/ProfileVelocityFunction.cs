@@ -79,9 +79,9 @@ namespace MCComposer.Models
                 ProfileDeceleration = ((ProfileVelocityFunction)origin_func).ProfileDeceleration;
                 WaitMode = ((ProfileVelocityFunction)origin_func).WaitMode;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw new Exception("Unable to create function by copy");
+                throw new Exception("Unable to create function by copy", e);
             }
         }
 
@@ -223,6 +223,7 @@ namespace MCComposer.Models
             {
                 _registerVelocityIndex = value;
                 OnPropertyChanged("RegisterVelocityIndex");
+                OnPropertyChanged("Description");
             }
         }
 
@@ -234,6 +235,7 @@ namespace MCComposer.Models
             {
                 _registerVelocitySubIndex = value;
                 OnPropertyChanged("RegisterVelocitySubIndex");
+                OnPropertyChanged("Description");
             }
         }
 

@@ -312,12 +312,14 @@ namespace MCSettings.ViewModels
                     // ConfigHelper for the next visit.
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); }
+            finally
+            {
                 removeToolbarIcons();
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { }
         }
 
         public bool KeepAlive
@@ -708,11 +710,11 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
+            if (_upperToolbarItems == null)
+                _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             // The snapshot is a separate collection, so the buttons added below to the live
             // collection do not appear in it.
             _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
-            if (_upperToolbarItems == null)
-                _upperToolbarItems = new ObservableCollection<IToolbarElement>();
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)

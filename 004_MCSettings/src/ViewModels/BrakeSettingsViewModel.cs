@@ -375,14 +375,17 @@ namespace MCSettings.ViewModels
                     // Save parameter values back into Model
                     SaveParameters();
                 }
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
                 //  Remove GlobalGetParameters(), in case it has been set
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
-
             }
         }
 
@@ -546,8 +549,9 @@ namespace MCSettings.ViewModels
         {
             if (_settingsSynch.DelayBefore != _settings.DelayBefore ||
                 _settingsSynch.DelayAfter != _settings.DelayAfter ||
-                _settingsSynch.DutyCycle != _settings.DutyCycle ||
-                _settingsSynch.FullReleaseBrakeTime != _settings.FullReleaseBrakeTime)
+                (_isBrakeModeFunctionalityAvailable == Visibility.Visible &&
+                (_settingsSynch.DutyCycle != _settings.DutyCycle ||
+                _settingsSynch.FullReleaseBrakeTime != _settings.FullReleaseBrakeTime)))
                 return true;
             return false;
         }
@@ -891,9 +895,9 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
             //save upper toolbar status because we change it but we will restore it later
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             if (_upperToolbarItems == null)
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)
                 _lowerToolbarItems = new ObservableCollection<IToolbarElement>();

@@ -507,12 +507,15 @@ namespace MCSettings.ViewModels
                 else
                 {
                     _bEnable = false;
+                    _results = null;
                 }
             }
             catch (Exception)
             {
                 // Any exception, including one from reading the drive object, ends with an error
                 // status; the completion handler still runs afterwards.
+                _bEnable = false;
+                _results = null;
                 updateStatusMessage(true, "Error found during execution");
             }
 

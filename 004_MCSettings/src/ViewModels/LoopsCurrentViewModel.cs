@@ -365,7 +365,10 @@ namespace MCSettings.ViewModels
                     // Save Parameters
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); }
+            finally
+            {
                 // Remove Toolbar icons
                 removeToolbarIcons();
 
@@ -373,7 +376,6 @@ namespace MCSettings.ViewModels
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { }
         }
 
         public bool KeepAlive
@@ -2575,12 +2577,12 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
 

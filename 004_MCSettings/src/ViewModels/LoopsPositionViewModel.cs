@@ -826,12 +826,15 @@ namespace MCSettings.ViewModels
                     }
                     SaveParameters();
                 }
+            }
+            catch (Exception e) { ShowError("Error found", e.Message); } //If connection was lost while trying to disconnect
+            finally
+            {
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
             }
-            catch (Exception) { } //If connection was lost while trying to disconnect
         }
 
         public bool KeepAlive
@@ -1091,7 +1094,8 @@ namespace MCSettings.ViewModels
                 _settingsSynch.DerivativeGain != _settings.DerivativeGain ||
                 _settingsSynch.IntegralGain != _settings.IntegralGain ||
                 _settingsSynch.IntegralAWGain != _settings.IntegralAWGain ||
-                _settingsSynch.IntegralLimit != _settings.IntegralLimit)
+                _settingsSynch.IntegralLimit != _settings.IntegralLimit ||
+                _settingsSynch.IsFilterEnabled != _settings.IsFilterEnabled)
                 return true;
 
             if (IsFilterEnabled && _settingsSynch.CutOffFrequency != _settings.CutOffFrequency)
@@ -1253,6 +1257,7 @@ namespace MCSettings.ViewModels
                             _torqueDemandLowPassFilterEnabledObject.Value = "0x0";
 
                         MCObjectIOResult ioRes8 = _myMC.writeMCObjectToNetworkConfirmed(_torqueDemandLowPassFilterEnabledObject);
+                        _settingsSynch.IsFilterEnabled = _dt.getNumericValueU8(ioRes8.Object.SyncValue) != 0;
                         ioDataList.Add(ioRes8);
                     }
 
@@ -2296,10 +2301,10 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             if (_upperToolbarItems == null)
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)

@@ -852,14 +852,17 @@ namespace MCSettings.ViewModels
                     SaveParameters();
                 }
 
+            }
+            catch (System.Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
 
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (System.Exception)
-            {
-
             }
         }
 
@@ -1145,7 +1148,8 @@ namespace MCSettings.ViewModels
                 || (_settingsSynch.IntegralGain != _settings.IntegralGain)
                 || (_settingsSynch.IntegralAWGain != _settings.IntegralAWGain)
                 || (_settingsSynch.IntegralLimit != _settings.IntegralLimit)
-                || (_settingsSynch.CutOffFrequency != _settings.CutOffFrequency))
+                || (_settingsSynch.CutOffFrequency != _settings.CutOffFrequency)
+                || (_settingsSynch.IsFilterEnabled != _settings.IsFilterEnabled))
             {
                 return true;
             }
@@ -1314,6 +1318,7 @@ namespace MCSettings.ViewModels
                         _torqueDemandLowPassFilterEnabledObject.Value = "0x0";
                     }
                     MCObjectIOResult lpfEnabledIOresult = _myMC.writeMCObjectToNetworkConfirmed(_torqueDemandLowPassFilterEnabledObject);
+                    _settingsSynch.IsFilterEnabled = _dt.getNumericValueU8(lpfEnabledIOresult.Object.SyncValue) != 0;
                     retValuesIO.Add(lpfEnabledIOresult);
                 }
 
@@ -2442,10 +2447,9 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
             _upperToolbarItems = Toolbar.Instance.UpperItems;
 
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
-
             if (_upperToolbarItems == null)
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
 

@@ -668,17 +668,19 @@ namespace MCSettings.ViewModels
 
                     SaveParameters();                     
                 }
-                                
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 // Puts back the toolbar that existed before this page, then unhooks the menu
                 // delegates by passing null so menu actions no longer call into a page that has
                 // been left.
                 removeToolbarIcons();
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
-
             }
             
         }
@@ -1480,12 +1482,12 @@ namespace MCSettings.ViewModels
             Toolbar.Instance.UpdateStatusEnabled = false;
 
             this._upperToolbarItems = Toolbar.Instance.UpperItems;
-            // A new collection built from the items, so the Adds below do not reach this backup.
-            this._upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(this._upperToolbarItems);
 
 
             if (this._upperToolbarItems == null)
                 this._upperToolbarItems = new ObservableCollection<IToolbarElement>();
+            // A new collection built from the items, so the Adds below do not reach this backup.
+            this._upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(this._upperToolbarItems);
 
             this._lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (this._lowerToolbarItems == null)

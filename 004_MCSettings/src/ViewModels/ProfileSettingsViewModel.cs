@@ -621,15 +621,18 @@ namespace MCSettings.ViewModels
 
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 removeToolbarIcons();
 
                 // Se desactivan las funciones globales
                 MCMenu.Instance.addGetParametersDelegate(null);
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception)
-            {
             }
         }
 
@@ -1331,12 +1334,12 @@ namespace MCSettings.ViewModels
 
             // esto lo anado porque lo quito en la función removeToolbarIcons() al salir de esta ventana y al intentar entrar otra vez, no hay iconos que añadir
             _upperToolbarItems = Toolbar.Instance.UpperItems;
-            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
 
             if (_upperToolbarItems == null)
             {
                 _upperToolbarItems = new ObservableCollection<IToolbarElement>();
             }
+            _upperToolbarItemsBak = new ObservableCollection<IToolbarElement>(_upperToolbarItems);
             toolbarItems = _upperToolbarItems;
             _lowerToolbarItems = Toolbar.Instance.LowerItems;
             if (_lowerToolbarItems == null)

@@ -74,6 +74,7 @@ namespace MCTools.ViewModels
                 // from ActualRange becomes the fixed limit.
                 this._editedLinearAxis.Minimum = this._isMinimumAutoSizeActive ? Double.NegativeInfinity : this.MinimumLimit;
                 this.OnPropertyChanged("IsMinimumAutoSizeActive");
+                this.OnPropertyChanged("MinimumMaximumValue");
             }
         }
 
@@ -85,6 +86,7 @@ namespace MCTools.ViewModels
                 this._isMaximumAutoSizeActive = value;
                 this._editedLinearAxis.Maximum = this._isMaximumAutoSizeActive ? Double.PositiveInfinity : this.MaximumLimit;
                 this.OnPropertyChanged("IsMaximumAutoSizeActive");
+                this.OnPropertyChanged("MaximumMinimumValue");
             }
         }
 
