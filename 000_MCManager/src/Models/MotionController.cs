@@ -3,7 +3,7 @@
  * its place in the tree (NavInfo), its object dictionary with the values edited in the program
  * and the values last known in the drive, and the callbacks of the pages and tool windows open
  * for it. The drive's network side (reads, writes, state machine, watchdog) is in
- * MotionController.2.cs.
+ * MotionController.Network.cs.
  */
 using System;
 using System.Collections.Generic;

@@ -366,7 +366,7 @@ namespace MCSettings.ViewModels
 
         #region properties
 
-#if false // These four colours stand again in PDOSettingsViewModel.2.cs, which builds them: they compare with the drive's copy; these compare with *Saved members that nothing sets.
+#if false // These four colours stand again in PDOSettingsViewModel.Navigation.cs, which builds them: they compare with the drive's copy; these compare with *Saved members that nothing sets.
         public Brush PDOActiveColor
         {
             get
