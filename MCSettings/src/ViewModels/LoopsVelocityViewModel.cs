@@ -1647,13 +1647,13 @@ namespace MCSettings.ViewModels
         {
             try
             {
-                double velLoopBW = _dumpingRate;
-                double dampingRate = _bandwidth;
+                double dampingRate = _dumpingRate;
+                double velLoopBW = _bandwidth;
 
                 List<_tObjValue> proposedValues = new List<_tObjValue>();
 
                 int retVal = cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController(1, ref MotorModel,
-                    ref SysResolution, ref ControllerModel, velLoopBW, dampingRate, ref _dPhaseAchieved, proposedValues);
+                    ref SysResolution, ref ControllerModel, dampingRate, velLoopBW, ref _dPhaseAchieved, proposedValues);
 
                 if (retVal == 0)
                 {
