@@ -1672,21 +1672,21 @@ namespace MCSettings.ViewModels
 
                 CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Init(_myMC.OnlineInfo.Device.Instance);
 
-                double dBusVoltage = 0;
-                MCManager.Models.MCObject busVoltage = _myMC.getObjectByIndex("0x2701", "0x01");
-                if ((busVoltage != null) && (busVoltage.Value != ""))
+                double dPhaseResistance = 0;
+                MCManager.Models.MCObject phaseResistance = _myMC.getObjectByIndex("0x2701", "0x01");
+                if ((phaseResistance != null) && (phaseResistance.Value != ""))
                 {
-                    ushort uu16temp = _dt.getNumericValueU16(busVoltage.Value);
-                    dBusVoltage = ((double)uu16temp) / 1000;
+                    ushort uu16temp = _dt.getNumericValueU16(phaseResistance.Value);
+                    dPhaseResistance = ((double)uu16temp) / 1000;
                 }
                 
 
-                double dNoLoadCurrent = 0;
-                MCManager.Models.MCObject noLoadCurrent = _myMC.getObjectByIndex("0x2701", "0x02");
-                if ((noLoadCurrent != null) && (noLoadCurrent.Value != ""))
+                double dPhaseInductance = 0;
+                MCManager.Models.MCObject phaseInductance = _myMC.getObjectByIndex("0x2701", "0x02");
+                if ((phaseInductance != null) && (phaseInductance.Value != ""))
                 {
-                    ushort uu16temp = _dt.getNumericValueU16(noLoadCurrent.Value);
-                    dNoLoadCurrent = ((double)uu16temp) / 100000;
+                    ushort uu16temp = _dt.getNumericValueU16(phaseInductance.Value);
+                    dPhaseInductance = ((double)uu16temp) / 100000;
                 }
 
                 _theoricModel.bModelType = false;
@@ -1704,7 +1704,7 @@ namespace MCSettings.ViewModels
                 _theoricSysResolution.dVelResolution = 0;
                 _theoricSysResolution.dTorqueResolution = 0;
 
-                int result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_ModelizeTheoricalPlant(_myMC.OnlineInfo.NodeID, (byte)0, dBusVoltage, dNoLoadCurrent,
+                int result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_ModelizeTheoricalPlant(_myMC.OnlineInfo.NodeID, (byte)0, dPhaseResistance, dPhaseInductance,
                     0, 0, 0, 0, ref _theoricModel, ref _theoricSysResolution);
                 if (result == 0)
                 {
