@@ -1773,40 +1773,40 @@ namespace MCSettings.ViewModels
 
                 CalcControllerDone = false;
 
-                double dOutputInertia = 0;
+                double dPhaseMarginAchieved = 0;
                 double dDampingRate = DumpingRate;
                 List<CONTLIB._tObjValue> proposedValues = new List<CONTLIB._tObjValue>();
                 double dRphase = 0;
                 double dLphase = 0;
-                double dNoLoadCurrent = 0;
-                double dOutputResolution = 0;
+                double dRatedCurrent = 0;
+                double dBusVoltage = 0;
 
-                MCManager.Models.MCObject busVoltage = _myMC.getObjectByIndex("0x2701", "0x01");
-                if ((busVoltage != null) && (busVoltage.Value != ""))
+                MCManager.Models.MCObject phaseResistance = _myMC.getObjectByIndex("0x2701", "0x01");
+                if ((phaseResistance != null) && (phaseResistance.Value != ""))
                 {
-                    ushort uu16temp = _dt.getNumericValueU16(busVoltage.Value);
+                    ushort uu16temp = _dt.getNumericValueU16(phaseResistance.Value);
                     dRphase = ((double) uu16temp) / 1000;
                 }
 
-                MCManager.Models.MCObject noLoadCurrent = _myMC.getObjectByIndex("0x2701", "0x02");
-                if ((noLoadCurrent != null) && (noLoadCurrent.Value != ""))
+                MCManager.Models.MCObject phaseInductance = _myMC.getObjectByIndex("0x2701", "0x02");
+                if ((phaseInductance != null) && (phaseInductance.Value != ""))
                 {
-                    ushort uu16temp = _dt.getNumericValueU16(noLoadCurrent.Value);
+                    ushort uu16temp = _dt.getNumericValueU16(phaseInductance.Value);
                     dLphase = ((double)uu16temp) / 100000;
                 }
                                 
-                MCManager.Models.MCObject postionRegisterStepsPerRevolution = _myMC.getObjectByIndex("0x6075", REGISTER_HW_AVAILABLE_REGISTERS_SUBINDEX_VALUE);
-                if ((postionRegisterStepsPerRevolution != null) && (postionRegisterStepsPerRevolution.Value != ""))
+                MCManager.Models.MCObject ratedCurrent = _myMC.getObjectByIndex("0x6075", REGISTER_HW_AVAILABLE_REGISTERS_SUBINDEX_VALUE);
+                if ((ratedCurrent != null) && (ratedCurrent.Value != ""))
                 {
-                    uint uu32temp = _dt.getNumericValueU32(postionRegisterStepsPerRevolution.Value);
-                    dNoLoadCurrent = ((double)uu32temp) / 1000;
+                    uint uu32temp = _dt.getNumericValueU32(ratedCurrent.Value);
+                    dRatedCurrent = ((double)uu32temp) / 1000;
                 }
 
-                MCManager.Models.MCObject velocityFeedbackResolutionStepsPerSecond = _myMC.readMCObjectFromNetwork("0x6079", REGISTER_HW_AVAILABLE_REGISTERS_SUBINDEX_VALUE);
-                if ((velocityFeedbackResolutionStepsPerSecond != null) && (velocityFeedbackResolutionStepsPerSecond.Value != ""))
+                MCManager.Models.MCObject busVoltage = _myMC.readMCObjectFromNetwork("0x6079", REGISTER_HW_AVAILABLE_REGISTERS_SUBINDEX_VALUE);
+                if ((busVoltage != null) && (busVoltage.Value != ""))
                 {
-                    uint uu32temp = _dt.getNumericValueU32(velocityFeedbackResolutionStepsPerSecond.Value);
-                    dOutputResolution = ((double)uu32temp) / 1000;
+                    uint uu32temp = _dt.getNumericValueU32(busVoltage.Value);
+                    dBusVoltage = ((double)uu32temp) / 1000;
                 }
                         
                 switch (DesignSource)
@@ -1814,7 +1814,7 @@ namespace MCSettings.ViewModels
                     case sCDesignSourceByIdentificationPlant:
                         double bandWidth = _bandwidth;
 
-                        if (CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _model, ref _sysResolution, ref _controllerModel, dDampingRate, bandWidth, ref dOutputInertia, proposedValues) != 0)
+                        if (CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _model, ref _sysResolution, ref _controllerModel, dDampingRate, bandWidth, ref dPhaseMarginAchieved, proposedValues) != 0)
                         {
                             throw new Exception();
                         }
@@ -1827,12 +1827,12 @@ namespace MCSettings.ViewModels
                         try
                         {
                             CONTLIB.tCurrentLoopConstants ctrl = new CONTLIB.tCurrentLoopConstants();
-                            CONTLIB.CContLib.Instance.SetMotorParameters(dRphase, dLphase, dNoLoadCurrent);
-                            CONTLIB.CContLib.Instance.SetSystemParameters(dOutputResolution);
-                            double loopFrecuency = (1.0 / _currentLoopFrecuency);
-                            CONTLIB.CContLib.Instance.SetSamplingTime(loopFrecuency);
+                            CONTLIB.CContLib.Instance.SetMotorParameters(dRphase, dLphase, dRatedCurrent);
+                            CONTLIB.CContLib.Instance.SetSystemParameters(dBusVoltage);
+                            double samplingTime = (1.0 / _currentLoopFrecuency);
+                            CONTLIB.CContLib.Instance.SetSamplingTime(samplingTime);
                             CONTLIB.CContLib.Instance.CurrentLoopTuning(dDampingRate, theoricBandWidth, ref ctrl);
-                            CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _theoricModel, ref _theoricSysResolution, ref _theoricControllerModel, dDampingRate, theoricBandWidth, ref dOutputInertia, proposedValues);
+                            CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController((byte)0, ref _theoricModel, ref _theoricSysResolution, ref _theoricControllerModel, dDampingRate, theoricBandWidth, ref dPhaseMarginAchieved, proposedValues);
 
                             ProportionalGain = ctrl.i16Kp.ToString(); 
                             IntegralGain = ctrl.i16Ki.ToString();
