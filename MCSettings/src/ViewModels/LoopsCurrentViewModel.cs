@@ -1313,14 +1313,14 @@ namespace MCSettings.ViewModels
 
             try
             {
-                double dContinuousCurrentFeedback = 0;
-                MCManager.Models.MCObject continuousCurrentFeedback = _myMC.getObjectByIndex("0x2701", "0x01");
-                MCObjectIOResult resultContinuousCurrentFeedback = _myMC.readMCObjectFromNetworkConfirmed(continuousCurrentFeedback);
-                dContinuousCurrentFeedback = _dt.getNumericValueU16(resultContinuousCurrentFeedback.Object.Value);
+                double dPhaseResistance = 0;
+                MCManager.Models.MCObject phaseResistance = _myMC.getObjectByIndex("0x2701", "0x01");
+                MCObjectIOResult resultPhaseResistance = _myMC.readMCObjectFromNetworkConfirmed(phaseResistance);
+                dPhaseResistance = _dt.getNumericValueU16(resultPhaseResistance.Object.Value);
 
                 CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Init(_myMC.OnlineInfo.Device.Instance);
                 double dMaxDuty = 0;
-                i32Result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(_myMC.OnlineInfo.NodeID, ref dContinuousCurrentFeedback, out dMaxDuty);
+                i32Result = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(_myMC.OnlineInfo.NodeID, ref dPhaseResistance, out dMaxDuty);
                 if (i32Result != 0)
                 {
                     throw new Exception();
