@@ -282,18 +282,18 @@ namespace MCSettings.ViewModels
         private void WorkerCalcMaxCurrentDoWork(object sender, DoWorkEventArgs e)
         {
             int iRet = -1;
-            double dUserVoltage;
+            double dPhaseResistance;
 
             try
             {
                 updateStatusMessage("Calculating Max Current...");
-                dUserVoltage = 0;
-                MCObject oUserVoltage;
+                dPhaseResistance = 0;
+                MCObject phaseResistanceObj;
                 MCObjectIOResult oRes;
 
-                oUserVoltage = _myMC.getObjectByIndex("0x2701", "0x01");
-                oRes = _myMC.readMCObjectFromNetworkConfirmed(oUserVoltage);
-                dUserVoltage = this._dt.getNumericValueU16(oRes.Object.Value);
+                phaseResistanceObj = _myMC.getObjectByIndex("0x2701", "0x01");
+                oRes = _myMC.readMCObjectFromNetworkConfirmed(phaseResistanceObj);
+                dPhaseResistance = this._dt.getNumericValueU16(oRes.Object.Value);
 
                 if (CONTLIB.cCONTLIBBaseClass.Instance.lstContlibInit.ContainsKey(_myMC.OnlineInfo.Port))
                 {
@@ -303,7 +303,7 @@ namespace MCSettings.ViewModels
                 CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_Init(this._myMC.OnlineInfo.Device.Instance);
 
                 double dMaxDuty = 0;
-                iRet = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(this._myMC.OnlineInfo.NodeID, ref dUserVoltage, out dMaxDuty);
+                iRet = CONTLIB.cCONTLIBBaseClass.Instance.contlibNET_CalculateMaxDuty(this._myMC.OnlineInfo.NodeID, ref dPhaseResistance, out dMaxDuty);
 
                 if (iRet != 0)
                 {
