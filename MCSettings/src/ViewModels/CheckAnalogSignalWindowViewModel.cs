@@ -253,8 +253,8 @@ namespace MCSettings.ViewModels
                 //client
                 MaxProveTime = "25000";
                 //drive
-                MCObject swap_obj = _myMC.getObjectByIndex("0x2701", "0x01");
-                MotorResistance = (_dt.getNumericValue16(swap_obj.Value)).ToString();
+                MCObject phaseResistanceObj = _myMC.getObjectByIndex("0x2701", "0x01");
+                MotorResistance = (_dt.getNumericValue16(phaseResistanceObj.Value)).ToString();
             }
             catch (Exception e)
             {
