@@ -447,7 +447,7 @@ namespace MCSettings.ViewModels
             try
             {
                 // Save necessary drive parameters
-                MCObject objControlword = _myMC.getObjectByIndex("0x6060", "0x0");
+                MCObject objModesOfOperation = _myMC.getObjectByIndex("0x6060", "0x0");
                 _myMC.getObjectByIndex("0x2c02", "0x03");
                 _myMC.getObjectByIndex("0x6063", "0x00");
                 MCObject objAuxPositionResolutionNum = _myMC.getObjectByIndex("0x2d00", "0x01");
@@ -478,8 +478,8 @@ namespace MCSettings.ViewModels
                 fPwm = fPwm * 32767.0 / 100.0;
 
                 // Read necessary drive parameters
-                objControlword = _myMC.readMCObjectFromNetwork(objControlword);
-                String controlword = objControlword.Value;
+                objModesOfOperation = _myMC.readMCObjectFromNetwork(objModesOfOperation);
+                String savedModeOfOperation = objModesOfOperation.Value;
                 objAuxPositionResolutionNum = _myMC.readMCObjectFromNetwork(objAuxPositionResolutionNum);
                 String auxPositionResolutionNum = objAuxPositionResolutionNum.Value;
                 objAuxPositionResolutionDen = _myMC.readMCObjectFromNetwork(objAuxPositionResolutionDen);
@@ -510,11 +510,11 @@ namespace MCSettings.ViewModels
                 _myMC.writeMCObjectToNetwork(objLinearOffset2);
                 objLinearOffset3.Value = LinearHall3Offset;
                 _myMC.writeMCObjectToNetwork(objLinearOffset3);
-                objControlword.Value = "3";
-                _myMC.writeMCObjectToNetwork(objControlword);
-                MCObject mcMaximumOutput = _myMC.getObjectByIndex("0x60ff", "0x00");
-                mcMaximumOutput.Value = "5000";
-                _myMC.writeMCObjectToNetwork(mcMaximumOutput);
+                objModesOfOperation.Value = "3";
+                _myMC.writeMCObjectToNetwork(objModesOfOperation);
+                MCObject targetVelocity = _myMC.getObjectByIndex("0x60ff", "0x00");
+                targetVelocity.Value = "5000";
+                _myMC.writeMCObjectToNetwork(targetVelocity);
 
                 _myMC.setStateMachine(EStateMachineStatusManaged.OperationEnabled);         // enable Drive
 
@@ -549,8 +549,8 @@ namespace MCSettings.ViewModels
                 // Restore drive
                 _myMC.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
-                objControlword.Value = controlword;
-                _myMC.writeMCObjectToNetwork(objControlword);
+                objModesOfOperation.Value = savedModeOfOperation;
+                _myMC.writeMCObjectToNetwork(objModesOfOperation);
                 objAuxPositionResolutionNum.Value = auxPositionResolutionNum;
                 _myMC.writeMCObjectToNetwork(objAuxPositionResolutionNum);
                 objAuxPositionResolutionDen.Value = auxPositionResolutionDen;
