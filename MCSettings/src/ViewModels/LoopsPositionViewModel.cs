@@ -1592,7 +1592,7 @@ namespace MCSettings.ViewModels
             {
                 double dDumpingRateDouble = _dDumpingRate;
                 double dBandwidthDouble = _dBandwidth;
-                List<_tObjValue> aProposedCurrentIncrement = new List<_tObjValue>();
+                List<_tObjValue> proposedValues = new List<_tObjValue>();
 
                 int i32Result = cCONTLIBBaseClass.Instance.contlibNET_Tune_CalcController(
                     2,
@@ -1602,13 +1602,13 @@ namespace MCSettings.ViewModels
                     dDumpingRateDouble,
                     dBandwidthDouble,
                     ref _dPhaseAchieved,
-                    aProposedCurrentIncrement);
+                    proposedValues);
 
                 if (i32Result == (int)EReturnValue.RET_SUCESS)
                 {
                     CalcControllerDone = true;
 
-                    foreach (_tObjValue proposedValue in aProposedCurrentIncrement)
+                    foreach (_tObjValue proposedValue in proposedValues)
                     {
                         setValue(proposedValue);
                     }
