@@ -2643,8 +2643,8 @@ namespace MCSettings.ViewModels
                     }
 
                     _upperToolbarItems.Add(enableButton);
-                    ToolbarSeparator estateSeparator = new ToolbarSeparator("EnableSeparator");
-                    _upperToolbarItems.Add(estateSeparator);
+                    ToolbarSeparator enableSeparator = new ToolbarSeparator("EnableSeparator");
+                    _upperToolbarItems.Add(enableSeparator);
 
                     _upperToolbarItems.Add(faultResetButton);
                     ToolbarSeparator faultSeparator = new ToolbarSeparator("FaultResetSeparator");
