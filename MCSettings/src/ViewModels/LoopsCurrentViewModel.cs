@@ -2285,7 +2285,7 @@ namespace MCSettings.ViewModels
                     DesignSource = (string)_myMC.ConfigSaver.getSavedObject(sCDesignSourceKey);
                 }
 
-                MCManager.Models.MCObject calibratedObject = _myMC.getObjectByIndex("0x2ff0", "0x07");
+                MCManager.Models.MCObject calibratedObject = _myMC.getObjectByIndex(REGISTER_HW_CONFIGURATION_INDEX, "0x07");
                 if (calibratedObject != null)
                 {
                     byte u8Value = _dt.getNumericValueU8(calibratedObject.Value);
