@@ -392,7 +392,7 @@ namespace MCSettings.ViewModels
 
         public string InfoImage
         {
-            get { return (string)"../Resources/info_small.png"; }
+            get { return "../Resources/info_small.png"; }
         }
 
         // Visibility
