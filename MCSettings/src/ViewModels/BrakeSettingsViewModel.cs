@@ -706,7 +706,7 @@ namespace MCSettings.ViewModels
                     UInt16 u16GPOLength = _dt.getNumericValueU16(_gpoMappingParameter_mcObj.Value);
                     for (Byte u8Iterator = 1; u8Iterator <= u16GPOLength; u8Iterator++)
                     {
-                        MCObject mcObj = _myMC.getObjectByIndex(REGISTER_GPO_MAPPING_PARAMETER_INDEX, Convert.ToString("0x" + u8Iterator.ToString("X")));
+                        MCObject mcObj = _myMC.getObjectByIndex(REGISTER_GPO_MAPPING_PARAMETER_INDEX, "0x" + u8Iterator.ToString("X"));
                         if (_dt.getNumericValueU16(mcObj.Value) == (UInt16)GPOMappingParameter.MAPPING_BRAKE)
                         {
                             _brakeOutputIndex = u8Iterator;
