@@ -449,13 +449,13 @@ namespace MCTools.ViewModels
                 GetLoopObjects();
 
                 /* Check brushless and a error in position register */
-                MCObject is_motor_brushless = _myMC.getObjectByIndex("0x2507", "0x05");
+                MCObject velocityLoopConfig = _myMC.getObjectByIndex("0x2507", "0x05");
                 // _bIsLoopsPosition is only ever set to true here, on a byte of 0xFF. Any other
                 // value, or a missing object, leaves its previous value unchanged.
-                if (is_motor_brushless != null)
+                if (velocityLoopConfig != null)
                 {
-                    byte isMotor = _dt.getNumericValueU8(is_motor_brushless.Value);
-                    if (isMotor == 0xFF)
+                    byte u8VelocityLoopConfig = _dt.getNumericValueU8(velocityLoopConfig.Value);
+                    if (u8VelocityLoopConfig == 0xFF)
                         _bIsLoopsPosition = true;
                 }
 
