@@ -662,8 +662,8 @@ namespace MCTools.ViewModels
             {
                 // The object at 0x6064 is fetched once here. Afterwards it is refreshed with
                 // readMCObjectFromNetwork on every tick and once more after the loop.
-                MCObject period = _myMC.getObjectByIndex("0x6064", "0x0");
-                int temp_pos = _dt.getNumericValue32(period.Value);
+                MCObject actualPosition = _myMC.getObjectByIndex("0x6064", "0x0");
+                int temp_pos = _dt.getNumericValue32(actualPosition.Value);
                 double position_user = 0;
 
                 // Settings are written before anything else. A failed write throws past the start
@@ -764,8 +764,8 @@ namespace MCTools.ViewModels
                             // Any exception from the read, the conversion or the UI update is
                             // ignored for this tick. prev_time still advances, so the next attempt
                             // comes about 50 ms later.
-                            period = _myMC.readMCObjectFromNetwork(period);
-                            temp_pos = _dt.getNumericValue32(period.Value);
+                            actualPosition = _myMC.readMCObjectFromNetwork(actualPosition);
+                            temp_pos = _dt.getNumericValue32(actualPosition.Value);
                             position_user = temp_pos;
                             if (_units != null)
                                 position_user = _myMC.UnitsConverter.positionNativeToUser(position_user, PositionUnits);
@@ -805,8 +805,8 @@ namespace MCTools.ViewModels
 
                 // This final read is outside the per-tick try, so a failure here goes to the outer
                 // catch and shows the error dialog.
-                period = _myMC.readMCObjectFromNetwork(period);
-                temp_pos = _dt.getNumericValue32(period.Value);
+                actualPosition = _myMC.readMCObjectFromNetwork(actualPosition);
+                temp_pos = _dt.getNumericValue32(actualPosition.Value);
                 position_user = temp_pos;
                 if (_units != null)
                     position_user = _myMC.UnitsConverter.positionNativeToUser(position_user, PositionUnits);
