@@ -45,7 +45,7 @@ namespace MCTools.ViewModels {
                 // is stopped. A fault takes priority over the running-state check below.
                 UInt16 u16StatusWord = (UInt16)i64Data;
                 //Update StateMachine according to StatusWord
-                if ((u16StatusWord & 0x4F) == 0x08) {
+                if ((u16StatusWord & 0x4F) == u16CStatusFault) {
                     this.bIsFault = true;
                     if (this.bMovementStarted) {
                         this.OnStopMotion(null);
@@ -57,7 +57,7 @@ namespace MCTools.ViewModels {
                         // While a movement is running, bits 0, 1, 2, 3, 5 and 6 must stay exactly
                         // 0x27, and any other pattern stops it. Example: 0x0637 & 0x6F = 0x27, so
                         // the motion continues, while 0x0633 & 0x6F = 0x23 stops it.
-                        if ((u16StatusWord & 0x6F) != 0x27) {
+                        if ((u16StatusWord & 0x6F) != u16CStatusOperationEnabled) {
                             this.OnStopMotion(null);
                         }
                     }

@@ -680,7 +680,7 @@ namespace MCTools.ViewModels
                 // _homing_method.Value is the text stored by setUserHomingValues. For code 35
                 // ("[35] Current position") the mode write and the OperationEnabled transition
                 // here are skipped.
-                if (_dt.getNumericValue8(_homing_method.Value) != 35)
+                if (_dt.getNumericValue8(_homing_method.Value) != bCHomeOnCurrentPosition)
                 {
                     result = _myMC.writeMCObjectToNetworkConfirmed("0x6060", "0x0", "6");
                     if (result.ErrorFound)
