@@ -523,13 +523,13 @@ namespace MCTools.ViewModels
                         // the last sample's values.
                         var position_channel = Channels.ElementAt(0);
                         var velocity_channel = Channels.ElementAt(1);
-                        double positionGoBackAndForviard = (position_channel.ChartPoints.ElementAt(position_channel.ChartPoints.Count - 3).Time - dTotalTime) * (-1);
-                        double allGoBackAndForviard = positionGoBackAndForviard + timeGB;
+                        double returnGap = (position_channel.ChartPoints.ElementAt(position_channel.ChartPoints.Count - 3).Time - dTotalTime) * (-1);
+                        double returnTime = returnGap + timeGB;
                         position_user = position_channel.ChartPoints.ElementAt(position_channel.ChartPoints.Count - 3).Value;
-                        var position_point = new TrajectoryChartPoint(allGoBackAndForviard, position_user);
+                        var position_point = new TrajectoryChartPoint(returnTime, position_user);
 
                         velocity_user = velocity_channel.ChartPoints.ElementAt(velocity_channel.ChartPoints.Count - 3).Value;
-                        var velocity_point = new TrajectoryChartPoint(allGoBackAndForviard, velocity_user);
+                        var velocity_point = new TrajectoryChartPoint(returnTime, velocity_user);
                         Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
                         {
                             this.Channels[0].ChartPoints.Add(position_point);
@@ -538,7 +538,7 @@ namespace MCTools.ViewModels
                         }));
 
                         // Velocity and position back graphic
-                        double detaRegresar;
+                        double returnVelocity;
                         // Return leg: the samples of this run are replayed in reverse, from the
                         // one before the last sample down to num_points_p, one dDeltaTime apart.
                         // Positions are copied, so the curve travels back to the start, and
@@ -547,11 +547,11 @@ namespace MCTools.ViewModels
                         // revisited.
                         for (int index = position_channel.ChartPoints.Count - 4; index >= (num_points_p); index--)
                         {
-                            allGoBackAndForviard += (dDeltaTime);
+                            returnTime += (dDeltaTime);
 
-                            position_point = new TrajectoryChartPoint(allGoBackAndForviard, position_channel.ChartPoints.ElementAt(index).Value);
-                            detaRegresar = -velocity_channel.ChartPoints.ElementAt(index).Value;
-                            velocity_point = new TrajectoryChartPoint(allGoBackAndForviard, detaRegresar);
+                            position_point = new TrajectoryChartPoint(returnTime, position_channel.ChartPoints.ElementAt(index).Value);
+                            returnVelocity = -velocity_channel.ChartPoints.ElementAt(index).Value;
+                            velocity_point = new TrajectoryChartPoint(returnTime, returnVelocity);
                             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
                             {
                                 this.Channels[0].ChartPoints.Add(position_point);
