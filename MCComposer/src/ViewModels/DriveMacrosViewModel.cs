@@ -660,7 +660,7 @@ namespace MCComposer.ViewModels
         {
             try
             {
-                string s = (string)arg.ToString();
+                string s = arg.ToString();
                 _u16ToolbarMacroNumber = Convert.ToUInt16(s);
             }
             catch (Exception)
@@ -1019,7 +1019,7 @@ namespace MCComposer.ViewModels
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             DataTransformer dataTransformer = new DataTransformer();
-            uint uiPermoMacroStatusPoll = Convert.ToUInt32(ConfigurationManager.Instance.GetValue("MacrosPollingTime"));
+            uint u32MacroStatusPollTime = Convert.ToUInt32(ConfigurationManager.Instance.GetValue("MacrosPollingTime"));
 
             MCManager.Models.Timer myTimer = new MCManager.Models.Timer();
             myTimer.getTick();
@@ -1061,14 +1061,14 @@ namespace MCComposer.ViewModels
                     long tick = myTimer.getTick();
                     if (tickPrevious == 0)
                     {
-                        dTimeBetweenPolls = uiPermoMacroStatusPoll;
+                        dTimeBetweenPolls = u32MacroStatusPollTime;
                     }
                     else
                     {
                         dTimeBetweenPolls = myTimer.getEllapsedMilliseconds(tickPrevious, tick);
                     }
                     
-                    if (dTimeBetweenPolls >= uiPermoMacroStatusPoll)
+                    if (dTimeBetweenPolls >= u32MacroStatusPollTime)
                     {
                         try
                         {
@@ -1111,7 +1111,7 @@ namespace MCComposer.ViewModels
                     }
                     else
                     {
-                        UInt32 uiTimeToSleep = uiPermoMacroStatusPoll - (UInt32)dTimeBetweenPolls;
+                        UInt32 uiTimeToSleep = u32MacroStatusPollTime - (UInt32)dTimeBetweenPolls;
                         Thread.Sleep((int)uiTimeToSleep);
                     }
                 }
