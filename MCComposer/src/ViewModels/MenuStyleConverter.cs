@@ -23,25 +23,25 @@ namespace MCComposer.ViewModels
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             //get the target button
-            RadButton bAux = values[0] as RadButton;
-            UInt16 u16Mcro = System.Convert.ToUInt16((String)bAux.Content);
+            RadButton macroButton = values[0] as RadButton;
+            UInt16 u16MacroNumber = System.Convert.ToUInt16((String)macroButton.Content);
             // if files is loaded
-            if (bAux.Tag != null)
+            if (macroButton.Tag != null)
             {
                 // if macro function returns anything the style must be the freebutton style
-                ObservableCollection<IComposerFunction> funCol = ((ComposerFile)bAux.Tag).GetMacro(u16Mcro).Functions;
-                if (funCol != null && funCol.Count > 0)
+                ObservableCollection<IComposerFunction> macroFunctions = ((ComposerFile)macroButton.Tag).GetMacro(u16MacroNumber).Functions;
+                if (macroFunctions != null && macroFunctions.Count > 0)
                 {
-                    if (u16Mcro == 0)
-                        return bAux.TryFindResource("MacroSelectionStartUsedButtonStyle");
+                    if (u16MacroNumber == 0)
+                        return macroButton.TryFindResource("MacroSelectionStartUsedButtonStyle");
                     else
-                        return bAux.TryFindResource("MacroSelectionUsedButtonStyle");
+                        return macroButton.TryFindResource("MacroSelectionUsedButtonStyle");
                 }
                 // The function is empty, set selection free button
-                else if (u16Mcro == 0)
-                        return bAux.TryFindResource("MacroSelectionStartFreeButtonStyle");
+                else if (u16MacroNumber == 0)
+                        return macroButton.TryFindResource("MacroSelectionStartFreeButtonStyle");
                 else
-                      return bAux.TryFindResource("MacroSelectionFreeButtonStyle");
+                      return macroButton.TryFindResource("MacroSelectionFreeButtonStyle");
             }
             return null;
         }
