@@ -741,8 +741,8 @@ namespace MCComposer.Models
                 uint SrcVarSubIndex = dtrans.getNumericValueU32(Variable1SubIndex);
 
                 //source data type
-                MCManager.Models.MCObject Mobjective = _myMC.getObjectByIndex(Variable1Index, Variable1SubIndex);
-                if(Mobjective == null)
+                MCManager.Models.MCObject sourceObject = _myMC.getObjectByIndex(Variable1Index, Variable1SubIndex);
+                if(sourceObject == null)
                 {
                     throw new Exception();
                 }
@@ -785,8 +785,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -850,8 +850,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -916,8 +916,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -966,8 +966,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -1060,8 +1060,8 @@ namespace MCComposer.Models
                         uint SrcVar2Index = dtrans.getNumericValueU32(Variable2Index);
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -1100,8 +1100,8 @@ namespace MCComposer.Models
                         uint SrcVar2Index = dtrans.getNumericValueU32(Variable2Index);
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -1140,8 +1140,8 @@ namespace MCComposer.Models
                         uint SrcVar2Index = dtrans.getNumericValueU32(Variable2Index);
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -1206,8 +1206,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
@@ -1272,8 +1272,8 @@ namespace MCComposer.Models
                         uint SrcVar2SubIndex = dtrans.getNumericValueU32(Variable2SubIndex);
 
                         //source data type
-                        MCManager.Models.MCObject Mobjective2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
-                        if (Mobjective2 == null)
+                        MCManager.Models.MCObject sourceObject2 = _myMC.getObjectByIndex(Variable2Index, Variable2SubIndex);
+                        if (sourceObject2 == null)
                         {
                             throw new Exception();
                         }
