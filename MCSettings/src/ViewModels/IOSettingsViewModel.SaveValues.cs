@@ -7,10 +7,9 @@ namespace MCSettings.ViewModels
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using Core = Telerik.Windows.Controls;
     using MCLocalization.Resources;
 
-    public partial class IOSettingsViewModel : Core.ViewModelBase, INavigationAware, IRegionMemberLifetime
+    public partial class IOSettingsViewModel : Telerik.Windows.Controls.ViewModelBase, INavigationAware, IRegionMemberLifetime
     {
         // Method to Save Values, it is assumed that values at the ViewModel live Collections already contains the updated information
         public void OnSaveValues(object arg)
