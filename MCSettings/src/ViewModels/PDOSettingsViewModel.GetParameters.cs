@@ -18,33 +18,33 @@ namespace MCSettings.ViewModels
         {
             try
             {
-                tpdo1CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, "0x01");
-                tpdo2CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, "0x01");
-                tpdo3CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, "0x01");
-                tpdo4CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, "0x01");
-                rpdo1CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO1_INDEX, "0x01");
-                rpdo2CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO2_INDEX, "0x01");
-                rpdo3CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO3_INDEX, "0x01");
-                rpdo4CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO4_INDEX, "0x01");
+                tpdo1CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                tpdo2CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                tpdo3CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                tpdo4CobIdObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                rpdo1CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO1_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                rpdo2CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO2_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                rpdo3CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO3_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
+                rpdo4CobIdObject = _myMC.getObjectByIndex(REGISTER_RPDO4_INDEX, REGISTER_PDO_SUBINDEX_COB_ID);
 
-                tpdo1TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, "0x02");
-                tpdo2TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, "0x02");
-                tpdo3TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, "0x02");
-                tpdo4TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, "0x02");
-                rpdo1TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO1_INDEX, "0x02");
-                rpdo2TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO2_INDEX, "0x02");
-                rpdo3TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO3_INDEX, "0x02");
-                rpdo4TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO4_INDEX, "0x02");
+                tpdo1TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                tpdo2TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                tpdo3TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                tpdo4TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                rpdo1TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO1_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                rpdo2TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO2_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                rpdo3TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO3_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
+                rpdo4TransmissionTypeObject = _myMC.getObjectByIndex(REGISTER_RPDO4_INDEX, REGISTER_PDO_SUBINDEX_TRANSMISSION_TYPE);
 
-                tpdo1InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, "0x03");
-                tpdo2InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, "0x03");
-                tpdo3InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, "0x03");
-                tpdo4InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, "0x03");
+                tpdo1InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, REGISTER_PDO_SUBINDEX_INHIBIT_TIME);
+                tpdo2InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, REGISTER_PDO_SUBINDEX_INHIBIT_TIME);
+                tpdo3InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, REGISTER_PDO_SUBINDEX_INHIBIT_TIME);
+                tpdo4InhibitTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, REGISTER_PDO_SUBINDEX_INHIBIT_TIME);
 
-                tpdo1EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, "0x05");
-                tpdo2EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, "0x05");
-                tpdo3EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, "0x05");
-                tpdo4EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, "0x05");
+                tpdo1EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO1_INDEX, REGISTER_PDO_SUBINDEX_EVENT_TIME);
+                tpdo2EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO2_INDEX, REGISTER_PDO_SUBINDEX_EVENT_TIME);
+                tpdo3EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO3_INDEX, REGISTER_PDO_SUBINDEX_EVENT_TIME);
+                tpdo4EventTimeObject = _myMC.getObjectByIndex(REGISTER_TPDO4_INDEX, REGISTER_PDO_SUBINDEX_EVENT_TIME);
 
                 tpdo1NumberOfMappedParametersObject = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_NUMBER_OF_MAPPED_OBJECTS);
                 tpdo2NumberOfMappedParametersObject = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_NUMBER_OF_MAPPED_OBJECTS);
@@ -55,74 +55,74 @@ namespace MCSettings.ViewModels
                 rpdo3NumberOfMappedParametersObject = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_NUMBER_OF_MAPPED_OBJECTS);
                 rpdo4NumberOfMappedParametersObject = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_NUMBER_OF_MAPPED_OBJECTS);
 
-                tpdo1MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, "0x01");
-                tpdo1MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, "0x02");
-                tpdo1MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, "0x03");
+                tpdo1MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                tpdo1MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                tpdo1MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 tpdo1MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                tpdo1MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, "0x05");
+                tpdo1MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 tpdo1MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 tpdo1MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 tpdo1MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_TPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
                 
-                tpdo2MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, "0x01");
-                tpdo2MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, "0x02");
-                tpdo2MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, "0x03");
+                tpdo2MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                tpdo2MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                tpdo2MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 tpdo2MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                tpdo2MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, "0x05");
+                tpdo2MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 tpdo2MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 tpdo2MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 tpdo2MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_TPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                tpdo3MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, "0x01");
-                tpdo3MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, "0x02");
-                tpdo3MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, "0x03");
+                tpdo3MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                tpdo3MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                tpdo3MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 tpdo3MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                tpdo3MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, "0x05");
+                tpdo3MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 tpdo3MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 tpdo3MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 tpdo3MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_TPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                tpdo4MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, "0x01");
-                tpdo4MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, "0x02");
-                tpdo4MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, "0x03");
+                tpdo4MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                tpdo4MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                tpdo4MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 tpdo4MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                tpdo4MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, "0x05");
+                tpdo4MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 tpdo4MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 tpdo4MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 tpdo4MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_TPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                rpdo1MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, "0x01");
-                rpdo1MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, "0x02");
-                rpdo1MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, "0x03");
+                rpdo1MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                rpdo1MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                rpdo1MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 rpdo1MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                rpdo1MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, "0x05");
+                rpdo1MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 rpdo1MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 rpdo1MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 rpdo1MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_RPDO1_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                rpdo2MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, "0x01");
-                rpdo2MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, "0x02");
-                rpdo2MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, "0x03");
+                rpdo2MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                rpdo2MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                rpdo2MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 rpdo2MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                rpdo2MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, "0x05");
+                rpdo2MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 rpdo2MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 rpdo2MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 rpdo2MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_RPDO2_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                rpdo3MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, "0x01");
-                rpdo3MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, "0x02");
-                rpdo3MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, "0x03");
+                rpdo3MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                rpdo3MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                rpdo3MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 rpdo3MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                rpdo3MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, "0x05");
+                rpdo3MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 rpdo3MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 rpdo3MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 rpdo3MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_RPDO3_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
 
-                rpdo4MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, "0x01");
-                rpdo4MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, "0x02");
-                rpdo4MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, "0x03");
+                rpdo4MappingParameter1Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_1);
+                rpdo4MappingParameter2Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_2);
+                rpdo4MappingParameter3Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_3);
                 rpdo4MappingParameter4Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_4);
-                rpdo4MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, "0x05");
+                rpdo4MappingParameter5Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_5);
                 rpdo4MappingParameter6Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_6);
                 rpdo4MappingParameter7Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_7);
                 rpdo4MappingParameter8Object = _myMC.getObjectByIndex(REGISTER_RPDO4_MAPPING_PARAMETER_INDEX, REGISTER_PDO_MAPPING_PARAMETER_SUBINDEX_OBJECT_8);
