@@ -236,7 +236,7 @@ namespace MCSettings.ViewModels
                                                 break;
                                             case IOTypeValue.AnalogInputTypes.the0_10v10b:
                                                 {
-                                                    newanalog.ADCBits = u32MaxDigitalInputs;
+                                                    newanalog.ADCBits = ANALOG_INPUT_10_ADC_BITS;
                                                     newanalog.ValueUnitsGauge = VOLTAGE_UNITS_VOLTS_TEXT;
                                                     newanalog.ValueUnits = VOLTAGE_UNITS_MILI_VOLTS_TEXT;
                                                     _analogRangeValues = _analogVoltageRangeValues;
@@ -246,7 +246,7 @@ namespace MCSettings.ViewModels
                                                 break;
                                             case IOTypeValue.AnalogInputTypes.the4_20mA10b:
                                                 {
-                                                    newanalog.ADCBits = u32MaxDigitalInputs;
+                                                    newanalog.ADCBits = ANALOG_INPUT_10_ADC_BITS;
                                                     newanalog.ValueUnitsGauge = CURRENT_UNITS_AMPS_TEXT;
                                                     newanalog.ValueUnits = CURRENT_UNITS_MICRO_AMPS_TEXT;
                                                     _analogRangeValues = _analogCurrentRangeValues;
