@@ -305,27 +305,7 @@ namespace MCComposer.Models
                                         {
                                             throw new Exception();
                                         }
-                                        UInt32 iJumpSize = 0;
-                                        UInt32 iInstruction = 0;
-                                        bool bFoundTarget = false;
-                                        foreach (var target in Functions)
-                                        {
-                                            if (!target.Active)
-                                            {
-                                                continue;
-                                            }
-                                            if (iInstruction == iTargetInstruction)
-                                            {
-                                                bFoundTarget = true;
-                                                break;
-                                            }
-                                            iJumpSize += target.Size;
-                                            iInstruction++;
-                                        }
-                                        if (!bFoundTarget)
-                                        {
-                                            throw new Exception();
-                                        }
+                                        UInt32 iJumpSize = GetJumpSizeToInstruction(iTargetInstruction);
                                         mFunction = ((JumpFunction)f).getMacroCode(iJumpSize);
                                     }
                                     break;
@@ -392,26 +372,7 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
-                                            UInt32 iInstruction = 0;
-                                            bool bFoundTarget = false;
-                                            foreach (var target in Functions)
-                                            {
-                                                if (!target.Active)
-                                                {
-                                                    continue;
-                                                }
-                                                if (iInstruction == iTargetInstruction)
-                                                {
-                                                    bFoundTarget = true;
-                                                    break;
-                                                }
-                                                iThenJumpSize += target.Size;
-                                                iInstruction++;
-                                            }
-                                            if (!bFoundTarget)
-                                            {
-                                                throw new Exception();
-                                            }
+                                            iThenJumpSize = GetJumpSizeToInstruction(iTargetInstruction);
                                         }
                                         break;
                                     case EIFFunctionJumpType.Label:
@@ -468,26 +429,7 @@ namespace MCComposer.Models
                                                 throw new Exception();
                                             }
 
-                                            UInt32 iInstruction = 0;
-                                            bool bFoundTarget = false;
-                                            foreach (var target in Functions)
-                                            {
-                                                if (!target.Active)
-                                                {
-                                                    continue;
-                                                }
-                                                if (iInstruction == iTargetInstruction)
-                                                {
-                                                    bFoundTarget = true;
-                                                    break;
-                                                }
-                                                iElseJumpSize += target.Size;
-                                                iInstruction++;
-                                            }
-                                            if (!bFoundTarget)
-                                            {
-                                                throw new Exception();
-                                            }
+                                            iElseJumpSize = GetJumpSizeToInstruction(iTargetInstruction);
                                         }
                                         break;
                                     case EIFFunctionJumpType.Label:
@@ -595,6 +537,30 @@ namespace MCComposer.Models
         #endregion
 
         #region Private Methods
+        /// <summary>
+        /// Size of the active functions before the one with the given instruction number (active
+        /// functions are numbered from 0); throws when no active function carries that number.
+        /// </summary>
+        private UInt32 GetJumpSizeToInstruction(UInt32 iTargetInstruction)
+        {
+            UInt32 iJumpSize = 0;
+            UInt32 iInstruction = 0;
+            foreach (var target in Functions)
+            {
+                if (!target.Active)
+                {
+                    continue;
+                }
+                if (iInstruction == iTargetInstruction)
+                {
+                    return iJumpSize;
+                }
+                iJumpSize += target.Size;
+                iInstruction++;
+            }
+            throw new Exception();
+        }
+
         private void InitMemoryUsage()
         {
             if (_memoryInfo == null)
