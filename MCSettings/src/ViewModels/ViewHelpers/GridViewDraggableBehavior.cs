@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Telerik.Windows.DragDrop;
 using Telerik.Windows.Controls;
