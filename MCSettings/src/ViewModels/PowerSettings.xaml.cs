@@ -953,7 +953,13 @@ namespace MCSettings.ViewModels
                     // Set the corresponding Power parameters to the Thread Safe MCObject 
                     SaveParameters();
                 }
-
+            }
+            catch (Exception e)
+            {
+                ShowError("Error found", e.Message);
+            }
+            finally
+            {
                 // Puts back the upper toolbar saved by addToolbarIcons and hides the lower one.
                 removeToolbarIcons();
 
@@ -962,13 +968,6 @@ namespace MCSettings.ViewModels
 
                 // Remove SaveParameters Delegate from Settings MCMenu class
                 MCMenu.Instance.addSaveParametersDelegate(null);
-            }
-            catch (Exception e)
-            {
-                MCMenu.Instance.addGetParametersDelegate(null);
-                MCMenu.Instance.addSaveParametersDelegate(null);
-                removeToolbarIcons();
-                ShowError("Error found", e.Message);
             }
 
         }
