@@ -335,6 +335,10 @@ namespace MCTools.ViewModels
                     // A missing setpoint object stops the run.
                     mcObj_targetVoltage.Value = TargetVoltage.ToString();
                     mcObjIO_Result = _myMC.writeMCObjectToNetworkConfirmed(mcObj_targetVoltage);
+                    if (mcObjIO_Result.ErrorFound)
+                    {
+                        throw new Exception();
+                    }
                 }
                 else
                 {
