@@ -313,32 +313,7 @@ namespace MCComposer.Models
                                     {
                                         //Search for label position
                                         string TargetLabel = ((JumpFunction)f).LabelName;
-                                        UInt32 iJumpSize = 0;
-                                        bool bFoundLabel = false;
-
-                                        foreach (var target in Functions)
-                                        {
-                                            //Check label
-                                            if (target.Label == TargetLabel)
-                                            {
-                                                bFoundLabel = true;
-                                                break;
-                                            }
-
-                                            if (!target.Active)
-                                            {
-                                                continue;
-                                            }
-
-                                            //Calculate steps
-                                            iJumpSize += target.Size;
-                                        }
-
-                                        //Check if label was not found
-                                        if (!bFoundLabel)
-                                        {
-                                            throw new Exception();
-                                        }
+                                        UInt32 iJumpSize = GetJumpSizeToLabel(TargetLabel);
 
                                         mFunction = ((JumpFunction)f).getMacroCode(iJumpSize);
 
@@ -379,31 +354,8 @@ namespace MCComposer.Models
                                         {
                                             //Search for label position
                                             string TargetLabel = ((IfFunction)f).ThenLabelName;
-                                            bool bFoundLabel = false;
 
-                                            foreach (var target in Functions)
-                                            {
-                                                //Check label
-                                                if (target.Label == TargetLabel)
-                                                {
-                                                    bFoundLabel = true;
-                                                    break;
-                                                }
-
-                                                if (!target.Active)
-                                                {
-                                                    continue;
-                                                }
-
-                                                //Calculate steps
-                                                iThenJumpSize += target.Size;
-                                            }
-
-                                            //Check if label was not found
-                                            if (!bFoundLabel)
-                                            {
-                                                throw new Exception();
-                                            }
+                                            iThenJumpSize = GetJumpSizeToLabel(TargetLabel);
                                         }
                                         break;
                                     default:
@@ -436,31 +388,8 @@ namespace MCComposer.Models
                                         {
                                             //Search for label position
                                             string TargetLabel = ((IfFunction)f).ElseLabelName;
-                                            bool bFoundLabel = false;
 
-                                            foreach (var target in Functions)
-                                            {
-                                                //Check label
-                                                if (target.Label == TargetLabel)
-                                                {
-                                                    bFoundLabel = true;
-                                                    break;
-                                                }
-
-                                                if (!target.Active)
-                                                {
-                                                    continue;
-                                                }
-
-                                                //Calculate steps
-                                                iElseJumpSize += target.Size;
-                                            }
-
-                                            //Check if label was not found
-                                            if (!bFoundLabel)
-                                            {
-                                                throw new Exception();
-                                            }
+                                            iElseJumpSize = GetJumpSizeToLabel(TargetLabel);
                                         }
                                         break;
                                     default:
@@ -557,6 +486,32 @@ namespace MCComposer.Models
                 }
                 iJumpSize += target.Size;
                 iInstruction++;
+            }
+            throw new Exception();
+        }
+
+        /// <summary>
+        /// Size of the active functions before the first one carrying the given label (the
+        /// labelled function itself may be disabled); throws when no function carries it.
+        /// </summary>
+        private UInt32 GetJumpSizeToLabel(string sTargetLabel)
+        {
+            UInt32 iJumpSize = 0;
+            foreach (var target in Functions)
+            {
+                //Check label
+                if (target.Label == sTargetLabel)
+                {
+                    return iJumpSize;
+                }
+
+                if (!target.Active)
+                {
+                    continue;
+                }
+
+                //Calculate steps
+                iJumpSize += target.Size;
             }
             throw new Exception();
         }
